@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BeatHolder : MonoBehaviour 
+{
+    public BeatHolder()
+    {
+        //NA
+    }
+}

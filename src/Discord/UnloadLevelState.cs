@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Discord
+{
+	public class UnloadLevelState : GameState
+	{
+		public GameObject m_MenuPrefab;
+		public MenuOpenBehavior m_OpenBehaviour;
+
+		// Functions
+
+		public override void OnBoot()
+		{
+			SetAsTriggeredByFinish();
+		}
+		
+		private void OnEnable()
+		{
+			if ( BootLoader.Booted == true )
+			{
+				// Nothing here calls Finish, so this state never advances the flow by itself.
+				MenuManager.OpenMenu( m_MenuPrefab, m_OpenBehaviour );
+			}
+		}
+	}
+}
