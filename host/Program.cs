@@ -1,0 +1,57 @@
+// The start: does the engine's part and no more. It builds the boot scene's objects in code,
+// registers the "GameDefinition" scene with the engine stand-in, then steps frames until
+// Application.Quit. The log is printed by Debug.Log as it comes.
+using System;
+using Discord;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		EngineLoop.RegisterScene("GameDefinition", BuildGameDefinition);
+		BuildBoot(true);
+		int frames = EngineLoop.RunUntilQuit(100000);
+		Console.WriteLine("host: " + (EngineLoop.QuitRequested ? "quit" : "stopped") + " after " + frames + " frames");
+		return 0;
+	}
+
+	/// <summary>
+	/// The boot scene: a GameDefBootLoader with every boot extension of src beside it. Tests build
+	/// it without the launcher's extension.
+	/// </summary>
+	public static GameDefBootLoader BuildBoot(bool withLauncher)
+	{
+		GameObject boot = new GameObject("BootLoader");
+		boot.SetActive(false);
+		GameDefBootLoader loader = boot.AddComponent<GameDefBootLoader>();
+		loader.m_GameDefinitionScene = "GameDefinition";
+		loader.m_EventSystemPrefab = new GameObject("EventSystem");
+		loader.m_EventSystemPrefab.SetActive(false);
+		loader.m_EventSystemPrefab.AddComponent<UnityEngine.EventSystems.EventSystem>();
+		if (withLauncher)
+			boot.AddComponent<UPlayIntegration>();
+		boot.AddComponent<MusicSyncBootExtension>();
+		boot.AddComponent<FontLocaliserIntegration>();
+		boot.AddComponent<GameLocaliser>();
+		boot.AddComponent<DebugBootExtension>();
+		boot.SetActive(true);
+		return loader;
+	}
+
+	/// <summary>
+	/// The "GameDefinition" scene: BubblesGame and, under it, a GameFlowController holding the
+	/// PlayStateMk2 game state.
+	/// </summary>
+	public static void BuildGameDefinition()
+	{
+		GameObject game = new GameObject("GameDefinition");
+		game.AddComponent<BubblesGame>();
+		GameObject flow = new GameObject("GameFlowController");
+		flow.transform.SetParent(game.transform, false);
+		flow.AddComponent<GameFlowController>();
+		GameObject play = new GameObject("PlayStateMk2");
+		play.transform.SetParent(flow.transform, false);
+		play.AddComponent<PlayStateMk2>();
+	}
+}
