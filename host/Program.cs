@@ -26,8 +26,7 @@ public static class Program
 		boot.SetActive(false);
 		GameDefBootLoader loader = boot.AddComponent<GameDefBootLoader>();
 		loader.m_GameDefinitionScene = "GameDefinition";
-		loader.m_EventSystemPrefab = new GameObject("EventSystem");
-		loader.m_EventSystemPrefab.SetActive(false);
+		loader.m_EventSystemPrefab = Prefab("EventSystem");
 		loader.m_EventSystemPrefab.AddComponent<UnityEngine.EventSystems.EventSystem>();
 		if (withLauncher)
 			boot.AddComponent<UPlayIntegration>();
@@ -38,6 +37,24 @@ public static class Program
 		boot.SetActive(true);
 		return loader;
 	}
+
+	/// <summary>
+	/// A prefab: an object kept inactive under a hidden holder, so that copies of it come out
+	/// active as the prefab itself is.
+	/// </summary>
+	public static GameObject Prefab(string name)
+	{
+		if (s_Prefabs == null)
+		{
+			s_Prefabs = new GameObject("Prefabs");
+			s_Prefabs.SetActive(false);
+			Object.DontDestroyOnLoad(s_Prefabs);
+		}
+		GameObject prefab = new GameObject(name);
+		prefab.transform.SetParent(s_Prefabs.transform, false);
+		return prefab;
+	}
+	private static GameObject s_Prefabs;
 
 	/// <summary>
 	/// The "GameDefinition" scene: BubblesGame and, under it, a GameFlowController holding the

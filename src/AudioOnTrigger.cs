@@ -489,7 +489,7 @@ public class AudioTrigger
             float fWaitfor = MusicSync.GetWaitForIfNeededFloat(m_Quantisation,
                                                                m_ArbitraryQuantisation,
                                                                m_uniqueName,
-                                                               out newTrigger);
+                                                               ref newTrigger);
 
             if (!newTrigger && m_DiscardNewest)
             {
@@ -669,7 +669,7 @@ public class LightWeightTriggerCollector : MonoBehaviour
     public void OnTriggerEnter(Collider other)
     {
 
-        if (ObjectUtils.CompareTags(other.gameObject, m_Tags))
+        if (ObjectUtils.CompareTags(other.gameObject, m_Tags, true))
         {
             m_trigger.EnterTrigger();
         }
@@ -678,7 +678,7 @@ public class LightWeightTriggerCollector : MonoBehaviour
 
     public void OnTriggerExit(Collider other)
     {
-        if (ObjectUtils.CompareTags(other.gameObject, m_Tags))
+        if (ObjectUtils.CompareTags(other.gameObject, m_Tags, true))
         {
             m_trigger.EndTrigger();
         }

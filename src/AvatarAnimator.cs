@@ -1,4 +1,5 @@
 using UnityEngine;
+using Discord;
 
 /// <summary>
 /// Drives Animator parameters from avatar speed and state flags, with speed thresholds scaled by

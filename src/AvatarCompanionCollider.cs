@@ -1,4 +1,5 @@
 using UnityEngine;
+using Discord;
 using System.Collections;
 
 /// <summary>

@@ -27,7 +27,7 @@ public class DeviceSpecificText : PlayerSpecificMonoBehaviour
         {
             // All numbered gamepad values count as a gamepad; any other device falls through to an
             // empty label.
-            return m_CurrDevice == PlayerInputDevice.Gamepad || m_CurrDevice == PlayerInputDevice.Gamepad1 || m_CurrDevice == PlayerInputDevice.Gamepad2 || m_CurrDevice == PlayerInputDevice.Gamepad3;
+            return m_CurrDevice == PlayerInputDevice.Gamepad0 || m_CurrDevice == PlayerInputDevice.Gamepad1 || m_CurrDevice == PlayerInputDevice.Gamepad2 || m_CurrDevice == PlayerInputDevice.Gamepad3;
         }
     }
 

@@ -1,12 +1,6 @@
-using BD = BubblesDefines;
-using BubblesND = BubblesNativeData;
-using GD = GlobalDefines;
-using UD = UbiservicesDefines;
-
 using System.Collections.Generic;
 using UnityEngine;
 
-using DG.Tweening;
 using Discord;
 using UbiServices;
 
@@ -73,11 +67,11 @@ public class ExtraParams : ExtendedMonoBehaviour
         {
             if (m_DLCs.Count > 0)
             {
-                UPlay.Instance.RequestOverlay(UPLAY_OVERLAY_Section.UPLAY_OverlaySection_Shop);
+                UPlay.ShowUplayOverlay(UPLAY_OVERLAY_Section.UPLAY_OverlaySection_Shop);
             }
             else
             {
-                UPlay.Instance.RequestOverlay(UPLAY_OVERLAY_Section.UPLAY_OverlaySection_Rewards);
+                UPlay.ShowUplayOverlay(UPLAY_OVERLAY_Section.UPLAY_OverlaySection_Rewards);
             }
         }
     }

@@ -1,5 +1,3 @@
-using BD = BubblesDefines;
-
 using UnityEngine;
 
 using Discord;

@@ -1,8 +1,3 @@
-using BD = BubblesDefines;
-using BubblesND = BubblesNativeData;
-using UD = UbiservicesDefines;
-using NatBranch = utils.NativeTreeBranch;
-
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -31,7 +31,7 @@ public class MainMenuHandler : MenuHandler
 	public void GotoPlaySection()
 	{
 		// The scene load is queued before the flow event is signalled.
-		LaunchController.AddLaunchCommand(new Launch.LoadScene(m_CurrentDemoLevel));
+		LaunchController.AddLaunchCommand(new Discord.Launch.LoadScene(m_CurrentDemoLevel));
 		GameFlow.SignalEvent("MenuEnded");
 	}
 

@@ -2,8 +2,6 @@ using UnityEngine;
 
 using Discord;
 
-using BD = BubblesDefines;
-
 /// <summary>
 /// Turns menu manager callbacks into GameEvent signals.
 /// </summary>

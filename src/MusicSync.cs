@@ -338,7 +338,7 @@ public class MusicSync : Singleton<MusicSync>
                     int numTriggers = eventInfo.m_Responders.Count;
                     for (int n = 0; n < numTriggers; n++)
                     {
-                        Singleton<GhostMusicSync>.Instance.PostEvent(true, _instrument, eventInfo.m_Responders[n].gameObject, eventInfo._iNote, eventInfo._velocity, eventInfo.TriggerOffMeasure);
+                        GhostMusicSync.Instance.PostEvent(true, _instrument, eventInfo.m_Responders[n].gameObject, eventInfo._iNote, eventInfo._velocity, eventInfo.TriggerOffMeasure);
                     }
                     _audioTriggerNotes.RemoveAt(i);
                 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Discord;
 
 /// <summary>
 /// Shows the object and restores the wind while the player is inside the trigger, and clears both

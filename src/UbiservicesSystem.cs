@@ -6,6 +6,7 @@ using UnityEngine;
 using UbiServices;
 using AOT;
 using String = UbiServices.String;
+using ApplicationId = UbiServices.ApplicationId;
 
 public class UbiservicesSystem : Discord.DiscordSystem<UbiservicesSystem>
 {

@@ -16,7 +16,7 @@ public class UpDownActivator : ExtendedMonoBehaviour
 		{
 			if(m_UpDownToEnable[i])
 			{
-				m_UpDownToEnable[i].GetComponent<UpDownAnimator>().enabled = true;
+				m_UpDownToEnable[i].GetComponent<NonPhysicsUpDownAnimator>().enabled = true;
 			}
 		}
 	}

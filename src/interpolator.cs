@@ -1,4 +1,5 @@
 using UnityEngine;
+using Discord;
 
 /// <summary>
 /// Eases a unit direction toward a target and reports the angular velocity of each step.

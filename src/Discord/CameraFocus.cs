@@ -44,6 +44,18 @@ namespace Discord
 
         public Vector2 m_FrameOffset = VectorUtils.zero2;
 
+        /// <summary>
+        /// Half-angles in degrees either side of the view within which IsOnScreen counts a point.
+        /// </summary>
+        [System.Serializable]
+        public class FocusRange
+        {
+            public float m_horizontalRange = 45.0f;
+            public float m_verticalRange = 30.0f;
+        }
+
+        public FocusRange Range = new FocusRange();
+
         public void AddStateFlag(string value)
         {
             m_StateFlags.Add(value);

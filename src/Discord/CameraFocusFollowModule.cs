@@ -545,6 +545,27 @@ namespace Discord
         }
 
         /// <summary>
+        /// Finds the nearest global focus not held by a player (and not ignored) whose sphere comes
+        /// within triggerDistance of pos; returns false and an empty sphere when there is none.
+        /// </summary>
+        public static bool GetGlobalSecondaryFocus(Vector3 pos, float triggerDistance, out DSphere secondary)
+        {
+            secondary = default(DSphere);
+            float best = float.MaxValue;
+            for (int i = 0, count = s_GlobalFocusList.Count; i < count; ++i)
+            {
+                CameraFocus focus = s_GlobalFocusList[i];
+                float distance = (focus.GetPosition() - pos).magnitude - focus.m_radius;
+                if (!focus.m_ignored && !focus.IsClaimed && distance <= triggerDistance && distance < best)
+                {
+                    best = distance;
+                    secondary = focus.GetBounds();
+                }
+            }
+            return best < float.MaxValue;
+        }
+
+        /// <summary>
         /// Determines if movement is primarily along a certain plane
         /// </summary>
         /// <param name="planeNormal">Normal vector of the axis</param>

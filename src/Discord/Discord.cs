@@ -588,7 +588,7 @@ public class SimpleBootLoader : BootLoader
             }
 
             // Quick boot skips all splash videos.
-            if (!Launch.LaunchController.QuickBoot)
+            if (!LaunchController.QuickBoot)
             {
                 if(m_ShowValdemexSplash)
                 {
@@ -685,8 +685,8 @@ public class SimpleGameFlow : GameFlow
                     MenuManager.OpenMenu(m_BootLoader.m_OptionsMenuPrefab, MenuOpenBehavior.replaceAll);
                     break;
                 case GameArea.Play:
-                    Launch.LaunchController.ResetLaunchCommands();
-                    Launch.LaunchController.ExecuteLaunchCommands(OnLaunchComplete);
+                    LaunchController.ResetLaunchCommands();
+                    LaunchController.ExecuteLaunchCommands(OnLaunchComplete);
                     break;
             }
         }
@@ -740,10 +740,10 @@ public class SimpleGameFlow : GameFlow
     {
         // With quick boot, the existing launch commands are kept; otherwise the queue is replaced
         // with a single load of the target level.
-        if (!Launch.LaunchController.QuickBoot)
+        if (!LaunchController.QuickBoot)
         {
-            Launch.LaunchController.ClearLaunchCommands();
-            Launch.LaunchController.AddLaunchCommand(new Launch.LoadScene(m_TargetLevel, true, false));
+            LaunchController.ClearLaunchCommands();
+            LaunchController.AddLaunchCommand(new Launch.LoadScene(m_TargetLevel, true, false));
         }
 
         GotoGameArea(GameArea.Play);
@@ -777,7 +777,7 @@ public class SimpleGameFlow : GameFlow
 
     void HandlPressStartComplete()
     {
-        if( Launch.LaunchController.QuickBoot )
+        if( LaunchController.QuickBoot )
         {
             GotoBootDestination(m_BootLoader.m_QuickBootDestiniation);
         }

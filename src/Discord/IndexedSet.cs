@@ -139,4 +139,6 @@ namespace Discord
     public class FloatIndexedSet : IndexedSet<float> { }
     [System.Serializable]
     public class BoolIndexedSet : IndexedSet<bool> { }
+    [System.Serializable]
+    public class GameObjectIndexedSet : IndexedSet<GameObject> { }
 }

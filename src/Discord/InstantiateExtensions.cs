@@ -6,7 +6,7 @@ namespace Discord
   /// Instantiate calls without a class prefix resolve to these static overloads, so
   /// Object.Instantiate is named in full where the engine version is meant.
   /// </summary>
-  public class InstantiateExtensions : MonoBehaviour
+  public static class InstantiateExtensions
   {
     /// <summary>
     /// Returns null when no object with the folder name exists; GameObject.Find only sees active
@@ -23,7 +23,7 @@ namespace Discord
       return null;
     }
 
-    public static GameObject Instantiate(Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
+    public static GameObject Instantiate(this Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
     {
       GameObject newObj = InstantiateDisabled(folder, obj, position, rotation);
       // The copy ends up active only if the source is active itself.
@@ -48,7 +48,7 @@ namespace Discord
       return s_DisabledParent.transform;
     }
 
-    public static GameObject InstantiateDisabled(Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
+    public static GameObject InstantiateDisabled(this Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
     {
       GameObject newObj = (GameObject)Object.Instantiate(obj, position, rotation, GetDisabledParent());
       newObj.SetActive(false);
@@ -58,7 +58,7 @@ namespace Discord
       return newObj;
     }
 
-    public static GameObject InstantiateNested(Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
+    public static GameObject InstantiateNested(this Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
     {
       GameObject newObj = InstantiateExtensions.Instantiate(folder, obj, position, rotation);
       NestedPrefabBase.BuildNestedState(newObj);

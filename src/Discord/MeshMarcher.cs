@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DiscordDefinitions;
 
 namespace Discord {
 public class MeshMarcher

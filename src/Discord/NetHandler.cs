@@ -125,7 +125,6 @@ namespace Discord
             return false;
         }
     }
-    public delegate void NetRequestCallback(NetRequest netReq);
     public class NetRequest : DListNode<NetRequest>
     {
         public NetRequest() { }

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Discord 
 {
-public delegate void SoundHandleDelegate(SoundHandle handle);
 
 /// <summary>
 /// One sound event on a temporary source borrowed from AKTempSourceManager. The source is acquired

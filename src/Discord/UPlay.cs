@@ -231,7 +231,7 @@ public class UPlay : DiscordSystem<UPlay>
 	/// <summary>
 	/// Silently drops the message when no popup prefab is assigned.
 	/// </summary>
-	public void ShowPopup(UplayNotification.Type titleType, string text, bool offline, int points = 0, int xp = 0)
+	public void ShowPopup(UplayNotification.Type titleType, string text, bool offline = false, int points = 0, int xp = 0)
 	{
 		if(m_UPlayPopupPrefab != null)
 		{
@@ -816,6 +816,19 @@ public class UPlay : DiscordSystem<UPlay>
 	public uint GetRewardCount()
 	{
 		return UPlayImport.UplayPlugin_GetRewardCount();
+	}
+
+	/// <summary>
+	/// Id of the highest reward slot the launcher reports as redeemed, or empty when none is.
+	/// </summary>
+	public string GetRewardsID()
+	{
+		for(int slot = (int)GetRewardCount() - 1; slot >= 0; --slot)
+		{
+			if(UPlayImport.UplayPlugin_IsRewardRedeemed(slot) != 0)
+				return GetRewardsID(slot);
+		}
+		return string.Empty;
 	}
 
 	public string GetRewardsID(int slot)

@@ -108,6 +108,7 @@ namespace Discord
             if (!Application.isEditor)
             {
                 m_StartResult = UPlay.Init(m_AppID);
+                Debug.Log("UPlay start: " + m_StartResult);
                 switch (m_StartResult)
                 {
                     case UPLAY_StartResult.UPLAY_StartResult_Ok:

@@ -1,0 +1,2 @@
+// Project type: callback taking a BubbleSpawner.
+public delegate void BubbleSpawnerDelegate(BubbleSpawner spawner);

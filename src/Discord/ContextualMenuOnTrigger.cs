@@ -1,0 +1,7 @@
+// Contextual-menu trigger handed to IContextMenuCallback.OnInputActivate; nothing in the game creates one.
+namespace Discord
+{
+	public class ContextualMenuOnTrigger : ExtendedMonoBehaviour
+	{
+	}
+}

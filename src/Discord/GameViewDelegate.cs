@@ -1,0 +1,5 @@
+// Project type: callback taking a GameView.
+namespace Discord
+{
+    public delegate void GameViewDelegate(GameView view);
+}
