@@ -1,7 +1,7 @@
 // The start: does the engine's part and no more. It builds the boot scene's objects in code,
 // registers the "GameDefinition" scene with the engine stand-in, then steps frames until
 // Application.Quit. The log is printed by Debug.Log as it comes.
-using System;
+
 using Discord;
 using UnityEngine;
 
@@ -12,7 +12,9 @@ public static class Program
 		EngineLoop.RegisterScene("GameDefinition", BuildGameDefinition);
 		BuildBoot(true);
 		int frames = EngineLoop.RunUntilQuit(100000);
-		Console.WriteLine("host: " + (EngineLoop.QuitRequested ? "quit" : "stopped") + " after " + frames + " frames");
+		System.Console.WriteLine("host: " + (EngineLoop.QuitRequested ? "quit" : "stopped") + " after " + frames + " frames");
+		// The engine tears the objects down on quit, so their OnDisable stops the worker threads.
+		EngineLoop.Reset();
 		return 0;
 	}
 
@@ -31,7 +33,9 @@ public static class Program
 		if (withLauncher)
 			boot.AddComponent<UPlayIntegration>();
 		boot.AddComponent<MusicSyncBootExtension>();
-		boot.AddComponent<FontLocaliserIntegration>();
+		GameObject fonts = Prefab("FontLocaliser");
+		fonts.AddComponent<FontLocaliser>().m_Mappings.Add(new FontLocaliser.FontLanguage { m_LanguageName = "English" });
+		boot.AddComponent<FontLocaliserIntegration>().m_Prefab = fonts;
 		boot.AddComponent<GameLocaliser>();
 		boot.AddComponent<DebugBootExtension>();
 		boot.SetActive(true);

@@ -80,13 +80,13 @@ public class FontLocaliser : DiscordSystem<FontLocaliser>
     /// </summary>
     public void HandleBoot()
     {
-        OnLanguageChange("ENGLISH"); // Set the default to english.
-
         int count = m_Mappings.Count;
         for (int i = 0; i < count; ++i)
         {
             m_Mappings[i].m_LanguageName = m_Mappings[i].m_LanguageName.ToUpper(CultureInfo.InvariantCulture);
         }
+
+        OnLanguageChange("ENGLISH"); // Set the default to english.
 
         // Subscribing reaches the Localisation singleton, so that system must already exist.
         Localisation.OnLanguageChange += OnLanguageChange;

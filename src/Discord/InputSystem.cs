@@ -380,9 +380,10 @@ namespace Discord
 		
 		void OnDisable()
 		{
-			// The thread exits only after its next wake-up, so it may stay blocked in WaitOne
-			// until the event is set again.
+			// The thread exits at its next wake-up, so it is woken here.
 			m_ExpectingExit = true;
+			if (m_UpdateThread != null)
+				m_FrameSync.Set();
 			m_UpdateThread = null;
 		}
 

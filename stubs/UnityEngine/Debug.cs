@@ -24,14 +24,15 @@ namespace UnityEngine
 		public static void LogError(object message, Object context) { Write("Error: ", message, context); }
 		public static void LogException(Exception exception) { LogException(exception, null); }
 
-		/// <summary>Type, message and the innermost stack frame, on one line.</summary>
+		/// <summary>Type, message and the innermost stack frame of the game's code, on one line.</summary>
 		public static void LogException(Exception exception, Object context)
 		{
 			string where = "";
 			if (exception.StackTrace != null)
 			{
 				string[] frames = exception.StackTrace.Split('\n');
-				where = " " + frames[0].Trim();
+				string frame = Array.Find(frames, f => !f.Trim().StartsWith("at UnityEngine.") && !f.Trim().StartsWith("at System."));
+				where = " " + (frame ?? frames[0]).Trim();
 			}
 			Write("Exception: ", exception.GetType().FullName + ": " + exception.Message + where, context);
 		}
