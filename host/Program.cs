@@ -9,7 +9,6 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		EngineLoop.RegisterScene("GameDefinition", BuildGameDefinition);
 		BuildBoot(true);
 		int frames = EngineLoop.RunUntilQuit(100000);
 		System.Console.WriteLine("host: " + (EngineLoop.QuitRequested ? "quit" : "stopped") + " after " + frames + " frames");
@@ -20,10 +19,11 @@ public static class Program
 
 	/// <summary>
 	/// The boot scene: a GameDefBootLoader with every boot extension of src beside it. Tests build
-	/// it without the launcher's extension.
+	/// it without the launcher's extension and GameLocaliser, which asks the launcher.
 	/// </summary>
 	public static GameDefBootLoader BuildBoot(bool withLauncher)
 	{
+		EngineLoop.RegisterScene("GameDefinition", BuildGameDefinition);
 		GameObject boot = new GameObject("BootLoader");
 		boot.SetActive(false);
 		GameDefBootLoader loader = boot.AddComponent<GameDefBootLoader>();
@@ -36,7 +36,8 @@ public static class Program
 		GameObject fonts = Prefab("FontLocaliser");
 		fonts.AddComponent<FontLocaliser>().m_Mappings.Add(new FontLocaliser.FontLanguage { m_LanguageName = "English" });
 		boot.AddComponent<FontLocaliserIntegration>().m_Prefab = fonts;
-		boot.AddComponent<GameLocaliser>();
+		if (withLauncher)
+			boot.AddComponent<GameLocaliser>();
 		boot.AddComponent<DebugBootExtension>();
 		boot.SetActive(true);
 		return loader;
@@ -73,6 +74,6 @@ public static class Program
 		flow.AddComponent<GameFlowController>();
 		GameObject play = new GameObject("PlayStateMk2");
 		play.transform.SetParent(flow.transform, false);
-		play.AddComponent<PlayStateMk2>();
+		play.AddComponent<PlayStateMk2>().m_Sections.Add("start");
 	}
 }

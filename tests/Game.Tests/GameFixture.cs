@@ -1,0 +1,43 @@
+using Discord;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One booted game for the whole test run, built as the host builds it but behind the launcher
+/// check: without UPlayIntegration (and GameLocaliser, which asks the launcher), with the
+/// launcher's systems added but never started. Tests never call EngineLoop.Reset.
+/// </summary>
+public static class GameFixture
+{
+	public static GameDefBootLoader Loader { get; private set; }
+
+	public static void Boot()
+	{
+		if (Loader != null)
+			return;
+		Loader = Program.BuildBoot(false);
+		Loader.AddSystem<UPlay>();
+		Loader.AddSystem<UbiservicesSystem>();
+		Loader.AddSystem<DNA>();
+		Loader.AddSystem<ClubActions>();
+		Loader.AddSystem<ClubRewards>();
+		Run(() => BootLoader.Booted);
+		Assert.True(BootLoader.Booted);
+	}
+
+	/// <summary>Steps frames until the condition holds, at most the given count.</summary>
+	public static bool Run(System.Func<bool> until, int maxFrames = 600)
+	{
+		for (int i = 0; i < maxFrames && !until(); ++i)
+			EngineLoop.Step();
+		return until();
+	}
+
+	public static void Frames(int count)
+	{
+		for (int i = 0; i < count; ++i)
+			EngineLoop.Step();
+	}
+}
