@@ -116,7 +116,7 @@ namespace Discord
         {
             m_DeviceType = Discord.DInput.DeviceType.Gamepad;
             m_ChannelType = ChannelType.Value;
-            m_SourceType = DeviceSourceType.Button;
+            m_SourceType = DeviceSourceType.Axis;
             m_PosElementID = (int)axis;
             m_DualSource = false;
         }
