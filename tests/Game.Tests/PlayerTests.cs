@@ -54,9 +54,9 @@ public class PlayerTests
 		Assert.True(InputSystem.IsPlayerUsingMouseKeyboard(0));
 		Assert.Equal(1.0f, player.Prefs.GetFloat("musicVolume"));
 		Assert.True(player.Prefs.ContainsInt("screenResX"));
+		Assert.Equal(player.Prefs.GetFloat("musicVolume"), AkSoundEngine.GlobalRTPCs["UserControlVolume"]);
 		// Pending data set before or after the join ends up on player 0.
-		if (PlayerSessionManager.HasPendingData)
-			BubblesGame.GetPlayerDataInt("PendingValue");
+		Assert.Equal(7, BubblesGame.GetPlayerDataInt("PendingValue"));
 		Assert.Equal(7, player.Data.GetInt("PendingValue"));
 		Assert.False(PlayerSessionManager.HasPendingData);
 	}
@@ -71,15 +71,15 @@ public class PlayerTests
 		InputSystem.ListenForPlayerDevice(onNew, onChange);
 
 		// An unseen pad joins only on Start or A.
-		Join(() => GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true, Triggers = { Left = 1f } }), () => GamePad.SetState(PlayerIndex.Two, Pad()));
+		Join(() => GamePad.SetState(PlayerIndex.Four, new GamePadState { IsConnected = true, Triggers = { Left = 1f } }), () => GamePad.SetState(PlayerIndex.Four, Pad()));
 		Assert.Equal(PlayerInputDevice.MouseKeyboard, PlayerSessionManager.GetPlayer(0).m_InputDevice);
 
-		JoinWithPad(PlayerIndex.Two);
+		JoinWithPad(PlayerIndex.Four);
 		InputSystem.StopListeningForPlayerDevice(onNew, onChange);
-		Assert.Equal(PlayerInputDevice.Gamepad1, changed);
-		Assert.Equal(PlayerInputDevice.Gamepad1, PlayerSessionManager.GetPlayer(0).m_InputDevice);
+		Assert.Equal(PlayerInputDevice.Gamepad3, changed);
+		Assert.Equal(PlayerInputDevice.Gamepad3, PlayerSessionManager.GetPlayer(0).m_InputDevice);
 		Assert.True(InputSystem.IsPlayerUsingPad(0));
-		Assert.Equal(1, InputSystem.GetPlayerPadID(0));
+		Assert.Equal(3, InputSystem.GetPlayerPadID(0));
 		Assert.False(InputSystem.IsPlayerUsingMouseKeyboard(0));
 	}
 
@@ -143,6 +143,119 @@ public class PlayerTests
 		{
 			GamePad.SetState(PlayerIndex.Three, Pad());
 			Object.DestroyImmediate(obj);
+		}
+	}
+
+	static PlayerSession NewSession(string name)
+	{
+		PlayerSession session = new GameObject(name).AddComponent<PlayerSession>();
+		session.Init();
+		return session;
+	}
+
+	[Fact]
+	public void SavedPlayerDataAndPreferencesLoadBackIntoAnotherSession()
+	{
+		GameFixture.Boot();
+		string saved = Application.persistentDataPath;
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "player-tests-" + System.Guid.NewGuid());
+		PlayerSession source = NewSession("Source"), target = NewSession("Target");
+		try
+		{
+			Assert.False(target.Load());
+			source.Data.Set("LevelID", 3);
+			source.Data.Set("Progress", 0.25f);
+			source.Data.Set("FinishedGame", true);
+			source.Data.Set("GameVersion", "CL.0");
+			source.Data.AddStatus("Hat", PlayerData.StatusLifetime.Limbo);
+			source.Data.AddStatus("Key", PlayerData.StatusLifetime.Eternity);
+			source.Data.AddStatus("Key", PlayerData.StatusLifetime.Limbo);
+			source.Prefs.Set("musicVolume", 0.5f);
+			source.Save();
+
+			target.Data.Set("Stale", 1);
+			Assert.True(target.Load());
+			Assert.Equal(3, target.Data.GetInt("LevelID"));
+			Assert.Equal(0.25f, target.Data.GetFloat("Progress"));
+			Assert.True(target.Data.GetBool("FinishedGame"));
+			Assert.Equal("CL.0", target.Data.GetString("GameVersion"));
+			Assert.Equal(0.5f, target.Prefs.GetFloat("musicVolume"));
+			Assert.False(target.Data.ContainsInt("Stale"));
+			// Lifetimes survive the file: the Limbo status is dropped, the Eternity one kept.
+			target.Data.ClearTemporaryStatuses();
+			Assert.False(target.Data.HasStatus("Hat"));
+			Assert.True(target.Data.HasStatus("Key"));
+		}
+		finally
+		{
+			Object.DestroyImmediate(source.gameObject);
+			Object.DestroyImmediate(target.gameObject);
+			if (Directory.Exists(Application.persistentDataPath))
+				Directory.Delete(Application.persistentDataPath, true);
+			Application.persistentDataPath = saved;
+		}
+	}
+
+	[Fact]
+	public void GameSaveGoesNowhereBehindTheLauncherCheckAndLoadStartsANewGame()
+	{
+		Join(() => Input.SetKey(KeyCode.W, true), () => Input.SetKey(KeyCode.W, false));
+		string folder = Path.Combine(Path.GetTempPath(), "player-tests-slots-" + System.Guid.NewGuid());
+		string savedFolder = UPlayPluginStub.GetSaveFolder();
+		UPlayPluginStub.SetSaveFolder(folder);
+		try
+		{
+			BubblesGame.SetPlayerDataValue("LevelID", 2);
+			Assert.Equal(2, PlayerSessionManager.GetPlayer(0).Data.GetInt("LevelID"));
+			BubblesGame.BubblesInstance.SaveGame();
+			Assert.False(Directory.Exists(folder));
+
+			Assert.False(BubblesGame.LoadPlayerData());
+			Assert.True(BubblesGame.GetPlayerDataBool("IsNewGame"));
+			Assert.Equal("CL." + VersionInfo.ChangeListNumber, BubblesGame.GetPlayerDataString("GameVersion"));
+		}
+		finally
+		{
+			UPlayPluginStub.SetSaveFolder(savedFolder);
+		}
+	}
+
+	[Fact]
+	public void ObjectsClaimedByThePlayerLeadBackToIt()
+	{
+		Join(() => Input.SetKey(KeyCode.S, true), () => Input.SetKey(KeyCode.S, false));
+		PlayerSession player = PlayerSessionManager.GetPlayer(0);
+		GameObject root = new GameObject("Avatar");
+		GameObject trail = new GameObject("Trail");
+		trail.transform.SetParent(root.transform, false);
+		PlayerSpecificMonoBehaviour part = trail.AddComponent<PlayerSpecificMonoBehaviour>();
+		GameObject loose = new GameObject("Prop");
+		GameObject seen = null;
+		PlayerRootDelegate onRoot = r => seen = r;
+		player.AddNewPlayerRootHandler(onRoot);
+		try
+		{
+			player.AssignPlayerRoot(root);
+			Assert.Same(root, seen);
+			Assert.Same(player, PlayerSessionManager.GetPlayerFromContext(part));
+			Assert.Equal(0, part.PlayerID);
+			// An object nobody claims belongs to the nearest player only when asked.
+			Assert.Null(PlayerSessionManager.GetPlayerFromContext(loose));
+			Assert.Same(player, PlayerSessionManager.GetPlayerFromContext(loose, true));
+			Vector3 position;
+			Assert.True(PlayerSessionManager.GetNearestPlayerPosition(loose.transform.position, out position));
+			Assert.Equal(player.FocusFollow.CompletePosition, position);
+
+			player.ReleaseAndDestroyGameObject(root);
+			Assert.False(part.IsClaimed);
+			Assert.Null(player.PlayerRoot);
+		}
+		finally
+		{
+			player.RemoveNewPlayerRootHandler(onRoot);
+			Object.DestroyImmediate(loose);
+			if (root)
+				Object.DestroyImmediate(root);
 		}
 	}
 }
