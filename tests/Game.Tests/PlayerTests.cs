@@ -17,7 +17,7 @@ public class PlayerTests
 		return s;
 	}
 
-	/// <summary>Lets InputSystem look for a new device, as the press-start menu does, for the frames given.</summary>
+	/// <summary>Lets InputSystem look for a new device, as the press-start menu does, while a device is pressed and released.</summary>
 	static void Join(System.Action press, System.Action release)
 	{
 		GameFixture.Boot();
@@ -38,7 +38,7 @@ public class PlayerTests
 
 	static void JoinWithPad(PlayerIndex pad)
 	{
-		Join(() => GamePad.SetState(pad, Pad(start: true)), () => GamePad.SetState(pad, Pad()));
+		Join(() => GamePad.SetState(pad, Pad(start: true)), () => GamePad.SetState(pad, new GamePadState()));
 	}
 
 	[Fact]
@@ -71,7 +71,7 @@ public class PlayerTests
 		InputSystem.ListenForPlayerDevice(onNew, onChange);
 
 		// An unseen pad joins only on Start or A.
-		Join(() => GamePad.SetState(PlayerIndex.Four, new GamePadState { IsConnected = true, Triggers = { Left = 1f } }), () => GamePad.SetState(PlayerIndex.Four, Pad()));
+		Join(() => GamePad.SetState(PlayerIndex.Four, new GamePadState { IsConnected = true, Triggers = { Left = 1f } }), () => GamePad.SetState(PlayerIndex.Four, new GamePadState()));
 		Assert.Equal(PlayerInputDevice.MouseKeyboard, PlayerSessionManager.GetPlayer(0).m_InputDevice);
 
 		JoinWithPad(PlayerIndex.Four);
@@ -141,7 +141,7 @@ public class PlayerTests
 		}
 		finally
 		{
-			GamePad.SetState(PlayerIndex.Three, Pad());
+			GamePad.SetState(PlayerIndex.Three, new GamePadState());
 			Object.DestroyImmediate(obj);
 		}
 	}
