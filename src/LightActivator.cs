@@ -576,7 +576,8 @@ public class LightActivator : ExtendedMonoBehaviour
 			if(m_ActivationTag == "Bubble")
 			{
 				Bubble bubble = other.gameObject.GetComponent<Bubble>();
-				if (bubble != null && bubble.m_Genus == 0)
+				// The held bubble leaves with this light's genus, so it is counted out too.
+				if (bubble != null && (bubble.m_Genus == 0 || bubble.m_Genus == m_MyGenus))
 				{
 					--m_CurrentBubbles;
 				}
