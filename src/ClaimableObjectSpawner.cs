@@ -23,12 +23,14 @@ public class ClaimableObjectSpawner : ClaimableObject
 	//-------------------------------------------------------------------------
 	public override bool Claim( GameObject claimer, bool permanent )
 	{
-		// A refused base claim (already claimed, not claimable) returns before anything is
-		// spawned, so no duplicate prop appears.
+		// A refused base claim (same owner, not claimable) returns before anything is spawned,
+		// and only the first owner spawns, so no duplicate prop appears.
+		bool first = !IsClaimed;
 		if ( !base.Claim( claimer, permanent ) )
 			return false;
 
-		StartCoroutine( Spawn( m_Prefab, m_ClaimAnimationTime, m_ClaimAnimationCurve ) );
+		if ( first )
+			StartCoroutine( Spawn( m_Prefab, m_ClaimAnimationTime, m_ClaimAnimationCurve ) );
 
 		return true;
 	}
@@ -38,9 +40,10 @@ public class ClaimableObjectSpawner : ClaimableObject
 	{
 		if ( base.Unclaim( claimer, force ) )
 		{
-			// Only runs when the base class accepted the unclaim, so a rejected unclaim leaves the
-			// spawned prop in place.
-			Unspawn( force );
+			// Only runs when the base class accepted the unclaim and no owner is left, so a
+			// rejected unclaim or a remaining owner leaves the spawned prop in place.
+			if ( !IsClaimed )
+				Unspawn( force );
 
 			return true;
 		}

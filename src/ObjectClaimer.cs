@@ -76,13 +76,12 @@ public class ObjectClaimer : MusicSyncMonoBehaviour
         int claimCount = 0;
         int objectCount = m_ClaimableObjects.Count;
         for (int i = 0; i < objectCount && claimCount < maxObjects; ++i) {
-            // Objects already claimed elsewhere are skipped and do not count toward maxObjects.
-            if (!m_ClaimableObjects[i].IsClaimed) {
-                if (m_ClaimableObjects[i].Claim(gameObject, IsPermanent)) {
-                    ++m_ClaimedObjects;
-                    m_ClaimedObject.Signal();
-                    ++claimCount;
-                }
+            // An object already claimed elsewhere takes this claimer as another owner; one this
+            // claimer already owns is refused and does not count toward maxObjects.
+            if (m_ClaimableObjects[i].Claim(gameObject, IsPermanent)) {
+                ++m_ClaimedObjects;
+                m_ClaimedObject.Signal();
+                ++claimCount;
             }
         }
     }
