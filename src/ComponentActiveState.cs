@@ -27,12 +27,12 @@ public class ComponentActiveState : MonoBehaviour
                 if( m_Values[i].m_Component != null )
                 {
                     // Each cast assumes m_TargetType matches the component; a mismatch gives null
-                    // and throws.
+                    // and throws. Any Behaviour (Animator, Light...) counts as T_Behaviour.
                     switch( m_Values[i].m_TargetType )
                     {
                         // Set the bahaviour to the value
                         case StateTargetType.T_Behaviour:
-                            ( m_Values[i].m_Component as MonoBehaviour ).enabled    = m_Values[i].m_State;
+                            ( m_Values[i].m_Component as Behaviour ).enabled    = m_Values[i].m_State;
                             break;
 
                         // Set the renderer to the value
@@ -60,7 +60,7 @@ public class ComponentActiveState : MonoBehaviour
                 if( m_Values[i].m_Component != null )
                 {
                     // A component matching none of the three keeps its manual type.
-                    if( ( m_Values[i].m_Component as MonoBehaviour ) != null )
+                    if( ( m_Values[i].m_Component as Behaviour ) != null )
                     {
                         m_Values[i].m_TargetType    = StateTargetType.T_Behaviour;
                     }
