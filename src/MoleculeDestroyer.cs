@@ -56,6 +56,8 @@ public class MoleculeDestroyer : MonoBehaviour
             }
             else if (hitCount >= hitPoints)
             {
+                FullHealth.SetActive(false);
+                HalfHealth.SetActive(false);
                 QuaterHealth.SetActive(false);
                 if(GiveBubblesOnDeath == true)
                 {
