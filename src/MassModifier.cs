@@ -19,8 +19,7 @@ public class MassModifier : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		// Bands run from high drag at low counts down to zero. Counts 401 to 450 match no band, so
-		// drag keeps whatever the last band set. Negative counts also match nothing.
+		// Bands run from high drag at low counts down to zero. Negative counts match nothing.
 		if(m_Scaler.m_BubbleCount >= 0 && m_Scaler.m_BubbleCount <= 5)
 		{
 			// Example: with m_Multiplier 1 and 3 bubbles, drag is 20; with 120 bubbles it is 5.
@@ -110,11 +109,11 @@ public class MassModifier : MonoBehaviour
 		{
 			gameObject.GetComponent<Rigidbody>().drag = m_Multiplier * 1f;
 		}
-		else if(m_Scaler.m_BubbleCount >= 451 && m_Scaler.m_BubbleCount <= 500)
+		else if(m_Scaler.m_BubbleCount >= 401 && m_Scaler.m_BubbleCount <= 500)
 		{
 			gameObject.GetComponent<Rigidbody>().drag = m_Multiplier * .5f;
 		}
-		else if(m_Scaler.m_BubbleCount >= 500)
+		else if(m_Scaler.m_BubbleCount > 500)
 		{
 			gameObject.GetComponent<Rigidbody>().drag = m_Multiplier * 0f;
 		}
