@@ -47,12 +47,12 @@ public class InstantiateAfterTime : UnityEngine.MonoBehaviour
 		bool dirty = m_Instances.Count > 0;
 		m_Instances.Enqueue(inst);
 		
-		// Oldest instances are destroyed first; with a max of 0 the new instance itself is
+		// Oldest instances go back to the pool first; with a max of 0 the new instance itself is
 		// removed.
 		while (m_Instances.Count > m_MaxInstances)
 		{
 			UnityEngine.GameObject old = m_Instances.Dequeue();
-			UnityEngine.Object.Destroy(old);
+			Discord.ObjectPoolManager.Push(old);
 		}
 		
 		if (dirty)
