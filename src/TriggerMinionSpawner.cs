@@ -99,11 +99,9 @@ public class TriggerMinionSpawner : CoinMinionSpawner
 		}
 	}
 	
-	/// <summary>
-	/// Only stops listening. base.OnDisable is not called.
-	/// </summary>
 	protected override void OnDisable()
 	{
+		base.OnDisable();
 		GameFlow.StopListening(this);
 	}
 }
