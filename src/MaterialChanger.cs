@@ -379,17 +379,17 @@ public class MaterialChanger : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Applies the cached values at lerp 1, but only to the first renderer of the first target.
+	/// Applies the cached values at lerp 1 to every renderer of every target.
 	/// </summary>
 	private void RevertToCached()
 	{
-		if(m_TargetObjects.Count > 0)
+		int lim = m_TargetObjects.Count;
+		for(int i = 0; i < lim; i++)
 		{
-			GameObject firstObj = m_TargetObjects[0];
-			if(firstObj != null)
+			GameObject obj = m_TargetObjects[i];
+			if(obj != null)
 			{
-				MeshRenderer renderer = firstObj.GetComponentInChildren<MeshRenderer>(true);
-				if(renderer)
+				foreach(MeshRenderer renderer in obj.GetComponentsInChildren<MeshRenderer>(true))
 				{
 					ApplyMaterialColourChanges(renderer, m_CachedColours, m_MaterialBlock, 1.0f);
 
