@@ -38,7 +38,8 @@ public class RotationalPhysicalSwitch : AnimationTriggerBase
             SoftJointLimit limitSettings = new SoftJointLimit();
             limitSettings.bounciness = 0.1f;
 
-            // A negative limit leaves that side with the default limit.
+            // A negative limit leaves that side with the default limit; the low side is the
+            // negative angle.
             if (m_ClockwiseLimit >= 0)
             {
                 limitSettings.limit = m_ClockwiseLimit;
@@ -47,7 +48,7 @@ public class RotationalPhysicalSwitch : AnimationTriggerBase
 
             if (m_AntiClockwiseLimit >= 0)
             {
-                limitSettings.limit = m_AntiClockwiseLimit;
+                limitSettings.limit = -m_AntiClockwiseLimit;
                 joint.lowAngularXLimit = limitSettings;
             }
 
@@ -70,8 +71,9 @@ public class RotationalPhysicalSwitch : AnimationTriggerBase
 
         quatDiff.ToAngleAxis(out angle, out axis);
 
-        // Counts rotation about m_RotationAxis as negative and rotation the other way as positive.
-        if (Vector3.Dot(axis, m_RotationAxis) > 0)
+        // Counts rotation about m_RotationAxis as negative and rotation the other way as positive;
+        // the delta's axis is in world space, so the local axis is turned into world space too.
+        if (Vector3.Dot(axis, quat * m_RotationAxis) > 0)
         {
             angle *= -1;
         }

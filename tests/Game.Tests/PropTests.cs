@@ -302,4 +302,33 @@ public class PropTests
 		target.GetComponent<MeshRenderer>().GetPropertyBlock(block);
 		return block.GetVector("_EmissionColor");
 	}
+
+	[Fact]
+	public void RotationalSwitchCountsTurnsAboutItsOwnAxis()
+	{
+		GameFixture.Boot();
+		var parent = new GameObject("SwitchParent");
+		parent.transform.rotation = Quaternion.Euler(0f, 0f, 90f); // local up points along world -x
+		var go = new GameObject("Switch");
+		go.transform.SetParent(parent.transform, false);
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		var sw = go.AddComponent<RotationalPhysicalSwitch>();
+		sw.m_ClockwiseLimit = 30f;
+		sw.m_AntiClockwiseLimit = 30f;
+		try
+		{
+			GameFixture.Frames(1);
+			var joint = go.GetComponent<ConfigurableJoint>();
+			Assert.Equal(-30f, joint.lowAngularXLimit.limit);
+			Assert.Equal(30f, joint.highAngularXLimit.limit);
+			go.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
+			Assert.Equal(-0.25f, sw.GetAnimationValue(), 3);
+			go.transform.localRotation = Quaternion.identity;
+			Assert.Equal(0f, sw.GetAnimationValue(), 3);
+		}
+		finally
+		{
+			Object.DestroyImmediate(parent);
+		}
+	}
 }
