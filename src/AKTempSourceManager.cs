@@ -38,9 +38,9 @@ public class AKTempSourceManager : DiscordSystem<AKTempSourceManager>
 	{
 		if (Exists && source != null)
 		{
-			source.HandleDestroy();
-			// Destroys the GameObject and unlinks the node; the source does not go back to m_Pool.
+			// Unlinks the node and returns the source, reset, to m_Pool.
 			source.Remove();
+			Instance.Push(source);
 		}
 	}
 	

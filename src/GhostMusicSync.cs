@@ -4,7 +4,8 @@ using Discord;
 /// <summary>
 /// Posts copies of music events while the music plays: positional ones on the responding object,
 /// the rest on its own object, with the note and velocity set as "MidiNote"/"MidiVelocity" RTPCs
-/// first. Made on first use through Instance; MusicSync throws it away with its music source.
+/// first. Made on first use through its own Instance (MusicSync.StartMusic); Singleton<GhostMusicSync>.Instance
+/// only finds it. MusicSync throws it away with its music source.
 /// </summary>
 public class GhostMusicSync : Singleton<GhostMusicSync>
 {

@@ -250,8 +250,8 @@ public class MusicPulseResponder : MusicSyncMonoBehaviour {
 			m_PrePulse.Signal();
 			// The audio event for the composed name is tried first; the plain object type is
 			// posted only if that post fails.
-			if ( !GhostMusicSync.Instance.PostEvent( false, ObjectName, gameObject , -1, -1, false ) ) {
-				GhostMusicSync.Instance.PostEvent( false, m_ObjectType, gameObject , -1, -1, false );
+			if ( !Singleton<GhostMusicSync>.Instance.PostEvent( false, ObjectName, gameObject , -1, -1, false ) ) {
+				Singleton<GhostMusicSync>.Instance.PostEvent( false, m_ObjectType, gameObject , -1, -1, false );
 			}
 		}
 

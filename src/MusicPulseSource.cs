@@ -147,13 +147,15 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 	int m_PulseId = -1;
 
 	/// <summary>
-	/// Each enable takes a new pulse id and starts the ring, so pooled objects are reset by
-	/// OnDisable first.
+	/// Each enable takes a new pulse id unless CreatePulse gave one, and starts the ring, so pooled
+	/// objects are reset by OnDisable first.
 	/// </summary>
 	void OnEnable()
 	{
 		if ( BootLoader.Booted ) {
-			m_PulseId = m_NextPulseId++;
+			if ( m_PulseId < 0 ) {
+				m_PulseId = m_NextPulseId++;
+			}
 			Trigger();	
 		}
 	}
@@ -166,6 +168,7 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 			m_MinionResponders.Pop();
 		}
 		m_CurrHalf = -1;
+		m_PulseId = -1;
 		m_IgnoreResponder = null;
 		if ( m_BubblePulse != null ) {
 			BubbleManager.RemovePulse( m_BubblePulse );
@@ -231,7 +234,7 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 					}
 					float distance = deltaPos.magnitude;
 
-					if ( !object.ReferenceEquals( m_IgnoreResponder, responder ) ) {
+					if ( !object.ReferenceEquals( m_IgnoreResponder, responder.gameObject ) ) {
 						ResponderHolder holder = new ResponderHolder()
 						{
 							m_Responder = responder,
@@ -286,6 +289,7 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 		// through the list is returned to the pool.
 		if ( checkList.Count >= 4 ) {
 			int toRemoveAt = checkList.Count * 2/3;
+			s_ActivePulses.Remove( checkList[ toRemoveAt ] );
 			ObjectPoolManager.Push( checkList[ toRemoveAt ].gameObject );
 			checkList.RemoveAt( toRemoveAt );
 		}

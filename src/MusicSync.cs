@@ -338,7 +338,7 @@ public class MusicSync : Singleton<MusicSync>
                     int numTriggers = eventInfo.m_Responders.Count;
                     for (int n = 0; n < numTriggers; n++)
                     {
-                        GhostMusicSync.Instance.PostEvent(true, _instrument, eventInfo.m_Responders[n].gameObject, eventInfo._iNote, eventInfo._velocity, eventInfo.TriggerOffMeasure);
+                        Singleton<GhostMusicSync>.Instance.PostEvent(true, _instrument, eventInfo.m_Responders[n].gameObject, eventInfo._iNote, eventInfo._velocity, eventInfo.TriggerOffMeasure);
                     }
                     _audioTriggerNotes.RemoveAt(i);
                 }
@@ -634,10 +634,12 @@ public class MusicSync : Singleton<MusicSync>
             for (int i = 0; i < numPatterns; i++)
             {
                 MidiPattern pattern = m_MidiPatterns[i];
+                if (pattern.m_Info != null)
+                {
+                    continue; // Parsed at an earlier enable; its stingers are still in _stingers.
+                }
 
                 pattern.m_Info = new MidiInfo();
-                // Parsing again on every enable replaces m_Info. Each enable also calls
-                // DeriveStingerPulseInfo again, which adds more entries to _stingers.
                 pattern.m_Info.ParseFromJson(pattern.m_Asset.text);
 
                 foreach (MidiTrackData trackData in pattern.m_Info.m_Data.m_tracks)
@@ -1062,7 +1064,7 @@ public class MusicSync : Singleton<MusicSync>
 
         foreach (StingerInfo stinger in _stingers)
         {
-            if (stinger._instrument == "Light")
+            if (stinger._instrument == "Light" && stinger._trigger != null)
             {
                 stinger._trigger.AddResponderType("Light" + gameState);
             }
@@ -1102,11 +1104,11 @@ public class MusicSync : Singleton<MusicSync>
         }
         foreach (StingerInfo stinger in _stingers)
         {
-            if (stinger._stateName == wwiseState)
+            if (stinger._stateName == wwiseState && stinger._trigger != null)
             {
                 stinger._trigger.RemoveResponderType(gameState);
 
-                if (!sendToWwise && stinger._trigger != null)
+                if (!sendToWwise)
                 {
                     StopCoroutine(stinger._trigger.MidiPatternTrigger_OccasionalUpdate());
                 }

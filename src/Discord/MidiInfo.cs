@@ -88,8 +88,7 @@ namespace Discord
 		public int _iNote;
 		public int _velocity;
 		/// <summary>
-		/// Stays -1 unless set by the copying constructor, so the earlier AddEventTime calls in the
-		/// constructors pass -1 as the bar count.
+		/// Stays -1 unless set by the copying constructor, which sets it before its AddEventTime.
 		/// </summary>
 		private int _barLength = -1;
 
@@ -128,6 +127,7 @@ namespace Discord
 		public StingerPulseInfo(StingerPulseInfo other, int barLength)
 		{
 			Initialise();
+			_barLength = barLength;
 			_expectedResponse = new PulseQuantiseTiming(other._expectedResponse);
 			_playExpectedResponseChance = new PulseQuantiseTiming(_expectedResponse);
 			_playExpectedResponseChance.AddEventTime(0.1f, _barLength);
@@ -137,7 +137,6 @@ namespace Discord
 			_iNote = other._iNote;
 			_noteName = other._noteName;
 			_velocity = other._velocity;
-			_barLength = barLength;
 		}
 
 		/// <summary>
