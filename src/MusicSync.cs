@@ -1104,11 +1104,11 @@ public class MusicSync : Singleton<MusicSync>
         }
         foreach (StingerInfo stinger in _stingers)
         {
-            if (stinger._stateName == wwiseState && stinger._trigger != null)
+            if (stinger._stateName == wwiseState)
             {
                 stinger._trigger.RemoveResponderType(gameState);
 
-                if (!sendToWwise)
+                if (!sendToWwise && stinger._trigger != null)
                 {
                     StopCoroutine(stinger._trigger.MidiPatternTrigger_OccasionalUpdate());
                 }
