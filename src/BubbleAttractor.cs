@@ -102,7 +102,7 @@ public class BubbleAttractor : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Recurses until the leaves and only ever adds zeros, so the result is always 0.
+	/// The box volume of every attractor below this one, recursing to the leaves.
 	/// </summary>
 	public float ChildVolume()
 	{
@@ -111,7 +111,7 @@ public class BubbleAttractor : MonoBehaviour
 		{
 			if (child != null)
 			{
-				childVolume += child.ChildVolume();
+				childVolume += child.Volume() + child.ChildVolume();
 			}
 		}
 		return childVolume;
@@ -159,7 +159,7 @@ public class BubbleAttractor : MonoBehaviour
 		{
 			if (child != null)
 			{
-				childVolume += child.ChildBubbleVolume();
+				childVolume += child.BubbleVolume() + child.ChildBubbleVolume();
             }
 		}
 		return childVolume;
@@ -200,8 +200,7 @@ public class BubbleAttractor : MonoBehaviour
         }
         
         data.m_Parent = BubbleManager.GetThreadData(m_Parent);
-		// Parent volume is deliberately fed the bubble volume, matching the thread data field.
-		data.m_ParentVolume = m_ParentBubbleVolume;
+		data.m_ParentVolume = m_ParentVolume;
         data.m_ParentBubbleVolume = m_ParentBubbleVolume;
 
         int numChildren = m_Children.Length;

@@ -123,7 +123,7 @@ public class BubbleManager : MonoBehaviour
 
 	public static float NoAttractorsTime => (bool)s_Instance ? s_Instance.m_NoAttractorsTime : 0f;
 
-	public static bool Exists => s_Instance != null;
+	public static bool Exists => Instance != null;
 
 	public static BubbleManager Instance
 	{
@@ -356,7 +356,7 @@ public class BubbleManager : MonoBehaviour
 				bubbleInstance.m_Bubble.ApplyCollisionImpulses(bubbleInstance.m_ThreadData);
 			}
 			PlayInstance playInstance = BubblesGame.BubblesInstance.GetPlayInstance();
-			if ((bool)playInstance)
+			if ((bool)playInstance && playInstance.View != null)
 			{
 				Camera mainCamera = playInstance.View.GetMainCamera();
 				if (mainCamera != null)
@@ -418,7 +418,7 @@ public class BubbleManager : MonoBehaviour
 				bubbleInstance3.m_Bubble.ApplyCollisionImpulses(bubbleInstance3.m_ThreadData);
 			}
 			PlayInstance playInstance2 = BubblesGame.BubblesInstance.GetPlayInstance();
-			if ((bool)playInstance2)
+			if ((bool)playInstance2 && playInstance2.View != null)
 			{
 				Camera mainCamera2 = playInstance2.View.GetMainCamera();
 				if (mainCamera2 != null)
@@ -1043,7 +1043,7 @@ public class BubbleManager : MonoBehaviour
 		PulseInstance pulseInstance = null;
 		// The cooldown is static, so it is shared by every caller. While it runs, the request is
 		// dropped and null is returned.
-		if (Time.time > m_LastPulseTime + s_Instance.m_PulseCooldownTime)
+		if (Time.time > m_LastPulseTime + Instance.m_PulseCooldownTime)
 		{
 			pulseInstance = new PulseInstance(position, speed, strength, range);
 			Instance.m_PulsesToAdd.Add(pulseInstance);

@@ -170,8 +170,7 @@ public class SingleAxisBroadphase
                 else
                 {
                     // insert in appropriate place
-                    m_ActiveList.Add(m_ActiveList[insertionpos]);
-                    m_ActiveList[insertionpos] = m_Current;
+                    m_ActiveList.Insert(insertionpos, m_Current);
                 }
 
                 // write NULL for current so we'll fall out next time.

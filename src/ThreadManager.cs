@@ -43,12 +43,15 @@ public class ThreadManager : MonoBehaviour
         public int m_Threadid;
         public int m_Current;
         public Semaphore m_ThreadRelease = new Semaphore(0, 1);
+        public bool m_Stop;
 
         public void ThreadFunc()
         {
             while (true)
             {
                 m_ThreadRelease.WaitOne();
+                if (m_Stop)
+                    return;
                 m_Current = m_Threadid;
                 while (m_Current < s_Target)
                 {
@@ -81,9 +84,18 @@ public class ThreadManager : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Stops this component's workers, so each OnEnable starts a fresh set without leaving the old
+    /// ones waiting.
+    /// </summary>
     void OnDisable()
     {
         SyncEnd();
+        for (int i = 0; i < m_Objects.Length; ++i)
+        {
+            m_Objects[i].m_Stop = true;
+            m_Objects[i].m_ThreadRelease.Release();
+        }
     }
 
     void OnEnable()
@@ -106,6 +118,7 @@ public class ThreadManager : MonoBehaviour
             m_Objects[i].m_Current = i;
             m_Objects[i].m_Threadid = i;
             m_Threads[i] = new Thread(m_Objects[i].ThreadFunc);
+            m_Threads[i].IsBackground = true;
             m_Threads[i].Start();
 
             while (!m_Threads[i].IsAlive) ;

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using Discord;
+using UnityEngine;
+using Xunit;
+
+public class BubbleTests
+{
+	static GameObject s_BubblePrefab;
+
+	static GameObject BubblePrefab()
+	{
+		if (s_BubblePrefab == null)
+		{
+			s_BubblePrefab = Program.Prefab("TestBubble");
+			s_BubblePrefab.AddComponent<SphereCollider>().radius = 0.5f;
+			s_BubblePrefab.AddComponent<Rigidbody>().useGravity = false;
+			s_BubblePrefab.AddComponent<Bubble>().m_SizeVariation = 0f;
+		}
+		return s_BubblePrefab;
+	}
+
+	/// <summary>A bubble world: ThreadManager + BubbleManager, and a genus-0 attractor box under a parent.</summary>
+	static GameObject World(bool threaded, out BubbleAttractor attractor, Vector3 at)
+	{
+		GameFixture.Boot();
+		GameObject world = new GameObject("BubbleWorld");
+		world.AddComponent<ThreadManager>().m_RunOnThread = threaded;
+		world.AddComponent<BubbleManager>();
+		GameObject box = new GameObject("Attractor");
+		box.transform.SetParent(world.transform, false);
+		box.transform.position = at;
+		box.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+		attractor = box.AddComponent<BubbleAttractor>();
+		return world;
+	}
+
+	static Bubble Spawn(Vector3 at)
+	{
+		GameObject go = ObjectPoolManager.Pop(BubblePrefab(), at, Quaternion.identity);
+		Bubble bubble = go.GetComponent<Bubble>();
+		bubble.Body.velocity = Vector3.zero;
+		bubble.m_Gravity = Vector3.zero;
+		return bubble;
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void BubblesAreDrawnToTheirAttractorAndCounted(bool threaded)
+	{
+		GameObject world = World(threaded, out BubbleAttractor attractor, new Vector3(0f, 1f, 0f));
+		List<Bubble> bubbles = new List<Bubble>();
+		try
+		{
+			for (int i = 0; i < 4; ++i)
+				bubbles.Add(Spawn(new Vector3(i < 2 ? 6f * i - 3f : 0f, 1f, i < 2 ? 0f : 6f * i - 15f)));
+			GameFixture.Frames(120);
+			Assert.Equal(4, BubbleManager.BubbleCount());
+			Assert.True(bubbles[0].transform.position.x > -1f, "moved " + bubbles[0].transform.position);
+			Assert.Equal(4, attractor.BubbleCount());
+			Assert.True(bubbles[0].m_Owned);
+		}
+		finally
+		{
+			Clean(world, bubbles);
+		}
+	}
+
+	static void Clean(GameObject world, List<Bubble> bubbles)
+	{
+		foreach (Bubble b in bubbles)
+			b.KillNow();
+		Object.DestroyImmediate(world);
+	}
+
+	[Fact]
+	public void GroundPulseLiftsTheBubblesItsRingSweepsAndExistsSeesTheManager()
+	{
+		GameFixture.Boot();
+		GameObject world = new GameObject("PulseWorld");
+		world.AddComponent<ThreadManager>();
+		world.AddComponent<BubbleManager>();
+		List<Bubble> bubbles = new List<Bubble>();
+		try
+		{
+			Assert.True(BubbleManager.Exists);
+			Assert.NotNull(BubbleManager.AddPulse(new Vector3(0f, 5f, 0f), 10f, 0.5f, 5f));
+			bubbles.Add(Spawn(new Vector3(2.1f, 5f, 0f)));
+			bubbles.Add(Spawn(new Vector3(20f, 5f, 0f)));
+			GameFixture.Frames(30);
+			Assert.True(bubbles[0].transform.position.y > bubbles[1].transform.position.y + 0.05f,
+				bubbles[0].transform.position + " vs " + bubbles[1].transform.position);
+		}
+		finally
+		{
+			Clean(world, bubbles);
+		}
+	}
+
+	[Fact]
+	public void AttractorVolumesPassUpAndDownTheHierarchy()
+	{
+		GameObject world = World(false, out BubbleAttractor parent, new Vector3(0f, 10f, 0f));
+		try
+		{
+			parent.GetComponent<BoxCollider>().size = new Vector3(2f, 1f, 1f);
+			GameObject box = new GameObject("Child");
+			box.transform.SetParent(parent.transform, false);
+			box.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+			BubbleAttractor child = box.AddComponent<BubbleAttractor>();
+			parent.enabled = false;
+			parent.enabled = true;
+			GameFixture.Frames(3);
+			Assert.Equal(2f, parent.Volume(), 3);
+			Assert.Equal(1f, parent.ChildVolume(), 3);
+			Assert.Equal(1f, parent.ChildVolume(0), 3);
+			Assert.Equal(2f, child.ParentVolume(), 3);
+			Assert.Equal(2f, BubbleManager.GetThreadData(child).m_ParentVolume, 3);
+			Assert.True(parent.ChildBubbleVolume() > 0f);
+		}
+		finally
+		{
+			Clean(world, new List<Bubble>());
+		}
+	}
+
+	[Fact]
+	public void BroadphasePairsOnlyOverlappingExtents()
+	{
+		SingleAxisBroadphase bp = new SingleAxisBroadphase(8);
+		bp.Clear();
+		bp.AddElement(0f, 10f, 0);
+		bp.AddElement(1f, 5f, 1);
+		bp.AddElement(2f, 3f, 2);
+		bp.AddElement(6f, 7f, 3);
+		bp.Terminate();
+		List<string> pairs = new List<string>();
+		SingleAxisBroadphase.BPpair pair = new SingleAxisBroadphase.BPpair();
+		while (bp.GetPair(ref pair))
+			pairs.Add(pair.m_Object1ID + "-" + pair.m_Object2ID);
+		Assert.Equal(new[] { "1-0", "2-1", "2-0", "3-0" }, pairs);
+	}
+
+	[Fact]
+	public void ThreadManagerRunsEveryIndexOnItsWorkersAndStopsThemOnDisable()
+	{
+		GameObject go = new GameObject("Threads");
+		ThreadManager tm = go.AddComponent<ThreadManager>();
+		tm.m_RunOnThread = true;
+		int[] hits = new int[50];
+		bool finalized = false;
+		tm.Process((i, t) => System.Threading.Interlocked.Increment(ref hits[i]), hits.Length, () => finalized = true);
+		Assert.All(hits, h => Assert.Equal(1, h));
+		Assert.True(finalized);
+		System.Threading.Thread[] threads = (System.Threading.Thread[])typeof(ThreadManager)
+			.GetField("m_Threads", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tm);
+		Assert.All(threads, th => Assert.True(th.IsBackground));
+		Object.DestroyImmediate(go);
+		Assert.All(threads, th => Assert.True(th.Join(1000)));
+	}
+}
