@@ -43,7 +43,7 @@ public class Charge : AbilityBase
     /// Cancelling before unregistering pops any pushed attractor set; the cooldown resets so
     /// re-enabling can fire at once.
     /// </summary>
-    void OnDisable()
+    protected new void OnDisable()
     {
         ChargeCancel();
         base.OnDisable();
@@ -96,10 +96,10 @@ public class Charge : AbilityBase
 
             UpdateAudio();
         }
-        else if (m_ChargeRatio > 0)
+        // Letting go releases the charge while the ratio still holds the charge reached; a release
+        // that fails winds down instead.
+        else if (m_ChargeRatio > 0 && !ChargeRelease())
         {
-            
-
             m_ChargeRatio = Mathf.Clamp01(m_ChargeRatio - Time.deltaTime * m_WindDownSpeed);
 
             if (m_ChargeRatio == 0)

@@ -60,9 +60,8 @@ public class Dance : AbilityBase {
         m_BeatCount = 0;
        
         int newSet = m_CurrentAttractorSet;
-        // Only an exact hit of zero switches sets; a zero or negative remaining count never
-        // switches.
-        if (m_CurrentBeatsRemaining == 0)
+        // Several beats in one frame can pass zero, so any count at or below zero switches.
+        if (m_CurrentBeatsRemaining <= 0)
         {
             newSet++;
 

@@ -26,6 +26,8 @@ public class Explode : Charge {
 
     protected override bool ChargeRelease()
     {
+        // Read before the base release, because the release resets the charge.
+        float chargeRatio = ChargeRatio;
         bool released = base.ChargeRelease();
 
         if (released)
@@ -33,8 +35,7 @@ public class Explode : Charge {
             AttractorSet set = GetComponentInChildren<AttractorSet>();
             if (set != null)
             {
-                // ChargeRatio is read after release, when the base stop has reset it to zero.
-                BubbleManager.Explode(set.transform.position, m_MaxStrength * ChargeRatio);
+                BubbleManager.Explode(set.transform.position, m_MaxStrength * chargeRatio);
             }
         }
 

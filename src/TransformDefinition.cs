@@ -66,9 +66,15 @@ public class TransformDefinition : MonoBehaviour
 		return flag;
 	}
 
+	/// <summary>
+	/// Clears every pushed set but keeps the base one, so later pops still find it.
+	/// </summary>
 	public void ClearAttractorSets()
 	{
-		this.m_AttractorSets.Clear();
+		if (this.m_AttractorSets.Count > 1)
+		{
+			this.m_AttractorSets.RemoveRange(1, this.m_AttractorSets.Count - 1);
+		}
 	}
 
 	private void SetAttractorSet(GameObject newSet)

@@ -75,8 +75,8 @@ public class interpolator
 		m_AngVel = Vector3.Cross( m_Value, newVal );
 
 		// The magnitude of the cross product of two unit vectors is the sine of the angle between
-		// them, so Asin gives that angle.
-		float magnitude = Mathf.Asin( m_AngVel.magnitude ) * Mathf.Deg2Rad / time;
+		// them, so Asin gives that angle in radians.
+		float magnitude = Mathf.Asin( m_AngVel.magnitude ) / time;
 
 		m_AngVel = m_AngVel.normalized * magnitude;
 		m_Value = newVal;

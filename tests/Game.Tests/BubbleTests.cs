@@ -158,4 +158,146 @@ public class BubbleTests
 		Object.DestroyImmediate(go);
 		Assert.All(threads, th => Assert.True(th.Join(1000)));
 	}
+
+	/// <summary>
+	/// An avatar (its own messages off) with one form active on it, under a bubble world. The
+	/// fixture adds the online systems without starting them, so the ability analytics get a
+	/// session-less facade to push to.
+	/// </summary>
+	static Avatar Rig(out TransformDefinition form, GameObject baseSet = null)
+	{
+		GameObject world = World(false, out BubbleAttractor att, new Vector3(0f, 50f, 0f));
+		System.Reflection.FieldInfo facade = typeof(UbiservicesSystem).GetField("Facade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		if (facade.GetValue(Singleton<UbiservicesSystem>.Instance) == null)
+			facade.SetValue(Singleton<UbiservicesSystem>.Instance, new UbiServices.Facade());
+		GameObject root = new GameObject("TestAvatar");
+		root.transform.SetParent(world.transform, false);
+		Avatar avatar = root.AddComponent<Avatar>();
+		avatar.enabled = false;
+		GameObject f = new GameObject("Form");
+		f.transform.SetParent(root.transform, false);
+		form = f.AddComponent<TransformDefinition>();
+		form.m_BaseAttractorSetPrefab = baseSet;
+		avatar.ActiveTransform = form;
+		return avatar;
+	}
+
+	static GameObject SetPrefab(string name, float focus)
+	{
+		GameObject set = Program.Prefab(name);
+		set.AddComponent<AttractorSet>().m_FocusRadius = focus;
+		return set;
+	}
+
+	[Fact]
+	public void ExplodeReleasesItsChargeIntoTheBubbles()
+	{
+		Avatar avatar = Rig(out TransformDefinition form);
+		GameObject set = new GameObject("Set");
+		set.transform.SetParent(form.transform, false);
+		set.AddComponent<AttractorSet>();
+		Explode explode = form.gameObject.AddComponent<Explode>();
+		explode.m_MaxStrength = 500f;
+		List<Bubble> bubbles = new List<Bubble> { Spawn(new Vector3(1.5f, 0f, 0f)) };
+		try
+		{
+			GameFixture.Frames(2);
+			for (int i = 0; i < 10; ++i)
+			{
+				explode.UpdateAbility(true);
+				GameFixture.Frames(1);
+			}
+			Assert.True(explode.IsCharging);
+			Assert.True(avatar.State.Check(AvatarStateFlag.Charging));
+			explode.UpdateAbility(false);
+			Assert.False(explode.IsCharging);
+			Assert.False(avatar.State.Check(AvatarStateFlag.Charging));
+			GameFixture.Frames(2);
+			Assert.True(bubbles[0].Body.velocity.x > 1f, "velocity " + bubbles[0].Body.velocity);
+		}
+		finally
+		{
+			Clean(avatar.transform.parent.gameObject, bubbles);
+		}
+	}
+
+	[Fact]
+	public void DisablingRushOrSplitCancelsTheirCharge()
+	{
+		Avatar avatar = Rig(out TransformDefinition form);
+		try
+		{
+			Charge[] charges = { form.gameObject.AddComponent<Rush>(), form.gameObject.AddComponent<Split>() };
+			GameFixture.Frames(1);
+			foreach (Charge charge in charges)
+			{
+				charge.UpdateAbility(true);
+				charge.UpdateAbility(true);
+				Assert.True(charge.IsCharging);
+				charge.enabled = false;
+				Assert.False(charge.IsCharging);
+				Assert.False(avatar.State.Check(AvatarStateFlag.Charging));
+			}
+		}
+		finally
+		{
+			Object.DestroyImmediate(avatar.transform.parent.gameObject);
+		}
+	}
+
+	[Fact]
+	public void ClearedFormStillPopsBackToItsBaseSet()
+	{
+		Avatar avatar = Rig(out TransformDefinition form, SetPrefab("BaseSet", 7f));
+		try
+		{
+			GameFixture.Frames(1);
+			Assert.Equal(7f, avatar.ActiveAttractors.m_FocusRadius);
+			form.PushAttractorSet(SetPrefab("OtherSet", 2f));
+			form.ClearAttractorSets();
+			GameObject bubbleSet = SetPrefab("BubbleSet", 3f);
+			form.PushAttractorSet(bubbleSet);
+			Assert.Equal(3f, avatar.ActiveAttractors.m_FocusRadius);
+			Assert.True(form.PopAttractorSet(bubbleSet));
+			Assert.Equal(7f, avatar.ActiveAttractors.m_FocusRadius);
+		}
+		finally
+		{
+			Object.DestroyImmediate(avatar.transform.parent.gameObject);
+		}
+	}
+
+	[Fact]
+	public void DanceSwitchesSetWhenSeveralBeatsPassInOneFrame()
+	{
+		Avatar avatar = Rig(out TransformDefinition form);
+		try
+		{
+			Dance dance = form.gameObject.AddComponent<Dance>();
+			dance.m_AttractorSets = new List<GameObject> { SetPrefab("DanceSet", 5f) };
+			dance.m_SetTimings = new List<int> { 4 };
+			dance.m_DefaultSetTiming = 1;
+			GameFixture.Frames(1);
+			System.Reflection.MethodInfo onBeat = typeof(Dance).GetMethod("OnBeat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			onBeat.Invoke(dance, null);
+			onBeat.Invoke(dance, null);
+			dance.UpdateAbility(false);
+			Assert.Equal(5f, avatar.ActiveAttractors.m_FocusRadius);
+		}
+		finally
+		{
+			Object.DestroyImmediate(avatar.transform.parent.gameObject);
+		}
+	}
+
+	[Fact]
+	public void ForwardInterpolatorGivesItsTurnRateInRadiansPerSecond()
+	{
+		interpolator forward = new interpolator();
+		forward.SetValue(new Vector3(0f, 0f, 1f));
+		forward.SetTarget(new Vector3(1f, 0f, 0f));
+		forward.Update(0.02f);
+		float angle = Mathf.Acos(Vector3.Dot(new Vector3(0f, 0f, 1f), forward.Value));
+		Assert.Equal(angle / 0.02f, forward.AngularVelocity.magnitude, 2);
+	}
 }
