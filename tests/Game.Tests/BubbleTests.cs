@@ -74,6 +74,32 @@ public class BubbleTests
 	}
 
 	[Fact]
+	public void SpawnerKeepsItsCapAndRefillsAsBubblesExpire()
+	{
+		GameObject world = World(false, out BubbleAttractor att, new Vector3(0f, 50f, 0f));
+		try
+		{
+			BubbleSpawner spawner = world.AddComponent<BubbleSpawner>();
+			spawner.m_BubblePrefab = BubblePrefab();
+			spawner.m_MaxSpawnCount = 2;
+			spawner.m_SpawnDelay = 0.1f;
+			int limits = 0, destroyed = 0;
+			spawner.onLimitReached = s => ++limits;
+			spawner.onBubbleDestroyed = s => ++destroyed;
+			GameFixture.Frames(15);
+			Assert.Equal(2, spawner.CurrentSpawnCount);
+			Assert.Equal(1, limits);
+			GameFixture.Frames(30);
+			Assert.True(destroyed >= 1 && limits >= 2, destroyed + " destroyed, " + limits + " limits");
+			Assert.True(spawner.CurrentSpawnCount <= 2);
+		}
+		finally
+		{
+			Clean(world, new List<Bubble>(Object.FindObjectsOfType<Bubble>()));
+		}
+	}
+
+	[Fact]
 	public void GroundPulseLiftsTheBubblesItsRingSweepsAndExistsSeesTheManager()
 	{
 		GameFixture.Boot();
