@@ -38,8 +38,8 @@ namespace Discord
 					// per config and reused on later enables.
 					if (pc.m_ParamHash == -1)
 					{
-						// This overwrites m_Value on first use whether or not m_Random is set.
-						pc.m_Value = Random.Range(0.0f, 1.0f);
+						if (pc.m_Random)
+							pc.m_Value = Random.Range(0.0f, 1.0f);
 						pc.m_ParamHash = Animator.StringToHash(pc.m_Parameter);
 					}
 

@@ -27,11 +27,12 @@ namespace Discord
     List<List<ObjectInfo<T>>> m_RawGrid = new List<List<ObjectInfo<T>>>();
 
     Stack<ObjectInfo<T>> m_FreeInfos = new Stack<ObjectInfo<T>>();
+    HashSet<uint> m_ProbedHashes = new HashSet<uint>();
     Stack<List<ObjectInfo<T>>> m_FreeBuckets = new Stack<List<ObjectInfo<T>>>();
 
     /// <summary>
-    /// Different cells whose hashes collide share one bucket; Query still checks the real distance,
-    /// so this only costs time.
+    /// Different cells whose hashes collide share one bucket; Query scans each bucket once and
+    /// still checks the real distance.
     /// </summary>
     private uint GetHash(int indexX, int indexZ)
     {
@@ -188,13 +189,14 @@ namespace Discord
       // If the quantity of cells is a lot less than the number of baked cells, probe more
       if (numCells < m_RawGrid.Count)
       {
+        m_ProbedHashes.Clear();
         for (int x = minX; x <= maxX; ++x)
         {
           for (int z = minZ; z <= maxZ; ++z)
           {
             uint hash = GetHash(x, z);
             List<ObjectInfo<T>> buckets = null;
-            if (m_HashedGrid.TryGetValue(hash, out buckets) == true)
+            if (m_ProbedHashes.Add(hash) && m_HashedGrid.TryGetValue(hash, out buckets) == true)
             {
               int count = buckets.Count;
               for (int o = 0; o < count; ++o)

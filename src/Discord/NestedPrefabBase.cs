@@ -279,7 +279,8 @@ namespace Discord
 			m_Building = true;
 
 			NestedFixupMonoBehaviour fixup = GetComponent<NestedFixupMonoBehaviour>();
-			if (fixup)
+			// An unfinished job is invoked again; the fixup hears of the start only once.
+			if (fixup && buildJob.CallCount() == 0)
 			{
 				fixup.OnBuildStarted();
 			}

@@ -131,7 +131,7 @@ namespace Discord
 
         public NetRequest(string url)
         {
-            if (url.StartsWith("http://"))
+            if (url.StartsWith("http://") || url.StartsWith("https://"))
             {
                 m_url = url;
             }

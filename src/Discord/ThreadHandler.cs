@@ -18,6 +18,7 @@ namespace Discord
 		private DList<ThreadUpdateNode> m_JobPool;
 		private DList<ThreadUpdateNode> m_WaitingQueue;
 		VoidDelegate m_MainThreadCalls = null;
+		readonly object m_MainThreadLock = new object();
 		ThreadWorker[] m_Workers = null;
 		ThreadWorker m_LongWorker = null;
 		private Stopwatch m_Timer = null;
@@ -269,7 +270,10 @@ namespace Discord
 			if (Valid)
 			{
 				// Calls run in the order added during the next Update, then the list is cleared.
-				m_MainThreadCalls += call;
+				lock (m_MainThreadLock)
+				{
+					m_MainThreadCalls += call;
+				}
 			}
 		}
 
@@ -375,10 +379,15 @@ namespace Discord
 						}
 					}
 				}
-				if (m_MainThreadCalls != null)
-				{ // all the remaining one time only calls
-					m_MainThreadCalls();
+				VoidDelegate calls;
+				lock (m_MainThreadLock)
+				{
+					calls = m_MainThreadCalls;
 					m_MainThreadCalls = null;
+				}
+				if (calls != null)
+				{ // all the remaining one time only calls
+					calls();
 				}
 				{
 					// Sync comes last so nodes requeued above are picked up in this frame's pass.

@@ -53,7 +53,8 @@ namespace Discord
 
         void Start()
         {
-            if (BootLoader.Booted)
+            // Created with the critical systems, so it starts while boot is still under way.
+            if (BootLoader.BootStarted)
                 StartCoroutine(TrackingAccumulator_OccasionalUpdate());
         }
 

@@ -7,7 +7,8 @@ using Xunit;
 /// <summary>
 /// One booted game for the whole test run, built as the host builds it but behind the launcher
 /// check: without UPlayIntegration (and GameLocaliser, which asks the launcher), with the
-/// launcher's systems added but never started. Tests never call EngineLoop.Reset.
+/// launcher's systems added but never started (UbiservicesSystem initialised, as the launcher's
+/// extension does whatever the launcher answers). Tests never call EngineLoop.Reset.
 /// </summary>
 public static class GameFixture
 {
@@ -23,6 +24,8 @@ public static class GameFixture
 		Loader.AddSystem<DNA>();
 		Loader.AddSystem<ClubActions>();
 		Loader.AddSystem<ClubRewards>();
+		// As UPlayIntegration.PreBoot does after the launcher's answer, whatever it is.
+		UbiservicesSystem.Instance.Init("00000000-0000-0000-0000-000000000000", UPlay.Instance.GetLanguageCode());
 		Run(() => BootLoader.Booted);
 		Assert.True(BootLoader.Booted);
 	}

@@ -1,0 +1,251 @@
+using System.Collections.Generic;
+using Discord;
+using UbiServices;
+using UnityEngine;
+using Xunit;
+
+public class ServiceTests
+{
+	[Fact]
+	public void LauncherRefusesAndUPlayFallsBackWithoutIt()
+	{
+		GameFixture.Boot();
+		Assert.Equal(UPLAY_StartResult.UPLAY_StartResult_ExitProcessRequired, UPlay.Init(1234));
+		UPlay uplay = UPlay.Instance;
+		UPlayPluginStub.SetOwned(1234, true);
+		Assert.False(uplay.IsCurrentTitleOwned());
+		Assert.False(uplay.IsOwned(1234));
+		Assert.Equal(string.Empty, uplay.GetLanguageCode());
+		UPLAY_OverlappedResult answer = UPLAY_OverlappedResult.UPLAY_OverlappedResult_Success;
+		uplay.RequestOverlay(UPLAY_OVERLAY_Section.UPLAY_OverlaySection_Home, r => answer = r);
+		Assert.Equal(UPLAY_OverlappedResult.UPLAY_OverlappedResult_INVALID, answer);
+		Assert.Equal(0, UPlayPluginStub.GetOverlayCount());
+		Assert.True(uplay.IsSaveDataReady());
+		UPlayPluginStub.SetOwned(1234, false);
+		GameFixture.Frames(2);
+	}
+
+	[Fact]
+	public void LauncherExtensionRequestsEarlyExitAndHandlesItAtOnce()
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject("Launcher");
+		UPlayIntegration integration = go.AddComponent<UPlayIntegration>();
+		integration.PreBoot();
+		Assert.True(BootLoader.EarlyExitRequested);
+		Assert.Same(integration, UPlayIntegration.s_Instance);
+		Assert.True(GameFixture.Run(() => BootLoader.HandleEarlyExit(), 3));
+		Object.DestroyImmediate(go);
+	}
+
+	[Fact]
+	public void WithoutTheLauncherNoSessionIsMadeAndAnalyticsSendNothing()
+	{
+		GameFixture.Boot();
+		Facade.Reset();
+		Facade.Populations.Add(new PopulationInfo { m_name = new UbiServices.String("testers") });
+		DNA.Instance.Initialise();
+		GameFixture.Frames(400);
+		Assert.Equal(0, Facade.SessionsCreated);
+		Assert.False(UbiservicesSystem.Instance.HasValidSession());
+		DNA.Instance.SendCustomEvent("use_ability", "{}");
+		DNA.Instance.StartContext("Level", "one");
+		Assert.False(UbiservicesSystem.Instance.OpenContext("Level", "one"));
+		Assert.Empty(Facade.PushedEvents);
+		Assert.Equal(0u, Facade.PlayTimeClock);
+	}
+
+	[Fact]
+	public void ClubActionCompletedOfflineIsKeptInTheSave()
+	{
+		GameFixture.Boot();
+		Facade.Reset();
+		Facade.Actions.Add(new ActionUnit { m_id = new UbiServices.String("901"), m_name = new UbiServices.String("a"), m_description = new UbiServices.String("") });
+		ClubActions.CompleteAction("901");
+		GameFixture.Frames(300);
+		Assert.True(BubblesGame.GetPlayerStatus(ClubActions.StatusName("901")));
+		Assert.False(Facade.Actions[0].m_isCompleted);
+	}
+
+	[Fact]
+	public void NetRequestKeepsAbsoluteUrlsAndPrefixesRelativeOnes()
+	{
+		Assert.Equal(NetHandler.RootAddress + "/discord.php", new NetRequest("/discord.php").Start().url);
+		Assert.Equal("http://a.example/x", new NetRequest("http://a.example/x").Start().url);
+		Assert.Equal("https://a.example/x", new NetRequest("https://a.example/x").Start().url);
+	}
+
+	[Fact]
+	public void TrackingAccumulatorFlushesDirtyEntriesEveryTenSeconds()
+	{
+		GameFixture.Boot();
+		TrackingAccumulator.Accumulation acc = TrackingAccumulator.Instance.GetAccumulation("svc-test", "trigger_midi");
+		acc.m_Int1 = 3;
+		Assert.Same(acc, TrackingAccumulator.Instance.GetAccumulation("svc-test", "other"));
+		Assert.Equal("trigger_midi", acc.m_EventName);
+		Assert.True(GameFixture.Run(() => !acc.m_Dirty, 700));
+	}
+
+	class Fixup : NestedFixupMonoBehaviour
+	{
+		public int m_Started, m_Completed;
+		public override void OnBuildStarted() { ++m_Started; }
+		public override void OnBuildComplete() { ++m_Completed; }
+	}
+
+	[Fact]
+	public void NestedPrefabsBuildTheirContentOnInstantiate()
+	{
+		GameFixture.Boot();
+		GameObject leaf = Program.Prefab("Leaf");
+		GameObject inner = Program.Prefab("Inner");
+		GameObject innerNested = new GameObject("InnerNested");
+		innerNested.transform.SetParent(inner.transform, false);
+		innerNested.AddComponent<NestedPrefab>().m_Prefab = leaf;
+		GameObject outer = Program.Prefab("Outer");
+		outer.AddComponent<NestedPrefab>().m_Prefab = inner;
+
+		GameObject copy = new GameObject("Holder").transform.InstantiateNested(outer);
+		Assert.NotNull(copy.transform.Find("Inner/InnerNested/Leaf"));
+
+		GameObject multi = Program.Prefab("Multi");
+		MultiNestedPrefab mp = multi.AddComponent<MultiNestedPrefab>();
+		mp.m_Prefab = leaf;
+		mp.m_Instances = 3;
+		multi.AddComponent<Fixup>();
+		GameObject multiCopy = copy.transform.InstantiateNested(multi);
+		Assert.Equal(new[] { "Leaf0", "Leaf1", "Leaf2" }, new[] { multiCopy.transform.GetChild(0).name, multiCopy.transform.GetChild(1).name, multiCopy.transform.GetChild(2).name });
+		Fixup fixup = multiCopy.GetComponent<Fixup>();
+		Assert.Equal(1, fixup.m_Started);
+		Assert.Equal(2, fixup.m_Completed); // its own CompleteFixup, then every fixup below and on it
+		Object.DestroyImmediate(copy.transform.parent.gameObject);
+	}
+
+	class CombineReceiver : MonoBehaviour
+	{
+		public int m_Combined;
+		void MeshCombined() { ++m_Combined; }
+	}
+
+	static GameObject MeshChild(GameObject parent, Material material, Vector3 position)
+	{
+		GameObject child = new GameObject("Part");
+		child.transform.SetParent(parent.transform, false);
+		child.transform.localPosition = position;
+		Mesh mesh = new Mesh();
+		mesh.vertices = new[] { Vector3.zero, new Vector3(1, 0, 0), new Vector3(0, 1, 0) };
+		mesh.triangles = new[] { 0, 1, 2 };
+		child.AddComponent<MeshFilter>().sharedMesh = mesh;
+		child.AddComponent<MeshRenderer>().sharedMaterials = new[] { material };
+		return child;
+	}
+
+	[Fact]
+	public void MeshCombinerMergesChildrenAndDismantles()
+	{
+		GameFixture.Boot();
+		GameObject root = new GameObject("Root");
+		CombineReceiver receiver = root.AddComponent<CombineReceiver>();
+		GameObject group = new GameObject("Group");
+		group.transform.SetParent(root.transform, false);
+		MeshCombiner combiner = group.AddComponent<MeshCombiner>();
+		Material material = new Material((Shader)null);
+		GameObject a = MeshChild(group, material, Vector3.zero);
+		MeshChild(group, material, new Vector3(5, 0, 0));
+
+		combiner.StartCombining();
+		Assert.Equal(MeshCombiner.CombineType.MultiMaterialBig, combiner.m_CombineType);
+		Mesh combined = combiner.m_CombineRoot.GetComponentInChildren<MeshFilter>().sharedMesh;
+		Assert.Equal(6, combined.vertexCount);
+		Assert.Equal(new Vector3(6, 0, 0), combined.vertices[4]);
+		Assert.False(a.GetComponent<MeshRenderer>().enabled);
+		Assert.Equal(1, receiver.m_Combined);
+
+		combiner.DismantleCombined();
+		Assert.False(combiner.IsCombined);
+		Assert.Null(group.transform.Find("Combined"));
+		Object.DestroyImmediate(root);
+	}
+
+	[Fact]
+	public void GridQueryReturnsEachObjectOnceWhenCellHashesCollide()
+	{
+		GridContainer<string> grid = new GridContainer<string>();
+		for (int i = 1; i <= 12; ++i)
+			grid.Add(new Vector3(100 * i + 5, 0, 5), "far" + i);
+		grid.Add(new Vector3(1, 0, 1), "near");
+		List<string> result = new List<string>();
+		// Cells (-1,1), (0,0) and (1,-1) hash alike; the probe covers all three.
+		grid.Query(Vector3.zero, 15, result);
+		Assert.Equal(new[] { "near" }, result.ToArray());
+	}
+
+	[Fact]
+	public void AnimatorExtrasSeedsFixedAndRandomValues()
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject("Animated");
+		go.SetActive(false);
+		Animator animator = go.AddComponent<Animator>();
+		animator.SetFloat("fixed", 0);
+		animator.SetInteger("count", 0);
+		AnimatorExtras extras = go.AddComponent<AnimatorExtras>();
+		extras.m_Parameters = new[]
+		{
+			new AnimatorExtras.ParameterConfig { m_Parameter = "fixed", m_Value = 0.25f, m_Random = false },
+			new AnimatorExtras.ParameterConfig { m_Parameter = "count", m_Random = true },
+		};
+		go.SetActive(true);
+		GameFixture.Frames(2);
+		Assert.Equal(0.25f, animator.GetFloat("fixed"));
+		Assert.InRange(animator.GetInteger("count"), 0, 100);
+		Assert.Equal((int)(extras.m_Parameters[1].m_Value * 100.999f), animator.GetInteger("count"));
+		Object.DestroyImmediate(go);
+	}
+
+	class ThreadOwner : MonoBehaviour { }
+
+	[Fact]
+	public void ThreadJobsRunOffTheMainThreadAndEveryMainThreadCallArrives()
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject("ThreadOwner");
+		ThreadOwner owner = go.AddComponent<ThreadOwner>();
+		GameFixture.Frames(1);
+		int mainThread = System.Environment.CurrentManagedThreadId, jobThread = mainThread;
+		int arrived = 0, jobsDone = 0;
+		const int jobs = 8, calls = 2000;
+		for (int j = 0; j < jobs; ++j)
+		{
+			ThreadHandler.CallOnceOnThread(job =>
+			{
+				jobThread = System.Environment.CurrentManagedThreadId;
+				for (int c = 0; c < calls; ++c)
+					job.CallOnMainThread(() => ++arrived);
+				System.Threading.Interlocked.Increment(ref jobsDone);
+			}, owner);
+		}
+		GameFixture.Run(() => jobsDone == jobs, 600);
+		GameFixture.Frames(3);
+		Assert.NotEqual(mainThread, jobThread);
+		Assert.Equal(jobs * calls, arrived);
+		Object.DestroyImmediate(go);
+	}
+
+	[Fact]
+	public void EventManagerCallsListenersOfTheSubjectOnly()
+	{
+		GameFixture.Boot();
+		GameObject a = new GameObject("A"), b = new GameObject("B");
+		int heard = 0;
+		UnityEngine.Events.UnityAction listener = () => ++heard;
+		EventManager.Listen("svc", a, listener);
+		EventManager.Invoke("svc", b);
+		EventManager.Invoke("svc", a);
+		EventManager.Ignore("svc", a, listener);
+		EventManager.Invoke("svc", a);
+		Assert.Equal(1, heard);
+		Object.DestroyImmediate(a);
+		Object.DestroyImmediate(b);
+	}
+}
