@@ -210,7 +210,7 @@ namespace Discord {
 			int childCount = transform.childCount;
 			for( int i = 0; i < childCount; i++ ) {
 				Transform child = transform.GetChild(i);
-				if( child != m_LODRoot && child != m_CombineRoot && child.gameObject.activeSelf ) {
+				if( child.gameObject != m_LODRoot && child.gameObject != m_CombineRoot && child.gameObject.activeSelf ) {
 
 					// Includes inactive descendants in the search, but only filters whose own
 					// object is activeSelf are kept; an inactive parent in between does not

@@ -248,4 +248,57 @@ public class ServiceTests
 		Object.DestroyImmediate(a);
 		Object.DestroyImmediate(b);
 	}
+
+	class Generator : MonoBehaviour
+	{
+		public GameEvent m_Popped;
+		public GameIntValue m_Count;
+	}
+
+	class ValueLog : ValueReceiverMonoBehaviour
+	{
+		public string m_Last;
+		public override void OnIntEvent(string ev, int value) { m_Last = ev + "=" + value; }
+	}
+
+	[Fact]
+	public void GameEventsReachTheReceiversBesideTheMonitor()
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject("Monitored");
+		go.SetActive(false);
+		Generator generator = go.AddComponent<Generator>();
+		TriggerOnGameEvent trigger = go.AddComponent<TriggerOnGameEvent>();
+		trigger.m_EventName = "Popped";
+		trigger.m_EnableOnEvent = new GameObject("On");
+		trigger.m_EnableOnEvent.SetActive(false);
+		trigger.m_DisableOnEvent = new GameObject("Off");
+		ValueLog log = go.AddComponent<ValueLog>();
+		go.AddComponent<GameEventMonitor>();
+		go.SetActive(true);
+		generator.m_Popped.Signal();
+		generator.m_Count.Value = 4;
+		Assert.True(trigger.m_EnableOnEvent.activeSelf);
+		Assert.False(trigger.m_DisableOnEvent.activeSelf);
+		Assert.Equal("Count=4", log.m_Last);
+		Object.DestroyImmediate(trigger.m_EnableOnEvent);
+		Object.DestroyImmediate(trigger.m_DisableOnEvent);
+		Object.DestroyImmediate(go);
+	}
+
+	[Fact]
+	public void MeshCombinerLeavesItsOwnOutputOutOfANewCombine()
+	{
+		GameFixture.Boot();
+		GameObject group = new GameObject("Group");
+		MeshCombiner combiner = group.AddComponent<MeshCombiner>();
+		Material material = new Material((Shader)null);
+		MeshChild(group, material, Vector3.zero);
+		MeshChild(group, material, Vector3.zero);
+		combiner.StartCombining();
+		combiner.m_CombineRoot.name = "Renamed"; // the stale type is reset, the root still referenced
+		combiner.StartCombining();
+		Assert.Equal(6, group.transform.Find("Combined").GetComponentInChildren<MeshFilter>().sharedMesh.vertexCount);
+		Object.DestroyImmediate(group);
+	}
 }
