@@ -41,6 +41,15 @@ public class ExtrasManager : Singleton<ExtrasManager>
     /// \brief Gets a list of all `ExtraParams`.
     /// \return List of all `ExtraParams`.
     static List<ExtraParams> s_availableExtras = null;
+
+    /// <summary>
+    /// The cached list holds this manager's children, so the next manager gathers its own.
+    /// </summary>
+    protected override void OnDestroy()
+    {
+        s_availableExtras = null;
+        base.OnDestroy();
+    }
     public static List<ExtraParams> AvailableExtras
     {
         get
@@ -183,7 +192,7 @@ public class ExtrasManager : Singleton<ExtrasManager>
 
                     ShowList(toBeActivated);
 
-                    m_activeExtras[category] = toBeActivated;
+                    m_activeExtras[category] = new List<ExtraSwitch>(toBeActivated);
                 }
             }
             else

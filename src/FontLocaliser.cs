@@ -75,8 +75,8 @@ public class FontLocaliser : DiscordSystem<FontLocaliser>
     }
 
     /// <summary>
-    /// English is chosen first, before the names are upper-cased; GetLanguage upper-cases only the
-    /// query, so a mapping authored in another case is missed on this first lookup.
+    /// The names are upper-cased first, so GetLanguage (which upper-cases only the query) finds a
+    /// mapping authored in any case, English included.
     /// </summary>
     public void HandleBoot()
     {

@@ -21,6 +21,7 @@ public class MenuManagerHandler : MonoBehaviour
             MenuManager.AddCallOnMenuCancel(OnMenuCancel);
             MenuManager.AddCallOnMenuSelectionChanged(OnMenuSelectionChange);
             MenuManager.AddCallOnMenuSwitchSelection(OnMenuSwitchSelection);
+            MenuManager.AddCallOnMenuConfirmation(OnMenuConfirmation);
         }
         
 	}
@@ -31,14 +32,11 @@ public class MenuManagerHandler : MonoBehaviour
             MenuManager.RemoveCallOnMenuCancel(OnMenuCancel);
             MenuManager.RemoveCallOnMenuSelectionChanged(OnMenuSelectionChange);
             MenuManager.RemoveCallOnMenuSwitchSelection(OnMenuSwitchSelection);
+            MenuManager.RemoveCallOnMenuConfirmation(OnMenuConfirmation);
         }
     }
     void OnMenuCancel() { m_Cancel.Signal(); }
     void OnMenuSelectionChange() { m_SelectionChanged.Signal(); }
     void OnMenuSwitchSelection() { m_SwitchSelection.Signal(); }
-    /// <summary>
-    /// Confirmation is never added to the menu manager, so m_Confirmation only fires if something
-    /// else calls this.
-    /// </summary>
     void OnMenuConfirmation() { m_Confirmation.Signal(); }
 }

@@ -49,6 +49,7 @@ public class PauseMenuHandler : MenuHandler
 	public override void OnMenuClose()
 	{
 		PauseManager.UnPause(this);
+		MusicSync.Instance.PauseAll(false);
 	}
 
     public override void OnMenuClick(string name)
@@ -113,10 +114,8 @@ public class PauseMenuHandler : MenuHandler
         // repeat press does not close the menu at once.
         if(Time.realtimeSinceStartup - m_OpenTime > 0.25f)
         {
+            // OnMenuClose unpauses the game and resumes the music paused in OnMenuOpen.
             MenuManager.CloseMenu(this);
-            // Music paused in OnMenuOpen resumes only on this cancel path; OnMenuClose only
-            // unpauses the game.
-            MusicSync.Instance.PauseAll(false);
             return true;
         }
         return false;

@@ -187,9 +187,7 @@ public class SwitchSelector : Selectable, IPointerClickHandler, ISubmitHandler, 
 
     public override void OnMove(AxisEventData eventdata)
     {
-        // base.OnMove runs for every direction, so left and right also move navigation before the
-        // option changes.
-        base.OnMove(eventdata);
+        // Left and right change the option; only up and down move the selection.
         switch (eventdata.moveDir)
         {
                 //Left

@@ -1195,6 +1195,7 @@ namespace Discord
                 // True keeps the world position when reparenting. Handlers without a RectTransform
                 // are ignored.
                 rect.SetParent(transform, true);
+                handler.Init(this);
                 handler.InjectButtonCallbacks();
 
                 MenuLocaliser.LocalizeMenu(handler.gameObject);
@@ -1215,12 +1216,12 @@ namespace Discord
 
         UITextSetter FindTextSetter(string name, Transform curr)
         {
-            // The search returns the first UITextSetter found depth-first, whatever its name; name
-            // only serves as the cache key.
+            // Depth-first: the first UITextSetter whose m_ParameterName matches, curr before its children.
             UITextSetter text = curr.GetComponent<UITextSetter>();
 
-            if( text == null )
+            if( text == null || !text.m_ParameterName.Equals(name) )
             {
+                text = null;
                 int cnt = curr.childCount;
 
                 for( int i=0; i<cnt && text == null; ++i )

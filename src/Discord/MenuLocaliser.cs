@@ -139,12 +139,12 @@ namespace Discord
         VoidDelegate m_FixingFunction = null;
 
         /// <summary>
-        /// Changing the original text does not reset m_Localiser, so the cached LocalisedString
-        /// keeps the key it was first built with.
+        /// The cached LocalisedString is dropped, so the next fix builds one for the new key.
         /// </summary>
         public void SetOriginalText(string text)
         {
             m_OriginalText = text;
+            m_Localiser = null;
 
             ValidateFixingFunction();
 

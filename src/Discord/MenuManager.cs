@@ -67,7 +67,7 @@ namespace Discord{
 		public static MenuHandler OpenMenu(GameObject menuPrefab, MenuOpenBehavior addBehaviour = MenuOpenBehavior.replaceAll){
 			// When the prefab has no MenuHandler the spawned copy is destroyed and null is
 			// returned, so callers must check for null.
-			GameObject spawnedMenu = InstantiateExtensions.InstantiateNested(Singleton<MenuManager>.Instance.gameObject.transform, menuPrefab, default(Vector3), default(Quaternion));
+			GameObject spawnedMenu = InstantiateExtensions.InstantiateNested(Singleton<MenuManager>.Instance.gameObject.transform, menuPrefab, default(Vector3), Quaternion.identity);
 			if(spawnedMenu != null){
 				MenuHandler handler = spawnedMenu.GetComponent<MenuHandler>();
 				if(handler != null){
@@ -87,7 +87,7 @@ namespace Discord{
 			return (handler as HandlerType);
 		}
 		public static MenuHandler OpenPlayerMenu(GameObject menuPrefab, PlayerSession player, MenuOpenBehavior addBehaviour = MenuOpenBehavior.replaceAll){
-			GameObject spawnedMenu = InstantiateExtensions.InstantiateNested(Singleton<MenuManager>.Instance.gameObject.transform, menuPrefab, default(Vector3), default(Quaternion));
+			GameObject spawnedMenu = InstantiateExtensions.InstantiateNested(Singleton<MenuManager>.Instance.gameObject.transform, menuPrefab, default(Vector3), Quaternion.identity);
 			if(spawnedMenu != null){
 				MenuHandler handler = spawnedMenu.GetComponent<MenuHandler>();
 				if(handler != null){
@@ -408,12 +408,8 @@ namespace Discord{
 			EnableAllOnCurrentLayer ();
 		}
 		void CloseCurrrentLayerInternal(){
+			// CloseAllOnCurrentLayer's validation already moves down to the layer below.
 			CloseAllOnCurrentLayer();
-			// The layer index stops at 0.
-			if(m_CurrentLayer > 0){
-				m_CurrentLayer--;
-				EnableAllOnCurrentLayer();
-			}
 		}
 		void CloseAllMenusInternal(){
 			int count = m_ActiveMenus.Count;

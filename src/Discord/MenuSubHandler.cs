@@ -64,8 +64,7 @@ namespace Discord{
 		//Handle overlay fade, close, then call the coroutine to start the Overlay
 		public void FadeCloseMenuThenHandle(VoidDelegate call)
 		{
-			// Clicks stay blocked from this point on; nothing in this class sets the flag back to
-			// true.
+			// Clicks stay blocked until HandleFinalClose.
 			m_CanHandleClicks = false;
 			/* We want to close the first overlay before invoking the callback
 			 * We first place this subhandler into the overlay manager so that it can track overlay when it's done. */
@@ -96,6 +95,7 @@ namespace Discord{
 		void HandleFinalClose()
 		{
 			ScreenOverlayManager.ReleaseOverlay(this);
+			m_CanHandleClicks = true;
 			OnCloseRequest();
 		}
 		
