@@ -226,14 +226,17 @@ public class PlayStateMk2 : GameState
 	}
 
 	/// <summary>
-	/// With no intro prefab the callback is never called, so a queued "playGameIntro" would hold
-	/// the queue pending.
+	/// With no intro prefab there is nothing to show and the callback is called at once.
 	/// </summary>
 	private void ShowIntroSequence(VoidDelegate callOnIntroComplete)
 	{
 		if (m_GameIntroPrefab != null)
 		{
 			this.StartCoroutine(HandleIntro(callOnIntroComplete));
+		}
+		else
+		{
+			callOnIntroComplete();
 		}
 	}
 

@@ -128,17 +128,17 @@ namespace Discord
 
 		public void ExecuteLaunchCommandsInternal(VoidDelegate callWhenDone)
 		{
+			if (callWhenDone != null)
+			{
+				// Delegates accumulate, so several callers can wait on the same run.
+				m_CallWhenDone += callWhenDone;
+			}
+
 			if (!m_HandlingLaunchCommands)
 			{
 				// Runs only when no run is in progress, so quick boot commands are placed ahead of
 				// the normal steps once per run.
 				m_LaunchCommands.AppendAtStart(m_QuickBootCommands);
-
-				if (callWhenDone != null)
-                {
-					// Delegates accumulate, so several callers can wait on the same run.
-					m_CallWhenDone += callWhenDone;
-                }
 
 				m_HandlingLaunchCommands = true;
 				StartCoroutine(HandleLaunchCommands());
