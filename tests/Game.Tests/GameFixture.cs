@@ -12,12 +12,36 @@ using Xunit;
 public static class GameFixture
 {
 	public static GameDefBootLoader Loader { get; private set; }
+	public static readonly string[] LevelNames = { "Level0", "Level1", "Level2", "Level3", "Bonus" };
 
 	public static void Boot()
 	{
 		if (Loader != null)
 			return;
 		Loader = Program.BuildBoot(false);
+		// Authoring PlayStateMk2's launch jobs need right after boot: the level names (empty
+		// level scenes), the view and camera prefabs of the play instance, the press-start menu.
+		GameObject pressStart = Program.Prefab("PressStartMenu");
+		pressStart.AddComponent<MenuHandler>();
+		GameObject view = Program.Prefab("View");
+		view.AddComponent<Camera>();
+		view.AddComponent<GameView>();
+		GameObject overview = Program.Prefab("OverviewCamera");
+		overview.AddComponent<LevelOverviewCamera>();
+		GameObject play = Program.Prefab("PlayCamera");
+		play.AddComponent<CameraMonoBehaviour>();
+		EngineLoop.RegisterScene("GameDefinition", () =>
+		{
+			Program.BuildGameDefinition();
+			BubblesGame game = Object.FindObjectOfType<BubblesGame>();
+			game.m_LevelNames = LevelNames;
+			game.m_ViewPrefab = view;
+			game.m_OverviewCameraController = overview;
+			game.m_PlayCameraController = play;
+			Object.FindObjectOfType<PlayStateMk2>().m_PressStartMainMenuScreenPrefab = pressStart;
+		});
+		foreach (string level in LevelNames)
+			EngineLoop.RegisterScene(level, () => new GameObject(level));
 		Loader.AddSystem<UPlay>();
 		Loader.AddSystem<UbiservicesSystem>();
 		Loader.AddSystem<DNA>();
@@ -25,6 +49,9 @@ public static class GameFixture
 		Loader.AddSystem<ClubRewards>();
 		Run(() => BootLoader.Booted);
 		Assert.True(BootLoader.Booted);
+		// The launch jobs load the first level and rest at the press-start menu.
+		Run(() => Singleton<MenuManager>.Instance.GetComponentInChildren<MenuHandler>() != null
+			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered);
 	}
 
 	/// <summary>Steps frames until the condition holds, at most the given count.</summary>
