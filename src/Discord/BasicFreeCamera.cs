@@ -66,6 +66,7 @@ namespace Discord
         /// </summary>
         protected override void OnClaimedByPlayer(PlayerSession player)
         {
+            ValidateReferences();
             m_MoveInput = m_InputSet.GetInput<InputAxis2D>("Move");
             m_LookInput = m_InputSet.GetInput<InputAxis2D>("Look");
         }

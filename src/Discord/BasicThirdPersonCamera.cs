@@ -147,16 +147,16 @@ namespace Discord
 
         public override void UpdateState()
         {
-            if (m_LookInput == null)
-            {
-                // Looked up lazily because the input may not exist until the map has been claimed.
-                m_LookInput = m_InputSet.GetInput<InputAxis2D>("Look");
-            }
-
             ValidateReferences();
 
             if (!PauseManager.IsGamePaused && m_valid && m_InputSet.IsClaimed)
             {
+                if (m_LookInput == null)
+                {
+                    // Looked up lazily because the input may not exist until the map has been claimed.
+                    m_LookInput = m_InputSet.GetInput<InputAxis2D>("Look");
+                }
+
                 m_InputSet.Player.FocusFollow.UpdateFocusData();
 
 

@@ -222,12 +222,10 @@ namespace Discord
         /// <param name="blocker">The thing that's blocking our rendering</param>
         public void DisableRendering(Object blocker)
         {
-            // Only the first blocker saves the masks and mutes them. Later blockers are not
-            // recorded here, so a single EnableRendering call can restore rendering.
+            // Only the first blocker saves the masks and mutes them; every blocker is recorded,
+            // so rendering returns only once each has called EnableRendering.
             if (!m_RenderingDisabled.IsSet)
             {
-                m_RenderingDisabled.Block(blocker);
-
                 // mute actual rendering only
                 int camCount = m_GameCameras.Length;
                 for (int i = 0; i < camCount; i++)
@@ -239,6 +237,7 @@ namespace Discord
                     cam.cullingMask = 0;
                 }
             }
+            m_RenderingDisabled.Block(blocker);
         }
 
         /// <summary>

@@ -141,27 +141,26 @@ namespace Discord
 		}
 
 		/// <summary>
-		/// In Unity viewport rects, y=0 is the bottom edge, so despite its name this rect covers
-		/// the bottom-left quadrant.
+		/// In Unity viewport rects, y=0 is the bottom edge, so the top quadrants start at y=0.5.
 		/// </summary>
 		public void SetViewRect4PlayerTopLeft()
-		{
-			m_CamManager.SetViewRect( new Rect( 0.0f, 0.0f, 0.5f, 0.5f ) );
-		}
-
-		public void SetViewRect4PlayerTopRight()
-		{
-			m_CamManager.SetViewRect( new Rect( 0.5f, 0.0f, 0.5f, 0.5f ) );
-		}
-
-		public void SetViewRect4PlayerBottomLeft()
 		{
 			m_CamManager.SetViewRect( new Rect( 0.0f, 0.5f, 0.5f, 0.5f ) );
 		}
 
-		public void SetViewRect4PlayerBottomRight()
+		public void SetViewRect4PlayerTopRight()
 		{
 			m_CamManager.SetViewRect( new Rect( 0.5f, 0.5f, 0.5f, 0.5f ) );
+		}
+
+		public void SetViewRect4PlayerBottomLeft()
+		{
+			m_CamManager.SetViewRect( new Rect( 0.0f, 0.0f, 0.5f, 0.5f ) );
+		}
+
+		public void SetViewRect4PlayerBottomRight()
+		{
+			m_CamManager.SetViewRect( new Rect( 0.5f, 0.0f, 0.5f, 0.5f ) );
 		}
 
 		/// <summary>

@@ -65,6 +65,11 @@ namespace Discord
 			InitOrientationSpace ();
 		}
 
+		private void Update ()
+		{
+			UpdateOrientationSpace ();
+		}
+
 		private void InitOrientationSpace ()
 		{
 			UpdateOrientationSpace ();

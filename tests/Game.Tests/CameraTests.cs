@@ -1,0 +1,290 @@
+using System.Collections.Generic;
+using Discord;
+using UnityEngine;
+using Xunit;
+
+public class CameraTests
+{
+	// A view rig as a level would hold it: GameView root, the Unity camera and the controllers as children.
+	static GameObject Rig(out GameView view, out Camera cam)
+	{
+		GameFixture.Boot();
+		GameObject root = new GameObject("TestView");
+		root.SetActive(false);
+		view = root.AddComponent<GameView>();
+		cam = new GameObject("Cam").AddComponent<Camera>();
+		cam.transform.SetParent(root.transform, false);
+		return root;
+	}
+
+	static T Controller<T>(GameObject root, Vector3 at) where T : CameraMonoBehaviour
+	{
+		GameObject obj = new GameObject(typeof(T).Name);
+		obj.transform.SetParent(root.transform, false);
+		obj.transform.position = at;
+		return obj.AddComponent<T>();
+	}
+
+	// A local player (not through the session manager) whose focus module follows one primary focus.
+	static PlayerSession Player(int id, Vector3 focusAt, out GameObject focus)
+	{
+		PlayerSession session = new GameObject("TestSession").AddComponent<PlayerSession>();
+		session.m_PlayerID = id;
+		session.Init();
+		focus = new GameObject("Focus");
+		focus.transform.position = focusAt;
+		focus.AddComponent<CameraFocus>().m_primary = true;
+		session.AssignGameObject(focus);
+		return session;
+	}
+
+	static void Destroy(params Object[] objs)
+	{
+		foreach (Object o in objs)
+			Object.DestroyImmediate(o);
+	}
+
+	static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
+
+	[Fact]
+	public void ClaimedViewPointsItsCameraAtThePlayerThroughTheInitialController()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		var tracker = Controller<BasicFixedTrackingCamera>(root, new Vector3(0, 5, -10));
+		view.m_InitialCameraController = tracker;
+		root.SetActive(true);
+		Assert.True(view.IsValid);
+		PlayerSession player = Player(4, new Vector3(10, 1, 0), out GameObject focus);
+		player.AssignGameObject(root);
+		GameFixture.Frames(3);
+
+		Assert.Same(view, GameViewManager.Instance.GetFirstPlayerView(4));
+		Assert.Same(player.FocusFollow, view.CamManager.FocusFollow);
+		Assert.True(Near(cam.transform.position, new Vector3(0, 5, -10)));
+		Vector3 look = (new Vector3(10, 1, 0) - new Vector3(0, 5, -10)).normalized;
+		Assert.True(Vector3.Dot(cam.transform.forward, look) > 0.999f);
+		Assert.Same(cam, view.GetMainCamera());
+		Destroy(root, player.gameObject, focus);
+		Assert.Null(GameViewManager.Instance.GetFirstPlayerView(4));
+	}
+
+	[Fact]
+	public void SplitScreenGivesEachPlayerItsQuarterWithPlayerOneTopLeft()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		root.SetActive(true);
+		view.SetViewRect4Player(0);
+		Assert.Equal(new Rect(0f, 0.5f, 0.5f, 0.5f), cam.rect);
+		view.SetViewRect4Player(1);
+		Assert.Equal(new Rect(0.5f, 0.5f, 0.5f, 0.5f), cam.rect);
+		view.SetViewRect4Player(2);
+		Assert.Equal(new Rect(0f, 0f, 0.5f, 0.5f), cam.rect);
+		view.SetViewRect4Player(3);
+		Assert.Equal(new Rect(0.5f, 0f, 0.5f, 0.5f), cam.rect);
+		view.SetViewRect2Player(1);
+		Assert.Equal(new Rect(0.5f, 0f, 0.5f, 1f), cam.rect);
+		Destroy(root);
+	}
+
+	[Fact]
+	public void RenderingStaysOffUntilEveryBlockerHasReleasedIt()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		cam.cullingMask = 0x30;
+		root.SetActive(true);
+		GameObject a = new GameObject("BlockerA"), b = new GameObject("BlockerB");
+		view.CamManager.DisableRendering(a);
+		view.CamManager.DisableRendering(b);
+		Assert.Equal(0, cam.cullingMask);
+		view.CamManager.EnableRendering(a);
+		Assert.Equal(0, cam.cullingMask);
+		view.CamManager.EnableRendering(b);
+		Assert.Equal(0x30, cam.cullingMask);
+		Destroy(root, a, b);
+	}
+
+	[Fact]
+	public void SwitchBlendsBetweenCamerasAndPopReturnsToTheOneBelow()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		var first = Controller<BasicFixedTrackingCamera>(root, new Vector3(0, 0, -10));
+		var second = Controller<BasicFixedTrackingCamera>(root, new Vector3(20, 0, -10));
+		var pushed = Controller<BasicFixedTrackingCamera>(root, new Vector3(0, 30, -10));
+		view.m_InitialCameraController = first;
+		root.SetActive(true);
+		PlayerSession player = Player(5, new Vector3(10, 0, 0), out GameObject focus);
+		player.AssignGameObject(root);
+		GameFixture.Frames(2);
+		Assert.True(Near(cam.transform.position, new Vector3(0, 0, -10)));
+
+		view.SwitchCamera(second, 1.0f);
+		GameFixture.Frames(30);
+		Assert.InRange(cam.transform.position.x, 5f, 15f);
+		GameFixture.Frames(32);
+		Assert.True(Near(cam.transform.position, new Vector3(20, 0, -10)));
+
+		view.PushCamera(pushed, 0f);
+		GameFixture.Frames(1);
+		Assert.True(Near(cam.transform.position, new Vector3(0, 30, -10)));
+		view.PopCamera(pushed, 0f);
+		GameFixture.Frames(1);
+		Assert.True(Near(cam.transform.position, new Vector3(20, 0, -10)));
+		Destroy(root, player.gameObject, focus);
+	}
+
+	[Fact]
+	public void FocusFollowPivotLagsByTheDeadZoneAndMeasuresVelocity()
+	{
+		PlayerSession player = Player(6, new Vector3(3, 0, 0), out GameObject focus);
+		GameFixture.Frames(2);
+		CameraFocusFollowModule follow = player.FocusFollow;
+		Assert.True(Near(follow.Position, new Vector3(3, 0, 0)));
+
+		focus.transform.position = new Vector3(3.1f, 0, 0);
+		GameFixture.Frames(1);
+		Assert.True(Near(follow.Position, new Vector3(3, 0, 0)));
+		Assert.InRange(follow.RawVelocity.x, 5.9f, 6.1f);
+
+		focus.transform.position = new Vector3(5, 0, 0);
+		GameFixture.Frames(1);
+		Assert.True(Near(follow.Position, new Vector3(4.8f, 0, 0)));
+		Destroy(player.gameObject, focus);
+	}
+
+	[Fact]
+	public void GravityOrientationTurnsUpAwayFromGravityWhereItMoves()
+	{
+		GameFixture.Boot();
+		GameObject well = new GameObject("Well");
+		well.transform.position = new Vector3(500, 0, 0);
+		var source = well.AddComponent<PointGravitySource>();
+		source.m_Intensity = 10;
+		source.m_Range = 50;
+		GameObject cam = new GameObject("GravityCam");
+		cam.transform.position = new Vector3(5, 0, 0);
+		GravityOrientation orientation = cam.AddComponent<GravityOrientation>();
+		GameFixture.Frames(2);
+		Assert.True(Near(orientation.LocalUp, Vector3.up));
+
+		cam.transform.position = new Vector3(500, -10, 0);
+		GameFixture.Frames(2);
+		Assert.True(Near(orientation.LocalUp, new Vector3(0, -1, 0)));
+		Assert.True(Near(orientation.Local2World * Vector3.up, new Vector3(0, -1, 0)));
+		Destroy(cam, well);
+	}
+
+	[Fact]
+	public void GravitySourcesFallOffAndAnExclusiveSourceOverridesByItsRatio()
+	{
+		GameFixture.Boot();
+		GameObject plane = new GameObject("Plane");
+		plane.transform.position = new Vector3(1000, 0, 0);
+		var planar = plane.AddComponent<PlanarGravitySource>();
+		planar.m_Intensity = 10;
+		planar.m_Range = 10;
+		planar.m_Falloff = GravitySource.FalloffType.linear;
+		Assert.True(Near(GravitySource.Get(new Vector3(1000, 5, 0)), new Vector3(0, -5, 0)));
+		Assert.True(Near(GravitySource.Get(new Vector3(1000, 12, 0)), Vector3.zero));
+
+		GameObject point = new GameObject("Point");
+		point.transform.position = new Vector3(1020, 5, 0);
+		var exclusive = point.AddComponent<PointGravitySource>();
+		exclusive.m_Intensity = 8;
+		exclusive.m_Range = 40;
+		exclusive.m_Falloff = GravitySource.FalloffType.constant;
+		exclusive.m_Exclusive = true;
+		// ratio 1: the exclusive pull (towards +x) replaces the planar one.
+		Assert.True(Near(GravitySource.Get(new Vector3(1000, 5, 0)), new Vector3(8, 0, 0)));
+		Destroy(plane, point);
+	}
+
+	[Fact]
+	public void BillboardTurnsToFaceTheRenderingCamera()
+	{
+		GameFixture.Boot();
+		Camera cam = new GameObject("BillboardCam").AddComponent<Camera>();
+		cam.transform.position = new Vector3(0, 0, -20);
+		cam.gameObject.AddComponent<CameraPreCullSignal>();
+		GameObject board = new GameObject("Board");
+		board.transform.position = new Vector3(20, 0, -20);
+		board.AddComponent<RotateToFaceCamera>();
+		GameFixture.Frames(1);
+		Assert.True(Near(board.transform.forward, new Vector3(-1, 0, 0)));
+		Destroy(board, cam.gameObject);
+	}
+
+	[Fact]
+	public void StructuralLODShowsTheNearBranchAndSwitchesOffWhenFarAndUnseen()
+	{
+		GameFixture.Boot();
+		Camera cam = new GameObject("LODCam").AddComponent<Camera>();
+		cam.transform.position = new Vector3(0, 0, 2000);
+		GameObject obj = new GameObject("LODObject");
+		obj.SetActive(false);
+		obj.transform.position = new Vector3(0, 0, 2010);
+		GameObject near = new GameObject("Near"), off = new GameObject("Off");
+		near.transform.SetParent(obj.transform, false);
+		off.transform.SetParent(obj.transform, false);
+		off.SetActive(false);
+		var lod = obj.AddComponent<StructuralLOD>();
+		lod.m_MinimumRadius = 1;
+		lod.m_OffNode = off;
+		lod.m_Branches.Add(new StructuralLOD.LODNode { m_Root = near });
+		obj.SetActive(true);
+		Assert.True(GameFixture.Run(() => lod.GetPositionAndRadius().w > 1f));
+
+		var set = new LODSphereSet();
+		set.OnEnable(0);
+		set.AddResponder(lod);
+		set.UpdateCamera(cam);
+		set.ApplyNewIndexes();
+		GameFixture.Frames(1);
+		set.UpdateCamera(cam);
+		Assert.True(near.activeSelf);
+		Assert.False(off.activeSelf);
+
+		cam.transform.position = new Vector3(0, 0, 2500);
+		cam.transform.rotation = Quaternion.LookRotation(Vector3.forward);
+		GameFixture.Frames(1);
+		set.UpdateCamera(cam);
+		Assert.False(lod.IsCameraVisible);
+		Assert.False(near.activeSelf);
+		Assert.True(off.activeSelf);
+		set.OnDisable();
+		Destroy(obj, cam.gameObject);
+	}
+
+	[Fact]
+	public void ThirdPersonCameraWithoutInputMapWaitsInsteadOfThrowing()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		var third = Controller<BasicThirdPersonCamera>(root, new Vector3(0, 2, -6));
+		root.SetActive(true);
+		PlayerSession player = Player(7, new Vector3(0, 0, 0.5f), out GameObject focus);
+		player.AssignGameObject(root);
+		GameFixture.Frames(1);
+		third.UpdateState();
+		Destroy(root, player.gameObject, focus);
+	}
+
+	[Fact]
+	public void FreeCameraClaimedBeforeStartFindsItsInputsAndHoldsItsPlace()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		InputMap map = root.AddComponent<InputMap>();
+		map.enabled = false;
+		map.m_Definitions = new List<InputMapDefinition>();
+		map.AddInputView(new InputAxis2D { m_Name = "Move" });
+		map.AddInputView(new InputAxis2D { m_Name = "Look" });
+		var free = Controller<BasicFreeCamera>(root, new Vector3(0, 0, -10));
+		view.m_InitialCameraController = free;
+		root.SetActive(true);
+		PlayerSession player = Player(8, new Vector3(0, 0, 0.5f), out GameObject focus);
+		player.AssignGameObject(root);
+		free.m_CurrTargetPos = new Vector3(0, 0, -10);
+		free.m_TargetPosition.SetNow(free.m_CurrTargetPos);
+		GameFixture.Frames(3);
+		Assert.True(Near(cam.transform.position, new Vector3(0, 0, -10), 0.1f));
+		Destroy(root, player.gameObject, focus);
+	}
+}
