@@ -199,18 +199,17 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void BillboardTurnsToFaceTheRenderingCamera()
+	public void BillboardTurnsToFaceTheViewCameraAsItRenders()
 	{
-		GameFixture.Boot();
-		Camera cam = new GameObject("BillboardCam").AddComponent<Camera>();
-		cam.transform.position = new Vector3(0, 0, -20);
-		cam.gameObject.AddComponent<CameraPreCullSignal>();
+		GameObject root = Rig(out GameView view, out Camera cam);
+		root.SetActive(true);
 		GameObject board = new GameObject("Board");
-		board.transform.position = new Vector3(20, 0, -20);
+		board.transform.position = new Vector3(20, 0, 0);
 		board.AddComponent<RotateToFaceCamera>();
 		GameFixture.Frames(1);
+		Assert.True(Near(cam.transform.position, Vector3.zero));
 		Assert.True(Near(board.transform.forward, new Vector3(-1, 0, 0)));
-		Destroy(board, cam.gameObject);
+		Destroy(board, root);
 	}
 
 	[Fact]
@@ -285,6 +284,47 @@ public class CameraTests
 		free.m_TargetPosition.SetNow(free.m_CurrTargetPos);
 		GameFixture.Frames(3);
 		Assert.True(Near(cam.transform.position, new Vector3(0, 0, -10), 0.1f));
+		Destroy(root, player.gameObject, focus);
+	}
+
+	[Fact]
+	public void OverviewCameraTurnsTowardItsTargetAtItsRateThenAllowsTheSwitch()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		var overview = Controller<LevelOverviewCamera>(root, new Vector3(0, 0, -10));
+		GameObject target = new GameObject("Tracked");
+		target.transform.position = new Vector3(10, 0, -10);
+		overview.m_ThingToTrack = target.transform;
+		root.SetActive(true);
+		view.SwitchCamera(overview, 0f);
+		GameFixture.Frames(30);
+		Assert.False(overview.m_CanSwitch);
+		Assert.InRange(cam.transform.forward.x, 0.64f, 0.77f);
+		GameFixture.Frames(40);
+		Assert.True(overview.m_CanSwitch);
+		Assert.True(Near(cam.transform.forward, new Vector3(1, 0, 0)));
+		Destroy(root, target);
+	}
+
+	[Fact]
+	public void WindPitCameraDampsSmallTargetShiftsButFollowsLargeOnes()
+	{
+		GameObject root = Rig(out GameView view, out Camera cam);
+		var pit = Controller<WindPitCamera>(root, new Vector3(0, 0, -10));
+		view.m_InitialCameraController = pit;
+		root.SetActive(true);
+		PlayerSession player = Player(9, new Vector3(0, 0, 0), out GameObject focus);
+		player.AssignGameObject(root);
+		GameFixture.Frames(3);
+		Assert.True(Near(cam.transform.forward, Vector3.forward));
+
+		focus.transform.position = new Vector3(0.15f, 0, 0);
+		GameFixture.Frames(2);
+		float seenX = cam.transform.forward.x / cam.transform.forward.z * 10f;
+		Assert.InRange(seenX, 0.05f, 0.12f);
+		focus.transform.position = new Vector3(5, 0, 0);
+		GameFixture.Frames(2);
+		Assert.True(Near(cam.transform.forward, new Vector3(5, 0, 10).normalized));
 		Destroy(root, player.gameObject, focus);
 	}
 }
