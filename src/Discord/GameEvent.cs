@@ -39,6 +39,11 @@ namespace Discord
 
         public void Signal()
         {
+            ForEachMonitor((monitor, name) => monitor.Signal(name));
+        }
+
+        protected void ForEachMonitor(Action<GameEventMonitor, string> call)
+        {
             if (m_Monitors == null)
                 return;
 
@@ -47,7 +52,7 @@ namespace Discord
                 // Monitors destroyed since connecting are skipped.
                 if (m_Monitors[i] != null)
                 {
-                    m_Monitors[i].Signal(m_Names[i]);
+                    call(m_Monitors[i], m_Names[i]);
                 }
             }
         }

@@ -1,37 +1,12 @@
 // Project type: an int value whose every set is passed to the connected GameEventMonitors.
 using System;
-using System.Collections.Generic;
 
 namespace Discord
 {
     [Serializable]
-    public class GameIntValue
+    public class GameIntValue : GameEvent
     {
-        [NonSerialized]
-        private List<GameEventMonitor> m_Monitors;
-        [NonSerialized]
-        private List<string> m_Names;
         private int m_Value;
-
-        public void Connect(GameEventMonitor monitor, string name)
-        {
-            if (m_Monitors == null)
-            {
-                m_Monitors = new List<GameEventMonitor>();
-                m_Names = new List<string>();
-            }
-
-            int index = m_Monitors.IndexOf(monitor);
-            if (index >= 0)
-            {
-                m_Names[index] = name;
-            }
-            else
-            {
-                m_Monitors.Add(monitor);
-                m_Names.Add(name);
-            }
-        }
 
         /// <summary>
         /// Every set is signalled, even when the value is unchanged.
@@ -42,16 +17,7 @@ namespace Discord
             set
             {
                 m_Value = value;
-                if (m_Monitors == null)
-                    return;
-
-                for (int i = 0; i < m_Monitors.Count; ++i)
-                {
-                    if (m_Monitors[i] != null)
-                    {
-                        m_Monitors[i].IntSignal(m_Names[i], value);
-                    }
-                }
+                ForEachMonitor((monitor, name) => monitor.IntSignal(name, value));
             }
         }
     }
