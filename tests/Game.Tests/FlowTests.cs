@@ -50,9 +50,10 @@ public class FlowTests
 		GameFixture.Boot();
 		Assert.NotNull(PlayStateMk2.Instance);
 		Assert.True(PlayStateMk2.Instance.enabled);
-		Assert.True(SceneManager.GetSceneByName(GameFixture.LevelNames[0]).IsValid());
-		Assert.NotNull(Menu());
-		Assert.False(PauseManager.IsGamePaused);
+		// As boot left it, whatever tests ran since.
+		Assert.Equal(GameFixture.LevelNames[0], GameFixture.BootLevel);
+		Assert.Equal("PressStartMenu", GameFixture.BootMenu);
+		Assert.False(GameFixture.BootPaused);
 	}
 
 	[Fact]

@@ -14,6 +14,10 @@ public static class GameFixture
 {
 	public static GameDefBootLoader Loader { get; private set; }
 	public static readonly string[] LevelNames = { "Level0", "Level1", "Level2", "Level3", "Bonus" };
+	/// <summary>What the launch jobs left once boot came to rest (later tests change the world).</summary>
+	public static string BootMenu { get; private set; }
+	public static string BootLevel { get; private set; }
+	public static bool BootPaused { get; private set; }
 
 	public static void Boot()
 	{
@@ -55,6 +59,10 @@ public static class GameFixture
 		// The launch jobs load the first level and rest at the press-start menu.
 		Run(() => Singleton<MenuManager>.Instance.GetComponentInChildren<MenuHandler>() != null
 			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered);
+		MenuHandler menu = Singleton<MenuManager>.Instance.GetComponentInChildren<MenuHandler>();
+		BootMenu = menu != null ? menu.name : null;
+		BootLevel = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+		BootPaused = PauseManager.IsGamePaused;
 	}
 
 	/// <summary>Steps frames until the condition holds, at most the given count.</summary>
