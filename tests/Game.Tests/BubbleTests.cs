@@ -186,16 +186,11 @@ public class BubbleTests
 	}
 
 	/// <summary>
-	/// An avatar (its own messages off) with one form active on it, under a bubble world. The
-	/// fixture adds the online systems without starting them, so the ability analytics get a
-	/// session-less facade to push to.
+	/// An avatar (its own messages off) with one form active on it, under a bubble world.
 	/// </summary>
 	static Avatar Rig(out TransformDefinition form, GameObject baseSet = null)
 	{
 		GameObject world = World(false, out BubbleAttractor att, new Vector3(0f, 50f, 0f));
-		System.Reflection.FieldInfo facade = typeof(UbiservicesSystem).GetField("Facade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-		if (facade.GetValue(Singleton<UbiservicesSystem>.Instance) == null)
-			facade.SetValue(Singleton<UbiservicesSystem>.Instance, new UbiServices.Facade());
 		GameObject root = new GameObject("TestAvatar");
 		root.transform.SetParent(world.transform, false);
 		Avatar avatar = root.AddComponent<Avatar>();
@@ -238,7 +233,10 @@ public class BubbleTests
 			explode.UpdateAbility(false);
 			Assert.False(explode.IsCharging);
 			Assert.False(avatar.State.Check(AvatarStateFlag.Charging));
-			GameFixture.Frames(2);
+			// The next physics step takes the explosion in and works the push out, the one after
+			// applies it; a 60 Hz frame holds at most one 50 Hz step, so count steps, not frames.
+			float released = Time.fixedTime;
+			GameFixture.Run(() => Time.fixedTime > released + 1.5f * Time.fixedDeltaTime, 4);
 			Assert.True(bubbles[0].Body.velocity.x > 1f, "velocity " + bubbles[0].Body.velocity);
 		}
 		finally
