@@ -55,9 +55,13 @@ public class GhostMusicSync : Singleton<GhostMusicSync>
 		m_Playing = false;
 	}
 
+	/// <summary>
+	/// Gone at once, so a MusicSync starting its music in the same frame makes a new ghost
+	/// instead of playing on this one.
+	/// </summary>
 	public void Destroy()
 	{
 		m_Playing = false;
-		Object.Destroy(gameObject);
+		Object.DestroyImmediate(gameObject);
 	}
 }

@@ -170,6 +170,9 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 		m_CurrHalf = -1;
 		m_PulseId = -1;
 		m_IgnoreResponder = null;
+		// A ring stopped early (pushed out, pooled, destroyed with its level) leaves the lists.
+		s_ActivePulses.Remove( this );
+		( m_MinionMode ? s_ActiveMinionPulses : s_ActiveNormalPulses ).Remove( this );
 		if ( m_BubblePulse != null ) {
 			BubbleManager.RemovePulse( m_BubblePulse );
 			m_BubblePulse= null;
@@ -288,10 +291,10 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 		// At most four pulses of each kind run together; when full, the one two thirds of the way
 		// through the list is returned to the pool.
 		if ( checkList.Count >= 4 ) {
-			int toRemoveAt = checkList.Count * 2/3;
-			s_ActivePulses.Remove( checkList[ toRemoveAt ] );
-			ObjectPoolManager.Push( checkList[ toRemoveAt ].gameObject );
-			checkList.RemoveAt( toRemoveAt );
+			MusicPulseSource pushedOut = checkList[ checkList.Count * 2/3 ];
+			s_ActivePulses.Remove( pushedOut );
+			checkList.Remove( pushedOut );
+			ObjectPoolManager.Push( pushedOut.gameObject );
 		}
 		
 		if ( m_MinionMode ) {

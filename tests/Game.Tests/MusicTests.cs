@@ -162,6 +162,10 @@ public class MusicTests
 	[Fact]
 	public void PulseRingTriggersByDistanceAndTheRepeaterEchoesItOnce()
 	{
+		// A sync gone in the frame the next one starts its music must not take the new ghost along.
+		MusicSync old = MakeSync();
+		StartMusic(old);
+		Object.DestroyImmediate(old.gameObject);
 		MusicSync sync = MakeSync();
 		Recorder near = Responder("Stone", new Vector3(1, 0, 0));
 		near.gameObject.AddComponent<MusicPulseRepeater>().m_PulseBeatLength = 2;
@@ -197,6 +201,10 @@ public class MusicTests
 			for (int i = 0; i < 5; ++i)
 				MusicPulseSource.CreatePulse(Vector3.zero, null, 1);
 			Assert.True(GameFixture.Run(() => MusicPulseSource.ActivePulses.Count == 4, 60));
+			// One destroyed mid-ring (as by a level load) leaves the list.
+			MusicPulseSource gone = MusicPulseSource.ActivePulses[0];
+			Object.DestroyImmediate(gone.gameObject);
+			Assert.Equal(3, MusicPulseSource.ActivePulses.Count);
 			Assert.True(GameFixture.Run(() => MusicPulseSource.ActivePulses.Count == 0, 200));
 		}
 		finally { Clean(sync); }
