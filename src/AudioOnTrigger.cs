@@ -464,6 +464,7 @@ public class AudioTrigger
         if (
             m_MessageType == AudioMessage.RtpcEnterExit
             || m_MessageType == AudioMessage.RtpcToObject
+            || m_MessageType == AudioMessage.RtpcDistanceToAvatar
            )
         {
             if (m_audioOnTrigger)
@@ -512,9 +513,7 @@ public class AudioTrigger
                 if (eventName != String.Empty)
                 {
                     String triggerToPost = eventName;
-                    // The enter flag also governs the exit trigger; m_ResolveExitToChord is not
-                    // read here.
-                    if (m_ResolveEnterToChord)
+                    if (enter ? m_ResolveEnterToChord : m_ResolveExitToChord)
                     {
                         triggerToPost = Singleton<MusicSync>.Instance.ResolveTriggerToChord(eventName);
                     }

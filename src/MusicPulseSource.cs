@@ -134,7 +134,7 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 		public int m_HalfIndex;
 		public int CompareTo( MinionPulseInfo other )
 		{
-			if ( m_Distance > other.m_Distance ) {
+			if ( m_Distance < other.m_Distance ) {
 				return -1;
 			} else {
 				return 1;

@@ -101,7 +101,7 @@ class ScaleRiseRtpc
                     if (notesAreFloats == false)
                     {
                         realNoteBit = StingerPulseInfo.MidiNoteNameToNoteNumber(s);
-						realNoteBit -= StingerPulseInfo.MidiNoteNameToNoteNumber(n.m_RootNote);
+						realNoteBit -= realRootNote;
                     }
                     
                     n.m_scale.Add(realNoteBit);
@@ -117,7 +117,7 @@ class ScaleRiseRtpc
                     if (notesAreFloats == false)
                     {
                         realNoteBit = StingerPulseInfo.MidiNoteNameToNoteNumber(s);
-						realNoteBit -= StingerPulseInfo.MidiNoteNameToNoteNumber(n.m_RootNote);
+						realNoteBit -= realRootNote;
                     }
                     
                     n.m_scaleDown.Add(realNoteBit);

@@ -92,8 +92,8 @@ public class SoundEventGenerator : EventReceiverMonoBehaviour
 
 	public override void OnEvent(string value) 
 	{
-		// With a SoundObject present, every entry is posted as an event on its handle, whatever
-		// its m_Type.
+		// With a SoundObject present, Play and PlayAndTrack entries are posted as events on its
+		// handle; the other types keep their own path.
 		if (m_LocalSoundObject != null)
 		{
 			// A null set means this game event has no mapping.
@@ -102,7 +102,10 @@ public class SoundEventGenerator : EventReceiverMonoBehaviour
 			{
 				foreach (SoundEventGen listen in gen.m_Gens)
 				{
-					m_LocalSoundObject.HandleEvent(listen.m_SoundEvent);
+					if (listen.m_Type == SoundEventGen.GenType.Play || listen.m_Type == SoundEventGen.GenType.PlayAndTrack)
+						m_LocalSoundObject.HandleEvent(listen.m_SoundEvent);
+					else
+						listen.Trigger(gameObject);
 				}
 			}
 		}

@@ -34,6 +34,7 @@ public class WindVolume : MonoBehaviour
     public bool m_HasAudio = false;
     
     private Coroutine m_updateSelfCompleteCoRoutine = null;
+    private Coroutine m_windFadeCoRoutine = null;
 
     public bool m_BlowAvatar = true;
 
@@ -95,9 +96,11 @@ public class WindVolume : MonoBehaviour
                 if(m_WindActive)
                 {
                     m_BlowWindStart.Signal();
-                    // This stops coroutines by name, which affects only the ones started with a
-                    // string name.
-                    Singleton<MusicSync>.Instance.StopCoroutine("UpdateRtpcSelfComplete");
+                    // Stops the fades a previous stop started, so they do not pull the RTPCs down.
+                    if (m_windFadeCoRoutine != null)
+                        Singleton<MusicSync>.Instance.StopCoroutine(m_windFadeCoRoutine);
+                    if (m_updateSelfCompleteCoRoutine != null)
+                        Singleton<MusicSync>.Instance.StopCoroutine(m_updateSelfCompleteCoRoutine);
                 }
                 else
                 {
@@ -105,8 +108,8 @@ public class WindVolume : MonoBehaviour
                     
                     // When the wind stops, both RTPCs ease to 0 without being destroyed, so they
                     // can be used again.
-                    Singleton<MusicSync>.Instance.StartCoroutine(UpdateRtpcSelfComplete(_windRtpc, 0.0f, false));
-                    Singleton<MusicSync>.Instance.StartCoroutine(UpdateRtpcSelfComplete(_masterLpFilterRtpc, 0.0f, false));
+                    m_windFadeCoRoutine = Singleton<MusicSync>.Instance.StartCoroutine(UpdateRtpcSelfComplete(_windRtpc, 0.0f, false));
+                    m_updateSelfCompleteCoRoutine = Singleton<MusicSync>.Instance.StartCoroutine(UpdateRtpcSelfComplete(_masterLpFilterRtpc, 0.0f, false));
                 }
             }
         }
