@@ -348,6 +348,7 @@ public class SoundTests
 	public void MinionPulseReachesTheNearerSpawnerFirstAndBothInTurn()
 	{
 		Sync(out bool made);
+		MusicPulseSource pulse = null;
 		MinionPulseEffect[] effects = new MinionPulseEffect[2];
 		for (int i = 0; i < 2; ++i)
 		{
@@ -359,7 +360,7 @@ public class SoundTests
 		try
 		{
 			GameFixture.Frames(1);
-			MusicPulseSource.CreateMinionPulse(Vector3.zero, null, 4);
+			pulse = MusicPulseSource.CreateMinionPulse(Vector3.zero, null, 4);
 			int[] hitAt = { -1, -1 };
 			for (int frame = 0; frame < 120 && hitAt[1] < 0; ++frame)
 			{
@@ -370,6 +371,10 @@ public class SoundTests
 			}
 			Assert.True(hitAt[0] >= 0 && hitAt[1] > hitAt[0], "hit at " + hitAt[0] + ", " + hitAt[1]);
 		}
-		finally { Clean(made, effects[0], effects[1]); }
+		finally
+		{
+			GameFixture.Run(() => !MusicPulseSource.ActivePulses.Contains(pulse), 200);
+			Clean(made, effects[0], effects[1]);
+		}
 	}
 }
