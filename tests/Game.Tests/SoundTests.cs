@@ -201,7 +201,7 @@ public class SoundTests
 			Assert.Contains(source, ak.auxSendObjects);
 			Physics.Touch(source.GetComponent<SphereCollider>(), roomCollider);
 			emitter.transform.position = new Vector3(3f, 0f, 0f);
-			GameFixture.Frames(1);
+			GameFixture.Frames(2); // a frame without a fixed step sends no contact
 			Assert.Equal(new[] { env }, ak.m_envData.auxSendValues);
 			Assert.Equal(emitter.transform.position, source.transform.position);
 
