@@ -22,14 +22,13 @@ namespace Discord
 			if (psession == null)
 				return;
 
-			// Cached on first feed; assumes the controller's parameter list does not change
-			// afterwards.
+			// Cached on first feed; parameters declared afterwards are not fed.
 			if (m_AnimParams == null)
 				m_AnimParams = m_Animator.parameters;
 
 			int fedIndex = -1;
 
-			int count = m_Animator.parameterCount;
+			int count = m_AnimParams.Length;
 			for(int i = 0; i < count; i++)
 			{
 				AnimatorControllerParameter param = m_AnimParams[i];

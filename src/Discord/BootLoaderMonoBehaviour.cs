@@ -60,6 +60,7 @@ namespace Discord
 			AddSystem<NetHandler>();
 			AddSystem<Tracking>();
 			AddSystem<TrackingAccumulator>();
+			FrameRateSentinel.CheckSentinelExists(this);
 
 			m_Extensions = GetComponentsInChildren<BootExtension>(true);
 			foreach (BootExtension extension in m_Extensions)

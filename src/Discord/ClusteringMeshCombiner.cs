@@ -200,6 +200,7 @@ namespace Discord
         public GameObject           m_CombineRoot;
 
         private StringBuilder       m_NameBuilder;
+        private HashSet<MeshRenderer> m_Skipped = new HashSet<MeshRenderer>();
 
         public bool IsCombined { get { return m_CombineRoot != null; } }
 
@@ -286,6 +287,7 @@ namespace Discord
                     long oldHash = 0;
 
                     MeshRenderer renderer = null;
+                    m_Skipped.Clear();
                     for (int i = 0; i < count; ++i) // mesh has been found
                     {
                         MeshFilter filter = combineTargets[i];
@@ -296,6 +298,7 @@ namespace Discord
 
                             if (renderer != null) // and a renderer component has been found
                             {
+                                m_Skipped.Add(renderer); // until one of its submeshes is taken
                                 bool includeInCombine = true;
                                 if (renderer.isPartOfStaticBatch) // shouldn't happen, this class must run before the static batch builder
                                 {
@@ -348,6 +351,7 @@ namespace Discord
                                             job.transform = this.transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
                                             currentSet.m_Layer = Mathf.Max(renderer.gameObject.layer, currentSet.m_Layer);
                                             currentSet.Add(job);
+                                            m_Skipped.Remove(renderer);
                                         }
                                     }
                                 }
@@ -359,7 +363,7 @@ namespace Discord
                 }
 
                 // Runs even when nothing was combined; the originals then get their fate although
-                // no Combined root was made.
+                // no Combined root was made, except children holding a renderer left out of it.
                 ApplyFate();
                 InjectColliders();
             }
@@ -511,7 +515,7 @@ namespace Discord
         void ApplyFate()
         {
             // Children are gathered first because Destroy would alter the child list while it is
-            // being walked.
+            // being walked. A child with a renderer left out of the combine keeps its fate off.
             List<Transform> needFixing = new List<Transform>();
 
             int len = transform.childCount;
@@ -519,7 +523,7 @@ namespace Discord
             {
                 Transform child = transform.GetChild(i);
 
-                if (child.gameObject != m_CombineRoot)
+                if (child.gameObject != m_CombineRoot && !System.Array.Exists(child.GetComponentsInChildren<MeshRenderer>(), m_Skipped.Contains))
                 {
                     needFixing.Add(child);
                 }

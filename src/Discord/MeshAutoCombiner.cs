@@ -69,7 +69,7 @@ namespace Discord
             }
 
             // Sent even when neither combiner was found or added.
-            this.SendMessage("OnMeshCombined", SendMessageOptions.DontRequireReceiver);
+            this.SendMessage("MeshCombined", SendMessageOptions.DontRequireReceiver);
 
         }
 

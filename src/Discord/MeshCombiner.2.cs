@@ -354,9 +354,8 @@ namespace Discord {
 				case CombineType.MultiMaterial:
 				case CombineType.MultiMaterialBig:
 				case CombineType.UsingLODObject:
-					// Only the combined root is scanned; the UsingLODObject case still reads
-					// m_CombineRoot, not m_LODRoot.
-					MeshFilter[] filters = m_CombineRoot.GetComponentsInChildren<MeshFilter>(true);
+					// The LOD object stands in for the combined root in the UsingLODObject case.
+					MeshFilter[] filters = (m_CombineType == CombineType.UsingLODObject ? m_LODRoot : m_CombineRoot).GetComponentsInChildren<MeshFilter>(true);
 					int count = filters.Length;
 					for( int f = 0; f < count; f++ ) {
 						if( filters[f].gameObject.activeSelf ) {
