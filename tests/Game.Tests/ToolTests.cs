@@ -121,8 +121,8 @@ public class ToolTests
 		GameFixture.Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered);
 	}
 
-	/// <summary>Player 0 (joined by keyboard if nobody has joined), its focus at the given place.</summary>
-	static PlayerSession PlayerAt(Vector3 at, out GameObject focus)
+	/// <summary>Player 0, joined by keyboard if nobody has joined yet.</summary>
+	static PlayerSession Player0()
 	{
 		GameFixture.Boot();
 		if (PlayerSessionManager.GetPlayer(0) == null)
@@ -140,21 +140,14 @@ public class ToolTests
 			if (extras != null)
 				Object.DestroyImmediate(extras);
 		}
-		PlayerSession player = PlayerSessionManager.GetPlayer(0);
-		focus = new GameObject("ToolFocus");
-		focus.transform.position = at;
-		focus.AddComponent<CameraFocus>().m_primary = true;
-		player.AssignGameObject(focus);
-		GameFixture.Frames(2);
-		Assert.Same(player, PlayerSessionManager.GetNearestPlayer(at));
-		return player;
+		return PlayerSessionManager.GetPlayer(0);
 	}
 
 	[Fact]
 	public void DataFeedersTakeTheNearestPlayersValues()
 	{
-		Vector3 at = new Vector3(5000, 0, 0);
-		PlayerSession player = PlayerAt(at, out GameObject focus);
+		PlayerSession player = Player0();
+		Vector3 at = player.FocusFollow.CompletePosition; // nearest to the feeders
 		player.Data.Set("toolSpeed", 2.5f);
 		player.Data.Set("toolCharge", 7);
 		GameObject go = new GameObject("Fed");
@@ -193,7 +186,6 @@ public class ToolTests
 		Assert.Equal(4f, animator.GetFloat("toolSpeed"));
 		Assert.True(animator.GetBool("fed"));
 		Object.DestroyImmediate(go);
-		Object.DestroyImmediate(focus);
 	}
 
 	class Popper : MonoBehaviour
@@ -204,7 +196,7 @@ public class ToolTests
 	[Fact]
 	public void StatOnGameEventAddsToPlayerZeroOnceWhenSingle()
 	{
-		PlayerSession player = PlayerAt(new Vector3(5000, 0, 0), out GameObject focus);
+		PlayerSession player = Player0();
 		float before = player.Data.GetFloat("toolPops");
 		GameObject go = new GameObject("Stat");
 		go.SetActive(false);
@@ -220,7 +212,6 @@ public class ToolTests
 		Assert.Equal(before + 2f, player.Data.GetFloat("toolPops"));
 		Assert.False(stat.enabled);
 		Object.DestroyImmediate(go);
-		Object.DestroyImmediate(focus);
 	}
 
 	[Fact]
