@@ -225,7 +225,8 @@ public class ServiceTests
 				System.Threading.Interlocked.Increment(ref jobsDone);
 			}, owner);
 		}
-		GameFixture.Run(() => jobsDone == jobs, 600);
+		// The workers run in real time, not in frames.
+		GameFixture.Run(() => { System.Threading.Thread.Sleep(1); return jobsDone == jobs; }, 5000);
 		GameFixture.Frames(3);
 		Assert.NotEqual(mainThread, jobThread);
 		Assert.Equal(jobs * calls, arrived);
