@@ -97,6 +97,7 @@ public class LevelExitHandler : MonoBehaviour
 	GameView						m_View = null;
 	Avatar							m_Avatar = null;
 	Transform						m_EyeVisuals = null;
+	Coroutine						m_EyeLerp = null;
 
 	//-------------------------------------------------------------------------
 	float TotalExitTime
@@ -156,8 +157,11 @@ public class LevelExitHandler : MonoBehaviour
 		if ( BootLoader.Booted )
 		{
 			// Releases the movement block in case the handler is disabled while the exit camera
-			// holds it.
-			InputSystem.Filter.UnblockFilter( "move" );
+			// holds it; InputFilter keeps a set, so a block held by others is left alone.
+			if ( m_UsingExitCamera && m_EyeVisuals != null )
+			{
+				InputSystem.Filter.UnblockFilter( "move" );
+			}
 
 			ThreadHandler.RemoveThreadCalls( this );
 		}
@@ -190,13 +194,14 @@ public class LevelExitHandler : MonoBehaviour
 				// If this is not a bubble we have already found as a neighbor, use it to find neighbors.
 				if ( valid )
 				{
-					// A valid candidate fills every empty slot and replaces every farther stored
-					// neighbour, so several slots can hold the same index.
+					// A valid candidate fills the first empty slot or replaces the first farther
+					// stored neighbour, so each index is held in one slot only.
 					for ( int j = 0; j < 6; ++j )
 					{
 						if ( m_BubbleState[i].m_Local[j] == -1 )
 						{
 							m_BubbleState[i].m_Local[j] = start;
+							break;
 						}
 						else
 						{
@@ -208,6 +213,7 @@ public class LevelExitHandler : MonoBehaviour
 							if ( a.sqrMagnitude < b.sqrMagnitude )
 							{
 								m_BubbleState[i].m_Local[j] = start;
+								break;
 							}							
 						}
 					}
@@ -396,10 +402,13 @@ public class LevelExitHandler : MonoBehaviour
 
 					// The running lerp is stopped before a new one starts so two lerps do not
 					// fight.
-					StopCoroutine( "LerpEyeVisuals" );
+					if ( m_EyeLerp != null )
+					{
+						StopCoroutine( m_EyeLerp );
+					}
 			
 					// Let the eyes move towards their home position.
-					StartCoroutine( LerpEyeVisuals( m_EyeVisualsLerpToSpeed ) );
+					m_EyeLerp = StartCoroutine( LerpEyeVisuals( m_EyeVisualsLerpToSpeed ) );
 
 					InputSystem.Filter.BlockFilter( "move" );
 				}
@@ -427,10 +436,13 @@ public class LevelExitHandler : MonoBehaviour
 					}
 					m_EyeVisuals.SetParent( m_Avatar.m_Eye.transform, true );
 			
-					StopCoroutine( "LerpEyeVisuals" );
+					if ( m_EyeLerp != null )
+					{
+						StopCoroutine( m_EyeLerp );
+					}
 			
 					// Smooth this back
-					StartCoroutine( LerpEyeVisuals( m_EyeVisualsLerpFromSpeed ) );
+					m_EyeLerp = StartCoroutine( LerpEyeVisuals( m_EyeVisualsLerpFromSpeed ) );
 
 					InputSystem.Filter.UnblockFilter( "move" );
 				}
@@ -587,6 +599,7 @@ public class LevelExitHandler : MonoBehaviour
 		yield return null;
 		yield return ScreenOverlayManager.YieldUntilScreenFullyCovered();
 		ScreenOverlayManager.ReleaseOverlay( this );
+		PauseManager.UnBlockGamePause( this );
 
 		// Check the scene that is currently loaded.
 		UnityEngine.SceneManagement.Scene	scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
@@ -595,7 +608,6 @@ public class LevelExitHandler : MonoBehaviour
 		// one.
 		if ( scene.name.Equals( BubblesGame.BubblesInstance.m_CreditsLevelName ) )
 		{
-			PauseManager.UnBlockGamePause( this );
 			PlayStateMk2.Instance.ReturnMainMenuAfterCompleteGame();
 		}
 		else
@@ -607,7 +619,6 @@ public class LevelExitHandler : MonoBehaviour
 			{
 				if ( scene.name.Equals( BubblesGame.BubblesInstance.m_LevelNames[i] ) )
 				{
-					PauseManager.UnBlockGamePause( this );
 					PlayStateMk2.Instance.GotoNextLevel();
 					hasNotFound = false;
 				}

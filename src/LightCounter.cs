@@ -121,9 +121,13 @@ public class LightCounter : ExtendedMonoBehaviour
 			LightConnectionArc[] arcs = transform.parent.GetComponentsInChildren<LightConnectionArc>();
 			for (int i = arcs.Length; i-- > 0; )
 			{
+				// Arcs draw through their effect prefab and carry no LineRenderer of their own.
 				LineRenderer line = arcs[i].GetComponent<LineRenderer>();
-				line.startColor = m_EffectColour;
-				line.endColor = m_EffectColour;
+				if (line)
+				{
+					line.startColor = m_EffectColour;
+					line.endColor = m_EffectColour;
+				}
 			}
 			MusicStemExitChecker.TrackChallenge(this);
 			SoundEngine.SetState("LastPuzzle", "False");
@@ -533,10 +537,10 @@ public class LightCounterSingleArc : ExtendedMonoBehaviour
 		m_Start = start;
 		
 		// The trail is prefilled with one frame's worth of motion per point, so it is full from
-		// the first frame.
+		// the first frame; the prefill does not age the arc.
 		for (int i = 0; i < m_PointCount; i++)
 		{
-			UpdatePosition(0.016f);
+			UpdatePosition(0.016f, false);
 		}
 	}
 
@@ -567,7 +571,7 @@ public class LightCounterSingleArc : ExtendedMonoBehaviour
 		}
 	}
 
-	private void UpdatePosition(float deltaTime)
+	private void UpdatePosition(float deltaTime, bool age = true)
 	{
 		if (deltaTime > 0.0001f)
 		{
@@ -579,13 +583,11 @@ public class LightCounterSingleArc : ExtendedMonoBehaviour
 			m_Vel = VectorUtils.ProjectOntoPlane(tempVel, m_CurrPos).normalized * m_Speed;
 			AddPos(m_CurrPos);
 
-			if (PauseManager.IsGamePaused == false)
+			if (age && PauseManager.IsGamePaused == false)
 			{
 				if (m_Age > m_TransitTime + m_HoldTime)
 				{
 					float ratio = (m_Age - (m_TransitTime + m_HoldTime)) / m_ExitTime;
-					// Time.deltaTime is used here rather than the parameter, so during the Init
-					// prefill the exit offset follows the real frame time.
 					transform.position += m_ExitDir * (Time.deltaTime * ratio * ratio * 3.0f);
 				}
 

@@ -156,16 +156,15 @@ public class TotemCollector : MonoBehaviour
 
         if (m_TotemManager.Totem2 != null)
         {
-            // The inner assignment runs first, then the outer one overwrites it. Example: 0.2 and
-            // 0.2 give 0.
-            m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.CurrentTotem.GetComponent<Totem>().m_rewardSpawnDelay - (m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.Totem2.GetComponent<Totem>().m_rewardSpawnDelay);
+            // Delays add up as the reward times do. Example: 0.2 and 0.2 give 0.4.
+            m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.CurrentTotem.GetComponent<Totem>().m_rewardSpawnDelay + (m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.Totem2.GetComponent<Totem>().m_rewardSpawnDelay);
         }
 
         if (m_TotemManager.Totem3 != null)
         {
 
-            // Example: three totems at 0.2 each give 0.2 - 0.2 - 0.2 = -0.2.
-            m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.CurrentTotem.GetComponent<Totem>().m_rewardSpawnDelay - (m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.Totem2.GetComponent<Totem>().m_rewardSpawnDelay) - (m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.Totem3.GetComponent<Totem>().m_rewardSpawnDelay);
+            // Example: three totems at 0.2 each give 0.6.
+            m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.CurrentTotem.GetComponent<Totem>().m_rewardSpawnDelay + (m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.Totem2.GetComponent<Totem>().m_rewardSpawnDelay) + (m_PrizeSpawner.GetComponent<BubbleSpawner>().m_SpawnDelay = m_TotemManager.Totem3.GetComponent<Totem>().m_rewardSpawnDelay);
         }
     }
 

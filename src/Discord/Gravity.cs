@@ -11,7 +11,8 @@ namespace Discord
 	{
 		public Transform	m_Owner;
 
-		private Vector3		m_PrevTest = VectorUtils.zero3;
+		// Starts far off, so the first query always samples the sources.
+		private Vector3		m_PrevTest = new Vector3 (float.MaxValue, 0.0f, 0.0f);
 		private Vector3		m_PrevResult = VectorUtils.zero3;
 		private int			m_LastFrame = -1;
 		/// <summary>

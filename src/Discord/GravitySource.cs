@@ -76,6 +76,8 @@ namespace Discord
 				for (int i = 0; i < num; i++)
 				{
 					GravitySource src = s_AllSources [i];
+					// Reset per source, so one that writes no ratio does not take the previous one.
+					localRatio = 0.0f;
 
 					if (src.m_Exclusive)
 					{

@@ -114,18 +114,12 @@ namespace Discord
 					}
 					case FalloffType.exponential:
 					{
-						// Exponential falloff measures from the centre, not the surface, and
-						// yields nothing at or beyond m_Range.
-						if (dist < m_Range)
-						{
-							Vector3 norm = diff * (1.0f / dist);
-							ratio = 1.0f - (dist / m_Range);
-							ratio = ratio * ratio;
-							float inten = ratio * m_Intensity;
-							return norm * -inten;
-						}
-
-						break;
+						// Measured from the surface as in linear mode, with full strength inside.
+						Vector3 norm = diff * (1.0f / dist);
+						ratio = Mathf.Clamp01 (1.0f - ((dist - m_PlanetRadius) / m_Range));
+						ratio = ratio * ratio;
+						float inten = ratio * m_Intensity;
+						return norm * -inten;
 					}
 				}
 			}
