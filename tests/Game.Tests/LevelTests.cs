@@ -159,19 +159,25 @@ public class LevelTests
 		bool blocked = !InputSystem.Filter.IsActiveFilter("move");
 		try
 		{
-			GameFixture.Frames(60);
+			GameFixture.Frames(1);
 			var states = (List<LevelExitHandler.BubbleEffectState>)typeof(LevelExitHandler)
 				.GetField("m_BubbleState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(exit);
-			int filled = 0;
-			foreach (var state in states)
+			// The neighbour search runs on a worker: each bubble's filled slots must stay distinct.
+			bool distinct = true;
+			System.Func<int> filled = () =>
 			{
-				var seen = new HashSet<int>();
-				foreach (int n in state.m_Local)
-					if (n != -1)
-						Assert.True(seen.Add(n));
-				filled += seen.Count;
-			}
-			Assert.True(filled > states.Count * 2);
+				int count = 0;
+				foreach (var state in states)
+				{
+					var seen = new HashSet<int>();
+					foreach (int n in state.m_Local.Clone() as int[])
+						distinct &= n == -1 || seen.Add(n);
+					count += seen.Count;
+				}
+				return count;
+			};
+			Assert.True(GameFixture.Run(() => filled() > states.Count * 3));
+			Assert.True(distinct);
 
 			// A move block held elsewhere (the play start's) outlives a handler that never blocked.
 			InputSystem.Filter.BlockFilter("move");
@@ -464,9 +470,8 @@ public class LevelTests
 		try
 		{
 			Physics.Touch(pitCol, rockCol);
-			GameFixture.Frames(2);
+			Assert.True(GameFixture.Run(() => pit.m_SuckedBody == body, 5));
 			Physics.Separate(pitCol, rockCol);
-			Assert.Same(body, pit.m_SuckedBody);
 			Assert.False(pit.m_SuckVolume.gameObject.activeSelf);
 			GameFixture.Frames(20);
 			Assert.True(body.velocity.x < 0f); // drawn towards the attractor
