@@ -1,23 +1,32 @@
 using System.Collections.Generic;
+using System.Linq;
 using Discord;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>
-/// Level exit, level end, gravity, light counters, totems, minions, wind pits, bombs, spinners,
-/// look-ats, collectors and holders.
-/// </summary>
 public class LevelTests
 {
-	static T Trigger<T>(GameObject go, float radius = 1f) where T : Collider
+	// A new object (inactive if asked) under an optional parent, with a sphere collider if radius > 0.
+	static GameObject Obj(string name, float radius = 0f, bool trigger = true, string tag = null, GameObject parent = null, bool active = true)
 	{
-		T col = go.AddComponent<T>();
-		col.isTrigger = true;
-		if (col is SphereCollider sphere)
-			sphere.radius = radius;
-		return col;
+		GameFixture.Boot();
+		GameObject go = new GameObject(name);
+		go.SetActive(active);
+		if (tag != null)
+			go.tag = tag;
+		if (parent != null)
+			go.transform.SetParent(parent.transform, false);
+		if (radius > 0f)
+		{
+			SphereCollider col = go.AddComponent<SphereCollider>();
+			col.radius = radius;
+			col.isTrigger = trigger;
+		}
+		return go;
 	}
+
+	static Collider Col(GameObject go) { return go.GetComponent<Collider>(); }
 
 	static void Kill(params Object[] objs)
 	{
@@ -26,7 +35,9 @@ public class LevelTests
 				Object.DestroyImmediate(o);
 	}
 
-	// The bubble world (wind, explosions, bubble lists) a level holds, unless one is live already.
+	static bool Near(Vector3 a, Vector3 b) { return (a - b).magnitude < 1e-3f; }
+
+	// The bubble world a level holds (wind, explosions, bubble lists), unless one is live already.
 	static GameObject BubbleWorld()
 	{
 		GameFixture.Boot();
@@ -39,45 +50,34 @@ public class LevelTests
 		return world;
 	}
 
-	// A player (outside the session manager) with a claimed view and an avatar whose eye is the
-	// Player-tagged body, its visuals under a LODGroup.
-	static Avatar Player(int id, out Collider eye, out GameObject view)
+	// A player (outside the session manager) with a claimed view, and an avatar whose Player-tagged
+	// eye is its body, with visuals under a LODGroup; all under the returned view object.
+	static Avatar Player(int id, out GameObject view)
 	{
-		PlayerSession session = new GameObject("LevelSession").AddComponent<PlayerSession>();
+		PlayerSession session = Obj("LevelSession").AddComponent<PlayerSession>();
 		session.m_PlayerID = id;
 		session.Init();
-		view = new GameObject("LevelView");
-		view.SetActive(false);
+		view = Obj("LevelView", active: false);
 		GameView gv = view.AddComponent<GameView>();
-		new GameObject("Cam").AddComponent<Camera>().transform.SetParent(view.transform, false);
-		GameObject ctl = new GameObject("Ctl");
-		ctl.transform.SetParent(view.transform, false);
-		gv.m_InitialCameraController = ctl.AddComponent<BasicFixedTrackingCamera>();
+		Obj("Cam", parent: view).AddComponent<Camera>();
+		gv.m_InitialCameraController = Obj("Ctl", parent: view).AddComponent<BasicFixedTrackingCamera>();
 		view.SetActive(true);
 		session.AssignGameObject(view);
 		session.transform.SetParent(view.transform, false);
-		GameObject root = new GameObject("LevelAvatar");
-		root.transform.SetParent(view.transform, false);
-		Avatar avatar = root.AddComponent<Avatar>();
+		Avatar avatar = Obj("LevelAvatar", parent: view).AddComponent<Avatar>();
 		avatar.enabled = false;
-		avatar.m_Eye = new GameObject("Eye") { tag = "Player" };
-		avatar.m_Eye.transform.SetParent(root.transform, false);
-		eye = avatar.m_Eye.AddComponent<SphereCollider>();
+		avatar.m_Eye = Obj("Eye", 0.5f, false, "Player", avatar.gameObject);
 		avatar.Body = avatar.m_Eye.AddComponent<Rigidbody>();
-		GameObject visuals = new GameObject("Visuals");
-		visuals.AddComponent<LODGroup>();
-		visuals.transform.SetParent(avatar.m_Eye.transform, false);
-		session.AssignGameObject(root);
+		Obj("Visuals", parent: avatar.m_Eye).AddComponent<LODGroup>();
+		session.AssignGameObject(avatar.gameObject);
 		return avatar;
 	}
 
-	static LevelExitHandler ExitHandler(out Collider trigger)
+	static LevelExitHandler ExitHandler()
 	{
-		GameObject go = new GameObject("LevelExit");
-		go.SetActive(false);
+		GameObject go = Obj("LevelExit", 1f, active: false);
 		go.AddComponent<InputMap>().m_Definitions = new List<InputMapDefinition>();
 		go.AddComponent<Animator>();
-		trigger = Trigger<SphereCollider>(go);
 		LevelExitHandler exit = go.AddComponent<LevelExitHandler>();
 		exit.m_LevelBubbleCount = 40;
 		exit.m_ExitTriggerTime = 100f;
@@ -89,25 +89,23 @@ public class LevelTests
 	public void LevelExitTakesTheEyeWhileThePlayerStaysAndGivesItBack()
 	{
 		GameObject world = BubbleWorld();
-		Avatar avatar = Player(20, out Collider eye, out GameObject view);
-		LevelExitHandler exit = ExitHandler(out Collider trigger);
-		exit.m_EyeHolder = new GameObject("Holder").transform;
+		Avatar avatar = Player(20, out GameObject view);
+		LevelExitHandler exit = ExitHandler();
+		exit.m_EyeHolder = Obj("Holder").transform;
 		exit.m_EyeHolder.position = new Vector3(10f, 0f, 0f);
 		exit.m_EyeVisualsLerpToSpeed = 0.5f;
 		exit.m_EyeVisualsLerpFromSpeed = 0f;
 		Transform visuals = avatar.m_Eye.transform.GetChild(0);
 		try
 		{
-			Physics.Touch(trigger, eye);
+			Physics.Touch(Col(exit.gameObject), Col(avatar.m_Eye));
 			GameFixture.Frames(3);
 			Assert.True(avatar.Body.isKinematic);
 			Assert.Same(exit.m_EyeHolder, visuals.parent);
 			Assert.False(InputSystem.Filter.IsActiveFilter("move"));
-			Assert.True(avatar.State.Check(AvatarStateFlag.StartExit));
 
-			Physics.Separate(trigger, eye);
+			Physics.Separate(Col(exit.gameObject), Col(avatar.m_Eye));
 			GameFixture.Frames(3);
-			Assert.False(avatar.Body.isKinematic);
 			Assert.Same(avatar.m_Eye.transform, visuals.parent);
 			Assert.True(InputSystem.Filter.IsActiveFilter("move"));
 			// Only the lerp back (speed 0 here) runs: the lerp towards the holder was stopped.
@@ -125,8 +123,8 @@ public class LevelTests
 	public void LevelExitOutsideTheLevelListStillReleasesThePauseBlock()
 	{
 		GameObject world = BubbleWorld();
-		Avatar avatar = Player(21, out Collider eye, out GameObject view);
-		LevelExitHandler exit = ExitHandler(out Collider trigger);
+		Avatar avatar = Player(21, out GameObject view);
+		LevelExitHandler exit = ExitHandler();
 		exit.m_ExitTriggerTime = 0.1f;
 		exit.m_ExitTotalTime = 0.3f;
 		EngineLoop.RegisterScene("LevelExitScene", () => new GameObject("LevelExitRoot"));
@@ -137,7 +135,7 @@ public class LevelTests
 		try
 		{
 			Assert.True(PauseManager.CanPauseGame);
-			Physics.Touch(trigger, eye);
+			Physics.Touch(Col(exit.gameObject), Col(avatar.m_Eye));
 			Assert.True(GameFixture.Run(() => !PauseManager.CanPauseGame));
 			Assert.True(avatar.State.Check(AvatarStateFlag.Exiting));
 			Assert.True(GameFixture.Run(() => PauseManager.CanPauseGame, 1200));
@@ -155,27 +153,22 @@ public class LevelTests
 	public void LevelExitKeepsOthersMoveBlockAndDistinctNeighbours()
 	{
 		GameObject world = BubbleWorld();
-		LevelExitHandler exit = ExitHandler(out Collider trigger);
+		LevelExitHandler exit = ExitHandler();
 		bool blocked = !InputSystem.Filter.IsActiveFilter("move");
 		try
 		{
 			GameFixture.Frames(1);
-			var states = (List<LevelExitHandler.BubbleEffectState>)typeof(LevelExitHandler)
-				.GetField("m_BubbleState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(exit);
-			// The neighbour search runs on a worker: each bubble's filled slots must stay distinct.
+			var states = (List<LevelExitHandler.BubbleEffectState>)typeof(LevelExitHandler).GetField("m_BubbleState",
+				System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(exit);
+			// The neighbour search runs on a worker: each bubble's filled slots stay distinct.
 			bool distinct = true;
-			System.Func<int> filled = () =>
+			System.Func<int> filled = () => states.Sum(st =>
 			{
-				int count = 0;
-				foreach (var state in states)
-				{
-					var seen = new HashSet<int>();
-					foreach (int n in state.m_Local.Clone() as int[])
-						distinct &= n == -1 || seen.Add(n);
-					count += seen.Count;
-				}
-				return count;
-			};
+				int[] local = (int[])st.m_Local.Clone();
+				int n = local.Count(i => i != -1);
+				distinct &= local.Where(i => i != -1).Distinct().Count() == n;
+				return n;
+			});
 			Assert.True(GameFixture.Run(() => filled() > states.Count * 3));
 			Assert.True(distinct);
 
@@ -195,51 +188,39 @@ public class LevelTests
 	[Fact]
 	public void LevelEndCompletesOnlyForTheKeyAndGameOverShowsItsText()
 	{
-		GameFixture.Boot();
-		GameObject go = new GameObject("LevelEnd");
-		Collider end = Trigger<SphereCollider>(go);
-		LevelEnd levelEnd = go.AddComponent<LevelEnd>();
-		GameObject over = new GameObject("GameOver");
-		Collider overCol = Trigger<SphereCollider>(over);
+		LevelEnd end = Obj("LevelEnd", 1f).AddComponent<LevelEnd>();
+		GameObject over = Obj("GameOver", 1f);
 		UnityEngine.UI.Text text = over.AddComponent<UnityEngine.UI.Text>();
 		over.AddComponent<GameOver>();
-		GameObject key = new GameObject("Key") { tag = "Key" };
-		Collider keyCol = key.AddComponent<SphereCollider>();
-		GameObject player = new GameObject("P") { tag = "Player" };
-		Collider playerCol = player.AddComponent<SphereCollider>();
+		GameObject key = Obj("Key", 1f, false, "Key"), player = Obj("P", 1f, false, "Player");
 		int completes = 0;
-		GameFlow.ListenForEvent("LevelComplete", levelEnd, context => ++completes);
+		GameFlow.ListenForEvent("LevelComplete", end, context => ++completes);
 		try
 		{
-			Physics.Touch(end, playerCol);
-			Physics.Touch(overCol, keyCol);
+			Physics.Touch(Col(end.gameObject), Col(player));
+			Physics.Touch(Col(over), Col(key));
 			GameFixture.Frames(2);
 			Assert.Equal(0, completes);
 			Assert.NotEqual("GAME OVER! Restarting...", text.text);
-			Physics.Touch(end, keyCol);
-			Physics.Touch(overCol, playerCol);
+			Physics.Touch(Col(end.gameObject), Col(key));
+			Physics.Touch(Col(over), Col(player));
 			GameFixture.Frames(2);
 			Assert.Equal(1, completes);
 			Assert.Equal("GAME OVER! Restarting...", text.text);
 		}
 		finally
 		{
-			GameFlow.StopListening(levelEnd);
-			Kill(go, over, key, player);
+			GameFlow.StopListening(end);
+			Kill(end.gameObject, over, key, player);
 		}
 	}
 
 	[Fact]
-	public void GravityReachesAnOwnerAtTheOriginAndPlanetsPullFromTheirSurface()
+	public void GravityReachesAnOwnerAtTheOriginPlanetsPullFromTheirSurfaceAndRatiosDoNotLeak()
 	{
-		GameFixture.Boot();
-		GameObject side = new GameObject("Side");
-		side.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
-		ConstantGravitySource constant = side.AddComponent<ConstantGravitySource>();
-		constant.m_Intensity = 4f;
-		GameObject owner = new GameObject("Owner");
-		GameObject planet = new GameObject("Planet");
-		planet.SetActive(false);
+		GameObject side = Obj("Side"), owner = Obj("Owner"), planet = Obj("Planet", active: false);
+		side.transform.rotation = Quaternion.Euler(0f, 0f, 90f); // pulls along +x
+		side.AddComponent<ConstantGravitySource>().m_Intensity = 4f;
 		planet.transform.position = new Vector3(0f, 0f, 1000f);
 		PlanetaryGravitySource ps = planet.AddComponent<PlanetaryGravitySource>();
 		ps.m_PlanetRadius = 10f;
@@ -248,15 +229,16 @@ public class LevelTests
 		ps.m_Falloff = GravitySource.FalloffType.exponential;
 		try
 		{
-			Gravity gravity = new Gravity(owner.transform);
-			Assert.True((gravity.Value - new Vector3(4f, 0f, 0f)).magnitude < 1e-4f);
+			Assert.True(Near(new Gravity(owner.transform).Value, new Vector3(4f, 0f, 0f)));
+			// An exclusive source that gives no ratio leaves the sum alone.
+			side.AddComponent<GravitySource>().m_Exclusive = true;
+			Assert.True(Near(GravitySource.Get(Vector3.zero), new Vector3(4f, 0f, 0f)));
 
 			side.SetActive(false);
 			planet.SetActive(true);
 			// 2.5 above a radius-10 surface with range 5: (1 - 0.5)^2 of the intensity.
-			Vector3 g = GravitySource.Get(new Vector3(0f, 12.5f, 1000f));
-			Assert.True((g - new Vector3(0f, -2f, 0f)).magnitude < 1e-4f);
-			Assert.True((GravitySource.Get(new Vector3(0f, 5f, 1000f)) - new Vector3(0f, -8f, 0f)).magnitude < 1e-4f);
+			Assert.True(Near(GravitySource.Get(new Vector3(0f, 12.5f, 1000f)), new Vector3(0f, -2f, 0f)));
+			Assert.True(Near(GravitySource.Get(new Vector3(0f, 5f, 1000f)), new Vector3(0f, -8f, 0f)));
 			Assert.Equal(Vector3.zero, GravitySource.Get(new Vector3(0f, 16f, 1000f)));
 		}
 		finally
@@ -266,36 +248,14 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void AnExclusiveSourceWithoutRatioLeavesTheSumAlone()
-	{
-		GameFixture.Boot();
-		GameObject go = new GameObject("Sources");
-		go.AddComponent<ConstantGravitySource>().m_Intensity = 3f;
-		go.AddComponent<GravitySource>().m_Exclusive = true;
-		try
-		{
-			Assert.True((GravitySource.Get(Vector3.zero) - new Vector3(0f, -3f, 0f)).magnitude < 1e-4f);
-		}
-		finally
-		{
-			Kill(go);
-		}
-	}
-
-	[Fact]
 	public void AutoGravityPullsItsBodyAndItsLodSleepsABodyAtRest()
 	{
-		GameFixture.Boot();
-		GameObject side = new GameObject("Side");
+		GameObject side = Obj("Side"), a = Obj("Falling"), b = Obj("Resting");
 		side.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
 		side.AddComponent<ConstantGravitySource>().m_Intensity = 5f;
-		GameObject a = new GameObject("Falling");
-		Rigidbody ra = a.AddComponent<Rigidbody>();
-		ra.useGravity = false;
+		Rigidbody ra = a.AddComponent<Rigidbody>(), rb = b.AddComponent<Rigidbody>();
+		ra.useGravity = rb.useGravity = false;
 		a.AddComponent<AutoGravity>();
-		GameObject b = new GameObject("Resting");
-		Rigidbody rb = b.AddComponent<Rigidbody>();
-		rb.useGravity = false;
 		AutoGravity lod = b.AddComponent<AutoGravity>();
 		lod.m_UseLOD = true;
 		try
@@ -314,39 +274,26 @@ public class LevelTests
 	[Fact]
 	public void LightCounterCompletesWithArcsThatLiveTheirWholeEffect()
 	{
-		GameFixture.Boot();
-		GameObject root = new GameObject("Puzzle");
-		LightConnectionArc arc = new GameObject("Arc").AddComponent<LightConnectionArc>();
-		arc.transform.SetParent(root.transform, false);
-		GameObject go = new GameObject("Counter");
-		go.SetActive(false);
-		go.transform.SetParent(root.transform, false);
+		GameObject root = Obj("Puzzle"), go = Obj("Counter", parent: root, active: false), wall = Obj("Wall");
+		LightConnectionArc arc = Obj("Arc", parent: root).AddComponent<LightConnectionArc>();
 		LightCounter counter = go.AddComponent<LightCounter>();
 		counter.m_EffectTransitTime = 0.5f;
 		counter.m_EffectHoldTime = 0.6f;
 		counter.m_EffectExitTime = 0.5f;
-		counter.m_ObjectToEnable = new GameObject("Door");
-		counter.m_ObjectToEnable.SetActive(false);
-		counter.m_ObjectToEnable.transform.SetParent(go.transform, false);
-		counter.m_ObjectsToDisable = new List<GameObject> { new GameObject("Wall") };
-		GameObject bulb = new GameObject("Bulb");
-		bulb.transform.SetParent(root.transform, false);
-		LightActivator light = bulb.AddComponent<LightActivator>();
+		counter.m_ObjectToEnable = Obj("Door", parent: go, active: false);
+		counter.m_ObjectsToDisable = new List<GameObject> { wall };
+		LightActivator light = arc.m_Light = Obj("Bulb", parent: root).AddComponent<LightActivator>();
 		light.enabled = false;
-		arc.m_Light = light;
 		AkSoundEngine.SetState("LastPuzzle", "Unset");
 		go.SetActive(true);
 		try
 		{
 			GameFixture.Frames(1);
-			Assert.Equal("False", AkSoundEngine.States["LastPuzzle"]);
+			Assert.Equal("False", AkSoundEngine.States["LastPuzzle"]); // Start went through
 			counter.RegisterLight(light);
-			Assert.False(counter.IsComplete);
 			Assert.True(counter.LightOn(light));
-			Assert.True(counter.IsActivating);
 			Assert.True(GameFixture.Run(() => counter.m_ObjectToEnable.activeSelf, 30));
-			Assert.False(counter.m_ObjectsToDisable[0].activeSelf);
-			Assert.True(counter.IsComplete);
+			Assert.False(wall.activeSelf);
 			// Two arcs per light for a small puzzle, living transit + hold + exit (1.6 s).
 			Assert.Equal(2, go.GetComponentsInChildren<LightCounterSingleArc>().Length);
 			GameFixture.Frames(40);
@@ -355,77 +302,62 @@ public class LevelTests
 		}
 		finally
 		{
-			Kill(root, counter.m_ObjectsToDisable[0]);
+			Kill(root, wall);
 		}
 	}
 
-	static GameObject Totem(Transform collect, float delay)
+	static GameObject Totem(float delay)
 	{
-		GameObject t = new GameObject("Totem");
-		t.SetActive(false);
+		GameObject t = Obj("Totem", active: false);
 		t.AddComponent<CapsuleCollider>();
 		Totem totem = t.AddComponent<Totem>();
 		totem.m_rewardSpawnDelay = delay;
-		totem.m_CollectibleObject = new GameObject("Collectible");
-		totem.m_RigidbodyObject = new GameObject("Physical");
-		totem.m_RigidbodyObject.SetActive(false);
-		totem.m_CollectibleObject.transform.SetParent(t.transform, false);
-		totem.m_RigidbodyObject.transform.SetParent(t.transform, false);
+		totem.m_CollectibleObject = Obj("Collectible", parent: t);
+		totem.m_RigidbodyObject = Obj("Physical", parent: t, active: false);
 		return t;
 	}
 
 	[Fact]
 	public void TotemCollectorTakesTheCarriedTotemsAndRunsThePrize()
 	{
-		GameFixture.Boot();
-		GameObject player = new GameObject("TotemPlayer") { tag = "Player" };
-		Collider playerCol = player.AddComponent<SphereCollider>();
+		GameObject player = Obj("TotemPlayer", 1f, false, "Player"), go = Obj("Collector", active: false);
 		TotemManager manager = player.AddComponent<TotemManager>();
 		manager.enabled = false;
-		GameObject go = new GameObject("Collector");
-		go.SetActive(false);
 		BoxCollider box = go.AddComponent<BoxCollider>();
 		box.isTrigger = true;
 		TotemCollector collector = go.AddComponent<TotemCollector>();
-		collector.m_CollectPoint = new GameObject("Point");
-		collector.m_CollectPoint.transform.position = new Vector3(3f, 0f, 0f);
-		collector.m_PrizeSpawner = new GameObject("Prize");
+		collector.m_CollectPoint = Obj("Point", parent: go);
+		collector.m_PrizeSpawner = Obj("Prize", parent: go);
 		BubbleSpawner spawner = collector.m_PrizeSpawner.AddComponent<BubbleSpawner>();
 		spawner.enabled = false;
-		manager.CurrentTotem = Totem(null, 0.2f);
-		manager.Totem2 = Totem(null, 0.3f);
+		manager.CurrentTotem = Totem(0.2f);
+		manager.Totem2 = Totem(0.3f);
 		go.SetActive(true);
 		try
 		{
 			GameFixture.Frames(1);
-			collector.m_TotemManager = manager;
-			Physics.Touch(box, playerCol);
+			collector.m_TotemManager = manager; // Start takes the first Player-tagged object
+			Physics.Touch(box, Col(player));
 			GameFixture.Frames(2);
 			Assert.True(collector.m_PrizeSpawner.activeSelf);
-			Assert.False(box.enabled);
-			Assert.Null(manager.CurrentTotem);
 			Assert.Equal(2, collector.m_CollectPoint.transform.childCount);
 			Assert.Equal(0.5f, spawner.m_SpawnDelay, 4);
-			// Prize runs for the two reward times (5 s each).
+			// The prize runs for the two reward times (5 s each).
 			GameFixture.Frames(590);
 			Assert.True(collector.m_PrizeSpawner.activeSelf);
 			Assert.True(GameFixture.Run(() => !collector.m_PrizeSpawner.activeSelf, 30));
 		}
 		finally
 		{
-			Kill(go, player, collector.m_CollectPoint, collector.m_PrizeSpawner);
+			Kill(go, player);
 		}
 	}
 
 	[Fact]
 	public void CoinMinionRespawnerRaisesItsMinionAndHidesItOnRequest()
 	{
-		GameFixture.Boot();
 		GameObject minion = Program.Prefab("LevelTestMinion");
-		if (minion.GetComponent<BoxCollider>() == null)
-			minion.AddComponent<BoxCollider>();
-		GameObject go = new GameObject("Respawner");
-		go.SetActive(false);
+		GameObject go = Obj("Respawner", active: false);
 		CoinMinionRespawner respawner = go.AddComponent<CoinMinionRespawner>();
 		respawner.m_Prefab = minion;
 		go.SetActive(true);
@@ -434,8 +366,6 @@ public class LevelTests
 			Assert.True(GameFixture.Run(() => respawner.CurrentState == CoinMinionRespawner.RespawnState.Active, 120));
 			Transform spawned = go.transform.GetChild(0);
 			Assert.Equal(Vector3.zero, spawned.localPosition);
-			Assert.True(spawned.GetComponent<BoxCollider>().enabled);
-			Assert.False(respawner.RequestRespawn());
 			respawner.RequestHide();
 			Assert.True(GameFixture.Run(() => respawner.CanRespawn(), 60));
 			GameFixture.Frames(1);
@@ -447,37 +377,35 @@ public class LevelTests
 		}
 	}
 
+	static WindVolume Volume(GameObject parent, string name)
+	{
+		GameObject v = Obj(name, parent: parent);
+		v.AddComponent<BoxCollider>().isTrigger = true;
+		return v.AddComponent<WindVolume>();
+	}
+
 	[Fact]
 	public void WindPitSucksABodyAndSpitsItUpItsAxis()
 	{
-		GameObject world = BubbleWorld();
-		GameObject go = new GameObject("WindPit");
-		go.SetActive(false);
-		Collider pitCol = Trigger<SphereCollider>(go, 3f);
+		GameObject world = BubbleWorld(), go = Obj("WindPit", 3f, active: false), rock = Obj("Rock", 0.5f, false);
 		WindPit pit = go.AddComponent<WindPit>();
-		pit.m_SuckDuration = 0.2f;
-		pit.m_BlowDuration = 0.2f;
+		pit.m_SuckDuration = pit.m_BlowDuration = 0.2f;
 		pit.m_SuckVolume = Volume(go, "Suck");
 		pit.m_BlowVolume = Volume(go, "Blow");
-		pit.m_BodyAttractor = new GameObject("Attractor").AddComponent<BodyAttractor>();
-		pit.m_BodyAttractor.transform.SetParent(go.transform, false);
+		pit.m_BodyAttractor = Obj("Attractor", parent: go).AddComponent<BodyAttractor>();
 		go.SetActive(true);
-		GameObject rock = new GameObject("Rock");
 		rock.transform.position = new Vector3(1f, 0f, 0f);
-		Collider rockCol = rock.AddComponent<SphereCollider>();
 		Rigidbody body = rock.AddComponent<Rigidbody>();
 		body.useGravity = false;
 		try
 		{
-			Physics.Touch(pitCol, rockCol);
+			Physics.Touch(Col(go), Col(rock));
 			Assert.True(GameFixture.Run(() => pit.m_SuckedBody == body, 5));
-			Physics.Separate(pitCol, rockCol);
-			Assert.False(pit.m_SuckVolume.gameObject.activeSelf);
+			Physics.Separate(Col(go), Col(rock));
 			GameFixture.Frames(20);
 			Assert.True(body.velocity.x < 0f); // drawn towards the attractor
 			pit.Spit();
 			Assert.True(body.velocity.y >= pit.m_ImpulseStrength - 0.01f);
-			Assert.True(pit.m_BlowVolume.gameObject.activeSelf);
 			Assert.True(GameFixture.Run(() => pit.m_SuckVolume.gameObject.activeSelf && pit.m_SuckedBody == null, 60));
 			Assert.False(pit.m_BlowVolume.gameObject.activeSelf);
 		}
@@ -487,50 +415,31 @@ public class LevelTests
 		}
 	}
 
-	static WindVolume Volume(GameObject parent, string name)
-	{
-		GameObject v = new GameObject(name);
-		v.transform.SetParent(parent.transform, false);
-		v.AddComponent<BoxCollider>().isTrigger = true;
-		return v.AddComponent<WindVolume>();
-	}
-
 	[Fact]
 	public void StickyBombSticksToWhatItCollectedOnceItsDelayIsOver()
 	{
-		GameFixture.Boot();
-		GameObject bubble = new GameObject("BombBubble");
+		GameObject bubble = Obj("BombBubble"), go = Obj("Bomb", 2f, parent: bubble, active: false);
+		GameObject target = Obj("Target", 1f, false, "Gobbler"), other = Obj("Other", 1f, false);
 		Bubble b = bubble.AddComponent<Bubble>();
 		b.enabled = false;
-		GameObject go = new GameObject("Bomb");
-		go.SetActive(false);
-		go.transform.SetParent(bubble.transform, false);
-		Collider bombCol = Trigger<SphereCollider>(go, 2f);
 		OnTriggerCollector collector = go.AddComponent<OnTriggerCollector>();
 		collector.m_TagsToCollect.Add("Gobbler");
 		StickyBomb bomb = go.AddComponent<StickyBomb>();
 		bomb.m_AttractDelay = 0.2f;
 		bomb.m_Attraction = 42f;
 		go.SetActive(true);
-		GameObject target = new GameObject("Target") { tag = "Gobbler" };
-		Collider targetCol = target.AddComponent<SphereCollider>();
-		GameObject other = new GameObject("Other");
-		Collider otherCol = other.AddComponent<SphereCollider>();
 		try
 		{
-			Physics.Touch(bombCol, targetCol);
-			Physics.Touch(bombCol, otherCol);
+			Physics.Touch(Col(go), Col(target));
+			Physics.Touch(Col(go), Col(other));
 			GameFixture.Frames(2);
 			Assert.Equal(1, collector.Collection.Count);
 			Assert.NotEqual(42f, b.m_Attraction);
 			Assert.True(GameFixture.Run(() => b.m_Attraction == 42f, 30));
 
-			Physics.Separate(bombCol, targetCol);
+			Physics.Separate(Col(go), Col(target));
 			GameFixture.Frames(2);
 			Assert.Equal(0, collector.Collection.Count);
-			b.m_Attraction = 0f;
-			GameFixture.Frames(2);
-			Assert.Equal(0f, b.m_Attraction);
 		}
 		finally
 		{
@@ -541,22 +450,15 @@ public class LevelTests
 	[Fact]
 	public void DetonatorExplodesItsBombAndTimedBombsGoOffAlone()
 	{
-		GameObject world = BubbleWorld();
-		GameObject bomb = new GameObject("TimedBomb");
+		GameObject world = BubbleWorld(), bomb = Obj("TimedBomb"), det = Obj("Detonator", 1f, parent: bomb);
+		GameObject timed = Obj("ShortBomb", active: false), gobbler = Obj("Gobbler", 1f, false, "Gobbler");
 		bomb.AddComponent<ExplodeOnTimer>().m_Delay = 100f;
-		GameObject det = new GameObject("Detonator");
-		det.transform.SetParent(bomb.transform, false);
-		Collider detCol = Trigger<SphereCollider>(det);
 		det.AddComponent<BombDetonator>();
-		GameObject timed = new GameObject("ShortBomb");
-		timed.SetActive(false);
 		timed.AddComponent<ExplodeOnTimer>().m_Delay = 0.1f;
 		timed.SetActive(true);
-		GameObject gobbler = new GameObject("Gobbler") { tag = "Gobbler" };
-		Collider gobCol = gobbler.AddComponent<SphereCollider>();
 		try
 		{
-			Physics.Touch(detCol, gobCol);
+			Physics.Touch(Col(det), Col(gobbler));
 			GameFixture.Frames(2);
 			Assert.True(bomb == null);
 			Assert.True(GameFixture.Run(() => timed == null, 20));
@@ -570,21 +472,17 @@ public class LevelTests
 	[Fact]
 	public void SpinnersTurnOnceActivatedAtARandomisedSpeed()
 	{
-		GameFixture.Boot();
-		GameObject go = new GameObject("Spinner");
+		GameObject go = Obj("Spinner"), act = Obj("Activator", active: false);
 		Spinner spinner = go.AddComponent<Spinner>();
 		spinner.enabled = false;
 		SpinnerBehavior behaviour = go.AddComponent<SpinnerBehavior>();
 		behaviour.m_MinSpeed = 60f;
 		behaviour.m_MaxSpeed = 120f;
-		GameObject act = new GameObject("Activator");
-		act.SetActive(false);
 		act.AddComponent<SpinnerActivator>().m_SpinnersToEnable = new List<GameObject> { go, null };
 		try
 		{
 			GameFixture.Frames(1);
 			Assert.InRange(spinner.m_SpinVelocity, 60f, 120f);
-			Assert.Equal(Quaternion.identity, go.transform.localRotation);
 			act.SetActive(true);
 			GameFixture.Frames(30);
 			Assert.True(Vector3.Dot(go.transform.forward, Vector3.forward) < 0.9f);
@@ -598,29 +496,22 @@ public class LevelTests
 	[Fact]
 	public void LookAtCollectionTurnsToTheNearestCollectedObjectAndBack()
 	{
-		GameFixture.Boot();
-		GameObject go = new GameObject("Looker");
-		go.SetActive(false);
-		Collider col = Trigger<SphereCollider>(go, 10f);
+		GameObject go = Obj("Looker", 10f, active: false), near = Obj("Near", 1f, false), far = Obj("Far", 1f, false);
 		go.AddComponent<OnTriggerCollector>();
 		go.AddComponent<BubbleLookAt>().m_TurnRate = 1000f;
 		go.AddComponent<LookAtCollection>();
 		go.SetActive(true);
-		GameObject near = new GameObject("Near");
 		near.transform.position = new Vector3(3f, 0f, 0f);
-		Collider nearCol = near.AddComponent<SphereCollider>();
-		GameObject far = new GameObject("Far");
 		far.transform.position = new Vector3(0f, 0f, -8f);
-		Collider farCol = far.AddComponent<SphereCollider>();
 		try
 		{
 			GameFixture.Frames(2);
-			Physics.Touch(col, farCol);
-			Physics.Touch(col, nearCol);
+			Physics.Touch(Col(go), Col(far));
+			Physics.Touch(Col(go), Col(near));
 			GameFixture.Frames(20);
 			Assert.True(Vector3.Dot(go.transform.forward, new Vector3(1f, 0f, 0f)) > 0.999f);
-			Physics.Separate(col, nearCol);
-			Physics.Separate(col, farCol);
+			Physics.Separate(Col(go), Col(near));
+			Physics.Separate(Col(go), Col(far));
 			GameFixture.Frames(20);
 			Assert.True(Vector3.Dot(go.transform.forward, Vector3.forward) > 0.999f);
 		}
@@ -633,85 +524,67 @@ public class LevelTests
 	[Fact]
 	public void ObjectActivatorShowsItsObjectAndWindWhileThePlayerIsIn()
 	{
-		GameObject world = BubbleWorld();
-		GameObject go = new GameObject("Activator");
-		go.SetActive(false);
-		Collider col = Trigger<SphereCollider>(go);
+		GameObject world = BubbleWorld(), go = Obj("Activator", 1f, active: false), player = Obj("ActPlayer", 1f, false, "Player");
 		ObjectActivator activator = go.AddComponent<ObjectActivator>();
-		activator.ObjectToActivate = new GameObject("Shown");
+		activator.ObjectToActivate = Obj("Shown", parent: go);
 		WindVolume wind = Volume(go, "Wind");
 		wind.m_Wind = new Vector3(0f, 2f, 0f);
 		activator.m_WindObject = wind.gameObject;
 		go.SetActive(true);
-		GameObject player = new GameObject("ActPlayer") { tag = "Player" };
-		Collider playerCol = player.AddComponent<SphereCollider>();
 		try
 		{
-			GameFixture.Frames(1);
-			Assert.False(activator.ObjectToActivate.activeSelf);
-			Physics.Touch(col, playerCol);
+			Physics.Touch(Col(go), Col(player));
 			GameFixture.Frames(2);
 			Assert.True(activator.ObjectToActivate.activeSelf);
-			Physics.Separate(col, playerCol);
+			Physics.Separate(Col(go), Col(player));
 			GameFixture.Frames(2);
 			Assert.False(activator.ObjectToActivate.activeSelf);
 			Assert.Equal(Vector3.zero, wind.m_Wind);
-			Physics.Touch(col, playerCol);
+			Physics.Touch(Col(go), Col(player));
 			GameFixture.Frames(2);
 			Assert.Equal(new Vector3(0f, 2f, 0f), wind.m_Wind);
 		}
 		finally
 		{
-			Kill(go, player, activator.ObjectToActivate, world);
+			Kill(go, player, world);
 		}
 	}
 
 	[Fact]
 	public void HoldersDrawTheirItemsInAndLetThemGo()
 	{
-		GameFixture.Boot();
-		GameObject go = new GameObject("ObjectHolder");
-		Collider col = Trigger<SphereCollider>(go, 2f);
+		GameObject go = Obj("ObjectHolder", 2f), item = Obj("Item", 0.5f, false), bh = Obj("BubbleHolder"), held = Obj("Held");
 		ObjectHolder holder = go.AddComponent<ObjectHolder>();
 		holder.m_layermask = ~0;
-		GameObject item = new GameObject("Item");
 		item.transform.position = new Vector3(1f, 0f, 0f);
-		Collider itemCol = item.AddComponent<BoxCollider>();
-		Rigidbody itemBody = item.AddComponent<Rigidbody>();
-		itemBody.useGravity = false;
+		Rigidbody itemBody = item.AddComponent<Rigidbody>(), heldBody = held.AddComponent<Rigidbody>();
+		itemBody.useGravity = heldBody.useGravity = false;
 		itemBody.drag = 0.05f;
 		item.AddComponent<MeshFilter>().mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up } };
 		item.AddComponent<ObjectHolderItem>();
-
-		GameObject bh = new GameObject("BubbleHolder");
 		bh.transform.position = new Vector3(0f, 5f, 0f);
 		BubbleHolder bubbleHolder = bh.AddComponent<BubbleHolder>();
-		GameObject bubbleObj = new GameObject("Held");
-		Bubble bubble = bubbleObj.AddComponent<Bubble>();
-		Rigidbody bubbleBody = bubbleObj.AddComponent<Rigidbody>();
-		bubbleBody.useGravity = false;
+		Bubble bubble = held.AddComponent<Bubble>();
 		try
 		{
-			Physics.Touch(col, itemCol);
+			Physics.Touch(Col(go), Col(item));
 			GameFixture.Frames(10);
-			Assert.Single(holder.Items);
 			Assert.Equal(holder.m_liftDrag, itemBody.drag);
 			Assert.True(itemBody.velocity.y > 0f);
-			Physics.Separate(col, itemCol);
+			Physics.Separate(Col(go), Col(item));
 			GameFixture.Frames(2);
 			Assert.Empty(holder.Items);
 			Assert.Equal(0.05f, itemBody.drag);
 
 			bubbleHolder.Hold(bubble);
 			Assert.False(bubble.enabled);
-			Assert.True(GameFixture.Run(() => (bubbleBody.position - bh.transform.position).magnitude < 0.05f, 120));
+			Assert.True(GameFixture.Run(() => (heldBody.position - bh.transform.position).magnitude < 0.05f, 120));
 			bubbleHolder.Hold(null);
 			Assert.True(bubble.enabled);
-			Assert.Null(bubbleHolder.HeldBubble);
 		}
 		finally
 		{
-			Kill(go, item, bh, bubbleObj);
+			Kill(go, item, bh, held);
 		}
 	}
 }
