@@ -70,7 +70,7 @@ public class ActivityTracker : MusicSyncMonoBehaviour
 				Vector3   position = m_Avatar.EyePosition;
 				Vector2   move     = m_MoveInput.Value;
 				
-				Vector2   displacement   = position - m_PrevPosition;
+				Vector3   displacement   = position - m_PrevPosition;
 				// Stick speed is how fast the stick input changes, not how far the stick is
 				// pushed.
 				Vector3   moveDifference = move     - m_PrevMove;

@@ -101,15 +101,15 @@ public class Avatar : PlayerSpecificMonoBehaviour
 	
 	private float  m_ControlDisabledUntil;
 	public bool    DisabledControl {
-		// Control stays disabled until the time set by DisableControl, and a later call replaces
-		// the earlier time.
+		// Control stays disabled until the latest end set by DisableControl; a shorter call
+		// does not cut a longer disable short.
 		get { return (Time.time < m_ControlDisabledUntil); }
 	}
 	
 	
 	public void  DisableControl( float interval )
 	{
-		m_ControlDisabledUntil = Time.time + interval;
+		m_ControlDisabledUntil = Mathf.Max(m_ControlDisabledUntil, Time.time + interval);
 	}
 	
 	
@@ -148,11 +148,12 @@ public class Avatar : PlayerSpecificMonoBehaviour
 			
 			GroundSpeed = 0.0f;
 
-            // The RTPC is created only after boot, but OnDisable destroys it in all cases.
+            // Created only after boot and left unregistered: Absorb registers and drives the global
+            // "BubbleAttract", which this copy would otherwise silence. OnDisable destroys it in all
+            // cases.
             _bubbleAttractRtpc = WwiseRtpc.CreateGlobalRtpc(
                 "BubbleAttract",   "Attract_Bubbles",   0.0f,  100.0f,   0.0f,    100.0f,
-                false, 0.3f, 1f, 1f, true);
-            WwiseRtpc.RegisterGlobalRtpc(_bubbleAttractRtpc);
+                false, 0.3f, 1f, 1f, false);
         }
 	}
 

@@ -153,9 +153,9 @@ public class AvatarStateRotationResponse : AvatarStateResponse
         Vector3 delta = m_RotationSpeed * Time.fixedDeltaTime;
         AddRotation(delta);
     }
-    void ApplyRotation(float normalisedDistance)
+    void ApplyRotation(float normalisedDistance, bool attracting)
     {
-        if (m_IsAttracting)
+        if (attracting)
         {
 
             // Scales speed and acceleration from 1 at the object down to the minimum ratio at the
@@ -212,6 +212,7 @@ public class AvatarStateRotationResponse : AvatarStateResponse
         m_IsActive = true;
         bool spinning = true;
         // Read once, when the coroutine starts; a later claim or release does not affect this run.
+        // Unclaimed, the response only winds down.
         bool isClaimed =
             !m_OverrideTrigger
             ||
@@ -226,11 +227,11 @@ public class AvatarStateRotationResponse : AvatarStateResponse
 
             if (distance < m_InfluenceRadius)
             {
-                ApplyRotation(distance / m_InfluenceRadius);
+                ApplyRotation(distance / m_InfluenceRadius, m_IsAttracting && isClaimed);
             }
             else
             {
-                ApplyRotation(1f);
+                ApplyRotation(1f, m_IsAttracting && isClaimed);
             }
 
             spinning = m_RotationSpeed.sqrMagnitude > 0.001f;

@@ -916,7 +916,6 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 						if (m_DroppedEvents++ < m_MaxEventsPerFrame)
 						{
 							m_Dropped.Signal();
-							++droppedEvents;
 						}
 					}
 					bub.m_orphanDropTime = Time.time;

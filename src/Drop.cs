@@ -9,6 +9,10 @@ public class Drop : Charge
     public float m_chaseRadius = 8.8f;
     private GameEvent m_DropStart = new GameEvent();
     private GameEvent m_DropStop = new GameEvent();
+    // The focus settings the chase style replaced, put back when the charge stops.
+    private CameraFocus m_ChasedFocus;
+    private bool m_PrevChaseStyle;
+    private float m_PrevRadius;
 
 	void OnEnable()
 	{
@@ -18,7 +22,8 @@ public class Drop : Charge
 	IEnumerator ForceChaseStyle()
 	{
 		bool running = true;
-		// Reapplies chase style every frame until StopCharging stops all coroutines.
+		// Reapplies chase style every frame until StopCharging stops all coroutines and puts the
+		// saved focus settings back.
 		while (running)
 		{
 			if (m_Avatar != null)
@@ -40,6 +45,12 @@ public class Drop : Charge
 
         if (m_IsChaseStyle)
         {
+            if (m_ChasedFocus == null && m_Avatar.Focus != null)
+            {
+                m_ChasedFocus = m_Avatar.Focus;
+                m_PrevChaseStyle = m_ChasedFocus.m_chaseStyle;
+                m_PrevRadius = m_ChasedFocus.m_radius;
+            }
             StartCoroutine(ForceChaseStyle());
         }
 
@@ -73,6 +84,12 @@ public class Drop : Charge
     public override bool StopCharging()
     {
         StopAllCoroutines();
+        if (m_ChasedFocus != null)
+        {
+            m_ChasedFocus.m_chaseStyle = m_PrevChaseStyle;
+            m_ChasedFocus.m_radius = m_PrevRadius;
+            m_ChasedFocus = null;
+        }
 
         if (m_DropParticle != null)
         {

@@ -303,7 +303,7 @@ public class NodeAnimator : MusicSyncMonoBehaviour
 			
 			
 			// calculate frame adjustments for pickups
-			if (targetTimeRateOfChange > 0.001f)
+			if (UnityEngine.Mathf.Abs(targetTimeRateOfChange) > 0.001f)
 			{
 				var deltaPos = m_RootKeys[target].m_Position - m_RootKeys[timeRef].m_Position;
 				deltaPos *= targetTimeRateOfChange / (timeTarget - timeRefValue);

@@ -138,12 +138,12 @@ public class NodeFollower : NodeAnimator
 	}
 	
 	/// <summary>
-	/// Positions come from the follow simulation rather than keys; targetTimeRateOfChange is used
-	/// as the time step.
+	/// Positions come from the follow simulation rather than keys, stepped by the frame's delta
+	/// time (the fixed step under FixedAnimator); targetTimeRateOfChange is only passed on.
 	/// </summary>
 	public override void Animate(float targetTime, float targetTimeRateOfChange, MovingFrameInfo parentFrame, float scale)
 	{
-		FixedAnimate(targetTimeRateOfChange);
+		FixedAnimate(Time.deltaTime);
 
 		// trigger daughterAnimationNodes
 		for (int i = 0, cnt = m_Children.Count; i!=cnt; ++i)

@@ -86,7 +86,7 @@ public class NodeSlinky : NodeAnimator
 
 	public override void Animate(float targetTime, float targetTimeRateOfChange, MovingFrameInfo parentFrame, float scale)
 	{
-		FixedAnimate(targetTimeRateOfChange);
+		FixedAnimate(Time.deltaTime);
 		
 		// trigger daughterAnimationNodes
 		for (int i = 0, cnt = m_Children.Count; i!=cnt; ++i)

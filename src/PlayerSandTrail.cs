@@ -16,7 +16,7 @@ public class PlayerSandTrail : MonoBehaviour
 	private TrailRenderer	m_Trail;
 	
 	
-	void Awake()
+	void OnEnable()
 	{
 		m_Avatar = GetComponentInParent<Avatar>() as Avatar;
 		m_Trail = GetComponent<TrailRenderer>();

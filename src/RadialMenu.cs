@@ -142,10 +142,14 @@ public class RadialMenu : ExtendedMonoBehaviour
 
     /// <summary>
     /// The entry is created the first time it is needed. Later calls only swap its icon and set its
-    /// angle again.
+    /// angle again. A form with no item (-1 from GetSelection) has nothing to show.
     /// </summary>
     private void UpdateItem(int i, bool locked)
     {
+        if (i < 0)
+        {
+            return;
+        }
         RadialMenuItem item = m_Items[i];
 
         if (!item.Instance)
@@ -382,9 +386,9 @@ public class RadialMenu : ExtendedMonoBehaviour
 
                     if(overDeadStick && item.IsOpen && !item.IsLocked)
                     {
-                        // The +360 term covers the wrap at 0 degrees. An item at 10 degrees with
-                        // the stick at 350 gives min(340, 20) = 20.
-                        float diff = Mathf.Min(Mathf.Abs(angle - selected), Mathf.Abs((angle + 360f) - selected));
+                        // The +360 and -360 terms cover the wrap at 0 degrees either way: an item
+                        // at 10 degrees with the stick at 350 gives 20, and so does the reverse.
+                        float diff = Mathf.Min(Mathf.Abs(angle - selected), Mathf.Min(Mathf.Abs((angle + 360f) - selected), Mathf.Abs((angle - 360f) - selected)));
                         if (diff < closestDiff)
                         {
                             closestDiff = diff;

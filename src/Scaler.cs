@@ -47,8 +47,8 @@ public class Scaler : MonoBehaviour {
         }
 
         float desiredVolume = bubbleVolume / m_DesiredBubbleDensity;
-        // If no genus 0 attractor exists, total volume is zero and this divides by zero.
-        float desiredAtScaleOne = (desiredVolume / totalVolume);
+        // Without genus 0 volume the scale is kept (a ratio of 1) rather than divided by zero.
+        float desiredAtScaleOne = totalVolume > 0.0f ? (desiredVolume / totalVolume) : 1.0f;
         // Cube root turns a volume ratio into a linear scale, e.g. ratio 8 gives 2.
         float scaleAmount = Mathf.Pow(desiredAtScaleOne,0.33333f);
 

@@ -94,6 +94,11 @@ public class SnakeJumpAnimator : MonoBehaviour
 				m_Nodes[j].HardOverridePosition(position2);
 			}
 		}
+		else if (activeTransform && m_AttractorSetToUse)
+		{
+			// Nothing to stretch: the state stays Inactive, so the pushed set is popped here.
+			activeTransform.PopAttractorSet(m_AttractorSetToUse);
+		}
 	}
 
 	public void TriggerSnap()

@@ -31,6 +31,7 @@ public class TransformByBubbleCount : PlayerSpecificMonoBehaviour
 
 	private void OnDisable()
 	{
+		this.m_GraceTimer = this.m_GracePeriod;
 		this.OverrideIntoSet(null);
 	}
 
@@ -72,6 +73,10 @@ public class TransformByBubbleCount : PlayerSpecificMonoBehaviour
 					}
 					else
 					{
+						if (this.m_CurrentCfg.m_Set != null)
+						{
+							this.m_XFormDef.PopAttractorSet(this.m_CurrentCfg.m_Set);
+						}
 						this.m_CurrentCfg = null;
 					}
 				}

@@ -25,6 +25,7 @@ public class TransformBySpeed : MonoBehaviour
 
 	private void OnDisable()
 	{
+		this.m_GraceTimer = this.m_GracePeriod;
 		this.OverrideIntoSet(null);
 	}
 
@@ -63,6 +64,10 @@ public class TransformBySpeed : MonoBehaviour
 					}
 					else
 					{
+						if (this.m_CurrentCfg.m_Set != null)
+						{
+							component.PopAttractorSet(this.m_CurrentCfg.m_Set);
+						}
 						this.m_CurrentCfg = null;
 					}
 				}

@@ -67,7 +67,8 @@ public class TransformManager : PlayerSpecificMonoBehaviour
 
     /// <summary>
     /// m_Transforms holds only unlocked forms. Locking a form re-derives m_SelectedTransform so the
-    /// index stays valid. If the active form itself was locked, the index falls back to 0.
+    /// index stays valid. If the active form itself was locked, the index falls back to 0, or to
+    /// -1 (no form) when no form is left unlocked.
     /// </summary>
     public void SetTransformLocked (GameObject transformObject, bool locked)
     {
@@ -82,7 +83,7 @@ public class TransformManager : PlayerSpecificMonoBehaviour
         {
             if (m_CurrentActivePrefab == transformObject)
             {
-                m_SelectedTransform = 0;
+                m_SelectedTransform = m_Transforms.Count > 0 ? 0 : -1;
             }
             else
             {
