@@ -4,7 +4,7 @@ using Discord.DInput;
 using UnityEngine;
 using Xunit;
 
-public class AvatarTests
+public class AvatarTests : System.IDisposable
 {
 	public class Log : EventReceiverMonoBehaviour
 	{
@@ -13,7 +13,7 @@ public class AvatarTests
 	}
 
 	static PlayerSession s_Session;
-	static GameObject s_Bubble, s_FormA, s_FormB, s_Base, s_Big;
+	static GameObject s_Bubble, s_FormA, s_FormB, s_Base, s_Big, s_Trail;
 
 	static GameObject Form(string name, int hierarchy)
 	{
@@ -33,7 +33,14 @@ public class AvatarTests
 	/// A bubble world holding an inactive avatar rig claimed by a test player of its own: eye
 	/// (body and sphere), Avatar (off unless asked) and an empty InputMap. The caller activates it.
 	/// </summary>
-	static Avatar Rig(out GameObject world, bool avatarOn = false)
+	GameObject world;
+
+	public void Dispose()
+	{
+		Object.DestroyImmediate(world);
+	}
+
+	Avatar Rig(bool avatarOn = false)
 	{
 		GameFixture.Boot();
 		if (s_Session == null)
@@ -52,6 +59,9 @@ public class AvatarTests
 			s_Bubble.AddComponent<Rigidbody>().useGravity = false;
 			s_Bubble.AddComponent<MeshRenderer>();
 			s_Bubble.AddComponent<Bubble>().m_SizeVariation = 0f;
+			s_Trail = Program.Prefab("SandTrail");
+			s_Trail.AddComponent<TrailRenderer>();
+			s_Trail.AddComponent<PlayerSandTrail>();
 		}
 		System.Reflection.FieldInfo facade = typeof(UbiservicesSystem).GetField("Facade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 		if (facade.GetValue(Singleton<UbiservicesSystem>.Instance) == null)
@@ -90,38 +100,31 @@ public class AvatarTests
 	[Fact]
 	public void FormsFollowTheSelectionAndLockingEveryFormLeavesNone()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		GameObject root = avatar.gameObject;
 		TransformManager tm = root.AddComponent<TransformManager>();
 		tm.m_Transforms = new List<GameObject> { s_FormA, s_FormB };
 		Log log = root.AddComponent<Log>();
 		root.AddComponent<GameEventMonitor>();
 		Go(avatar);
-		try
-		{
-			GameFixture.Frames(2);
-			Assert.Equal(s_FormA, tm.ActiveTransformPrefab);
-			tm.TransformIntoForm(s_FormB);
-			GameFixture.Frames(1);
-			Assert.Equal(s_FormB, tm.ActiveTransformPrefab);
-			Assert.Same(tm.ActiveObject.GetComponent<TransformDefinition>(), avatar.ActiveTransform);
-			Assert.Equal(new[] { "TransformUp" }, log.Events);
-			tm.SetTransformLocked(s_FormA, true);
-			tm.SetTransformLocked(s_FormB, true);
-			GameFixture.Frames(1);
-			Assert.Null(tm.ActiveTransformPrefab);
-			Assert.Null(avatar.ActiveTransform);
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		GameFixture.Frames(2);
+		Assert.Equal(s_FormA, tm.ActiveTransformPrefab);
+		tm.TransformIntoForm(s_FormB);
+		GameFixture.Frames(1);
+		Assert.Equal(s_FormB, tm.ActiveTransformPrefab);
+		Assert.Same(tm.ActiveObject.GetComponent<TransformDefinition>(), avatar.ActiveTransform);
+		Assert.Equal(new[] { "TransformUp" }, log.Events);
+		tm.SetTransformLocked(s_FormA, true);
+		tm.SetTransformLocked(s_FormB, true);
+		GameFixture.Frames(1);
+		Assert.Null(tm.ActiveTransformPrefab);
+		Assert.Null(avatar.ActiveTransform);
 	}
 
 	[Fact]
 	public void ADroppedBubbleIsNoOrphanAbsorb()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		GameObject root = avatar.gameObject;
 		if (!Singleton<SettingsObject>.Exists)
 			Under<SettingsObject>(world, "Settings");
@@ -147,7 +150,6 @@ public class AvatarTests
 		finally
 		{
 			bubble.KillNow();
-			Object.DestroyImmediate(world);
 		}
 	}
 
@@ -156,7 +158,7 @@ public class AvatarTests
 	[InlineData(true)]
 	public void CountOrSpeedFormPopsItsSetWhenNoConfigMatches(bool bySpeed)
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		TransformDefinition form = Under<TransformDefinition>(avatar.gameObject, "Form");
 		form.m_BaseAttractorSetPrefab = s_Base;
 		avatar.ActiveTransform = form;
@@ -166,21 +168,14 @@ public class AvatarTests
 		else
 			form.gameObject.AddComponent<TransformByBubbleCount>().m_Configs.Add(new TransformByBubbleCount.Config { m_Set = s_Big, m_MinBubbles = 5, m_GracePeriod = 0f });
 		Go(avatar);
-		try
-		{
-			s_Session.Data.Set("CurrentBubbleCount", 10);
-			avatar.Body.velocity = new Vector3(0f, 0f, 5f);
-			GameFixture.Frames(3);
-			Assert.Equal(3f, avatar.ActiveAttractors.m_FocusRadius);
-			s_Session.Data.Set("CurrentBubbleCount", 0);
-			avatar.Body.velocity = Vector3.zero;
-			GameFixture.Frames(12);
-			Assert.Equal(7f, avatar.ActiveAttractors.m_FocusRadius);
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		s_Session.Data.Set("CurrentBubbleCount", 10);
+		avatar.Body.velocity = new Vector3(0f, 0f, 5f);
+		GameFixture.Frames(3);
+		Assert.Equal(3f, avatar.ActiveAttractors.m_FocusRadius);
+		s_Session.Data.Set("CurrentBubbleCount", 0);
+		avatar.Body.velocity = Vector3.zero;
+		GameFixture.Frames(12);
+		Assert.Equal(7f, avatar.ActiveAttractors.m_FocusRadius);
 	}
 
 	static void SetField(object target, string name, object value)
@@ -191,7 +186,7 @@ public class AvatarTests
 	[Fact]
 	public void WheelPicksTheItemAcrossZeroDegreesAfterAnAnimationOfAFormItLacks()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		TransformManager tm = avatar.gameObject.AddComponent<TransformManager>();
 		tm.m_Transforms = new List<GameObject> { s_FormA, s_FormB };
 		Go(avatar);
@@ -211,28 +206,19 @@ public class AvatarTests
 		menu.m_AnimationFlashes = 1;
 		menu.m_AnimationLockedTime = menu.m_AnimationUnlockedTime = menu.m_AnimationExitTime = 0.02f;
 		wheel.SetActive(true);
-		try
-		{
-			tm.TransformIntoForm(s_FormB);
-			menu.TransformWithAnimation(new List<GameObject> { s_Big });
-			GameFixture.Frames(10);
-			SetField(held, "m_CurrentState", true);
-			SetField(stick, "m_CurrentValue", new Vector2(Mathf.Sin(10f * Mathf.Deg2Rad), Mathf.Cos(10f * Mathf.Deg2Rad)));
-			GameFixture.Frames(12);
-			Assert.Equal(s_FormA, tm.ActiveTransformPrefab);
-		}
-		finally
-		{
-			SetField(held, "m_CurrentState", false);
-			GameFixture.Frames(1);
-			Object.DestroyImmediate(world);
-		}
+		tm.TransformIntoForm(s_FormB);
+		menu.TransformWithAnimation(new List<GameObject> { s_Big });
+		GameFixture.Frames(10);
+		SetField(held, "m_CurrentState", true);
+		SetField(stick, "m_CurrentValue", new Vector2(Mathf.Sin(10f * Mathf.Deg2Rad), Mathf.Cos(10f * Mathf.Deg2Rad)));
+		GameFixture.Frames(12);
+		Assert.Equal(s_FormA, tm.ActiveTransformPrefab);
 	}
 
 	[Fact]
 	public void NodesGiveVelocityPlayedBackwardsAndFollowersStepByFrameTime()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		AttractorSet set = Under<AttractorSet>(avatar.gameObject, "Set");
 		NodeAnimator node = Under<NodeAnimator>(set.gameObject, "Node");
 		node.m_UseRootKeys = true;
@@ -248,78 +234,56 @@ public class AvatarTests
 		NodeSlinky slinky = Under<NodeSlinky>(follower.gameObject, "Slinky");
 		avatar.m_Eye.transform.position = new Vector3(0f, 0f, 3f);
 		Go(avatar);
-		try
-		{
-			GameFixture.Frames(2);
-			MovingFrameInfo frame = new MovingFrameInfo();
-			node.Animate(0.25f, -1f, new MovingFrameInfo(), 1f);
-			node.CopyFrameInfo(ref frame);
-			Assert.Equal(-2f, frame.m_Velocity.x, 3);
-			follower.CopyFrameInfo(ref frame); // the charge is at rest: rate 0
-			Assert.True(frame.m_Velocity.z > 0f, "follower velocity " + frame.m_Velocity);
-			slinky.WorldPosition += new Vector3(0.1f, 0f, 0f);
-			GameFixture.Frames(1);
-			slinky.CopyFrameInfo(ref frame);
-			Assert.Equal(6f, frame.m_Velocity.x, 2);
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		GameFixture.Frames(2);
+		MovingFrameInfo frame = new MovingFrameInfo();
+		node.Animate(0.25f, -1f, new MovingFrameInfo(), 1f);
+		node.CopyFrameInfo(ref frame);
+		Assert.Equal(-2f, frame.m_Velocity.x, 3);
+		follower.CopyFrameInfo(ref frame); // the charge is at rest: rate 0
+		Assert.True(frame.m_Velocity.z > 0f, "follower velocity " + frame.m_Velocity);
+		slinky.WorldPosition += new Vector3(0.1f, 0f, 0f);
+		GameFixture.Frames(1);
+		slinky.CopyFrameInfo(ref frame);
+		Assert.Equal(6f, frame.m_Velocity.x, 2);
 	}
 
 	[Fact]
 	public void AbsorbDrivesTheAttractRtpcWhateverTheAvatarStartsAfter()
 	{
-		Avatar avatar = Rig(out GameObject world, true);
+		Avatar avatar = Rig(true);
 		TransformDefinition form = Under<TransformDefinition>(avatar.gameObject, "Form");
 		avatar.ActiveTransform = form;
 		Absorb absorb = form.gameObject.AddComponent<Absorb>();
 		Go(avatar);
-		try
-		{
-			GameFixture.Frames(2);
-			avatar.enabled = false;
-			AkSoundEngine.GlobalRTPCs.Remove("Attract_Bubbles");
-			absorb.UpdateAbility(true);
-			Assert.True(absorb.IsCharging);
-			Assert.True(AkSoundEngine.GlobalRTPCs.ContainsKey("Attract_Bubbles"));
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		GameFixture.Frames(2);
+		avatar.enabled = false;
+		AkSoundEngine.GlobalRTPCs.Remove("Attract_Bubbles");
+		absorb.UpdateAbility(true);
+		Assert.True(absorb.IsCharging);
+		Assert.True(AkSoundEngine.GlobalRTPCs.ContainsKey("Attract_Bubbles"));
 	}
 
 	[Fact]
 	public void HardEyeHitKeepsALongerControlDisable()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		avatar.m_Eye.AddComponent<AvatarEyeCollider>();
 		Rigidbody body = avatar.m_Eye.GetComponent<Rigidbody>();
 		body.mass = 100f;
 		BoxCollider ground = Under<BoxCollider>(world, "Ground");
 		ground.transform.position = new Vector3(0f, -1f, 0f);
 		Go(avatar);
-		try
-		{
-			avatar.DisableControl(2f);
-			body.velocity = new Vector3(0f, -30f, 0f);
-			Physics.Touch(avatar.m_Eye.GetComponent<SphereCollider>(), ground);
-			GameFixture.Frames(3);
-			Assert.True(avatar.DisabledControl);
-		}
-		finally
-		{
-			Physics.Separate(avatar.m_Eye.GetComponent<SphereCollider>(), ground);
-			Object.DestroyImmediate(world);
-		}
+		avatar.DisableControl(2f);
+		body.velocity = new Vector3(0f, -30f, 0f);
+		Physics.Touch(avatar.m_Eye.GetComponent<SphereCollider>(), ground);
+		GameFixture.Frames(3);
+		Assert.True(avatar.DisabledControl);
 	}
 
 	[Fact]
 	public void StateRotationSpinsOnlyWhileItsOverrideObjectIsClaimed()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		AvatarStateRotationResponse spin = Under<AvatarStateRotationResponse>(world, "Spinner");
 		spin.m_State = AvatarStateFlag.Attracting;
 		spin.m_OverrideTrigger = true;
@@ -329,31 +293,24 @@ public class AvatarTests
 		spin.m_WindDownSpeed = 1e5f;
 		Go(avatar);
 		System.Action<bool> attract = on => { avatar.State.Set(AvatarStateFlag.Attracting, on); spin.OnStateChange(avatar); };
-		try
-		{
-			Assert.True(spin.m_OverrideObject.Claim(avatar.gameObject, true));
-			attract(true);
-			GameFixture.Frames(20);
-			Assert.NotEqual(Quaternion.identity, spin.transform.localRotation);
-			attract(false);
-			GameFixture.Frames(3);
-			Quaternion rested = spin.transform.localRotation;
-			// Started again while unclaimed, it does not spin up.
-			spin.m_OverrideObject.Unclaim(avatar.gameObject);
-			attract(true);
-			GameFixture.Frames(20);
-			Assert.True(Mathf.Abs(Quaternion.Dot(rested, spin.transform.localRotation)) > 0.99999f, "spun to " + spin.transform.localRotation.eulerAngles);
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		Assert.True(spin.m_OverrideObject.Claim(avatar.gameObject, true));
+		attract(true);
+		GameFixture.Frames(20);
+		Assert.NotEqual(Quaternion.identity, spin.transform.localRotation);
+		attract(false);
+		GameFixture.Frames(3);
+		Quaternion rested = spin.transform.localRotation;
+		// Started again while unclaimed, it does not spin up.
+		spin.m_OverrideObject.Unclaim(avatar.gameObject);
+		attract(true);
+		GameFixture.Frames(20);
+		Assert.True(Mathf.Abs(Quaternion.Dot(rested, spin.transform.localRotation)) > 0.99999f, "spun to " + spin.transform.localRotation.eulerAngles);
 	}
 
 	[Fact]
 	public void SnakeJumpWithNothingToStretchAndChaseDropGiveTheFormBack()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		TransformDefinition form = Under<TransformDefinition>(avatar.gameObject, "Form");
 		form.m_BaseAttractorSetPrefab = s_Base;
 		avatar.ActiveTransform = form;
@@ -365,52 +322,34 @@ public class AvatarTests
 		avatar.Focus = focus;
 		focus.m_radius = 2f;
 		Go(avatar);
-		try
-		{
-			GameFixture.Frames(2);
-			snake.TriggerStretch(Vector3.zero);
-			Assert.Equal(7f, avatar.ActiveAttractors.m_FocusRadius);
-			drop.UpdateAbility(true);
-			GameFixture.Frames(2);
-			Assert.True(focus.m_chaseStyle && focus.m_radius == drop.m_chaseRadius);
-			drop.UpdateAbility(false);
-			Assert.False(drop.IsCharging);
-			Assert.False(focus.m_chaseStyle);
-			Assert.Equal(2f, focus.m_radius);
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		GameFixture.Frames(2);
+		snake.TriggerStretch(Vector3.zero);
+		Assert.Equal(7f, avatar.ActiveAttractors.m_FocusRadius);
+		drop.UpdateAbility(true);
+		GameFixture.Frames(2);
+		Assert.True(focus.m_chaseStyle && focus.m_radius == drop.m_chaseRadius);
+		drop.UpdateAbility(false);
+		Assert.False(drop.IsCharging);
+		Assert.False(focus.m_chaseStyle);
+		Assert.Equal(2f, focus.m_radius);
 	}
 
 	[Fact]
 	public void ReusedSandTrailFollowsTheAvatarItIsPoppedUnder()
 	{
-		Avatar first = Rig(out GameObject world);
+		Avatar first = Rig();
 		Avatar second = Under<Avatar>(world, "Second");
 		second.enabled = false;
 		second.transform.position = new Vector3(20f, 0f, 0f);
-		GameObject prefab = Program.Prefab("SandTrail");
-		prefab.AddComponent<TrailRenderer>();
-		prefab.AddComponent<PlayerSandTrail>();
 		Go(first);
-		try
+		foreach (Avatar avatar in new[] { first, second })
 		{
-			foreach (Avatar avatar in new[] { first, second })
-			{
-				GameObject trail = ObjectPoolManager.PopDisabled(prefab, Vector3.zero, Quaternion.identity);
-				trail.transform.SetParent(avatar.transform);
-				trail.SetActive(true);
-				GameFixture.Frames(1);
-				Assert.Equal(avatar.EyePosition.x, trail.transform.position.x, 3);
-				ObjectPoolManager.Push(trail);
-			}
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-			Object.DestroyImmediate(prefab);
+			GameObject trail = ObjectPoolManager.PopDisabled(s_Trail, Vector3.zero, Quaternion.identity);
+			trail.transform.SetParent(avatar.transform);
+			trail.SetActive(true);
+			GameFixture.Frames(1);
+			Assert.Equal(avatar.EyePosition.x, trail.transform.position.x, 3);
+			ObjectPoolManager.Push(trail);
 		}
 	}
 
@@ -423,7 +362,7 @@ public class AvatarTests
 	[Fact]
 	public void ActivityCountsMovementAlongZ()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		InputMapDefinition def = ScriptableObject.CreateInstance<InputMapDefinition>();
 		InputMapDefinition.ViewDefinition move = new InputMapDefinition.ViewDefinition { m_Name = "Move" };
 		move.m_ChannelX.m_ChannelType = ChannelType.Axis2D;
@@ -434,37 +373,23 @@ public class AvatarTests
 		tracker.gameObject.AddComponent<GameEventMonitor>();
 		MusicSync music = Singleton<MusicSync>.Exists ? null : Under<MusicSync>(world, "Music");
 		Go(avatar);
-		try
+		for (int i = 0; i < 20; ++i)
 		{
-			for (int i = 0; i < 20; ++i)
-			{
-				avatar.transform.position += new Vector3(0f, 0f, 0.5f);
-				GameFixture.Frames(1);
-			}
-			Assert.True(values.Last["AvatarSpeed"] > 0.1f, "seconds moving " + values.Last["AvatarSpeed"]);
+			avatar.transform.position += new Vector3(0f, 0f, 0.5f);
+			GameFixture.Frames(1);
 		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		Assert.True(values.Last["AvatarSpeed"] > 0.1f, "seconds moving " + values.Last["AvatarSpeed"]);
 	}
 
 	[Fact]
 	public void ScalerWithoutGenusZeroVolumeKeepsAFiniteScale()
 	{
-		Avatar avatar = Rig(out GameObject world);
+		Avatar avatar = Rig();
 		Scaler scaler = Under<Scaler>(avatar.gameObject, "Scaler");
 		BoxCollider box = Under<BoxCollider>(scaler.gameObject, "Light");
 		box.gameObject.AddComponent<BubbleAttractor>().m_Genus = 1;
 		Go(avatar);
-		try
-		{
-			GameFixture.Frames(3);
-			Assert.Equal(scaler.m_MinScale, scaler.transform.localScale.x);
-		}
-		finally
-		{
-			Object.DestroyImmediate(world);
-		}
+		GameFixture.Frames(3);
+		Assert.Equal(scaler.m_MinScale, scaler.transform.localScale.x);
 	}
 }
