@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using Discord;
+using Discord.DInput;
+using UnityEngine;
+using XInputDotNetPure;
+using Xunit;
+
+public class MovementTests : System.IDisposable
+{
+	GameObject world;
+
+	public void Dispose()
+	{
+		GamePad.SetState(PlayerIndex.Two, new GamePadState());
+		Object.DestroyImmediate(world);
+	}
+
+	static GamePadState Pad(float x = 0f, bool a = false)
+	{
+		GamePadState s = new GamePadState { IsConnected = true };
+		s.ThumbSticks.Left.X = x;
+		s.Buttons.A = a ? ButtonState.Pressed : ButtonState.Released;
+		return s;
+	}
+
+	/// <summary>Player 0 on pad two, as the press-start menu joins it.</summary>
+	static PlayerSession PadPlayer()
+	{
+		GameFixture.Boot();
+		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
+		if (extras != null)
+			extras.AddComponent<ExtrasManager>();
+		bool check = InputSystem.Instance.m_CheckForNewDevice;
+		InputSystem.Instance.m_CheckForNewDevice = true;
+		GamePadState start = Pad();
+		start.Buttons.Start = ButtonState.Pressed;
+		GamePad.SetState(PlayerIndex.Two, start);
+		GameFixture.Frames(2);
+		GamePad.SetState(PlayerIndex.Two, Pad());
+		GameFixture.Frames(2);
+		InputSystem.Instance.m_CheckForNewDevice = check;
+		if (extras != null)
+			Object.DestroyImmediate(extras);
+		return PlayerSessionManager.GetPlayer(0);
+	}
+
+	static InputMapDefinition.ViewDefinition View(string name, ChannelType type, System.Action<InputChannelSource> init)
+	{
+		InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = name };
+		view.m_ChannelX.m_ChannelType = type;
+		InputChannelSource source = new InputChannelSource();
+		init(source);
+		view.m_ChannelX.AddSource(source);
+		return view;
+	}
+
+	static T Under<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go.AddComponent<T>();
+	}
+
+	/// <summary>
+	/// A terrain slab with its top at y = 0 and an inactive avatar rig over it: eye (body, sphere),
+	/// camera focus, attractor set (eye height 1), pad input map ("Move", "Jump") and a
+	/// MoveController. The caller adds parts, then Go() claims it for player 0 and starts it.
+	/// </summary>
+	Avatar Rig()
+	{
+		PadPlayer();
+		// Player 0's play instance hands it its view, which steering maps the stick through.
+		Assert.NotNull(BubblesGame.BubblesInstance.GetPlayInstance().View);
+		world = new GameObject("MovementWorld");
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
+		BoxCollider ground = Under<BoxCollider>(world, "Ground");
+		ground.size = new Vector3(100f, 1f, 100f);
+		ground.transform.position = new Vector3(0f, -0.5f, 0f);
+		ground.gameObject.layer = LayerMask.NameToLayer("Terrain");
+		GameObject root = new GameObject("MoveRig");
+		root.SetActive(false);
+		root.transform.SetParent(world.transform, false);
+		GameObject eye = new GameObject("Eye");
+		eye.transform.SetParent(root.transform, false);
+		eye.transform.position = new Vector3(0f, 1f, 0f);
+		eye.AddComponent<SphereCollider>().radius = 0.5f;
+		eye.AddComponent<Rigidbody>();
+		Avatar avatar = root.AddComponent<Avatar>();
+		avatar.m_Eye = eye;
+		Under<CameraFocus>(root, "Focus");
+		Under<AttractorSet>(root, "Set").m_EyeHeight = 1f;
+		InputMapDefinition def = ScriptableObject.CreateInstance<InputMapDefinition>();
+		def.m_Views.Add(View("Jump", ChannelType.Button, s => s.InitAsGamepadButton(GamepadButton.Button_A)));
+		InputMapDefinition.ViewDefinition move = View("Move", ChannelType.Axis2D, s => s.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_X, 1f));
+		InputChannelSource y = new InputChannelSource();
+		y.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_Y, 1f);
+		move.m_ChannelY.AddSource(y);
+		def.m_Views.Add(move);
+		root.AddComponent<InputMap>().m_Definitions = new List<InputMapDefinition> { def };
+		Under<MoveController>(root, "Move");
+		return avatar;
+	}
+
+	static void Go(Avatar avatar)
+	{
+		PlayerSessionManager.GetPlayer(0).AssignGameObject(avatar.gameObject);
+		avatar.gameObject.SetActive(true);
+		avatar.ResetChildObjects();
+	}
+
+	[Fact]
+	public void StickMovesTheAvatarAlongTheViewAndTheEyeHoversOverTheGround()
+	{
+		Avatar avatar = Rig();
+		Go(avatar);
+		GameFixture.Frames(60);
+		Assert.True(avatar.State.Check(AvatarStateFlag.OnGround));
+		Assert.True(avatar.State.Check(AvatarStateFlag.OverJumpable));
+		Assert.Equal(1f, avatar.Body.position.y, 1);
+		GamePad.SetState(PlayerIndex.Two, Pad(x: 1f));
+		GameFixture.Frames(90);
+		Vector3 expected = GameViewManager.Instance.GetFirstPlayerView(0).MapInputIntoXZViewFlat(new Vector2(1f, 0f), Vector3.up);
+		Vector3 flat = new Vector3(avatar.Body.velocity.x, 0f, avatar.Body.velocity.z);
+		Assert.True(Vector3.Dot(flat.normalized, expected.normalized) > 0.95f, "moving " + flat);
+		Assert.Equal(4f, flat.magnitude, 1);
+		Assert.Equal(1f, avatar.Body.position.y, 1);
+	}
+}
