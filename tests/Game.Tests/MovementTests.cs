@@ -126,4 +126,37 @@ public class MovementTests : System.IDisposable
 		Assert.Equal(4f, flat.magnitude, 1);
 		Assert.Equal(1f, avatar.Body.position.y, 1);
 	}
+
+	[Fact]
+	public void JumpButtonLaunchesFromTheGroundOnceACooldown()
+	{
+		Avatar avatar = Rig();
+		avatar.gameObject.AddComponent<AbilityController>();
+		Jump jump = Under<Jump>(avatar.gameObject, "Jump");
+		jump.m_Cooldown = 3f;
+		jump.m_InitialStrength = 4f;
+		Go(avatar);
+		int jumps = 0;
+		EventManager.Listen("Jump", avatar.gameObject, () => ++jumps);
+		GameFixture.Frames(30);
+		GamePad.SetState(PlayerIndex.Two, Pad(a: true));
+		GameFixture.Frames(3);
+		Assert.Equal(1, jumps);
+		Assert.True(avatar.State.Check(AvatarStateFlag.Jumping));
+		Assert.True(avatar.Body.velocity.y > 3f, "rising at " + avatar.Body.velocity.y);
+		GamePad.SetState(PlayerIndex.Two, Pad());
+		GameFixture.Frames(2);
+		Assert.False(avatar.State.Check(AvatarStateFlag.Jumping));
+		// Landed and pressed again inside the cooldown: no jump; after it, a jump.
+		Assert.True(GameFixture.Run(() => !avatar.State.Check(AvatarStateFlag.OnGround), 60));
+		Assert.True(GameFixture.Run(() => avatar.State.Check(AvatarStateFlag.OnGround), 120));
+		GamePad.SetState(PlayerIndex.Two, Pad(a: true));
+		GameFixture.Frames(3);
+		Assert.Equal(1, jumps);
+		GamePad.SetState(PlayerIndex.Two, Pad());
+		GameFixture.Frames(150);
+		GamePad.SetState(PlayerIndex.Two, Pad(a: true));
+		GameFixture.Frames(3);
+		Assert.Equal(2, jumps);
+	}
 }
