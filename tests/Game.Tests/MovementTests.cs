@@ -159,4 +159,44 @@ public class MovementTests : System.IDisposable
 		GameFixture.Frames(3);
 		Assert.Equal(2, jumps);
 	}
+
+	[Fact]
+	public void PlayInstanceSpawnsTheAvatarAtASpawnPointAndHandsOverToThePlayCamera()
+	{
+		PadPlayer();
+		world = new GameObject("SpawnWorld");
+		Transform spawn = Under<SpawnLocation>(world, "Spawn").transform;
+		spawn.position = new Vector3(5f, 0f, 5f);
+		GameObject prefab = Program.Prefab("MovementTestsAvatar");
+		prefab.AddComponent<Avatar>().enabled = false;
+		Transform focus = Under<CameraFocus>(prefab, "Focus").transform;
+		BubblesGame game = BubblesGame.BubblesInstance;
+		GameObject saved = game.m_AvatarPrefab;
+		game.m_AvatarPrefab = prefab;
+		PlayInstance instance = game.GetPlayInstance();
+		try
+		{
+			instance.SpawnBubbleAvatar();
+			GameObject avatar = instance.m_Avatar;
+			Assert.Same(avatar.GetComponent<Avatar>(), Avatar.Instance);
+			Assert.Same(PlayerSessionManager.GetPlayer(0), PlayerSessionManager.GetPlayerFromContext(avatar));
+			Assert.Equal(spawn.position, avatar.transform.position);
+			LevelOverviewCamera overview = instance.GetComponentInChildren<LevelOverviewCamera>();
+			Assert.Same(avatar.GetComponentInChildren<CameraFocus>().transform, overview.m_ThingToTrack);
+			Assert.True(GameFixture.Run(() => instance.CanSwitchToPlayCamera(), 300));
+			instance.SwitchToPlayCamera();
+			CameraMonoBehaviour play = System.Array.Find(instance.GetComponentsInChildren<CameraMonoBehaviour>(), c => !(c is LevelOverviewCamera));
+			Assert.Equal(new Vector3(5f, 1.5f, 2f), play.transform.position);
+			Assert.Same(PlayerSessionManager.GetPlayer(0), PlayerSessionManager.GetPlayerFromContext(play.gameObject));
+			instance.Unspawn();
+			Assert.Null(overview.m_ThingToTrack);
+			GameFixture.Frames(1);
+			Assert.True(avatar == null);
+		}
+		finally
+		{
+			instance.Unspawn();
+			game.m_AvatarPrefab = saved;
+		}
+	}
 }
