@@ -43,7 +43,7 @@ public class ExampleAvatar : PlayerSpecificMonoBehaviour
             m_Move.Update(Time.deltaTime);
             m_Forward.Update(Time.deltaTime);
             
-            transform.transform.position += (m_Move.Value * m_MaxSpeed * Time.timeScale);
+            transform.transform.position += (m_Move.Value * m_MaxSpeed * Time.deltaTime);
             Quaternion rot = Quaternion.LookRotation(m_Forward.Value);
             transform.rotation = rot;
 

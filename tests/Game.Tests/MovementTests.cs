@@ -199,4 +199,23 @@ public class MovementTests : System.IDisposable
 			game.m_AvatarPrefab = saved;
 		}
 	}
+
+	[Fact]
+	public void ExampleAvatarWalksAtItsSpeedPerSecond()
+	{
+		Avatar rig = Rig();
+		GameObject root = rig.gameObject;
+		Object.DestroyImmediate(root.GetComponentInChildren<MoveController>(true).gameObject);
+		Object.DestroyImmediate(rig);
+		root.AddComponent<CameraFocus>();
+		root.AddComponent<ExampleAvatar>();
+		PlayerSessionManager.GetPlayer(0).AssignGameObject(root);
+		root.SetActive(true);
+		GameFixture.Frames(2);
+		Vector3 start = root.transform.position;
+		GamePad.SetState(PlayerIndex.Two, Pad(x: 1f));
+		GameFixture.Frames(60);
+		// Up to 10 units in a second (less while the smoothing catches up), not 10 a frame.
+		Assert.InRange((root.transform.position - start).magnitude, 7f, 10.01f);
+	}
 }
