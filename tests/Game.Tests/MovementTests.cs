@@ -197,6 +197,8 @@ public class MovementTests : System.IDisposable
 		{
 			instance.Unspawn();
 			game.m_AvatarPrefab = saved;
+			// Set by the spawn; left on, any pad would join later tests.
+			InputSystem.AllowAnyInputToStart = false;
 		}
 	}
 
