@@ -18,6 +18,9 @@ public class ProximityPulseState : MonoBehaviour
 
     private SphereCollider m_SphereCollider;
 
+    // Entries this zone added to the shared set.
+    private int m_Entries;
+
     // Use this for initialization
     void Start()
     {
@@ -75,6 +78,7 @@ public class ProximityPulseState : MonoBehaviour
     {
         if(m_Counter != null)
         {
+            m_Entries += isOn ? 1 : -1;
             if(isOn)
             {
                 m_States.Add(m_PulseState);
@@ -98,9 +102,11 @@ public class ProximityPulseState : MonoBehaviour
            
     void OnDisable()
     {
-        // OnDisable removes an entry even if this zone never added one, so the shared count can
-        // drop below what other zones hold.
-        TurnOnOff(false);
+        // Removes only the entries this zone added, so other zones keep theirs.
+        while(m_Entries > 0)
+        {
+            TurnOnOff(false);
+        }
     }
 
     void OnDrawGizmos()

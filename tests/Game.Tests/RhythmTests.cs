@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using Discord;
+using UnityEngine;
+using Xunit;
+
+public class RhythmTests
+{
+	class Recorder : MusicPulseResponse
+	{
+		public List<string> Calls = new List<string>();
+		public override void OnPreTrigger(MusicPulseSource source, int note) { Calls.Add("pre"); }
+		public override void OnTrigger(MusicPulseSource source, int note) { Calls.Add("hit"); }
+	}
+
+	// The MusicSync the jobs go through: the world's own if one is up, else one made here.
+	static MusicSync Sync(List<Object> made)
+	{
+		GameFixture.Boot();
+		if (!MusicSync.Exists)
+			made.Add(new GameObject("RhythmMusic").AddComponent<MusicSync>().gameObject);
+		return MusicSync.Instance;
+	}
+
+	static void Clean(List<Object> parts)
+	{
+		foreach (Object part in parts)
+			if (part)
+				Object.DestroyImmediate(part is Component c ? c.gameObject : part);
+		GameFixture.Frames(1);
+	}
+
+	// A MusicSync of the test's own with its music started; Beats raises a beat every 0.4 s.
+	static uint Music(List<Object> made, out MusicSync sync)
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject("RhythmMusic");
+		made.Add(go);
+		sync = go.AddComponent<MusicSync>();
+		sync.m_MainTrackBarLength = 4;
+		sync.StartGame();
+		return AkSoundEngine.PostedEvents.FindLast(e => e.Name == "Play_Music").PlayingId;
+	}
+
+	static bool Beats(uint id, System.Func<bool> until, int max = 240)
+	{
+		for (int i = 0; i < max && !until(); ++i)
+		{
+			if (i % 24 == 0)
+				AkSoundEngine.RaiseMusicCallback(id, AkCallbackType.AK_MusicSyncBeat, 0.4f, 1.6f);
+			EngineLoop.Step();
+		}
+		return until();
+	}
+
+	static T Make<T>(List<Object> made, string name, Transform parent = null) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		if (parent)
+			go.transform.SetParent(parent, false);
+		else
+			made.Add(go);
+		return go.AddComponent<T>();
+	}
+
+	static SphereCollider Player(List<Object> made, string tag = "Player")
+	{
+		SphereCollider body = Make<SphereCollider>(made, "Body");
+		body.gameObject.tag = tag;
+		return body;
+	}
+
+	[Fact]
+	public void ProximityZonesShareOneLightPulseAndLockOnlyWhatTheyUnlocked()
+	{
+		List<Object> made = new List<Object>();
+		MusicSync sync = Sync(made);
+		LightCounter counter = Make<LightCounter>(made, "Puzzle", Make<Transform>(made, "Root"));
+		ProximityPulseState a = Make<ProximityPulseState>(made, "ZoneA", counter.transform);
+		ProximityPulseState b = Make<ProximityPulseState>(made, "ZoneB", counter.transform);
+		a.m_PulseState = b.m_PulseState = "RhythmZone";
+		SphereCollider areaA = a.gameObject.AddComponent<SphereCollider>();
+		BoxCollider boxB = b.gameObject.AddComponent<BoxCollider>();
+		areaA.isTrigger = boxB.isTrigger = true;
+		SphereCollider body = Player(made);
+		try
+		{
+			GameFixture.Frames(1);
+			Assert.Equal(25f, areaA.radius); // no lights: the sphere stays around the zone
+			Physics.Touch(areaA, body);
+			Physics.Touch(boxB, body);
+			GameFixture.Frames(2);
+			Assert.True(sync.IsPulseUnlocked("RhythmZone"));
+			Physics.Separate(areaA, body);
+			GameFixture.Frames(2);
+			Assert.True(sync.IsPulseUnlocked("RhythmZone"));
+			// A zone turned off after the player left must not take the other zone's entry.
+			a.gameObject.SetActive(false);
+			Assert.True(sync.IsPulseUnlocked("RhythmZone"));
+			Physics.Separate(boxB, body);
+			GameFixture.Frames(2);
+			Assert.False(sync.IsPulseUnlocked("RhythmZone"));
+		}
+		finally { Clean(made); }
+	}
+
+	[Fact]
+	public void TriggerVolumesSharingAnRtpcAddTheirOccupantsOnTheMusicObject()
+	{
+		List<Object> made = new List<Object>();
+		MusicSync sync = Sync(made);
+		RTPCTriggerVolumeManager manager = sync.gameObject.AddComponent<RTPCTriggerVolumeManager>();
+		manager.m_RTPC = "RhythmCrowd";
+		manager.m_MinCollection = 1;
+		manager.m_MaxCollection = 3;
+		manager.m_MinValue = 10;
+		manager.m_MaxValue = 20;
+		made.Add(manager);
+		var zones = new List<BoxCollider>();
+		for (int i = 0; i < 2; ++i)
+		{
+			BoxCollider zone = Make<BoxCollider>(made, "Volume" + i);
+			zone.isTrigger = true;
+			zone.gameObject.AddComponent<OnTriggerCollector>();
+			zone.gameObject.AddComponent<RTPCTriggerVolume>().m_RTPC = "RhythmCrowd";
+			zones.Add(zone);
+		}
+		RTPCSetter setter = Make<RTPCSetter>(made, "Setter");
+		setter.m_RTPC = "RhythmFixed";
+		setter.m_Value = 0.75f;
+		SphereCollider p1 = Player(made), p2 = Player(made), p3 = Player(made);
+		try
+		{
+			GameFixture.Frames(1);
+			Assert.Equal(0.75f, AkSoundEngine.GlobalRTPCs["RhythmFixed"]);
+			Physics.Touch(zones[0], p1);
+			Physics.Touch(zones[0], p2);
+			Physics.Touch(zones[1], p3);
+			GameFixture.Frames(2);
+			Assert.Equal(20f, AkSoundEngine.GlobalRTPCs["RhythmCrowd"]);
+			Physics.Separate(zones[0], p1);
+			GameFixture.Frames(2);
+			Assert.Equal(15f, AkSoundEngine.GlobalRTPCs["RhythmCrowd"]);
+		}
+		finally { Object.DestroyImmediate(manager); Clean(made); }
+	}
+
+	[Fact]
+	public void TriggerZonePreTriggersThenTriggersItsResponderAndResponsesAct()
+	{
+		List<Object> made = new List<Object>();
+		uint id = Music(made, out _);
+		GameObject rock = new GameObject("Rock");
+		rock.SetActive(false);
+		made.Add(rock);
+		rock.AddComponent<MusicPulseResponder>().m_ObjectType = "RhythmRock";
+		Recorder rec = rock.AddComponent<Recorder>();
+		Rigidbody rb = rock.AddComponent<Rigidbody>();
+		rb.useGravity = false;
+		PhysicsPulseResponse push = rock.AddComponent<PhysicsPulseResponse>();
+		push.m_Body = rb;
+		push.m_PreForce = new Vector3(1, 0, 0);
+		push.m_Force = new Vector3(0, 2, 0);
+		ParticleSystem sparks = rock.AddComponent<ParticleSystem>();
+		rock.AddComponent<ParticlePlayResponder>().m_Particles = sparks;
+		BoxCollider area = Make<BoxCollider>(made, "Area", rock.transform);
+		area.isTrigger = true;
+		area.gameObject.AddComponent<PulseResponderOnTrigger>();
+		SphereCollider body = Player(made);
+		try
+		{
+			rock.SetActive(true);
+			GameFixture.Frames(1);
+			Physics.Touch(area, body);
+			Assert.True(Beats(id, () => rec.Calls.Count >= 2));
+			Assert.Equal(new[] { "pre", "hit" }, rec.Calls);
+			Assert.Equal(new Vector3(1, 2, 0), rb.velocity);
+			Assert.True(sparks.isPlaying);
+			// A second entrant changes nothing; the last one out triggers again.
+			SphereCollider other = Player(made);
+			Physics.Touch(area, other);
+			Beats(id, () => false, 60);
+			Assert.Equal(2, rec.Calls.Count);
+			Physics.Separate(area, body);
+			Physics.Separate(area, other);
+			Assert.True(Beats(id, () => rec.Calls.Count >= 4));
+		}
+		finally { Clean(made); }
+	}
+}
