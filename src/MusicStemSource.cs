@@ -201,6 +201,7 @@ public class MusicStemSource : MusicSyncMonoBehaviour, IContextMenuCallback
         m_SmoothActivated.Update(Time.deltaTime);
         // Exposed as 0 to 100 for consumers that expect a percentage.
         m_Activated.Value = m_SmoothActivated.Value * 100f;
+        UpdateFillPoints();
     }
 
     #region Fill Points

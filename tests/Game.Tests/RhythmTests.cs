@@ -186,4 +186,38 @@ public class RhythmTests
 		}
 		finally { Clean(made); }
 	}
+
+	[Fact]
+	public void StemPlaysWhileItsKeysArePluggedShowsItsOrbsAndWindsDownABarAfterAnUnplug()
+	{
+		List<Object> made = new List<Object>();
+		uint id = Music(made, out _);
+		GameObject go = new GameObject("Stem");
+		go.SetActive(false);
+		made.Add(go);
+		new GameObject("Body").transform.SetParent(go.transform, false);
+		MusicStemSource stem = go.AddComponent<MusicStemSource>();
+		stem.m_SkyBallPrefab = Program.Prefab("RhythmOrb");
+		stem.m_RequiredKeys = 2;
+		stem.m_MaximumBeats = 8; // two orbs of 4 beats
+		Object k1 = Make<Transform>(made, "Key1"), k2 = Make<Transform>(made, "Key2");
+		try
+		{
+			go.SetActive(true);
+			stem.AddKey(k1);
+			stem.AddKey(k1);
+			Assert.False(stem.IsPlaying);
+			stem.AddKey(k2);
+			Assert.True(stem.IsPlaying && stem.IsPermanent);
+			Assert.True(Beats(id, () => stem.Activation > 0.9f, 120));
+			Assert.Equal(3, go.transform.childCount);
+
+			stem.RemoveKey(k1);
+			Assert.False(stem.IsPermanent);
+			Assert.True(Beats(id, () => !stem.IsPlaying, 24 * 5));
+			Assert.True(GameFixture.Run(() => go.transform.childCount == 1, 400));
+			Assert.Equal("Body", go.transform.GetChild(0).name);
+		}
+		finally { Clean(made); }
+	}
 }
