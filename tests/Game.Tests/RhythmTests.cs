@@ -62,6 +62,22 @@ public class RhythmTests
 		return go.AddComponent<T>();
 	}
 
+	// A wind volume under a bubble world (the volumes register with its BubbleManager).
+	static WindVolume Wind(List<Object> made, out GameObject world)
+	{
+		world = new GameObject("WindWorld");
+		world.SetActive(false);
+		made.Add(world);
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
+		world.SetActive(true);
+		GameObject go = new GameObject("Wind");
+		go.SetActive(false);
+		go.transform.SetParent(world.transform, false);
+		go.AddComponent<BoxCollider>().isTrigger = true;
+		return go.AddComponent<WindVolume>();
+	}
+
 	static SphereCollider Player(List<Object> made, string tag = "Player")
 	{
 		SphereCollider body = Make<SphereCollider>(made, "Body");
@@ -217,6 +233,80 @@ public class RhythmTests
 			Assert.True(Beats(id, () => !stem.IsPlaying, 24 * 5));
 			Assert.True(GameFixture.Run(() => go.transform.childCount == 1, 400));
 			Assert.Equal("Body", go.transform.GetChild(0).name);
+		}
+		finally { Clean(made); }
+	}
+
+	[Fact]
+	public void WindFollowsItsPatternOnMusicQuartersFromTheParentsOverride()
+	{
+		List<Object> made = new List<Object>();
+		uint id = Music(made, out _);
+		WindVolume wind = Wind(made, out GameObject world);
+		world.AddComponent<WindParams>().m_WindOverride = new Vector3(0, 0, 5);
+		GameObject go = wind.gameObject;
+		WindIntervals gusts = go.AddComponent<WindIntervals>();
+		gusts.m_BeatsToWait = 1;
+		gusts.m_Pattern = new List<bool> { true, false, false };
+		ParticleSystem dust = go.AddComponent<ParticleSystem>();
+		gusts.m_PFX = go;
+		try
+		{
+			go.SetActive(true);
+			var seen = new List<float>();
+			Beats(id, () => { if (seen.Count == 0 || seen[seen.Count - 1] != wind.m_Wind.z) seen.Add(wind.m_Wind.z); return seen.Count >= 4; }, 24 * 6);
+			Assert.Equal(new[] { 5f, 0f, 5f, 0f }, seen);
+			Assert.False(dust.emission.enabled);
+		}
+		finally { Clean(made); }
+	}
+
+	[Fact]
+	public void TimedWindBlowsAndRestsInCyclesAndABrickStopsItWhileInside()
+	{
+		List<Object> made = new List<Object>();
+		GameFixture.Boot();
+		WindVolume wind = Wind(made, out _);
+		GameObject go = wind.gameObject;
+		wind.m_Wind = new Vector3(3, 0, 0);
+		TimedWind timed = go.AddComponent<TimedWind>();
+		timed.m_WindOnTime = timed.m_WindOffTime = 0.5f;
+		timed.m_PFX = go;
+		ParticleSystem dust = go.AddComponent<ParticleSystem>();
+		timed.m_PrefabToInstantiate = Program.Prefab("RhythmLeaf");
+		timed.m_InstaniatePosition = go;
+		BoxCollider gate = Make<BoxCollider>(made, "Gate");
+		gate.gameObject.SetActive(false);
+		gate.isTrigger = true;
+		gate.gameObject.AddComponent<WindStopStart>().m_WindObject = go;
+		SphereCollider brick = Player(made, "Brick");
+		try
+		{
+			go.SetActive(true);
+			GameFixture.Frames(1);
+			Assert.Equal(Vector3.zero, wind.m_Wind);
+			timed.m_IsClose = true;
+			timed.StartTheThing();
+			Assert.Equal(new Vector3(3, 0, 0), wind.m_Wind);
+			Assert.True(dust.emission.enabled);
+			Assert.True(GameFixture.Run(() => wind.m_Wind == Vector3.zero, 60));
+			Assert.False(dust.emission.enabled);
+			Assert.True(GameFixture.Run(() => wind.m_Wind != Vector3.zero, 60));
+			Assert.Equal(2, go.transform.childCount);
+			timed.m_IsClose = false;
+			Assert.True(GameFixture.Run(() => !timed.m_IsDoingStuff, 120));
+			Assert.Equal(Vector3.zero, wind.m_Wind);
+
+			// The gate keeps the wind it found at its start and brings it back when the brick leaves.
+			wind.m_Wind = new Vector3(3, 0, 0);
+			gate.gameObject.SetActive(true);
+			GameFixture.Frames(1);
+			Physics.Touch(gate, brick);
+			GameFixture.Frames(2);
+			Assert.Equal(Vector3.zero, wind.m_Wind);
+			Physics.Separate(gate, brick);
+			GameFixture.Frames(2);
+			Assert.Equal(new Vector3(3, 0, 0), wind.m_Wind);
 		}
 		finally { Clean(made); }
 	}
