@@ -310,4 +310,112 @@ public class RhythmTests
 		}
 		finally { Clean(made); }
 	}
+
+	[Fact]
+	public void LilyPadSleepsItsResponderWhileSomethingSitsOnItAndPulsesTurnSnailsAndOscillators()
+	{
+		List<Object> made = new List<Object>();
+		Music(made, out _);
+		GameObject pad = new GameObject("Pad");
+		pad.SetActive(false);
+		made.Add(pad);
+		MusicPulseResponder responder = pad.AddComponent<MusicPulseResponder>();
+		Rigidbody rb = pad.AddComponent<Rigidbody>();
+		rb.useGravity = false;
+		rb.angularDrag = 0;
+		SnailPulseResponse snail = pad.AddComponent<SnailPulseResponse>();
+		snail.m_Body = rb;
+		snail.m_ForceMode = ForceMode.VelocityChange;
+		snail.m_PreTorqueCurve = new AnimationCurve(new Keyframe(0, 0));
+		snail.m_TorqueCurve = new AnimationCurve(new Keyframe(0, 50), new Keyframe(0.1f, 50), new Keyframe(0.2f, 0));
+		GameObject lamp = new GameObject("Lamp");
+		lamp.transform.SetParent(pad.transform, false);
+		lamp.AddComponent<Light>();
+		OscillatorResponse osc = pad.AddComponent<OscillatorResponse>();
+		osc.m_Oscillator = lamp.AddComponent<LightOscillator>();
+		osc.m_Duration = 0.3f;
+		BoxCollider seat = Make<BoxCollider>(made, "Seat", pad.transform);
+		seat.isTrigger = true;
+		seat.gameObject.AddComponent<LilyPadPrototype>().m_Particles = seat.gameObject.AddComponent<ParticleSystem>();
+		SphereCollider frog = Player(made, "Untagged");
+		try
+		{
+			pad.SetActive(true);
+			GameFixture.Frames(1);
+			responder.PreTrigger(null, -1, false);
+			Assert.Equal(BeatQuantisation.Half, osc.m_Oscillator.m_Frequency);
+			responder.Trigger(null, -1, false);
+			GameFixture.Frames(30);
+			float spin = rb.angularVelocity.y;
+			Assert.True(spin > 1f);
+			GameFixture.Frames(10);
+			Assert.Equal(spin, rb.angularVelocity.y);
+			Assert.Equal(BeatQuantisation.NumQuantisations, osc.m_Oscillator.m_Frequency);
+
+			Physics.Touch(seat, frog);
+			GameFixture.Frames(2);
+			Assert.True(seat.GetComponent<ParticleSystem>().isPlaying);
+			Assert.False(responder.enabled);
+			responder.Trigger(null, -1, false);
+			GameFixture.Frames(20);
+			Assert.Equal(spin, rb.angularVelocity.y);
+			Physics.Separate(seat, frog);
+			GameFixture.Frames(2);
+			Assert.True(responder.enabled);
+		}
+		finally { Clean(made); }
+	}
+
+	[Fact]
+	public void MetronomeTicksEachBeatAndTheLoadingTextPulsesInRealTime()
+	{
+		List<Object> made = new List<Object>();
+		GameFixture.Boot();
+		GameObject go = new GameObject("Metronome");
+		go.SetActive(false);
+		made.Add(go);
+		go.AddComponent<Metronome>().m_BPM = 120;
+		UnityEngine.UI.Text text = Make<UnityEngine.UI.Text>(made, "Loading");
+		LoadingPulse pulse = text.gameObject.AddComponent<LoadingPulse>();
+		pulse.m_Target = text;
+		pulse.m_Freq = 2f;
+		try
+		{
+			go.SetActive(true);
+			Metronome metronome = go.GetComponent<Metronome>();
+			int ticks = 0;
+			bool was = false;
+			float low = 1, high = 0;
+			for (int i = 0; i < 120; ++i, GameFixture.Frames(1))
+			{
+				if (metronome.m_TickActive && !was)
+					ticks++;
+				was = metronome.m_TickActive;
+				low = Mathf.Min(low, text.color.a);
+				high = Mathf.Max(high, text.color.a);
+			}
+			Assert.InRange(ticks, 4, 5); // 2 s at 2 beats a second
+			Assert.InRange(low, 0.5f, 0.55f);
+			Assert.InRange(high, 0.95f, 1f);
+		}
+		finally { Clean(made); }
+	}
+
+	[Fact]
+	public void MusicSoundObjectSendsItsEventsAndValuesThroughTheMusic()
+	{
+		List<Object> made = new List<Object>();
+		Music(made, out MusicSync sync);
+		MusicSoundObject sound = Make<MusicSoundObject>(made, "Voice");
+		try
+		{
+			sound.HandleEvent("Rhythm_Hum");
+			sound.HandleIntEvent("RhythmInt", 3, 0f);
+			sound.HandleFloatEvent("RhythmFloat", 0.5f, 0f);
+			Assert.Same(sync.gameObject, AkSoundEngine.PostedEvents.FindLast(e => e.Name == "Rhythm_Hum").GameObject);
+			Assert.Equal(3f, AkSoundEngine.ObjectRTPCs[(sync.gameObject, "RhythmInt")]);
+			Assert.Equal(0.5f, AkSoundEngine.ObjectRTPCs[(sync.gameObject, "RhythmFloat")]);
+		}
+		finally { Clean(made); }
+	}
 }
