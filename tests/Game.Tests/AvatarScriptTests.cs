@@ -216,4 +216,50 @@ public class AvatarScriptTests : System.IDisposable
 		Assert.False(dust.isPlaying);
 		Assert.Single(avatar.GetComponentsInChildren<PlayerSandTrail>());
 	}
+	static GameObject Form(string name)
+	{
+		GameObject form = Program.Prefab(name);
+		form.AddComponent<TransformDefinition>();
+		return form;
+	}
+
+	[Fact]
+	public void ForceTransformZoneForcesItsFormWhileThePlayerIsInside()
+	{
+		Avatar avatar = Rig();
+		GameObject formA = Form("ScriptFormA"), formB = Form("ScriptFormB");
+		TransformManager tm = avatar.gameObject.AddComponent<TransformManager>();
+		tm.m_Transforms = new List<GameObject> { formA, formB };
+		avatar.m_Eye.tag = "Player";
+		BoxCollider zone = Under<BoxCollider>(world, "Zone");
+		zone.isTrigger = true;
+		zone.gameObject.AddComponent<ForceTransformTrigger>().m_TransformPrefab = formB;
+		Go(avatar);
+		Assert.Same(formA, tm.ActiveTransformPrefab);
+		Collider eye = avatar.m_Eye.GetComponent<Collider>();
+		Physics.Touch(zone, eye);
+		GameFixture.Frames(3);
+		Assert.Same(formB, tm.ForcedTransform());
+		Assert.True(GameFixture.Run(() => tm.ActiveTransformPrefab == formB, 10));
+		Physics.Separate(zone, eye);
+		GameFixture.Frames(3);
+	}
+
+	[Fact]
+	public void DropSwapsTheDropParticles()
+	{
+		Avatar avatar = Rig();
+		TransformDefinition form = Under<TransformDefinition>(avatar.gameObject, "Form");
+		avatar.ActiveTransform = form;
+		Drop drop = form.gameObject.AddComponent<Drop>();
+		DropParticle particles = Under<DropParticle>(avatar.gameObject, "DropFx");
+		particles.m_PlayParticle = Under<ParticleSystem>(particles.gameObject, "Play");
+		particles.m_StopParticle = Under<ParticleSystem>(particles.gameObject, "Stop");
+		Go(avatar);
+		particles.m_StopParticle.Play();
+		drop.UpdateAbility(true);
+		Assert.True(particles.m_PlayParticle.isPlaying && !particles.m_StopParticle.isPlaying);
+		drop.UpdateAbility(false);
+		Assert.True(!particles.m_PlayParticle.isPlaying && particles.m_StopParticle.isPlaying);
+	}
 }
