@@ -152,14 +152,13 @@ public partial class NestedPrefabScatter : NestedPrefabBase
 	}
 
 	/// <summary>
-	/// You must call GenerateSpawnPositions() on every script using PCG.Scatter, then call this method.
+	/// Generates the spawn positions (when dirty) and builds the prefabs at them.
 	/// </summary>
 	public override void OnBuild( IJobInterface buildJob )
 	{
 		if (m_Prefabs != null && m_Prefabs.Length > 0)
 		{
-			// Uses the lists from the last GenerateSpawnPositions call; if it never ran,
-			// m_SpawnPos may be null.
+			GenerateSpawnPositions();
 			int n = m_SpawnPos.Count;
 			for (int i = 0; i < n; ++i)
 			{

@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using Discord;
+using UnityEngine;
+using Xunit;
+
+public class MiscTests
+{
+	static void Clean(List<Object> made)
+	{
+		foreach (Object part in made)
+			if (part)
+				Object.DestroyImmediate(part is Component c ? c.gameObject : part);
+		GameFixture.Frames(1);
+	}
+
+	static GameObject Make(List<Object> made, string name)
+	{
+		GameObject go = new GameObject(name);
+		made.Add(go);
+		return go;
+	}
+
+	// A scatter over terrain, built by the nested-prefab build as the scene loader runs it.
+	static NestedPrefabScatter Scatter(List<Object> made, GameObject rock, Vector3 at)
+	{
+		GameObject go = Make(made, "Scatter");
+		go.transform.position = at;
+		NestedPrefabScatter scatter = go.AddComponent<NestedPrefabScatter>();
+		scatter.m_Prefabs = new[] { rock };
+		scatter.m_LayerMask = 1 << 8;
+		scatter.m_Radius = 2f;
+		GameObject blocker = new GameObject("Blocker");
+		blocker.transform.SetParent(go.transform, false);
+		blocker.transform.localPosition = new Vector3(5f, 0f, 5f);
+		blocker.AddComponent<ScatterBlocker>().m_Radius = 1f;
+		return scatter;
+	}
+
+	[Fact]
+	public void NestedScatterGeneratesItsPositionsAndBuildsPrefabsOnTheGround()
+	{
+		GameFixture.Boot();
+		List<Object> made = new List<Object>();
+		GameObject ground = Make(made, "ScatterGround");
+		ground.layer = 8;
+		ground.transform.position = new Vector3(300f, -1f, 300f);
+		ground.AddComponent<BoxCollider>().size = new Vector3(40f, 2f, 40f);
+		GameObject rock = Program.Prefab("ScatterRock");
+		try
+		{
+			GameFixture.Frames(2);
+			NestedPrefabScatter a = Scatter(made, rock, new Vector3(300f, 0.5f, 300f));
+			NestedPrefabScatter b = Scatter(made, rock, new Vector3(300f, 0.5f, 300f));
+			a.BuildNow();
+			b.BuildNow();
+			Assert.True(a.Built);
+			Assert.True(a.m_SpawnPos.Count > 1);
+			Assert.Equal(a.m_SpawnPos.Count + 1, a.transform.childCount);
+			// Same place, same scatter; every prefab stands on the ground within the radius.
+			Assert.Equal(a.m_SpawnPos, b.m_SpawnPos);
+			foreach (Vector3 p in a.m_SpawnPos)
+			{
+				Assert.InRange(p.y, -0.5f, 0.01f);
+				Assert.InRange(new Vector2(p.x - 300f, p.z - 300f).magnitude, 0f, 2.01f);
+			}
+			// A rebuild keeps the blocker and replaces the built prefabs.
+			a.Unbuild();
+			GameFixture.Frames(1);
+			Assert.Equal(1, a.transform.childCount);
+		}
+		finally { Clean(made); }
+	}
+
+	[Fact]
+	public void LineRtpcSetsTheTremoloMixFromTheAvatarsDistanceToTheLine()
+	{
+		GameFixture.Boot();
+		List<Object> made = new List<Object>();
+		Avatar before = Avatar.Instance;
+		GameObject avatarObject = Make(made, "LineAvatar");
+		avatarObject.SetActive(false);
+		Avatar.Instance = avatarObject.AddComponent<Avatar>();
+		LineRtpc line = Make(made, "Line").AddComponent<LineRtpc>();
+		line.m_first = Make(made, "A");
+		line.m_second = Make(made, "B");
+		line.m_second.transform.position = new Vector3(10f, 0f, 0f);
+		try
+		{
+			avatarObject.transform.position = new Vector3(5f, 4f, 0f);
+			GameFixture.Frames(1);
+			Assert.Equal(0.5f, AkSoundEngine.GlobalRTPCs["TremoloMix"], 3);
+			// Past the segment's end the distance is to the end point: 5 from (15,0,0) to B.
+			avatarObject.transform.position = new Vector3(14f, 3f, 0f);
+			GameFixture.Frames(1);
+			Assert.Equal(0f, AkSoundEngine.GlobalRTPCs["TremoloMix"], 3);
+		}
+		finally { Avatar.Instance = before; Clean(made); }
+	}
+
+	[Fact]
+	public void FinishAreaFlagsAPlayerEntryAndTheStemBarrierSwitchesOff()
+	{
+		GameFixture.Boot();
+		List<Object> made = new List<Object>();
+		GameObject area = Make(made, "Finish");
+		BoxCollider box = area.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		GManager finish = area.AddComponent<GManager>();
+		SphereCollider other = Make(made, "Other").AddComponent<SphereCollider>();
+		SphereCollider player = Make(made, "Player").AddComponent<SphereCollider>();
+		player.gameObject.tag = "Player";
+		MusicStemBouncer barrier = Make(made, "Barrier").AddComponent<MusicStemBouncer>();
+		try
+		{
+			Physics.Touch(box, other);
+			GameFixture.Frames(2);
+			Assert.False(finish.InFinishArea);
+			Physics.Touch(box, player);
+			GameFixture.Frames(2);
+			Assert.True(finish.InFinishArea);
+			barrier.DirectDisable();
+			Assert.False(barrier.gameObject.activeSelf);
+		}
+		finally { Clean(made); }
+	}
+}
