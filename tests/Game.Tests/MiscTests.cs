@@ -123,4 +123,64 @@ public class MiscTests
 		}
 		finally { Clean(made); }
 	}
+
+	static MeshFilter PathMesh(GameObject owner, string name, int verts)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(owner.transform, false);
+		MeshFilter filter = go.AddComponent<MeshFilter>();
+		filter.sharedMesh = new Mesh { vertices = new Vector3[verts] };
+		go.AddComponent<MeshRenderer>();
+		return filter;
+	}
+
+	[Fact]
+	public void PathMapSavedByItsBuildIsLoadedAndAppliedByTheMapperAndItsTrigger()
+	{
+		GameFixture.Boot();
+		List<Object> made = new List<Object>();
+		if (!MusicSync.Exists)
+			made.Add(Make(made, "PathMusic").AddComponent<MusicSync>());
+		GameObject built = Make(made, "MiscPathMapper");
+		MeshPathMapper source = built.AddComponent<MeshPathMapper>();
+		MeshFilter[] meshes = { PathMesh(built, "M0", 2), PathMesh(built, "M1", 3) };
+		GameObject origin = new GameObject("Origin");
+		origin.transform.SetParent(built.transform, false);
+		origin.transform.position = new Vector3(1f, 2f, 3f);
+		MeshPathMap saved = new MeshPathMap { m_Owner = source, m_OriginObject = origin.transform };
+		var targets = new[] { new MPBuildData.TargetUV { m_FirstVertex = 0 }, new MPBuildData.TargetUV { m_FirstVertex = 2 } };
+		string file = System.IO.Path.Combine(Application.streamingAssetsPath, "MiscPathMapper_TexMap.dat");
+		try
+		{
+			saved.Set(targets, new float[] { 0f, 10f, 20f, 30f, 40f }, new float[] { 5f, 6f, 7f, 8f, 9f });
+			Assert.Equal(new Vector2(3f, 8f), meshes[1].sharedMesh.uv[1]);
+			Object.DestroyImmediate(built);
+			// A mapper of the same name in the level reads the saved map back on Start.
+			GameObject level = Make(made, "MiscPathMapper");
+			level.SetActive(false);
+			MeshPathMapper mapper = level.AddComponent<MeshPathMapper>();
+			MeshFilter[] copies = { PathMesh(level, "M0", 2), PathMesh(level, "M1", 3) };
+			mapper.m_Maps.Add(new MeshPathMap { m_Owner = mapper });
+			mapper.m_Maps.Add(new MeshPathMap { m_Owner = mapper, m_DistanceScale = 1f });
+			level.SetActive(true);
+			GameFixture.Frames(1);
+			Assert.Equal(new Vector3(1f, 2f, 3f), level.transform.Find("Origin").position);
+			Assert.Equal(new Vector2(4f, 9f), copies[1].sharedMesh.uv[2]);
+			// A player entering a path trigger switches the path and the material.
+			BoxCollider zone = Make(made, "PathTrigger").AddComponent<BoxCollider>();
+			zone.isTrigger = true;
+			MeshPathTrigger trigger = zone.gameObject.AddComponent<MeshPathTrigger>();
+			trigger.m_Mapper = mapper;
+			trigger.m_MapIndex = 1;
+			trigger.m_Material = new Material((Shader)null) { name = "PathGlow" };
+			SphereCollider player = Make(made, "PathPlayer").AddComponent<SphereCollider>();
+			player.gameObject.tag = "Player";
+			Physics.Touch(zone, player);
+			GameFixture.Frames(2);
+			Assert.Equal(new Vector2(40f, 9f), copies[1].sharedMesh.uv[2]);
+			// (each frame's texture scroll then runs on the renderer's own copy of it)
+			Assert.StartsWith("PathGlow", copies[0].GetComponent<MeshRenderer>().sharedMaterial.name);
+		}
+		finally { System.IO.File.Delete(file); Clean(made); }
+	}
 }
