@@ -183,4 +183,37 @@ public class MiscTests
 		}
 		finally { System.IO.File.Delete(file); Clean(made); }
 	}
+
+	[Fact]
+	public void GroundEffectsFeedTheLevelMaterialsAndScrollThePulseTexture()
+	{
+		GameFixture.Boot();
+		List<Object> made = new List<Object>();
+		if (!MusicSync.Exists)
+			made.Add(Make(made, "GroundMusic").AddComponent<MusicSync>());
+		Make(made, "GroundSpawn").AddComponent<SpawnLocation>();
+		GameObject ground = Make(made, "Ground");
+		MusicStemGroundEffects effects = ground.AddComponent<MusicStemGroundEffects>();
+		effects.m_PulseTexture = new Texture2D(4, 1, TextureFormat.RGBA32, false);
+		effects.m_ExitLocation = Make(made, "Exit").transform;
+		effects.m_ExitLocation.position = new Vector3(7f, 8f, 9f);
+		effects.m_skyTopColour = Color.red;
+		effects.m_nextSkyTopColour = Color.blue;
+		effects.m_SkyColourBlend = 0.5f;
+		GameObject mesh = new GameObject("GroundMesh");
+		mesh.transform.SetParent(ground.transform, false);
+		Material material = new Material((Shader)null);
+		mesh.AddComponent<MeshRenderer>().sharedMaterial = material;
+		try
+		{
+			GameFixture.Frames(3);
+			Assert.Same(effects, MusicStemGroundEffects.Instance);
+			Assert.Same(effects.m_PulseTexture, material.GetTexture("_PlayerPulse"));
+			Assert.Equal(new Vector4(7f, 8f, 9f, 0f), material.GetVector("_GroundLightPos1"));
+			Assert.Equal(new Color(0.5f, 0f, 0.5f, 1f), material.GetColor("_SkyTopCol"));
+			Assert.Equal(4, effects.m_PulseTexture.GetPixels().Length);
+		}
+		finally { Clean(made); }
+		Assert.Null(MusicStemGroundEffects.Instance);
+	}
 }
