@@ -20,7 +20,7 @@ public class BubbleCountManager : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		// A negative count also falls into the branch below.
-		if (m_Scaler.m_BubbleCount != 0)
+		if (m_Scaler.m_BubbleCount > 0)
 		{
 			BubbleCount = "BUBBLES: " + m_Scaler.m_BubbleCount.ToString();
 			m_TutorialText.TextToControl = BubbleCount;
