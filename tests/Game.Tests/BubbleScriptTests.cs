@@ -146,7 +146,7 @@ public class BubbleScriptTests : System.IDisposable
 	{
 		World();
 		Bubble owned = Spawn(new Vector3(0f, 100f, 0f), 1), free = Spawn(new Vector3(3f, 100f, 0f), 1), other = Spawn(new Vector3(6f, 100f, 0f));
-		GameFixture.Frames(1);
+		GameFixture.Frames(2);
 		owned.m_Owned = true;
 		free.m_Owned = other.m_Owned = false;
 		ModifyBubbleAttraction modify = world.AddComponent<ModifyBubbleAttraction>();
