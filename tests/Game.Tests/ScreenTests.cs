@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Discord;
+using Discord.DInput;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -129,5 +130,165 @@ public class ScreenTests
 		GameFixture.Frames(1);
 		Assert.True(fade == null);
 		Destroy(introPrefab, fadePrefab);
+	}
+
+	[Fact]
+	public void ExitPromptHoldsThePauseUntilBackAndLevelSelectShowsTheUnlockedLevels()
+	{
+		GameFixture.Boot();
+		GameObject promptPrefab = MenuPrefab<PromptMenuHandler>("Back", "Exit");
+		MenuHandler prompt = MenuManager.OpenMenu(promptPrefab, MenuOpenBehavior.addToNewLayer);
+		Assert.True(PauseManager.IsGamePaused);
+		Click(prompt, "Back");
+		Assert.True(prompt == null || !prompt.gameObject.activeSelf);
+		Assert.False(PauseManager.IsGamePaused);
+
+		string[] names = { "Naivety", "Excitement", "Desire", "Joy" };
+		GameObject prefab = MenuPrefab<LevelSelectMenuHandler>(names);
+		LevelSelectMenuHandler authored = prefab.GetComponent<LevelSelectMenuHandler>();
+		authored.m_LevelButtons = new GameObject[4];
+		authored.m_LevelRings = new GameObject[4];
+		authored.m_Backgrounds = new GameObject[4];
+		for (int i = 0; i < 4; ++i)
+		{
+			authored.m_LevelButtons[i] = prefab.transform.Find(names[i]).gameObject;
+			authored.m_LevelRings[i] = Child(prefab, "Ring" + i);
+			authored.m_Backgrounds[i] = Child(prefab, "Background" + i);
+		}
+		authored.m_BackButton = Child(prefab, "Back");
+		authored.m_BackButton.AddComponent<Button>();
+		authored.m_BackImage = Child(prefab, "BackImage");
+		int max = BubblesGame.GetPlayerDataInt("MaxLevelID"), level = BubblesGame.GetPlayerDataInt("LevelID");
+		BubblesGame.SetPlayerDataValue("MaxLevelID", 1);
+		BubblesGame.SetPlayerDataValue("LevelID", 1);
+		try
+		{
+			LevelSelectMenuHandler select = (LevelSelectMenuHandler)MenuManager.OpenMenu(prefab, MenuOpenBehavior.addToNewLayer);
+			System.Func<string, bool> on = n => select.transform.Find(n).gameObject.activeSelf;
+			Assert.Equal(new[] { true, true, false, false }, System.Array.ConvertAll(names, n => on(n)));
+			Assert.Equal(new[] { false, true, false }, new[] { on("Ring0"), on("Ring1"), on("Ring2") });
+			Assert.True(on("Background1") && !on("Background0") && !on("BackImage"));
+			EventSystem.current.SetSelectedGameObject(select.m_LevelButtons[0]);
+			GameFixture.Frames(1);
+			Assert.True(on("Background0") && !on("Background1"));
+			EventSystem.current.SetSelectedGameObject(select.m_BackButton);
+			GameFixture.Frames(1);
+			Assert.True(on("BackImage") && !on("Background0"));
+			Click(select, "Back");
+			Assert.True(GameFixture.Run(() => select == null));
+			Uncovered();
+		}
+		finally
+		{
+			BubblesGame.SetPlayerDataValue("MaxLevelID", max);
+			BubblesGame.SetPlayerDataValue("LevelID", level);
+			Destroy(promptPrefab, prefab);
+		}
+	}
+
+	// An input map whose views nothing updates (unclaimed): the test sets their state.
+	static InputMap Inputs(GameObject o, params (string name, ChannelType type)[] views)
+	{
+		InputMapDefinition def = ScriptableObject.CreateInstance<InputMapDefinition>();
+		foreach (var v in views)
+		{
+			InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = v.name };
+			view.m_ChannelX.m_ChannelType = v.type;
+			def.m_Views.Add(view);
+		}
+		InputMap map = o.AddComponent<InputMap>();
+		map.m_Definitions = new List<InputMapDefinition> { def };
+		return map;
+	}
+
+	static void Axis(InputMap map, string name, float value)
+	{
+		InputAxis axis = map.GetInput<InputAxis>(name);
+		SetField(axis, "m_PreviousValue", value);
+		SetField(axis, "m_CurrentValue", value);
+	}
+
+	static void Button(InputMap map, string name, bool was, bool now)
+	{
+		InputButton button = map.GetInput<InputButton>(name);
+		SetField(button, "m_PreviousState", was);
+		SetField(button, "m_CurrentState", now);
+	}
+
+	[Fact]
+	public void CreditsSpeedFollowsTheAxisRewindsOnlyWhenAllowedAndSkipCloses()
+	{
+		GameFixture.Boot();
+		GameObject prefab = MenuPrefab<CreditsMenuHandler>();
+		prefab.AddComponent<Animator>();
+		Inputs(prefab, ("Speed", ChannelType.Axis), ("Skip", ChannelType.Button));
+		CreditsMenuHandler credits = (CreditsMenuHandler)MenuManager.OpenMenu(prefab, MenuOpenBehavior.addToNewLayer);
+		Animator anim = credits.GetComponent<Animator>();
+		InputMap map = credits.GetComponent<InputMap>();
+		Assert.True(PauseManager.IsGamePaused);
+		List<float> speeds = new List<float>();
+		foreach (float axis in new[] { 0f, 0.8f, -0.8f })
+		{
+			Axis(map, "Speed", axis);
+			GameFixture.Frames(1);
+			speeds.Add(anim.GetFloat("Speed"));
+		}
+		credits.EnableRewind();
+		GameFixture.Frames(1);
+		speeds.Add(anim.GetFloat("Speed"));
+		Assert.Equal(new[] { 1f, 2.4f, 0f, -2.4f }, speeds);
+
+		// Cancel is refused while the axis is held; skip closes once it is let go.
+		Assert.False(credits.OnMenuCancel());
+		Axis(map, "Speed", 0f);
+		Button(map, "Skip", false, true);
+		GameFixture.Frames(1);
+		Button(map, "Skip", false, false);
+		Assert.True(GameFixture.Run(() => credits == null));
+		Assert.False(PauseManager.IsGamePaused);
+		Uncovered();
+		Destroy(prefab);
+	}
+
+	[Fact]
+	public void PadReleaseAndFocusLossOpenThePauseMenuUnlessPauseIsBlocked()
+	{
+		GameFixture.Boot();
+		GameObject pausePrefab = MenuPrefab<PromptMenuHandler>("Back");
+		GameObject authored = BubblesGame.BubblesInstance.m_PauseMenuPrefab;
+		BubblesGame.BubblesInstance.m_PauseMenuPrefab = pausePrefab;
+		GameObject pad = new GameObject("Pad");
+		pad.SetActive(false);
+		InputMap map = Inputs(pad, ("PauseGame", ChannelType.Button));
+		pad.AddComponent<ControllerPause>();
+		pad.SetActive(true);
+		System.Func<PromptMenuHandler> menu = () => Singleton<MenuManager>.Instance.GetComponentInChildren<PromptMenuHandler>();
+		try
+		{
+			GameFixture.Frames(20);
+			Assert.Null(menu());
+			Button(map, "PauseGame", true, false);
+			GameFixture.Frames(2);
+			Assert.True(PauseManager.IsGamePaused);
+			Assert.Single(Singleton<MenuManager>.Instance.GetComponentsInChildren<PromptMenuHandler>());
+			Click(menu(), "Back");
+			Button(map, "PauseGame", false, false);
+			GameFixture.Frames(1);
+			Assert.Null(menu());
+
+			PauseManager.BlockGamePause(pad);
+			pad.SendMessage("OnApplicationFocus", false);
+			Assert.Null(menu());
+			PauseManager.UnBlockGamePause(pad);
+			pad.SendMessage("OnApplicationFocus", false);
+			Assert.NotNull(menu());
+			Click(menu(), "Back");
+			Assert.False(PauseManager.IsGamePaused);
+		}
+		finally
+		{
+			BubblesGame.BubblesInstance.m_PauseMenuPrefab = authored;
+			Destroy(pad, pausePrefab);
+		}
 	}
 }
