@@ -291,4 +291,66 @@ public class ScreenTests
 			Destroy(pad, pausePrefab);
 		}
 	}
+
+	[Fact]
+	public void WinScreenShowsTheHighScorePromptAndTakesClicksOnlyAfterItsDelay()
+	{
+		GameFixture.Boot();
+		GameObject prefab = MenuPrefab<WinScreenHandler>("Quit");
+		WinScreenHandler authored = prefab.GetComponent<WinScreenHandler>();
+		authored.m_NewHighScorePrompt = Child(prefab, "New");
+		authored.m_OldHighScorePrompt = Child(prefab, "Old");
+		Child(prefab, "Anim").AddComponent<Animator>();
+		BubblesGame.SetPlayerDataValue("NewHighScore", true);
+		MenuHandler menu = MenuManager.OpenMenu(prefab, MenuOpenBehavior.addToNewLayer);
+		Animator anim = menu.GetComponentInChildren<Animator>();
+		BubblesGame.SetPlayerDataValue("NewHighScore", false);
+		Assert.True(menu.transform.Find("New").gameObject.activeSelf);
+		Assert.False(menu.transform.Find("Old").gameObject.activeSelf);
+		Assert.False(anim.enabled);
+		Click(menu, "Quit");
+		GameFixture.Frames(2);
+		Assert.False(ScreenOverlayManager.Instance.IsScreenPartiallyCovered);
+		Assert.True(GameFixture.Run(() => anim.enabled, 60));
+
+		// (Quit and Restart hand on to PlayStateMk2's queue, which at the boot's rest waits for a
+		// start press: they are not clicked here.)
+		MenuManager.CloseMenu(menu);
+		Destroy(prefab);
+	}
+
+	[Fact]
+	public void AutoLabelsShowTheMenuPlayersDataAndPendingDataWithoutOne()
+	{
+		GameFixture.Boot();
+		PlayerSession player = new GameObject("ScreenSession").AddComponent<PlayerSession>();
+		player.m_PlayerID = 6;
+		player.Init();
+		player.Data.Set("ScreenScore", 12);
+		player.Data.Set("ScreenFlag", true);
+		player.Data.Set("ScreenName", "Ann");
+		GameObject prefab = MenuPrefab<MenuHandler>();
+		Child(prefab, "Value").AddComponent<Text>().gameObject.AddComponent<UIAutoValue>().m_SourceValue = "ScreenScore";
+		Child(prefab, "Flag").AddComponent<Text>().gameObject.AddComponent<UIAutoValue>().m_SourceValue = "ScreenFlag";
+		Child(prefab, "Pending").AddComponent<Text>().gameObject.AddComponent<UIPendingInt>().m_DataName = "ScreenScore";
+		Child(prefab, "Name").AddComponent<Text>().gameObject.AddComponent<UIAutoString>().m_SourceValue = "ScreenName";
+		MenuHandler menu = MenuManager.OpenPlayerMenu(prefab, player, MenuOpenBehavior.addToNewLayer);
+		System.Func<string, string> text = n => menu.transform.Find(n).GetComponent<Text>().text;
+		GameFixture.Frames(2);
+		Assert.Equal(new[] { "12", "1", "12", "Ann" }, new[] { text("Value"), text("Flag"), text("Pending"), text("Name") });
+		player.Data.Set("ScreenScore", 30);
+		menu.transform.Find("Flag").GetComponent<Text>().text = "7";
+		GameFixture.Frames(1);
+		Assert.Equal(new[] { "30", "1", "30" }, new[] { text("Value"), text("Flag"), text("Pending") });
+		MenuManager.CloseMenu(menu);
+
+		// Outside any menu the string label reads the pending session data.
+		PlayerSessionManager.SetPendingData("ScreenName", "Bob");
+		GameObject loose = new GameObject("Loose");
+		Text looseText = loose.AddComponent<Text>();
+		loose.AddComponent<UIAutoString>().m_SourceValue = "ScreenName";
+		GameFixture.Frames(2);
+		Assert.Equal("Bob", looseText.text);
+		Destroy(loose, player.gameObject, prefab);
+	}
 }
