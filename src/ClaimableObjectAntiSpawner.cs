@@ -10,10 +10,12 @@ public class ClaimableObjectAntiSpawner : ClaimableObject
 
     public override bool Claim(GameObject claimer, bool permanent)
     {
-        // The base claim runs first, so the owner is recorded even when this then returns false
-        // because the object is already hidden.
-        if(!base.Claim(claimer, permanent) || m_IsAntiSpawned)
+        // Only the first owner hides the children; a later owner is recorded and told it holds it.
+        bool first = !IsClaimed;
+        if(!base.Claim(claimer, permanent))
             return false;
+        if(!first || m_IsAntiSpawned)
+            return true;
 
         if(m_ClaimAnimationTime > 0.0f)
         {
@@ -60,6 +62,9 @@ public class ClaimableObjectAntiSpawner : ClaimableObject
     {
         if(base.Unclaim(claimer, force))
         {
+            // The children come back only once the last owner has let go.
+            if(IsClaimed)
+                return true;
             // Force snaps the children back at once and skips the animation.
             if(force)
             {

@@ -37,14 +37,14 @@ public class NonPhysicsUpDownAnimator : ExtendedMonoBehaviour
 
     void Update()
     {
-        if(m_Move && m_Trigger != null)
+        if(m_Move)
         {
             m_AnimTime += Time.deltaTime;
             float angle = m_AnimTime;
             if (m_Trigger != null)
             {
-                // Trigger value 1 is one full sine cycle before m_MoveSpeed is applied. The
-                // elapsed-time angle above is always overwritten here.
+                // Trigger value 1 is one full sine cycle before m_MoveSpeed is applied; without a
+                // trigger the elapsed time drives the wave.
                 angle = m_Trigger.GetAnimationValue() * 2.0f * Mathf.PI;
             }
 
