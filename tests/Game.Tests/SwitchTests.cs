@@ -247,4 +247,110 @@ public class SwitchTests
 			Kill(go, shown, hidden, body, spawnParent, auto, pooled);
 		}
 	}
+
+	static MenuHandler[] Popups(string name)
+	{
+		return System.Array.FindAll(MenuManager.Instance.GetComponentsInChildren<MenuHandler>(true), m => m.name.StartsWith(name));
+	}
+
+	[Fact]
+	public void TotemActivatorsSwapInThePhysicalTotemOnceAndItReturnsToItsPickup()
+	{
+		GameObject popup = Program.Prefab("SwitchTestTotemPopup");
+		popup.AddComponent<MenuHandler>();
+		GameObject player = Obj("TotemPlayer", 0.5f, false, "Player"), brick = Obj("Brick", 0.5f, false, "Brick");
+		GameObject byPlayer = Obj("ByPlayer", 1f, active: false), byBricks = Obj("ByBricks", 1f, active: false);
+		TotemBubbleActivator tp = byPlayer.AddComponent<TotemBubbleActivator>();
+		tp.m_staticTotem = Obj("Static", parent: byPlayer);
+		tp.m_rbTotem = Obj("Rb", parent: byPlayer);
+		tp.m_PopupScreenPrefab = popup;
+		TotemBrickActivator tk = byBricks.AddComponent<TotemBrickActivator>();
+		tk.m_staticTotem = Obj("Static", parent: byBricks);
+		tk.m_rbTotem = Obj("Rb", parent: byBricks);
+		tk.m_PopupScreenPrefab = popup;
+		GameObject pickup = Obj("TotemPickup"), collectible = Obj("Collectible", active: false);
+		CapsuleCollider cap = pickup.AddComponent<CapsuleCollider>();
+		cap.enabled = false;
+		TotemSwitch ts = tp.m_rbTotem.AddComponent<TotemSwitch>();
+		ts.m_TotemParent = pickup;
+		ts.m_CollectibleObject = collectible;
+		tp.m_rbTotem.transform.localPosition = new Vector3(0f, 4f, 0f);
+		try
+		{
+			byPlayer.SetActive(true);
+			byBricks.SetActive(true);
+			GameFixture.Frames(1);
+			Assert.False(tp.m_rbTotem.activeSelf || tk.m_rbTotem.activeSelf);
+			Touch(brick, true, byPlayer);
+			Touch(player, true, byPlayer, byBricks);
+			Assert.True(tp.m_rbTotem.activeSelf);
+			Assert.False(tp.m_staticTotem.activeSelf);
+			Assert.Single(Popups(popup.name));
+			for (int i = 0; i < 4; ++i)
+			{
+				Assert.False(tk.m_rbTotem.activeSelf); // only bricks count
+				Touch(brick, true, byBricks);
+				Touch(brick, false, byBricks);
+			}
+			Assert.True(tk.m_rbTotem.activeSelf);
+			Assert.Equal(2, Popups(popup.name).Length);
+			Touch(brick, true, byBricks);
+			Assert.Equal(2, Popups(popup.name).Length);
+
+			Assert.True(GameFixture.Run(() => !tp.m_rbTotem.activeSelf, 150));
+			Assert.True(cap.enabled && collectible.activeSelf);
+			Assert.Equal(new Vector3(0f, 4f, 0f), pickup.transform.position);
+		}
+		finally
+		{
+			foreach (MenuHandler m in Popups(popup.name))
+				MenuManager.CloseMenu(m);
+			GameFixture.Run(() => Popups(popup.name).Length == 0, 120);
+			Kill(player, brick, byPlayer, byBricks, pickup, collectible);
+		}
+	}
+
+	[Fact]
+	public void ExtraSwitchesShowTheChosenExtraAndRestoreTheRest()
+	{
+		GameObject manager = Obj("SwExtras");
+		manager.AddComponent<ExtrasManager>();
+		ExtraParams param = Obj("SwHat", parent: manager).AddComponent<ExtraParams>();
+		param.m_RegName = "SwHat";
+		param.m_Category = "SwHats";
+		BubblesGame.SetPlayerPrefsValue("SwHats", "SwHat");
+		GameObject go = Obj("SwSwitches", active: false), hat = Obj("Hat"), original = Obj("Original"), replaced = Obj("Replaced");
+		ExtraObjectSwitch os = go.AddComponent<ExtraObjectSwitch>();
+		os.m_Target = hat;
+		ExtraReplaceSwitch rs = go.AddComponent<ExtraReplaceSwitch>();
+		rs.m_Originals = new List<GameObject> { original };
+		rs.m_Targets = new List<GameObject> { replaced };
+		ExtraShaderSwitch ss = go.AddComponent<ExtraShaderSwitch>();
+		ss.m_Target = go.AddComponent<UnityStandardAssets.ImageEffects.PostEffectsBase>();
+		ExtraMaterialSwitch ms = go.AddComponent<ExtraMaterialSwitch>();
+		ms.m_Target = Obj("Look").AddComponent<MaterialChanger>();
+		ms.m_Replacement = Obj("NewLook").AddComponent<MaterialChanger>();
+		ms.m_Replacement.m_LerpSpeed = 5f;
+		ms.m_Replacement.m_Colours.Add(new MaterialChanger.SetupColour { m_Colour = Color.red });
+		foreach (ExtraSwitch s in go.GetComponents<ExtraSwitch>())
+			s.m_RegisterName = "SwHat";
+		try
+		{
+			go.SetActive(true);
+			Assert.Equal(new[] { true, false, true, true }, new[] { hat.activeSelf, original.activeSelf, replaced.activeSelf, ss.m_Target.enabled });
+			Assert.Equal(5f, ms.m_Target.m_LerpSpeed);
+			Assert.Equal(Color.red, ms.m_Target.m_Colours[0].m_Colour);
+
+			go.SetActive(false);
+			BubblesGame.SetPlayerPrefsValue("SwHats", "Default SwHats");
+			go.SetActive(true);
+			Assert.Equal(new[] { false, true, false, false }, new[] { hat.activeSelf, original.activeSelf, replaced.activeSelf, ss.m_Target.enabled });
+			Assert.Equal(1f, ms.m_Target.m_LerpSpeed);
+			Assert.Empty(ms.m_Target.m_Colours);
+		}
+		finally
+		{
+			Kill(go, manager, hat, original, replaced, ms.m_Target, ms.m_Replacement);
+		}
+	}
 }
