@@ -14,7 +14,8 @@ public class SpawnFromSettings : MonoBehaviour
 
     protected GameObject CreateObject(GameObject prefab)
     {
-        GameObject obj = InstantiateExtensions.Instantiate(m_Parent ? m_Parent.transform : null, prefab, transform.position, Quaternion.identity);
+        // A default Quaternion is all zeros rather than the identity rotation.
+        GameObject obj = InstantiateExtensions.Instantiate(m_Parent ? m_Parent.transform : null, prefab, transform.position, default(Quaternion));
         // DontSave keeps the spawned objects out of saved scenes.
         obj.hideFlags = HideFlags.DontSave;
 

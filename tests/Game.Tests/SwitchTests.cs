@@ -353,4 +353,30 @@ public class SwitchTests
 			Kill(go, manager, hat, original, replaced, ms.m_Target, ms.m_Replacement);
 		}
 	}
+
+	[Fact]
+	public void ProximityClaimerHoldsListedClaimablesWhileInRange()
+	{
+		GameObject go = Obj("SwNear", 1f, active: false), child = Obj("Prop", parent: go), claimer = Obj("SwClaimer", active: false);
+		go.transform.position = new Vector3(0f, -800f, 0f);
+		ClaimableObjectAntiSpawner anti = go.AddComponent<ClaimableObjectAntiSpawner>();
+		anti.m_TypeName = "SwProp";
+		anti.m_ClaimAnimationTime = anti.m_UnclaimAnimationTime = 0f;
+		ProximityObjectClaimer pc = claimer.AddComponent<ProximityObjectClaimer>();
+		pc.m_LayerMask = ~0;
+		pc.m_TypesToClaim.Add("SwProp");
+		claimer.transform.position = new Vector3(10f, -800f, 0f);
+		try
+		{
+			go.SetActive(true);
+			claimer.SetActive(true);
+			Assert.True(GameFixture.Run(() => !child.activeSelf, 30));
+			claimer.transform.position = new Vector3(40f, -800f, 0f);
+			Assert.True(GameFixture.Run(() => child.activeSelf, 30));
+		}
+		finally
+		{
+			Kill(go, claimer);
+		}
+	}
 }
