@@ -321,6 +321,8 @@ public class JoyTests : System.IDisposable
 	{
 		GameFixture.Boot();
 		world = new GameObject("SkeletonWorld");
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
 		GameObject player = new GameObject("SkeletonPlayer");
 		player.SetActive(false);
 		player.transform.SetParent(world.transform, false);
@@ -369,6 +371,57 @@ public class JoyTests : System.IDisposable
 	}
 
 	[Fact]
+	public void TripWireStunsTheBubbleManForSixSeconds()
+	{
+		GameFixture.Boot();
+		world = new GameObject("TripWorld");
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
+		GameObject man = new GameObject("BubbleMan");
+		man.SetActive(false);
+		man.transform.SetParent(world.transform, false);
+		man.tag = "BubbleMan";
+		man.AddComponent<BallController>().enabled = false;
+		ShapeMorpher morpher = man.AddComponent<ShapeMorpher>();
+		morpher.m_localSpawner = Under<Transform>(world, "Spawner").gameObject;
+		morpher.m_AttractorMan = world;
+		morpher.smallBody = Under<Transform>(world, "Small").gameObject;
+		morpher.leftFist = Under<BubbleAttractor>(man, "LeftFist").gameObject;
+		morpher.rightFist = Under<BubbleAttractor>(man, "RightFist").gameObject;
+		BubbleAttractor limb = Under<BubbleAttractor>(man, "Limb");
+		limb.m_ForceConstant = 40f;
+		BoxCollider wire = Under<BoxCollider>(world, "Wire");
+		wire.isTrigger = true;
+		wire.gameObject.AddComponent<TripWireStun>();
+		SphereCollider player = Under<SphereCollider>(world, "Player");
+		player.tag = "Player";
+		player.gameObject.AddComponent<Rigidbody>().useGravity = false;
+		man.SetActive(true);
+		List<GameObject> others = Claim(man, "BubbleMan");
+		try
+		{
+			GameFixture.Frames(2);
+			Physics.Touch(wire, player);
+			GameFixture.Frames(3);
+			Assert.Equal(0f, limb.m_ForceConstant);
+			Assert.Equal(0f, morpher.m_BallContoller.EyeHeight);
+			GameFixture.Frames(300);
+			Assert.Equal(0f, limb.m_ForceConstant);
+			GameFixture.Frames(70);
+			Assert.Equal(40f, limb.m_ForceConstant);
+			Assert.Equal(8.8f, morpher.m_BallContoller.EyeHeight);
+			Physics.Separate(wire, player);
+			GameFixture.Frames(2);
+		}
+		finally
+		{
+			foreach (GameObject other in others)
+				if (other != null)
+					other.tag = "BubbleMan";
+		}
+	}
+
+	[Fact]
 	public void SquishStretchDeformsTheMeshAlongItsMotionAndRestoresItAtRest()
 	{
 		GameFixture.Boot();
@@ -381,31 +434,31 @@ public class JoyTests : System.IDisposable
 			c.enabled = false;
 		try
 		{
-		GameObject mover = Under<Transform>(world, "Mover").gameObject;
-		GameObject floor = new GameObject("Floor");
-		floor.SetActive(false);
-		floor.transform.SetParent(mover.transform, false);
-		MeshFilter filter = floor.AddComponent<MeshFilter>();
-		Mesh mesh = new Mesh();
-		mesh.vertices = new[] { new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(0f, 0f, 1f) };
-		filter.sharedMesh = mesh;
-		floor.AddComponent<MeshRenderer>();
-		JoySquishStretch squish = floor.AddComponent<JoySquishStretch>();
-		squish.m_Meshes = new[] { filter };
-		floor.SetActive(true);
-		GameFixture.Frames(2);
-		for (int i = 0; i < 5; i++)
-		{
-			mover.transform.position += new Vector3(0.1f, 0f, 0f);
-			GameFixture.Frames(1);
-		}
-		// 6 units a second past the max 5: full deformation, stretched ahead, squished across.
-		Vector3[] v = filter.mesh.vertices;
-		Assert.Equal(2f, v[0].x, 3);
-		Assert.Equal(-1f, v[1].x, 3);
-		Assert.Equal(0.5f, v[2].z, 3);
-		GameFixture.Frames(2);
-		Assert.Equal(new Vector3(1f, 0f, 0f), filter.mesh.vertices[0]);
+			GameObject mover = Under<Transform>(world, "Mover").gameObject;
+			GameObject floor = new GameObject("Floor");
+			floor.SetActive(false);
+			floor.transform.SetParent(mover.transform, false);
+			MeshFilter filter = floor.AddComponent<MeshFilter>();
+			Mesh mesh = new Mesh();
+			mesh.vertices = new[] { new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 0f), new Vector3(0f, 0f, 1f) };
+			filter.sharedMesh = mesh;
+			floor.AddComponent<MeshRenderer>();
+			JoySquishStretch squish = floor.AddComponent<JoySquishStretch>();
+			squish.m_Meshes = new[] { filter };
+			floor.SetActive(true);
+			GameFixture.Frames(2);
+			for (int i = 0; i < 5; i++)
+			{
+				mover.transform.position += new Vector3(0.1f, 0f, 0f);
+				GameFixture.Frames(1);
+			}
+			// 6 units a second past the max 5: full deformation, stretched ahead, squished across.
+			Vector3[] v = filter.mesh.vertices;
+			Assert.Equal(2f, v[0].x, 3);
+			Assert.Equal(-1f, v[1].x, 3);
+			Assert.Equal(0.5f, v[2].z, 3);
+			GameFixture.Frames(2);
+			Assert.Equal(new Vector3(1f, 0f, 0f), filter.mesh.vertices[0]);
 		}
 		finally
 		{
