@@ -260,9 +260,10 @@ public class LevelTests
 		lod.m_UseLOD = true;
 		try
 		{
-			Assert.True(GameFixture.Run(() => ra.velocity.x > 0.5f, 120));
+			// The sampling runs on ThreadHandler's workers, in real time rather than frames.
+			Assert.True(GameFixture.Run(() => { System.Threading.Thread.Sleep(1); return ra.velocity.x > 0.5f; }, 2000));
 			Assert.NotNull(b.GetComponent<AutoGravityLOD>());
-			Assert.True(GameFixture.Run(() => !lod.enabled, 240));
+			Assert.True(GameFixture.Run(() => { System.Threading.Thread.Sleep(1); return !lod.enabled; }, 2000));
 			Assert.Equal(Vector3.zero, rb.velocity);
 		}
 		finally
