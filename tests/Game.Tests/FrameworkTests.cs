@@ -182,10 +182,10 @@ public class FrameworkTests
 		{
 			seen = job.Context;
 			System.Threading.Interlocked.Increment(ref ticks);
-			job.Sleep(1f);
 		}, owner, go);
 		ThreadHandler.CallOnThread(job =>
 		{
+			job.Sleep(1f); // waits in the handler's queue between runs
 			if (++finite == 3)
 			{
 				job.CallOnMainThread(() => ++mainCalls);
