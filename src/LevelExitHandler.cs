@@ -156,8 +156,8 @@ public class LevelExitHandler : MonoBehaviour
 	{
 		if ( BootLoader.Booted )
 		{
-			// Releases the movement block in case the handler is disabled while the exit camera
-			// holds it; InputFilter keeps a set, so a block held by others is left alone.
+			// Releases the movement block only when the exit camera holds it, since InputFilter
+			// keeps a set and one unblock would also free a block held elsewhere.
 			if ( m_UsingExitCamera && m_EyeVisuals != null )
 			{
 				InputSystem.Filter.UnblockFilter( "move" );
