@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using Discord;
+using UnityEngine;
+using UnityEngine.UI;
+using XInputDotNetPure;
+using Xunit;
+
+public class PropScriptTests
+{
+	static GameObject Obj(string name, float radius = 0f, string tag = null, GameObject parent = null, bool active = true)
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject(name);
+		go.SetActive(active);
+		if (tag != null)
+			go.tag = tag;
+		if (parent != null)
+			go.transform.SetParent(parent.transform, false);
+		if (radius > 0f)
+		{
+			SphereCollider col = go.AddComponent<SphereCollider>();
+			col.radius = radius;
+			col.isTrigger = true;
+		}
+		return go;
+	}
+
+	static void Touch(GameObject a, GameObject b, bool touch = true)
+	{
+		if (touch) Physics.Touch(a.GetComponent<Collider>(), b.GetComponent<Collider>());
+		else Physics.Separate(a.GetComponent<Collider>(), b.GetComponent<Collider>());
+		GameFixture.Frames(2);
+	}
+
+	static void Kill(params Object[] objs)
+	{
+		foreach (Object o in objs)
+			if (o != null)
+				Object.DestroyImmediate(o is Component c ? c.gameObject : o);
+	}
+
+	/// <summary>Player 0, joined on pad two as the press-start menu does, if no player is there yet.</summary>
+	static PlayerSession Player()
+	{
+		GameFixture.Boot();
+		if (PlayerSessionManager.GetPlayer(0) == null)
+		{
+			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
+			if (extras != null)
+				extras.AddComponent<ExtrasManager>();
+			bool check = InputSystem.Instance.m_CheckForNewDevice;
+			InputSystem.Instance.m_CheckForNewDevice = true;
+			GamePadState start = new GamePadState { IsConnected = true };
+			start.Buttons.Start = ButtonState.Pressed;
+			GamePad.SetState(PlayerIndex.Two, start);
+			GameFixture.Frames(2);
+			GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
+			GameFixture.Frames(2);
+			InputSystem.Instance.m_CheckForNewDevice = check;
+			if (extras != null)
+				Object.DestroyImmediate(extras);
+		}
+		PlayerSession player = PlayerSessionManager.GetPlayer(0);
+		Assert.NotNull(player);
+		return player;
+	}
+
+	static bool Done(string id) { return BubblesGame.GetPlayerStatus(ClubActions.StatusName(id)); }
+
+	[Fact]
+	public void ClubActionsCompleteOnTouchAnimationEventAndHeldStatuses()
+	{
+		string run = System.Guid.NewGuid().ToString("N").Substring(0, 8);
+		PlayerSession player = Player();
+		GameObject body = Obj("PsBody", 0.5f), trig = Obj("ActionTrigger", 1f), anim = Obj("ActionAnim"), status = Obj("ActionStatus", active: false);
+		trig.AddComponent<ClubActionOnTrigger>().m_ActionId = "t" + run;
+		anim.AddComponent<ClubActionOnAnimation>();
+		ClubActionOnStatus onStatus = status.AddComponent<ClubActionOnStatus>();
+		onStatus.m_ActionId = "s" + run;
+		onStatus.m_Statuses = new List<string> { "A" + run, "B" + run };
+		try
+		{
+			Touch(trig, body);
+			Assert.True(Done("t" + run));
+			anim.SendMessage("TriggerCompleteAction", "a" + run);
+			Assert.True(Done("a" + run));
+
+			player.AssignGameObject(status);
+			status.SetActive(true);
+			player.Data.AddStatus("A" + run, PlayerData.StatusLifetime.Eternity);
+			GameFixture.Frames(90);
+			Assert.False(Done("s" + run)); // one of two statuses held
+			player.Data.AddStatus("B" + run, PlayerData.StatusLifetime.Eternity);
+			Assert.True(GameFixture.Run(() => Done("s" + run), 120));
+		}
+		finally
+		{
+			Kill(body, trig, anim, status);
+		}
+	}
+
+	[Fact]
+	public void StatusGiverGrantsAStatusAndActionWhenAStatCrossesItsValue()
+	{
+		string run = System.Guid.NewGuid().ToString("N").Substring(0, 8);
+		PlayerSession player = Player();
+		player.Data.Set("Stat" + run, 9);
+		GameObject go = Obj("StatusGiver", active: false);
+		StatusGiver giver = go.AddComponent<StatusGiver>();
+		giver.m_Rules.Add(new StatusGiver.Rule { m_Stat = "Stat" + run, m_Status = "Big" + run, m_Value = 3f, m_ActionId = "g" + run, m_ResetOnAwake = true });
+		giver.m_Rules.Add(new StatusGiver.Rule { m_Stat = "Low" + run, m_Status = "Small" + run, m_Comparison = StatusGiver.Comparison.Lesser, m_Value = 2f, m_Permanent = false, m_Lifetime = PlayerData.StatusLifetime.Eternity });
+		try
+		{
+			go.SetActive(true);
+			Assert.Equal(0, player.Data.GetInt("Stat" + run)); // reset on enable
+			GameFixture.Frames(30);
+			Assert.False(player.Data.HasStatus("Big" + run));
+			Assert.True(player.Data.HasStatus("Small" + run)); // 0 < 2
+			player.Data.Set("Stat" + run, 4);
+			player.Data.Set("Low" + run, 5f);
+			GameFixture.Frames(30);
+			Assert.True(player.Data.HasStatus("Big" + run));
+			Assert.True(Done("g" + run));
+			Assert.False(player.Data.HasStatus("Small" + run)); // not permanent: taken back
+			Assert.Single(giver.m_Subjects); // the permanent rule fired once and was dropped
+		}
+		finally
+		{
+			Kill(go);
+		}
+	}
+}
