@@ -129,4 +129,77 @@ public class PropScriptTests
 			Kill(go);
 		}
 	}
+
+	[Fact]
+	public void PuzzleLightsSwitchAndPopOnlyWhileUnlit()
+	{
+		GameObject root = Obj("PsLightRoot"), lightObj = Obj("PsLight", 1f, parent: root), bubbleObj = Obj("PsBubble", 0.5f, "Bubble");
+		bubbleObj.GetComponent<Collider>().isTrigger = false;
+		bubbleObj.AddComponent<Bubble>();
+		LightActivator light = lightObj.AddComponent<LightActivator>();
+		LightActivatorPop pop = lightObj.AddComponent<LightActivatorPop>();
+		PuzzleLightSwitch sw = root.AddComponent<PuzzleLightSwitch>();
+		sw.m_PuzzleLightActivator = light;
+		Collider col = lightObj.GetComponent<Collider>();
+		try
+		{
+			GameFixture.Frames(1);
+			Assert.Equal(0f, sw.GetAnimationValue());
+			pop.TriggerPopDown();
+			Assert.False(col.enabled);
+			pop.TriggerPopUp();
+			Assert.True(col.enabled);
+			Touch(lightObj, bubbleObj);
+			Assert.True(GameFixture.Run(() => light.IsOn, 60));
+			Assert.Equal(1f, sw.GetAnimationValue());
+			Assert.True(pop.IsOn());
+			pop.TriggerPopDown(); // a lit light stays where it is
+			Assert.True(col.enabled);
+		}
+		finally
+		{
+			Kill(root, bubbleObj);
+		}
+	}
+
+	[Fact]
+	public void LightsFollowThePlayersBubbleCountAndTheirEvent()
+	{
+		PlayerSession player = Player();
+		GameObject go = Obj("PsCountLight"), lit = Obj("Osc", parent: go), unlit = Obj("OscOff", parent: go, active: false);
+		LightBrightnessOnBubbleCount count = go.AddComponent<LightBrightnessOnBubbleCount>();
+		count.m_Light = go.AddComponent<Light>();
+		LightOscillator on = lit.AddComponent<LightOscillator>(), off = unlit.AddComponent<LightOscillator>();
+		LightOscillatorOnEvent onEvent = go.AddComponent<LightOscillatorOnEvent>();
+		onEvent.m_EventName = "Pulse";
+		onEvent.m_Frequency = BeatQuantisation.Beat;
+		onEvent.m_Amplitude = 0.7f;
+		int before = player.Data.GetInt("CurrentBubbleCount");
+		try
+		{
+			player.Data.Set("CurrentBubbleCount", 1000);
+			float unclaimed = count.m_Light.range;
+			GameFixture.Frames(10);
+			Assert.Equal(unclaimed, count.m_Light.range); // not claimed: left alone
+			player.AssignGameObject(go);
+			GameFixture.Frames(30);
+			float range = count.m_Light.range;
+			Assert.InRange(range, 6.5f, 30f);
+			GameFixture.Frames(60);
+			Assert.InRange(count.m_Light.range, range + 1f, 30.5f);
+			Assert.True(count.m_Light.intensity > 2.55f);
+
+			onEvent.OnEvent("Other");
+			Assert.NotEqual(0.7f, on.m_DefaultAmplitude);
+			onEvent.OnEvent("Pulse");
+			Assert.Equal(BeatQuantisation.Beat, on.m_Frequency);
+			Assert.Equal(0.7f, on.m_DefaultAmplitude);
+			Assert.Equal(BeatQuantisation.NumQuantisations, off.m_Frequency); // inactive: untouched
+		}
+		finally
+		{
+			player.Data.Set("CurrentBubbleCount", before);
+			Kill(go);
+		}
+	}
 }
