@@ -202,4 +202,111 @@ public class PropScriptTests
 			Kill(go);
 		}
 	}
+
+	static Rigidbody Body(GameObject go)
+	{
+		Rigidbody rb = go.AddComponent<Rigidbody>();
+		rb.useGravity = false;
+		return rb;
+	}
+
+	[Fact]
+	public void PhysicalPropsSeekStraightenFreeSlideAndDropFruit()
+	{
+		GameObject seekerGo = Obj("PsSeeker", 2f), target = Obj("PsTarget", 0.5f, "Key"), other = Obj("PsOther", 0.5f);
+		target.transform.position = new Vector3(5f, 3f, 0f);
+		ObjectSeeker seeker = seekerGo.AddComponent<ObjectSeeker>();
+		seeker.m_Seeker = Body(seekerGo);
+		seeker.m_TargetTag = "Key";
+		GameObject rbGo = Obj("PsFreed", 0.5f, "RigidBody"), changer = Obj("PsChanger", 1f);
+		Rigidbody frozen = Body(Obj("PsFrozen"));
+		frozen.constraints = RigidbodyConstraints.FreezeAll;
+		changer.AddComponent<RBRotatingChanger>().m_RBObject = frozen.gameObject;
+		GameObject straight = Obj("PsStraight"), slider = Obj("PsSlider");
+		straight.AddComponent<RBStraightener>();
+		LinearPhysicalSwitch sw = slider.AddComponent<LinearPhysicalSwitch>();
+		sw.m_FullOffset = new Vector3(0f, 2f, 0f);
+		sw.m_ZeroOffsetOutput = 1f;
+		sw.m_FullOffsetOutput = 3f;
+		try
+		{
+			GameFixture.Frames(1);
+			Touch(seekerGo, other);
+			Assert.Equal(Vector3.zero, seeker.m_Seeker.velocity); // untagged: ignored
+			Touch(seekerGo, target);
+			GameFixture.Frames(5);
+			Vector3 v = seeker.m_Seeker.velocity;
+			Assert.True(v.x > 0f && Mathf.Abs(v.y) < 1e-4f); // towards it, never above itself
+			Touch(seekerGo, target, false);
+			v = seeker.m_Seeker.velocity;
+			GameFixture.Frames(5);
+			Assert.Equal(v, seeker.m_Seeker.velocity); // let go
+
+			Touch(changer, other);
+			Assert.Equal(RigidbodyConstraints.FreezeAll, frozen.constraints);
+			Touch(changer, rbGo);
+			Assert.Equal(RigidbodyConstraints.None, frozen.constraints);
+
+			straight.transform.position = new Vector3(1f, 2f, 3f);
+			straight.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+			straight.GetComponent<RBStraightener>().enabled = false;
+			Assert.Equal(Vector3.zero, straight.transform.position);
+			Assert.Equal(Quaternion.identity, straight.transform.rotation);
+
+			Assert.NotNull(slider.GetComponent<ConfigurableJoint>());
+			Assert.Equal(1f, sw.GetAnimationValue());
+			slider.transform.position = new Vector3(0f, 1f, 0f);
+			Assert.Equal(2f, sw.GetAnimationValue(), 4);
+		}
+		finally
+		{
+			Kill(seekerGo, target, other, rbGo, changer, frozen, straight, slider);
+		}
+	}
+
+	[Fact]
+	public void HitTreeDropsItsFruitOnceWhenMovedFastEnough()
+	{
+		GameFixture.Boot();
+		GameObject world = Obj("PsWorld");
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
+		GameObject fruit = Program.Prefab("PsFruit");
+		if (fruit.GetComponent<Bubble>() == null)
+		{
+			fruit.AddComponent<SphereCollider>().radius = 0.5f;
+			Body(fruit);
+			fruit.AddComponent<Bubble>().m_SizeVariation = 0f;
+		}
+		GameObject tree = Obj("PsTree", parent: world);
+		tree.transform.position = new Vector3(0f, 150f, 0f);
+		Rigidbody rb = Body(tree);
+		BubbleSpawner spawner = tree.AddComponent<BubbleSpawner>();
+		spawner.m_BubblePrefab = fruit;
+		spawner.m_ContinuousSpawn = false;
+		SpawnWhenHit hit = tree.AddComponent<SpawnWhenHit>();
+		hit.m_rb = rb;
+		hit.m_FruitCount = 3;
+		hit.m_FakeFruit = Obj("PsFake", parent: tree);
+		try
+		{
+			GameFixture.Frames(1);
+			Assert.False(spawner.enabled);
+			rb.velocity = new Vector3(0f, 5f, 0.5f); // only the horizontal speed counts
+			GameFixture.Frames(3);
+			Assert.Equal(0, spawner.CurrentSpawnCount);
+			rb.velocity = new Vector3(1.5f, 0f, 0f);
+			GameFixture.Frames(3);
+			Assert.Equal(3, spawner.CurrentSpawnCount);
+			Assert.False(hit.m_FakeFruit.activeSelf || hit.enabled);
+		}
+		finally
+		{
+			rb.velocity = Vector3.zero;
+			foreach (Bubble b in Object.FindObjectsOfType<Bubble>())
+				if (b.transform.position.y > 140f)
+					b.KillNow();
+			Kill(world);
+		}
+	}
 }
