@@ -309,4 +309,86 @@ public class PropScriptTests
 			Kill(world);
 		}
 	}
+
+	[Fact]
+	public void PlayerTriggersStartGeyserEffectsPaintAndEndText()
+	{
+		GameObject player = Obj("PsPlayer", 0.5f, "Player"), bridge = Obj("PsBridge", 0.5f, "Bridge"), world = Obj("PsGeyserWorld");
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
+		GameObject windGo = Obj("PsWind", parent: world, active: false), pfx = Obj("PsPfx", parent: windGo), at = Obj("PsAt", parent: windGo);
+		windGo.AddComponent<BoxCollider>();
+		WindVolume wind = windGo.AddComponent<WindVolume>();
+		wind.m_Wind = Vector3.up;
+		pfx.AddComponent<ParticleSystem>();
+		TimedWind timed = windGo.AddComponent<TimedWind>();
+		timed.m_PFX = pfx;
+		timed.m_PrefabToInstantiate = Program.Prefab("PsGust");
+		timed.m_InstaniatePosition = at;
+		timed.m_WindOnTime = timed.m_WindOffTime = 0.1f;
+		windGo.SetActive(true);
+		GameObject geyser = Obj("PsGeyser", 1f, parent: world);
+		geyser.AddComponent<GoOGeyserActivator>().m_windObject = windGo;
+
+		GameObject bubble = Obj("PsPfxBubble", 1f), explode = Obj("PsExplode"), pool = Obj("PsPool", 1f), walls = Obj("PsWalls"), edge = Obj("PsEdge", 1f);
+		bubble.AddComponent<MeshRenderer>();
+		bubble.AddComponent<Bubble>();
+		bubble.AddComponent<PFXActivator>().m_Explode = explode;
+		Material gum = new Material((Shader)null);
+		pool.AddComponent<ColourPool>().m_BubbleGum = gum;
+		walls.AddComponent<WallManager>();
+		edge.AddComponent<BridgeDetection>().m_WallManagerObj = walls;
+		GameObject end = Obj("PsEnd", 1f), text = Obj("PsText"), man = Obj("PsMan"), hide = Obj("PsHide");
+		text.AddComponent<Text>();
+		text.AddComponent<TutorialText>();
+		Scaler scaler = man.AddComponent<Scaler>();
+		scaler.enabled = false;
+		scaler.m_BubbleCount = 42;
+		EndTrigger endTrigger = end.AddComponent<EndTrigger>();
+		endTrigger.textObject = text;
+		endTrigger.AttractorMan = man;
+		endTrigger.toDisable = hide;
+		try
+		{
+			GameFixture.Frames(1);
+			Assert.Equal(Vector3.zero, wind.m_Wind);
+			Assert.False(explode.activeSelf);
+			Touch(geyser, player);
+			Assert.Equal(Vector3.up, wind.m_Wind);
+			Assert.True(timed.m_IsDoingStuff && timed.m_IsClose);
+			Assert.Equal(1, windGo.transform.childCount - 2); // one gust spawned
+			Touch(geyser, player, false);
+			Assert.True(GameFixture.Run(() => !timed.m_IsDoingStuff, 60));
+			Assert.Equal(Vector3.zero, wind.m_Wind);
+
+			float scale = bubble.transform.localScale.x;
+			Touch(bubble, player);
+			Assert.True(explode.activeSelf);
+			Assert.False(bubble.GetComponent<MeshRenderer>().enabled || bubble.GetComponent<Bubble>().enabled);
+			Assert.Equal(scale + 0.1f, bubble.transform.localScale.x, 4);
+			Touch(pool, player);
+			Assert.Equal(Color.yellow, gum.GetColor("_Color"));
+			Touch(edge, player);
+			Touch(edge, bridge);
+			Assert.Equal(1, walls.GetComponent<WallManager>().m_bridgeHits);
+
+			Touch(end, player);
+			Assert.Equal("COMPLETE! You juiced 42 / 1250 BUBBLES!", text.GetComponent<Text>().text);
+			Assert.False(hide.activeSelf);
+			Touch(end, player, false);
+			Assert.Equal(string.Empty, text.GetComponent<Text>().text);
+			Assert.True(hide.activeSelf);
+
+			ParticlePlayTrigger play = pfx.AddComponent<ParticlePlayTrigger>();
+			play.m_Particles = pfx.GetComponent<ParticleSystem>();
+			pfx.SendMessage("PlayParticles");
+			Assert.True(play.m_Particles.isPlaying);
+			pfx.SendMessage("StopParticles");
+			Assert.False(play.m_Particles.isPlaying);
+		}
+		finally
+		{
+			Kill(player, bridge, world, bubble, explode, pool, walls, edge, end, text, man, hide);
+		}
+	}
 }
