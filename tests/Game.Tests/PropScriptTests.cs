@@ -391,4 +391,69 @@ public class PropScriptTests
 			Kill(player, bridge, world, bubble, explode, pool, walls, edge, end, text, man, hide);
 		}
 	}
+
+	[Fact]
+	public void GlobalClaimerClaimsWhatIsInReachOnLevelLoaded()
+	{
+		GameObject claimerGo = Obj("PsClaimer", active: false), near = Obj("PsNear", 1f), far = Obj("PsFar", 1f);
+		near.GetComponent<Collider>().isTrigger = far.GetComponent<Collider>().isTrigger = false;
+		near.transform.position = new Vector3(0f, -300f, 0f);
+		far.transform.position = new Vector3(0f, -300f, 50f);
+		claimerGo.transform.position = new Vector3(0f, -300f, 0f);
+		GlobalAsyncClaimer claimer = claimerGo.AddComponent<GlobalAsyncClaimer>();
+		claimer.m_LayerMask = ~0;
+		claimer.m_MaximumRadius = 10f;
+		ClaimableObject a = near.AddComponent<ClaimableObject>(), b = far.AddComponent<ClaimableObject>();
+		try
+		{
+			claimerGo.SetActive(true);
+			GameFixture.Frames(1);
+			GameFlow.SignalEvent("LevelLoaded");
+			GameFixture.Frames(1);
+			Assert.True(a.IsClaimed);
+			Assert.False(b.IsClaimed);
+		}
+		finally
+		{
+			Kill(claimerGo, near, far);
+		}
+	}
+
+	[Fact]
+	public void PrototypeScriptsRelaunchSwitchShapesAndLeaveAfterBoot()
+	{
+		GameObject debug = Obj("PsDebug", active: false), shooter = Obj("PsShooter"), shot = Obj("PsShot", parent: shooter), switcher = Obj("PsSwitcher");
+		debug.AddComponent<DebugObject>();
+		Rigidbody rb = Body(shot);
+		Shooter s = shooter.AddComponent<Shooter>();
+		s.m_ResetTime = 0.5f;
+		s.m_Velocity = new Vector3(2f, 0f, 0f);
+		GameObject[] shapes = { Obj("S0", parent: switcher), Obj("S1", parent: switcher) };
+		SimpleObjectSwitcher sw = switcher.AddComponent<SimpleObjectSwitcher>();
+		sw.m_Shapes = shapes;
+		try
+		{
+			debug.SetActive(true);
+			GameFixture.Frames(2);
+			Assert.True(debug == null);
+			Assert.True(shapes[0].activeSelf && !shapes[1].activeSelf);
+			Assert.Equal(s.m_Velocity, rb.velocity);
+			GameFixture.Frames(10);
+			Assert.True(shot.transform.localPosition.x > 0.1f);
+			Assert.True(GameFixture.Run(() => shot.transform.localPosition.x < 0.05f, 40)); // relaunched from the origin
+
+			for (int i = 0; i < 2; ++i)
+			{
+				Input.SetButton("Fire4", true);
+				GameFixture.Frames(1);
+				Input.SetButton("Fire4", false);
+				GameFixture.Frames(1);
+				Assert.True(shapes[(i + 1) % 2].activeSelf && !shapes[i % 2].activeSelf);
+			}
+		}
+		finally
+		{
+			Kill(debug, shooter, switcher);
+		}
+	}
 }
