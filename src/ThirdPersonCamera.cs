@@ -94,7 +94,9 @@ public class ThirdPersonCamera : CameraMonoBehaviour
 
 	public override void OnCameraActivation()
 	{
-		m_InputSet.Player.FocusFollow.UpdateFocusData();
+		// The view's focus follow: activation can come with the claim, before Start has connected
+		// the input map.
+		FocusFollow.UpdateFocusData();
 
 		transform.position = Manager.CameraState.Position;
         transform.rotation = Manager.CameraState.m_Rotation;
