@@ -78,4 +78,109 @@ public class ViewTests
 		Assert.True(Vector3.Dot(cam.transform.forward, flat.normalized) > 0.99f);
 		Destroy(root, player.gameObject, focus);
 	}
+
+	[Fact]
+	public void TransformHelpersCopyFollowAndProxyWorldPoseAndScale()
+	{
+		GameObject parent = Obj("Parent", new Vector3(100, 0, 0));
+		parent.transform.localScale = new Vector3(2, 2, 2);
+		GameObject model = Obj("Model", new Vector3(105, 1, 0));
+		model.transform.localScale = new Vector3(4, 4, 4);
+		GameObject copy = Obj("Copy", Vector3.zero, parent.transform);
+		copy.SetActive(false);
+		copy.AddComponent<TransformCopier>().m_Model = model;
+		copy.SetActive(true);
+		Assert.True(Near(copy.transform.position, new Vector3(105, 1, 0)));
+		Assert.True(Near(copy.transform.localScale, new Vector3(2, 2, 2)));
+
+		GameObject proxied = Obj("Proxied", Vector3.zero, parent.transform);
+		copy.AddComponent<TransformProxy>().m_Target = proxied;
+		GameObject lerper = Obj("Lerper", new Vector3(100, 0, 0));
+		var lerp = lerper.AddComponent<TransformLerper>();
+		lerp.m_Target = model.transform;
+		lerp.m_LerpPositionSpeed = 6;
+		GameObject scaled = Obj("Scaled", Vector3.zero, parent.transform);
+		scaled.transform.localScale = new Vector3(3, 3, 3);
+		scaled.AddComponent<AutoScaler>().m_BaseParent = parent;
+		GameFixture.Frames(1);
+		Assert.True(Near(proxied.transform.position, new Vector3(105, 1, 0)));
+		Assert.True(Near(proxied.transform.lossyScale, new Vector3(4, 4, 4)));
+		Assert.True(Near(lerper.transform.position, new Vector3(100.5f, 0.1f, 0), 0.02f));
+		Assert.True(Near(scaled.transform.localScale, new Vector3(6, 6, 6)));
+		Destroy(parent, model, lerper);
+	}
+
+	[Fact]
+	public void PositionAnimatorEasesBetweenItsTargetsWhileItsBehaviourTogglesIt()
+	{
+		GameObject obj = Obj("Mover", new Vector3(200, 0, 0));
+		obj.AddComponent<Rigidbody>().isKinematic = true;
+		var anim = obj.AddComponent<PositionAnimator>();
+		anim.m_Targets = new List<Vector3> { new Vector3(210, 0, 0), new Vector3(200, 0, 0) };
+		anim.m_Speed = 10;
+		GameFixture.Frames(30);
+		Assert.InRange(obj.transform.position.x, 204f, 206f);
+		GameFixture.Frames(32);
+		Assert.True(Near(obj.transform.position, new Vector3(210, 0, 0), 0.05f));
+		GameFixture.Frames(30);
+		Assert.InRange(obj.transform.position.x, 204f, 206f);
+
+		var behaviour = obj.AddComponent<PositionAnimatorBehavior>();
+		behaviour.m_AnimatedObject = obj;
+		GameFixture.Frames(2);
+		Assert.False(anim.enabled);
+		float x = obj.transform.position.x;
+		GameFixture.Frames(30);
+		Assert.Equal(x, obj.transform.position.x);
+		Assert.True(GameFixture.Run(() => anim.enabled, 90));
+		Destroy(obj);
+	}
+
+	[Fact]
+	public void BrokenJointPieceTakesTheMaskLayerAndLeavesItsBreakableParents()
+	{
+		GameObject holder = Obj("Holder", Vector3.zero);
+		GameObject outer = Obj("Outer", Vector3.zero, holder.transform);
+		outer.AddComponent<JointBreakHandler>();
+		GameObject piece = Obj("Piece", Vector3.zero, outer.transform);
+		GameObject shard = Obj("Shard", Vector3.zero, piece.transform);
+		piece.AddComponent<JointBreakHandler>().m_SwitchToLayer = 1 << 9;
+		piece.SendMessage("OnJointBreak", 50f);
+		Assert.Same(holder.transform, piece.transform.parent);
+		Assert.Equal(9, piece.layer);
+		Assert.Equal(9, shard.layer);
+
+		outer.GetComponent<JointBreakHandler>().m_SwitchToLayer = 0;
+		outer.layer = 3;
+		outer.SendMessage("OnJointBreak", 50f);
+		Assert.Same(holder.transform, outer.transform.parent);
+		Assert.Equal(3, outer.layer);
+		Destroy(holder);
+	}
+
+	[Fact]
+	public void ChristmasLightsTradeTheTwoChangersBetweenTheirGroupsAtTheSwitchRate()
+	{
+		GameObject root = Obj("Lights", Vector3.zero);
+		root.SetActive(false);
+		Material red = new Material((Shader)null), green = new Material((Shader)null);
+		GameObject a = Obj("A", Vector3.zero, root.transform), b = Obj("B", Vector3.zero, root.transform);
+		a.AddComponent<MeshRenderer>().sharedMaterial = red;
+		b.AddComponent<MeshRenderer>().sharedMaterial = green;
+		var redChanger = Obj("RedChanger", Vector3.zero).AddComponent<MaterialChanger>();
+		var greenChanger = Obj("GreenChanger", Vector3.zero).AddComponent<MaterialChanger>();
+		redChanger.m_MaterialOverride = red;
+		greenChanger.m_MaterialOverride = green;
+		var switcher = root.AddComponent<ChristmasLightSwitcher>();
+		switcher.m_SwitchRate = 0.5f;
+		switcher.m_MaterialChangers = new[] { redChanger, greenChanger };
+		root.SetActive(true);
+		GameFixture.Frames(2);
+		Assert.Equal(new[] { b }, redChanger.m_TargetObjects);
+		Assert.Equal(new[] { a }, greenChanger.m_TargetObjects);
+		GameFixture.Frames(31);
+		Assert.Equal(new[] { a }, redChanger.m_TargetObjects);
+		Assert.Equal(new[] { b }, greenChanger.m_TargetObjects);
+		Destroy(root, redChanger.gameObject, greenChanger.gameObject);
+	}
 }
