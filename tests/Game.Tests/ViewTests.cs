@@ -183,4 +183,104 @@ public class ViewTests
 		Assert.Equal(new[] { b }, greenChanger.m_TargetObjects);
 		Destroy(root, redChanger.gameObject, greenChanger.gameObject);
 	}
+
+	[Fact]
+	public void FollowCameraChasesItsHeightAndDistanceWhichATriggerZoneSwapsAndRestores()
+	{
+		Camera cam = Obj("FollowCam", new Vector3(300, 15, -30)).AddComponent<Camera>();
+		cam.gameObject.tag = "MainCamera";
+		GameObject man = Obj("Man", new Vector3(300, 0, 0));
+		var follow = man.AddComponent<CameraFollow>();
+		man.AddComponent<SphereCollider>();
+		GameFixture.Frames(120);
+		Assert.True(Near(cam.transform.position, new Vector3(300, 15, -10), 0.05f));
+		Assert.True(Near(cam.transform.forward, (new Vector3(0, -7.5f, 10)).normalized, 0.01f));
+
+		GameObject zone = Obj("Zone", new Vector3(300, 0, 0));
+		zone.AddComponent<BoxCollider>().isTrigger = true;
+		var mover = zone.AddComponent<CameraMover>();
+		mover.m_AttractorMan = man;
+		Physics.Touch(zone.GetComponent<Collider>(), man.GetComponent<Collider>());
+		GameFixture.Frames(2);
+		Assert.Equal(10f, follow.m_DesiredHeight);
+		Assert.Equal(2f, follow.m_DesiredTargetHeight);
+		Physics.Separate(zone.GetComponent<Collider>(), man.GetComponent<Collider>());
+		GameFixture.Frames(2);
+		Assert.Equal(15f, follow.m_DesiredHeight);
+		Assert.Equal(7.5f, follow.m_DesiredTargetHeight);
+		Destroy(zone, man, cam.gameObject);
+	}
+
+	[Fact]
+	public void LODVisManagerRoutesEachResponderToItsIdealOrFittingSet()
+	{
+		GameObject manObj = Obj("LODVis", Vector3.zero);
+		manObj.SetActive(false);
+		var manager = manObj.AddComponent<LODVisManager>();
+		manager.m_Sets = new[] { new LODSphereSet { m_MaxObjectSize = 5 }, new LODSphereSet() };
+		manObj.SetActive(true);
+		GameObject parent = Obj("Override", Vector3.zero);
+		parent.AddComponent<LODOverride>().m_IdealLODSet = 1;
+		GameObject small = Obj("Small", Vector3.zero, parent.transform);
+		small.SetActive(false);
+		var lod = small.AddComponent<StructuralLOD>();
+		Assert.Equal(0u, LODVisManager.AddResponder(lod) >> 24);
+		lod.m_ParentCanOverride = true;
+		uint handle = LODVisManager.AddResponder(lod);
+		Assert.Equal(1u, handle >> 24);
+		LODVisManager.RemoveResponder(handle);
+		Destroy(manObj, parent);
+		Assert.Equal(uint.MaxValue, LODVisManager.AddResponder(lod));
+	}
+
+	// A StructuralLOD whose near branch holds the responders, driven by its own sphere set and camera.
+	[Fact]
+	public void LODRespondersHoldTheNearBranchUntilTheyAllowAndReparentTheirChildAcross()
+	{
+		Camera cam = Obj("LODCam", new Vector3(0, 0, 3000)).AddComponent<Camera>();
+		GameObject obj = Obj("LODObject", new Vector3(0, 0, 3010));
+		obj.SetActive(false);
+		GameObject near = Obj("Near", Vector3.zero, obj.transform), off = Obj("Off", Vector3.zero, obj.transform);
+		off.SetActive(false);
+		GameObject parked = Obj("Parked", Vector3.zero), child = Obj("Child", Vector3.zero, near.transform);
+		Rigidbody body = near.AddComponent<Rigidbody>();
+		near.AddComponent<LODResponder_RigidBody>();
+		var reparent = near.AddComponent<ReparenterLODResponder>();
+		reparent.m_DisabledParent = parked.transform;
+		reparent.m_TargetChild = child.transform;
+		var lod = obj.AddComponent<StructuralLOD>();
+		lod.m_MinimumRadius = 1;
+		lod.m_OffNode = off;
+		lod.m_Branches.Add(new StructuralLOD.LODNode { m_Root = near });
+		obj.SetActive(true);
+		Assert.True(GameFixture.Run(() => lod.GetPositionAndRadius().w > 1f));
+		var set = new LODSphereSet();
+		set.OnEnable(0);
+		set.AddResponder(lod);
+		set.ApplyNewIndexes();
+		set.UpdateCamera(cam);
+		GameFixture.Frames(1);
+		set.UpdateCamera(cam);
+		Assert.True(near.activeSelf);
+
+		cam.transform.position = new Vector3(0, 0, 3500);
+		GameFixture.Frames(1);
+		set.UpdateCamera(cam);
+		GameFixture.Frames(30);
+		Assert.True(near.activeSelf);
+		Assert.False(off.activeSelf);
+		body.Sleep();
+		Assert.True(GameFixture.Run(() => off.activeSelf, 60));
+		Assert.False(near.activeSelf);
+		Assert.Same(parked.transform, child.transform.parent);
+		Assert.True(child.activeInHierarchy);
+
+		cam.transform.position = new Vector3(0, 0, 3000);
+		GameFixture.Frames(1);
+		set.UpdateCamera(cam);
+		Assert.True(GameFixture.Run(() => near.activeSelf, 60));
+		Assert.Same(near.transform, child.transform.parent);
+		set.OnDisable();
+		Destroy(obj, parked, cam.gameObject);
+	}
 }
