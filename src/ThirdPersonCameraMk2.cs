@@ -147,9 +147,9 @@ public class ThirdPersonCameraMk2 : CameraMonoBehaviour
         m_timeSincePitchInput = 0f;
         m_timeSinceMoved = 0f;
 
-        m_InputSet.Player.FocusFollow.UpdateFocusData();
+        FocusFollow.UpdateFocusData();
 
-        Vector3 focusPosition = m_InputSet.Player.FocusFollow.PrimaryPosition;
+        Vector3 focusPosition = FocusFollow.PrimaryPosition;
         // Focus height is floored at m_WaterHeight, so the camera does not follow the player below
         // that level.
         focusPosition.y = Mathf.Max(focusPosition.y, m_WaterHeight);

@@ -134,8 +134,8 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 		m_timeSinceMoved = 0f;
 		m_Age = 0f;
 
-		m_InputSet.Player.FocusFollow.UpdateFocusData();
-		Vector3 focusPosition = m_InputSet.Player.FocusFollow.WeightedPrimaryPosition;
+		FocusFollow.UpdateFocusData();
+		Vector3 focusPosition = FocusFollow.WeightedPrimaryPosition;
 		focusPosition.y = Mathf.Max(focusPosition.y, m_WaterHeight);
 		m_SmoothFocusPosition.SetNow(focusPosition);
 
@@ -143,7 +143,7 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 		MathUtils.CalcAnglesFromDir(directionFromFocus, ref m_TargetSpinAngle, ref m_TargetPitchAngle);
 		// The starting distance is capped at the focus radius so the camera starts close and eases
 		// outward.
-		m_SmoothDistance.SetNow(Mathf.Min(directionFromFocus.magnitude, m_InputSet.Player.FocusFollow.WeightedPrimaryRadius));
+		m_SmoothDistance.SetNow(Mathf.Min(directionFromFocus.magnitude, FocusFollow.WeightedPrimaryRadius));
 		m_SmoothFocusOffset.SetNow(directionFromFocus.normalized);
 		m_SmoothLookDirectionWithPitch.SetNow(-directionFromFocus.normalized);
 		m_LookDirection = VectorUtils.ProjectOntoPlane(transform.forward, VectorUtils.up3).normalized;

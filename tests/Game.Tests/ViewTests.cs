@@ -283,4 +283,25 @@ public class ViewTests
 		set.OnDisable();
 		Destroy(obj, parked, cam.gameObject);
 	}
+
+	// Claimed with the view before their Start: activation must find the player's focus.
+	[Fact]
+	public void LaterThirdPersonCamerasActivateWithTheClaimAndTurnToTheFocus()
+	{
+		MusicSync music = Singleton<MusicSync>.Exists ? null : new GameObject("Music").AddComponent<MusicSync>();
+		foreach (System.Type type in new[] { typeof(ThirdPersonCameraMk2), typeof(ThirdPersonCameraMk4) })
+		{
+			GameObject root = Rig(22, new Vector3(0, 0, 20), out GameView view, out Camera cam, out PlayerSession player, out GameObject focus);
+			GameObject ctl = Obj(type.Name, new Vector3(0, 2, 10), root.transform);
+			view.m_InitialCameraController = (CameraMonoBehaviour)ctl.AddComponent(type);
+			root.SetActive(true);
+			player.AssignGameObject(root);
+			GameFixture.Frames(120);
+			Vector3 look = (focus.transform.position - cam.transform.position).normalized;
+			Assert.True(Vector3.Dot(cam.transform.forward, look) > 0.95f, type.Name);
+			Destroy(root, player.gameObject, focus);
+		}
+		if (music != null)
+			Destroy(music.gameObject);
+	}
 }
