@@ -304,4 +304,33 @@ public class ViewTests
 		if (music != null)
 			Destroy(music.gameObject);
 	}
+
+	[Fact]
+	public void SkyBlendImageColourAndAnimatorFollowTheirDrivers()
+	{
+		GameObject ground = Obj("Ground", Vector3.zero);
+		ground.SetActive(false);
+		var effects = ground.AddComponent<MusicStemGroundEffects>();
+		GameObject obj = Obj("Drivers", Vector3.zero);
+		var sky = obj.AddComponent<SkyColourChanger>();
+		sky.m_GroundEffect = effects;
+		sky.m_SkyColourBlend = 3f;
+		var image = obj.AddComponent<UnityEngine.UI.Image>();
+		var tint = obj.AddComponent<ImageAnimator>();
+		tint.m_TargetImage = image;
+		tint.m_SourceColour = Color.green;
+		var animator = obj.AddComponent<Animator>();
+		var enabler = obj.AddComponent<AnimationEnabler>();
+		enabler.m_Animator = animator;
+		GameFixture.Frames(1);
+		image.color = Color.red;
+		GameFixture.Frames(1);
+		Assert.Equal(1f, effects.m_SkyColourBlend);
+		Assert.Equal(Color.green, image.color);
+		enabler.enabled = false;
+		Assert.False(animator.enabled);
+		enabler.enabled = true;
+		Assert.True(animator.enabled);
+		Destroy(obj, ground);
+	}
 }
