@@ -333,4 +333,28 @@ public class ViewTests
 		Assert.True(animator.enabled);
 		Destroy(obj, ground);
 	}
+
+	[Fact]
+	public void SplineTrackMeasuresItsPointsAndMapsPositionsOntoTheCurve()
+	{
+		GameObject track = Obj("Track", new Vector3(400, 0, 0));
+		var spline = track.AddComponent<SplineTrack>();
+		Assert.False(spline.IsValid);
+		SplinePoint[] points = new SplinePoint[4];
+		for (int i = 0; i < 4; ++i)
+			points[i] = Obj("P" + i, new Vector3(400 + 10 * i, 0, 0), track.transform).AddComponent<SplinePoint>();
+		spline.MarkAsDirty();
+		Assert.True(spline.IsValid);
+		Assert.Equal(30f, spline.Length, 3);
+		Assert.True(Near(points[1].transform.forward, new Vector3(1, 0, 0)));
+		int seg = 0;
+		float ratio = 0;
+		Assert.True(Near(spline.GetPos(15f, ref seg, ref ratio), new Vector3(415, 0, 0), 0.05f));
+		Assert.Equal(1, seg);
+		Assert.True(spline.GetNearestPoint(new Vector3(416, 3, 0), out Vector3 res, out float along, out int segment));
+		Assert.Equal(1, segment);
+		Assert.Equal(16f, along, 2);
+		Assert.True(Near(res, new Vector3(416, 0, 0), 0.05f));
+		Destroy(track);
+	}
 }
