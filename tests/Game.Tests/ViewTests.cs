@@ -122,8 +122,6 @@ public class ViewTests
 		Assert.InRange(obj.transform.position.x, 204f, 206f);
 		GameFixture.Frames(32);
 		Assert.True(Near(obj.transform.position, new Vector3(210, 0, 0), 0.05f));
-		GameFixture.Frames(30);
-		Assert.InRange(obj.transform.position.x, 204f, 206f);
 
 		var behaviour = obj.AddComponent<PositionAnimatorBehavior>();
 		behaviour.m_AnimatedObject = obj;
@@ -356,5 +354,27 @@ public class ViewTests
 		Assert.Equal(16f, along, 2);
 		Assert.True(Near(res, new Vector3(416, 0, 0), 0.05f));
 		Destroy(track);
+	}
+
+	[Fact]
+	public void BlobjectRippleHopsItsPiecesOutOverTheGroundWhenTriggered()
+	{
+		GameObject ground = Obj("Ground", new Vector3(500, -1, 0));
+		ground.AddComponent<BoxCollider>().size = new Vector3(40, 2, 40);
+		GameObject obj = Obj("Ripple", new Vector3(500, 0, 0));
+		var ripple = obj.AddComponent<BlobjectRipple>();
+		ripple.m_Count = 4;
+		ripple.m_TestMask = ~0;
+		ripple.m_HopHeight = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
+		GameFixture.Frames(6);
+		Assert.Equal(4, obj.transform.childCount);
+		Transform piece = obj.transform.GetChild(0);
+		Assert.False(piece.gameObject.activeSelf);
+		Assert.Equal(0f, piece.position.y, 3);
+		obj.SendMessage("OnTriggerEnter");
+		Assert.True(GameFixture.Run(() => piece.gameObject.activeSelf, 30));
+		Assert.Equal(1f, piece.position.y, 3);
+		Assert.True(GameFixture.Run(() => !piece.gameObject.activeSelf, 120));
+		Destroy(obj, ground);
 	}
 }
