@@ -231,7 +231,6 @@ public class ViewTests
 		Assert.Equal(uint.MaxValue, LODVisManager.AddResponder(lod));
 	}
 
-	// A StructuralLOD whose near branch holds the responders, driven by its own sphere set and camera.
 	[Fact]
 	public void LODRespondersHoldTheNearBranchUntilTheyAllowAndReparentTheirChildAcross()
 	{
