@@ -52,8 +52,6 @@ public class Attraction : MonoBehaviour
         m_LeftArm.GetComponent<BubbleAttractor>().m_ForceConstant = 0f;
         m_LeftHand.GetComponent<BubbleAttractor>().m_ForceConstant = 0f;
 
-        // The Body part and the right thigh are not in this list, so they stay active. m_Head
-        // appears twice in the list.
         if (!KeepParented)
         {
             m_Head.SetActive(false);
@@ -62,8 +60,9 @@ public class Attraction : MonoBehaviour
             m_LeftThigh.SetActive(false);
             m_LeftFoot.SetActive(false);
             m_RigthHip.SetActive(false);
+            m_RightThigh.SetActive(false);
             m_RightFoot.SetActive(false);
-            m_Head.SetActive(false);
+            m_Body.SetActive(false);
             m_RightArm.SetActive(false);
             m_RightHand.SetActive(false);
             m_LeftArm.SetActive(false);
@@ -100,8 +99,9 @@ public class Attraction : MonoBehaviour
             m_LeftThigh.SetActive(true);
             m_LeftFoot.SetActive(true);
             m_RigthHip.SetActive(true);
+            m_RightThigh.SetActive(true);
             m_RightFoot.SetActive(true);
-            m_Head.SetActive(true);
+            m_Body.SetActive(true);
             m_RightArm.SetActive(true);
             m_RightHand.SetActive(true);
             m_LeftArm.SetActive(true);

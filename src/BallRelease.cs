@@ -85,7 +85,6 @@ public class BallRelease : MonoBehaviour
         GetComponent<CameraFollow>().m_DesiredHeight = StunnedCamHeight;
 
 
-        // The Body part and the right thigh are never hidden here.
         if (!KeepParented)
         {
             m_Head.SetActive(false);
@@ -94,8 +93,9 @@ public class BallRelease : MonoBehaviour
             m_LeftThigh.SetActive(false);
             m_LeftFoot.SetActive(false);
             m_RigthHip.SetActive(false);
+            m_RightThigh.SetActive(false);
             m_RightFoot.SetActive(false);
-            m_Head.SetActive(false);
+            m_Body.SetActive(false);
             m_RightArm.SetActive(false);
             m_RightHand.SetActive(false);
             m_LeftArm.SetActive(false);
@@ -136,8 +136,9 @@ public class BallRelease : MonoBehaviour
             m_LeftThigh.SetActive(true);
             m_LeftFoot.SetActive(true);
             m_RigthHip.SetActive(true);
+            m_RightThigh.SetActive(true);
             m_RightFoot.SetActive(true);
-            m_Head.SetActive(true);
+            m_Body.SetActive(true);
             m_RightArm.SetActive(true);
             m_RightHand.SetActive(true);
             m_LeftArm.SetActive(true);

@@ -77,8 +77,7 @@ public class BubbleProjectileScaler : MonoBehaviour
             currScale--;
         }
 
-        // The upper limit is maxSize + 1, so with maxSize 3 the scale reaches 4 times the base.
-        currScale = Mathf.Clamp(currScale, minSize, maxSize + 1);
+        currScale = Mathf.Clamp(currScale, minSize, maxSize);
 
         targetScale = baseScale * (float)currScale;
     }

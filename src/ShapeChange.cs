@@ -37,10 +37,8 @@ public class ShapeChange : MonoBehaviour
     void Awake()
     {
         m_Shape00.SetActive(true);
-        // This reads the controller through the inspector reference before it is reassigned from
-        // GetComponent on the next line, so the serialized field must be set.
-        m_BallContoller.EyeHeight = m_Shape00.GetComponent<ControllerBehaviour>().m_EyeHeight;
         m_BallContoller = GetComponent<BallController>();
+        m_BallContoller.EyeHeight = m_Shape00.GetComponent<ControllerBehaviour>().m_EyeHeight;
 
         m_Shape01.SetActive(false);
         m_Shape02.SetActive(false);

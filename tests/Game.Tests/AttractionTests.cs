@@ -188,4 +188,186 @@ public class AttractionTests : System.IDisposable
 		Assert.False(fx.m_PlayParticle.isPlaying);
 		Assert.True(fx.m_StopParticle.isPlaying);
 	}
+
+	static void Press(string button, bool down)
+	{
+		Input.SetButton(button, down);
+		GameFixture.Frames(3);
+	}
+
+	GameObject Floor()
+	{
+		BoxCollider ground = Child("Floor", new Vector3(0f, -0.5f, 0f)).AddComponent<BoxCollider>();
+		ground.size = new Vector3(100f, 1f, 100f);
+		return ground.gameObject;
+	}
+
+	[Fact]
+	public void BallAndFigureFollowEachOtherAndFire1MakesTheFigureUnattractive()
+	{
+		World();
+		Floor();
+		GameObject ball = Child("Ball", Vector3.zero, active: false);
+		BallController controller = ball.AddComponent<BallController>();
+		controller.EyeHeight = 1f;
+		controller.m_FollowForce = 0.05f;
+		controller.m_Eye = Child("BallEye", new Vector3(0f, 2f, 0f), ball);
+		controller.m_Eye.AddComponent<Rigidbody>().useGravity = false;
+		GameObject man = controller.m_AttractorMan = Child("Figure", new Vector3(4f, 0f, 0f), ball);
+		ControllerBehaviour figure = man.AddComponent<ControllerBehaviour>();
+		man.AddComponent<CameraFollow>().enabled = false;
+		BubbleAttractor torso = man.AddComponent<BubbleAttractor>();
+		ShapeMorpher morph = ball.AddComponent<ShapeMorpher>();
+		morph.m_AttractorMan = man;
+		morph.leftFist = Child("LeftFist", Vector3.zero, man);
+		morph.rightFist = Child("RightFist", Vector3.zero, man);
+		morph.leftFist.AddComponent<BubbleAttractor>();
+		morph.rightFist.AddComponent<BubbleAttractor>();
+		morph.smallBody = Child("SmallBody", Vector3.zero, man);
+		morph.attractorManHead = Child("Head", Vector3.zero, man);
+		morph.m_localSpawner = Child("Spawner", Vector3.zero, ball);
+		morph.m_BubbleGum = new Material((Shader)null);
+		ball.SetActive(true);
+		GameFixture.Frames(60);
+		Vector3 eye = controller.m_Eye.transform.position;
+		Assert.True(Vector3.Distance(new Vector3(eye.x, 0f, eye.z), man.transform.position) < 3f, "eye " + eye + " figure " + man.transform.position);
+		Assert.False(morph.leftFist.activeSelf);
+		Press("Fire1", true);
+		Assert.Equal(0f, torso.m_ForceConstant);
+		Assert.Equal(0f, controller.EyeHeight);
+		Press("Fire1", false);
+		Assert.Equal(40f, torso.m_ForceConstant);
+		Assert.Equal(0f, morph.rightFist.GetComponent<BubbleAttractor>().m_ForceConstant);
+		Assert.Equal(8.8f, controller.EyeHeight);
+		// The right trigger pushes the right fist out alone.
+		Input.SetAxis("RT", 1f);
+		GameFixture.Frames(2);
+		Assert.True(morph.rightFist.activeSelf);
+		Assert.False(morph.leftFist.activeSelf);
+	}
+
+	[Fact]
+	public void ShapeChangeSwapsFiguresOnAHeldButtonAndReleasesThemOnTheTrigger()
+	{
+		World();
+		Floor();
+		GameObject ball = Child("ShapeBall", Vector3.zero, active: false);
+		BallController controller = ball.AddComponent<BallController>();
+		controller.m_Eye = Child("BallEye", new Vector3(0f, 2f, 0f), ball);
+		controller.m_Eye.AddComponent<Rigidbody>().useGravity = false;
+		ShapeChange change = ball.AddComponent<ShapeChange>();
+		change.EnableShapeChanging = true;
+		GameObject[] shapes = new GameObject[5];
+		for (int i = 0; i < 5; ++i)
+		{
+			shapes[i] = Child("Shape" + i, new Vector3(i, 0f, 0f), ball);
+			shapes[i].AddComponent<ControllerBehaviour>().m_EyeHeight = i + 2f;
+		}
+		change.m_Shape00 = shapes[0]; change.m_Shape01 = shapes[1]; change.m_Shape02 = shapes[2];
+		change.m_Shape03 = shapes[3]; change.m_Shape04 = shapes[4];
+		controller.m_AttractorMan = shapes[0];
+		// The controller is not set by hand: Awake takes it from its own object.
+		ball.SetActive(true);
+		Assert.Equal(2f, controller.EyeHeight);
+		Assert.False(shapes[2].activeSelf);
+		GameFixture.Frames(2);
+		Vector3 at = shapes[0].transform.position;
+		Press("Fire2", true);
+		Assert.True(shapes[2].activeSelf);
+		Assert.False(shapes[0].activeSelf);
+		Assert.Same(shapes[2], controller.m_AttractorMan);
+		Assert.Equal(4f, controller.EyeHeight);
+		Assert.True(Vector3.Distance(at, shapes[2].transform.position) < 0.5f);
+		Press("Fire2", false);
+		Assert.True(shapes[0].activeSelf);
+		Assert.False(shapes[2].activeSelf);
+		Assert.Equal(2f, controller.EyeHeight);
+		Input.SetAxis("RT", 1f);
+		GameFixture.Frames(2);
+		Assert.DoesNotContain(shapes, s => s.activeSelf);
+		Assert.Equal(0f, controller.EyeHeight);
+		Input.SetAxis("RT", 0f);
+		GameFixture.Frames(2);
+		Assert.True(shapes[0].activeSelf);
+	}
+
+	GameObject[] Parts(GameObject parent, out GameObject[] fields)
+	{
+		string[] names = { "Head", "Chest", "Body", "LeftHip", "LeftThigh", "LeftFoot", "RigthHip", "RightThigh", "RightFoot", "RightArm", "RightHand", "LeftArm", "LeftHand" };
+		fields = new GameObject[names.Length];
+		for (int i = 0; i < names.Length; ++i)
+		{
+			fields[i] = Child(names[i], Vector3.zero, parent);
+			fields[i].AddComponent<BubbleAttractor>();
+		}
+		return fields;
+	}
+
+	static void Wire(object script, GameObject[] parts)
+	{
+		string[] names = { "Head", "Chest", "Body", "LeftHip", "LeftThigh", "LeftFoot", "RigthHip", "RightThigh", "RightFoot", "RightArm", "RightHand", "LeftArm", "LeftHand" };
+		for (int i = 0; i < names.Length; ++i)
+			script.GetType().GetField("m_" + names[i]).SetValue(script, parts[i]);
+	}
+
+	[Fact]
+	public void ReleasingTheFigureDropsTheWholeBodyAndAttractBringsItBack()
+	{
+		World();
+		GameObject figure = Child("ReleaseFigure", Vector3.zero, active: false);
+		figure.AddComponent<CameraFollow>().enabled = false;
+		figure.GetComponent<CameraFollow>().m_DesiredHeight = 20f;
+		BallRelease release = figure.AddComponent<BallRelease>();
+		Parts(figure, out GameObject[] parts);
+		Wire(release, parts);
+		GameObject eye = Child("ReleaseEye", Vector3.zero);
+		eye.AddComponent<BallController>().enabled = false;
+		eye.GetComponent<BallController>().EyeHeight = 6f;
+		figure.SetActive(true);
+		release.m_Eye = eye;
+		release.KeepParented = false;
+		Press("Fire1", true);
+		Assert.DoesNotContain(parts, p => p.activeSelf);
+		Assert.Equal(0.2f, eye.GetComponent<BallController>().EyeHeight);
+		Assert.Equal(5f, figure.GetComponent<CameraFollow>().m_DesiredHeight);
+		Press("Fire1", false);
+		Assert.All(parts, p => Assert.True(p.activeSelf && p.GetComponent<BubbleAttractor>().m_ForceConstant == 40f));
+		Assert.Equal(6f, eye.GetComponent<BallController>().EyeHeight);
+		Assert.Equal(20f, figure.GetComponent<CameraFollow>().m_DesiredHeight);
+		// The inspector-driven variant.
+		Attraction attraction = Child("Attraction", Vector3.zero).AddComponent<Attraction>();
+		Wire(attraction, parts);
+		attraction.KeepParented = false;
+		attraction.Release();
+		Assert.All(parts, p => Assert.True(!p.activeSelf && p.GetComponent<BubbleAttractor>().m_ForceConstant == 0f));
+		attraction.AttractionForce = 10f;
+		attraction.Attract();
+		Assert.All(parts, p => Assert.True(p.activeSelf && p.GetComponent<BubbleAttractor>().m_ForceConstant == 10f));
+	}
+
+	[Fact]
+	public void ProjectileGrowsToItsMaxSizeFiresAfterTwoSecondsAndIsGoneAfterSix()
+	{
+		World();
+		GameObject gun = Child("BubbleManGun", Vector3.zero);
+		gun.tag = "Shape0";
+		gun.AddComponent<Launcher>();
+		GameObject shot = Child("Projectile", new Vector3(0f, 50f, 0f), active: false);
+		shot.AddComponent<Rigidbody>().useGravity = false;
+		Force force = shot.AddComponent<Force>();
+		force.enabled = false;
+		BubbleProjectileScaler scaler = shot.AddComponent<BubbleProjectileScaler>();
+		scaler.speed = 30f;
+		shot.SetActive(true);
+		GameFixture.Frames(90);
+		Assert.Same(gun.GetComponent<Launcher>(), scaler.m_launcher);
+		Assert.Equal(3f, shot.transform.localScale.x, 2);
+		Assert.False(force.enabled);
+		GameFixture.Frames(60);
+		Assert.True(force.enabled);
+		Assert.True(shot.GetComponent<Rigidbody>().velocity.z > 0f);
+		Assert.True(shot.activeSelf);
+		GameFixture.Frames(60 * 4);
+		Assert.False(shot.activeSelf);
+	}
 }
