@@ -164,13 +164,13 @@ public class MenuScreenTests
 		GameFixture.Boot();
 		float volume = BubblesGame.GetPlayerPrefsFloat("musicVolume");
 		int resX = BubblesGame.GetPlayerPrefsInt("screenResX"), resY = BubblesGame.GetPlayerPrefsInt("screenResY");
-		BubblesGame.SetPlayerPrefsValue("musicVolume", 0.7f);
+		bool hadVolume = AkSoundEngine.GlobalRTPCs.TryGetValue("UserControlVolume", out float rtpc);
 		GameObject prefab = VideoPrefab();
 		try
 		{
 			MenuManager.OpenMenu(prefab, MenuOpenBehavior.addToNewLayer);
 			VideoSettingsHandler video = Open<VideoSettingsHandler>();
-			Assert.Equal(7, video.m_VolumeSwitch.CurrentlySelectedIndex);
+			Assert.Equal(Mathf.RoundToInt(volume * 10f), video.m_VolumeSwitch.CurrentlySelectedIndex);
 			Assert.Equal(Screen.width + " x " + Screen.height, video.m_ResolutionSwitch.m_selectedText.text);
 			Click(video, "Back");
 			Closed(video);
@@ -178,7 +178,11 @@ public class MenuScreenTests
 		}
 		finally
 		{
-			BubblesGame.SetPlayerPrefsValue("musicVolume", volume);
+			// The open screen previews its volume on the sound engine every frame.
+			if (hadVolume)
+				AkSoundEngine.SetRTPCValue("UserControlVolume", rtpc);
+			else
+				AkSoundEngine.GlobalRTPCs.Remove("UserControlVolume");
 			BubblesGame.SetPlayerPrefsValue("screenResX", resX);
 			BubblesGame.SetPlayerPrefsValue("screenResY", resY);
 			MenuManager.CloseAllMenus();
