@@ -259,8 +259,15 @@ public class GadgetTests : System.IDisposable
 
 		target.transform.position = new Vector3(0f, 500f, 10f);
 		gun.m_ToThrow = null;
-		Bubble inLine = Spawn(new Vector3(0f, 500f, 5f));
-		Assert.True(GameFixture.Run(() => !inLine.gameObject.activeInHierarchy, 60));
+		gunObj.AddComponent<SphereCollider>(); // its own body does not stop the ray
+		GameObject wall = new GameObject("Wall"); // a root of its own: one under the gun's root counts as the gun
+		wall.transform.position = new Vector3(0f, 500f, 6f);
+		wall.AddComponent<BoxCollider>();
+		Bubble near = Spawn(new Vector3(0f, 500f, 3f)), behind = Spawn(new Vector3(0f, 500f, 9f));
+		Assert.True(GameFixture.Run(() => !near.gameObject.activeInHierarchy, 60));
+		GameFixture.Frames(30);
+		Assert.True(behind.gameObject.activeInHierarchy); // the wall stops the ray
+		Object.DestroyImmediate(wall);
 	}
 
 	[Fact]
