@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using Discord;
+using UnityEngine;
+using XInputDotNetPure;
+using Xunit;
+
+public class LodTests
+{
+	static GameObject Obj(string name, Vector3 at, Transform parent = null)
+	{
+		GameFixture.Boot();
+		GameObject obj = new GameObject(name);
+		if (parent != null)
+			obj.transform.SetParent(parent, false);
+		obj.transform.position = at;
+		return obj;
+	}
+
+	static void Destroy(params Object[] objs)
+	{
+		foreach (Object o in objs)
+			Object.DestroyImmediate(o);
+	}
+
+	static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
+
+	/// <summary>
+	/// Player 0 and its view's reference camera: the test view has no camera child, so the
+	/// reference is the main camera, which this makes 5 units behind the player unless another is there.
+	/// </summary>
+	static PlayerSession Player0(out Camera cam, out GameObject made)
+	{
+		PlayerSession player = Player0();
+		made = null;
+		if (Camera.main == null)
+		{
+			made = Obj("LodMainCam", player.Position + new Vector3(0, 0, -5));
+			made.tag = "MainCamera";
+			made.AddComponent<Camera>();
+		}
+		cam = player.GetView().CamManager.ReferenceCamera;
+		Assert.NotNull(cam);
+		return player;
+	}
+
+	/// <summary>Player 0 (joined on pad two as the press-start menu joins it, unless another test did).</summary>
+	static PlayerSession Player0()
+	{
+		GameFixture.Boot();
+		if (PlayerSessionManager.GetPlayer(0) == null)
+		{
+			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
+			if (extras != null)
+				extras.AddComponent<ExtrasManager>();
+			bool check = InputSystem.Instance.m_CheckForNewDevice;
+			InputSystem.Instance.m_CheckForNewDevice = true;
+			GamePadState start = new GamePadState { IsConnected = true };
+			start.Buttons.Start = ButtonState.Pressed;
+			GamePad.SetState(PlayerIndex.Two, start);
+			GameFixture.Frames(2);
+			GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
+			GameFixture.Frames(2);
+			InputSystem.Instance.m_CheckForNewDevice = check;
+			if (extras != null)
+				Object.DestroyImmediate(extras);
+		}
+		PlayerSession player = PlayerSessionManager.GetPlayer(0);
+		// Player 0's play instance hands it its view on the first ask.
+		Assert.NotNull(BubblesGame.BubblesInstance.GetPlayInstance().View);
+		Assert.NotNull(player.GetView());
+		return player;
+	}
+
+	// Objects sit on player 0's focus, so it is the nearest player whoever else has joined.
+	[Fact]
+	public void HideNearCameraHidesItsTargetsWhileTheViewCameraIsInsideItsScaledRadius()
+	{
+		PlayerSession player = Player0(out Camera cam, out GameObject made);
+		GameObject obj = Obj("HideNear", player.Position);
+		GameObject target = Obj("Target", Vector3.zero, obj.transform);
+		obj.AddComponent<HideNearCamera>().m_Targets.Add(target);
+		float d = (cam.transform.position - player.Position).magnitude;
+		obj.transform.localScale = VectorUtils.one3 * (2f * d / 0.6f + 1f);
+		GameFixture.Frames(1);
+		Assert.False(target.activeSelf);
+		obj.transform.localScale = VectorUtils.one3 * (0.5f * d / 0.6f);
+		GameFixture.Frames(1);
+		Assert.True(target.activeSelf);
+		Destroy(obj, made);
+	}
+
+	[Fact]
+	public void CameraDirectedWindBlowsAlongTheViewCameraInTheVolumeSpaceAtUnitWorldScale()
+	{
+		PlayerSession player = Player0(out Camera cam, out GameObject made);
+		GameObject parent = Obj("WindParent", player.Position);
+		parent.transform.localScale = new Vector3(4, 4, 4);
+		GameObject obj = Obj("Wind", player.Position, parent.transform);
+		obj.SetActive(false);
+		obj.transform.rotation = Quaternion.Euler(0, 90, 0);
+		obj.AddComponent<BoxCollider>();
+		WindVolume volume = obj.AddComponent<WindVolume>();
+		obj.AddComponent<CameraDirectedWind>().m_Strength = 3f;
+		obj.SetActive(true);
+		GameFixture.Frames(2);
+		Assert.True(Near(obj.transform.TransformDirection(volume.m_Wind), cam.transform.forward * 3f));
+		Assert.True(Near(obj.transform.lossyScale, VectorUtils.one3));
+		Destroy(parent, made);
+	}
+
+	[Fact]
+	public void RendererLODHidesPastStartPlusRangeAndShowsWithinStartOfTheNearestPlayer()
+	{
+		PlayerSession player = Player0();
+		GameObject obj = Obj("RendererLOD", player.Position);
+		MeshRenderer a = Obj("A", Vector3.zero, obj.transform).AddComponent<MeshRenderer>();
+		MeshRenderer b = Obj("B", Vector3.zero, obj.transform).AddComponent<MeshRenderer>();
+		b.enabled = false;
+		RendererLOD lod = obj.AddComponent<RendererLOD>();
+		lod.m_LODStart = 10f;
+		lod.m_LODRange = 5f;
+		Assert.True(GameFixture.Run(() => b.enabled, 300));
+		obj.transform.position = player.Position + new Vector3(12, 0, 0);
+		GameFixture.Frames(300);
+		Assert.True(a.enabled && b.enabled);
+		obj.transform.position = player.Position + new Vector3(0, 16, 0);
+		Assert.True(GameFixture.Run(() => !a.enabled && !b.enabled, 300));
+		obj.transform.position = player.Position + new Vector3(0, 0, 12);
+		GameFixture.Frames(300);
+		Assert.False(a.enabled || b.enabled);
+		obj.transform.position = player.Position + new Vector3(0, 0, 9);
+		Assert.True(GameFixture.Run(() => a.enabled && b.enabled, 300));
+		Destroy(obj);
+	}
+}
