@@ -132,4 +132,62 @@ public class LodTests
 		Assert.True(GameFixture.Run(() => a.enabled && b.enabled, 300));
 		Destroy(obj);
 	}
+
+	class HeldResponse : AvatarStateResponse
+	{
+		public bool m_Held = true;
+		public override bool CanDisable() { return !m_Held; }
+	}
+
+	// The near branch goes off (unseen, far band) only once every responder allows it, and comes
+	// back with the animator's states, the cached parameters and the joint's pose as they were.
+	[Fact]
+	public void LODRespondersHoldTheBranchUntilSettledAndRestoreItsAnimationAndPose()
+	{
+		GameObject obj = Obj("LODResponders", new Vector3(0, 0, 4000));
+		obj.SetActive(false);
+		GameObject near = Obj("Near", Vector3.zero, obj.transform);
+		near.AddComponent<AnimationParameterSetter>();
+		GameObject animObj = Obj("Anim", Vector3.zero, near.transform);
+		Animator anim = animObj.AddComponent<Animator>();
+		animObj.AddComponent<LODResponder_Animator>();
+		LightOscillator osc = near.AddComponent<LightOscillator>();
+		osc.enabled = false;
+		near.AddComponent<LODResponder_LightOscillator>();
+		near.AddComponent<LODResponderAvatarState>();
+		HeldResponse held = Obj("State", Vector3.zero, near.transform).AddComponent<HeldResponse>();
+		GameObject joint = Obj("Joint", new Vector3(1, 0, 4000), near.transform);
+		Rigidbody body = joint.AddComponent<Rigidbody>();
+		body.isKinematic = true;
+		joint.AddComponent<LODResponder_Joint>();
+		var lod = obj.AddComponent<StructuralLOD>();
+		lod.m_MinimumRadius = 1;
+		lod.m_Branches.Add(new StructuralLOD.LODNode { m_Root = near });
+		obj.SetActive(true);
+		Assert.True(GameFixture.Run(() => lod.GetPositionAndRadius().w > 1f));
+		anim.Play(Animator.StringToHash("Walk"), 0, 0.25f);
+		joint.transform.position = new Vector3(3, 2, 4000);
+
+		lod.OnVisibilityStateChanged(false, 1);
+		GameFixture.Frames(30);
+		Assert.True(near.activeSelf);
+		osc.m_IsDirty = false;
+		GameFixture.Frames(30);
+		Assert.True(near.activeSelf);
+		held.m_Held = false;
+		GameFixture.Frames(30);
+		Assert.True(near.activeSelf);
+		body.Sleep();
+		Assert.True(GameFixture.Run(() => !near.activeSelf, 60));
+		Assert.True(Near(joint.transform.position, new Vector3(1, 0, 4000)));
+
+		anim.Play(Animator.StringToHash("Idle"), 0, 0f);
+		near.GetComponent<AnimationParameterSetter>().SetParameter("Speed", 2.5f);
+		lod.OnVisibilityStateChanged(true, 0);
+		Assert.True(near.activeSelf);
+		Assert.Equal(Animator.StringToHash("Walk"), anim.GetCurrentAnimatorStateInfo(0).fullPathHash);
+		Assert.Equal(0.25f, anim.GetCurrentAnimatorStateInfo(0).normalizedTime);
+		Assert.Equal(2.5f, anim.GetFloat("Speed"));
+		Destroy(obj);
+	}
 }
