@@ -190,4 +190,74 @@ public class LodTests
 		Assert.Equal(2.5f, anim.GetFloat("Speed"));
 		Destroy(obj);
 	}
+
+	// An avatar (claimed by a local session) whose ground speed and state the test sets, as its
+	// move controller would; the scaler is off so its bubble count is the test's.
+	static Avatar Rolling(out PlayerSession session, out AttractorSet set, out Scaler scaler)
+	{
+		GameObject root = Obj("LodAvatar", new Vector3(0, 0, 5000));
+		root.SetActive(false);
+		GameObject eye = Obj("Eye", new Vector3(0, 1, 5000), root.transform);
+		eye.AddComponent<SphereCollider>().radius = 0.5f;
+		eye.AddComponent<Rigidbody>().isKinematic = true;
+		Avatar avatar = root.AddComponent<Avatar>();
+		avatar.m_Eye = eye;
+		Obj("Focus", Vector3.zero, root.transform).AddComponent<CameraFocus>();
+		set = Obj("Set", Vector3.zero, root.transform).AddComponent<AttractorSet>();
+		scaler = Obj("Scaler", Vector3.zero, root.transform).AddComponent<Scaler>();
+		scaler.enabled = false;
+		session = new GameObject("LodSession").AddComponent<PlayerSession>();
+		session.m_PlayerID = 23;
+		session.Init();
+		session.AssignGameObject(root);
+		return avatar;
+	}
+
+	[Fact]
+	public void WheelSpinsAtGroundSpeedOverItsCircumferenceDecaysInTheAirAndStopsWithTheAvatar()
+	{
+		Avatar avatar = Rolling(out PlayerSession session, out AttractorSet set, out Scaler scaler);
+		GameObject wheelObj = Obj("Wheel", Vector3.zero, avatar.transform);
+		WheelAnimator wheel = wheelObj.AddComponent<WheelAnimator>();
+		wheel.m_WheelRad = 0.5f;
+		Obj("Node", Vector3.zero, wheelObj.transform).AddComponent<NodeAnimator>();
+		avatar.gameObject.SetActive(true);
+		avatar.ResetChildObjects();
+		GameFixture.Frames(2);
+		avatar.GroundSpeed = Mathf.PI;
+		avatar.State.Enable(AvatarStateFlag.OnGround);
+		GameFixture.Frames(2);
+		Assert.Equal(1f, wheel.WheelSpinRate, 3);
+		avatar.State.Disable(AvatarStateFlag.OnGround);
+		GameFixture.Frames(60);
+		Assert.Equal(Mathf.Exp(-0.6f), wheel.WheelSpinRate, 2);
+		avatar.GroundSpeed = 0f;
+		GameFixture.Frames(1);
+		Assert.Equal(0f, wheel.WheelSpinRate);
+		Destroy(avatar.gameObject, session.gameObject);
+	}
+
+	[Fact]
+	public void CaterpillarCrawlsAtHalfSpeedBelowItsBubbleMinimumAndSlowsInTheFirstHalfOfItsCycleAbove()
+	{
+		Avatar avatar = Rolling(out PlayerSession session, out AttractorSet set, out Scaler scaler);
+		set.m_MaxVelocity = 4f;
+		GameObject crawlObj = Obj("Crawl", Vector3.zero, avatar.transform);
+		var crawl = crawlObj.AddComponent<CaterpillarSpeedAnimator>();
+		crawl.m_BaseAnimationSpeed = 2f;
+		Obj("Node", new Vector3(0, 0.25f, 0), crawlObj.transform).AddComponent<NodeAnimator>();
+		avatar.gameObject.SetActive(true);
+		avatar.ResetChildObjects();
+		GameFixture.Frames(2);
+		Assert.Equal(2f, set.GetCurrentMaxSpeed(), 3);
+		Assert.Equal(2f, crawl.m_AnimationSpeed);
+		// Twice the minimum of 5 bubbles or more, at the start of the cycle: the slow phase at full
+		// strength, and the eye lifted to the root node's height.
+		scaler.m_BubbleCount = 20;
+		GameFixture.Frames(1);
+		Assert.Equal(0.4f, set.GetCurrentMaxSpeed(), 3);
+		Assert.Equal(0.2f, crawl.m_AnimationSpeed, 3);
+		Assert.Equal(0.75f, set.m_EyeHeight, 3);
+		Destroy(avatar.gameObject, session.gameObject);
+	}
 }
