@@ -260,4 +260,37 @@ public class LodTests
 		Assert.Equal(0.75f, set.m_EyeHeight, 3);
 		Destroy(avatar.gameObject, session.gameObject);
 	}
+
+	[Fact]
+	public void ThirdPersonCameraMk3OrbitsTheFocusAtItsClampedDistanceAndPitch()
+	{
+		GameObject root = Obj("LodView", Vector3.zero);
+		root.SetActive(false);
+		GameView view = root.AddComponent<GameView>();
+		Camera cam = Obj("Cam", Vector3.zero, root.transform).AddComponent<Camera>();
+		InputMap map = root.AddComponent<InputMap>();
+		map.enabled = false;
+		map.m_Definitions = new List<InputMapDefinition>();
+		map.AddInputView(new InputAxis2D { m_Name = "Look" });
+		GameObject ctl = Obj("Mk3", new Vector3(0, 0, 8), root.transform);
+		ctl.AddComponent<Rigidbody>().isKinematic = true;
+		view.m_InitialCameraController = ctl.AddComponent<ThirdPersonCameraMk3>();
+		PlayerSession player = new GameObject("LodSession").AddComponent<PlayerSession>();
+		player.m_PlayerID = 24;
+		player.Init();
+		GameObject focus = Obj("Focus", new Vector3(0, 0, 20));
+		focus.AddComponent<CameraFocus>().m_primary = true;
+		player.AssignGameObject(focus);
+		root.SetActive(true);
+		player.AssignGameObject(root);
+		GameFixture.Frames(60);
+		// 12 units out is pulled in to 7 + 2, on the orbit pitch of -20 degrees below the focus.
+		Vector3 off = ctl.transform.position - focus.transform.position;
+		Assert.Equal(9f, off.magnitude, 2);
+		Assert.Equal(-9f * Mathf.Sin(20f * Mathf.Deg2Rad), off.y, 2);
+		Assert.Equal(0f, off.x, 3);
+		// The view camera follows the body's place through its smoothing.
+		Assert.True(GameFixture.Run(() => Near(cam.transform.position, ctl.transform.position, 0.05f), 600));
+		Destroy(root, player.gameObject, focus);
+	}
 }
