@@ -401,4 +401,51 @@ public class UiTests
 			Object.DestroyImmediate(prefab);
 		}
 	}
+
+	[Fact]
+	public void ArrowClicksStepTheirSwitchByWhichArrowRectWasHit()
+	{
+		GameFixture.Boot();
+		GameObject prefab = MenuPrefab<MenuHandler>();
+		GameObject o = Child(prefab, "Switch");
+		o.AddComponent<RectTransform>();
+		SwitchSelector sw = o.AddComponent<SwitchSelector>();
+		sw.m_selectedText = o.AddComponent<Text>();
+		sw.m_LeftBaseImage = Child(o, "LB").AddComponent<Image>();
+		sw.m_LeftFocusImage = Child(o, "LF").AddComponent<Image>();
+		sw.m_RightBaseImage = Child(o, "RB").AddComponent<Image>();
+		sw.m_RightFocusImage = Child(o, "RF").AddComponent<Image>();
+		sw.Options = new[] { "Low", "Mid", "High" };
+		foreach (string side in new[] { "Left", "Right" })
+		{
+			GameObject arrow = Child(o, side);
+			RectTransform rect = arrow.AddComponent<RectTransform>();
+			rect.sizeDelta = new Vector2(20f, 20f);
+			rect.localPosition = new Vector3(side == "Left" ? -100f : 100f, 0f, 0f);
+			arrow.AddComponent<SwitchSelectorArrow>();
+		}
+		sw.m_buttonLeft = (RectTransform)o.transform.Find("Left");
+		sw.m_buttonRight = (RectTransform)o.transform.Find("Right");
+		MenuHandler menu = MenuManager.OpenMenu(prefab, MenuOpenBehavior.addToNewLayer);
+		try
+		{
+			sw = menu.GetComponentInChildren<SwitchSelector>();
+			GameFixture.Frames(1);
+			System.Action<string, float> click = (side, x) => sw.transform.Find(side).GetComponent<SwitchSelectorArrow>()
+				.OnPointerClick(new PointerEventData(EventSystem.current) { position = new Vector2(sw.transform.position.x + x, sw.transform.position.y) });
+			click("Right", 100f);
+			click("Right", 105f);
+			Assert.Equal("High", sw.m_selectedText.text);
+			click("Left", -100f);
+			Assert.Equal("Mid", sw.m_selectedText.text);
+			// A click outside both arrow rects changes nothing.
+			click("Left", 0f);
+			Assert.Equal(1, sw.CurrentlySelectedIndex);
+		}
+		finally
+		{
+			MenuManager.CloseAllMenus();
+			Object.DestroyImmediate(prefab);
+		}
+	}
 }
