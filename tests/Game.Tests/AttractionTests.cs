@@ -48,20 +48,7 @@ public class AttractionTests : System.IDisposable
 	Avatar Avatar(System.Action<Avatar> before = null)
 	{
 		World();
-		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-		if (extras != null)
-			extras.AddComponent<ExtrasManager>();
-		bool check = InputSystem.Instance.m_CheckForNewDevice;
-		InputSystem.Instance.m_CheckForNewDevice = true;
-		GamePadState start = new GamePadState { IsConnected = true };
-		start.Buttons.Start = ButtonState.Pressed;
-		GamePad.SetState(PlayerIndex.Two, start);
-		GameFixture.Frames(2);
-		GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
-		GameFixture.Frames(2);
-		InputSystem.Instance.m_CheckForNewDevice = check;
-		if (extras != null)
-			Object.DestroyImmediate(extras);
+		PadPlayer();
 		GameObject root = Child("AttractRig", Vector3.zero, active: false);
 		GameObject eye = Child("Eye", new Vector3(0f, 1f, 0f), root);
 		eye.AddComponent<SphereCollider>().radius = 0.5f;

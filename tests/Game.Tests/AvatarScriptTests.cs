@@ -15,33 +15,6 @@ public class AvatarScriptTests : System.IDisposable
 		Object.DestroyImmediate(world);
 	}
 
-	/// <summary>Player 0 on pad two, as the press-start menu joins it (as MovementTests does).</summary>
-	static void PadPlayer()
-	{
-		GameFixture.Boot();
-		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-		if (extras != null)
-			extras.AddComponent<ExtrasManager>();
-		bool check = InputSystem.Instance.m_CheckForNewDevice;
-		InputSystem.Instance.m_CheckForNewDevice = true;
-		GamePadState start = new GamePadState { IsConnected = true };
-		start.Buttons.Start = ButtonState.Pressed;
-		GamePad.SetState(PlayerIndex.Two, start);
-		GameFixture.Frames(2);
-		GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
-		GameFixture.Frames(2);
-		InputSystem.Instance.m_CheckForNewDevice = check;
-		if (extras != null)
-			Object.DestroyImmediate(extras);
-	}
-
-	static T Under<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<T>();
-	}
-
 	/// <summary>An inactive avatar rig of player 0 in a world of its own: floating eye (body,
 	/// sphere, eye visuals), camera focus, attractor set and an empty input map.</summary>
 	Avatar Rig()

@@ -90,13 +90,6 @@ public class AvatarTests : System.IDisposable
 		avatar.gameObject.SetActive(true);
 	}
 
-	static T Under<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<T>();
-	}
-
 	[Fact]
 	public void FormsFollowTheSelectionAndLockingEveryFormLeavesNone()
 	{

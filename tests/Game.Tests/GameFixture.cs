@@ -1,5 +1,9 @@
+global using static GameFixture;
 using Discord;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using XInputDotNetPure;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -77,5 +81,64 @@ public static class GameFixture
 	{
 		for (int i = 0; i < count; ++i)
 			EngineLoop.Step();
+	}
+
+	// Helpers the test files share (imported everywhere by the global using above).
+
+	/// <summary>Joins as a new device does: press, 2 frames, release, 2 frames, with the game scene's ExtrasManager (which preferences reach on join).</summary>
+	public static void Join(System.Action press, System.Action release)
+	{
+		Boot();
+		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
+		if (extras != null)
+			extras.AddComponent<ExtrasManager>();
+		bool check = InputSystem.Instance.m_CheckForNewDevice;
+		InputSystem.Instance.m_CheckForNewDevice = true;
+		press();
+		Frames(2);
+		release();
+		Frames(2);
+		InputSystem.Instance.m_CheckForNewDevice = check;
+		if (extras != null)
+			Object.DestroyImmediate(extras);
+	}
+
+	/// <summary>Presses start on pad two as the press-start menu joins it (player 0 if nobody is in) and returns player 0.</summary>
+	public static PlayerSession PadPlayer()
+	{
+		GamePadState start = new GamePadState { IsConnected = true };
+		start.Buttons.Start = ButtonState.Pressed;
+		Join(() => GamePad.SetState(PlayerIndex.Two, start), () => GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true }));
+		return PlayerSessionManager.GetPlayer(0);
+	}
+
+	/// <summary>Presses space on the keyboard to join (player 0 if nobody is in) and returns player 0.</summary>
+	public static PlayerSession KeyPlayer()
+	{
+		Join(() => Input.SetKey(KeyCode.Space, true), () => Input.SetKey(KeyCode.Space, false));
+		return PlayerSessionManager.GetPlayer(0);
+	}
+
+	/// <summary>Player 0, joined by keyboard when no player is in the shared world yet.</summary>
+	public static PlayerSession AnyPlayer()
+	{
+		if (!PlayerSessionManager.AnyPlayers)
+			KeyPlayer();
+		Assert.True(PlayerSessionManager.AnyPlayers);
+		return PlayerSessionManager.GetPlayer(0);
+	}
+
+	/// <summary>A new object of that name under the parent (local transform kept).</summary>
+	public static GameObject Child(GameObject parent, string name)
+	{
+		GameObject o = new GameObject(name);
+		o.transform.SetParent(parent.transform, false);
+		return o;
+	}
+
+	/// <summary>A new component of type T on a new child of that name.</summary>
+	public static T Under<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
 	}
 }

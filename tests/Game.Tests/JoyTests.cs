@@ -22,33 +22,6 @@ public class JoyTests : System.IDisposable
 		return s;
 	}
 
-	/// <summary>Player 0 on pad two, as the press-start menu joins it (as MovementTests does).</summary>
-	static void PadPlayer()
-	{
-		GameFixture.Boot();
-		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-		if (extras != null)
-			extras.AddComponent<ExtrasManager>();
-		bool check = InputSystem.Instance.m_CheckForNewDevice;
-		InputSystem.Instance.m_CheckForNewDevice = true;
-		GamePadState start = Pad();
-		start.Buttons.Start = ButtonState.Pressed;
-		GamePad.SetState(PlayerIndex.Two, start);
-		GameFixture.Frames(2);
-		GamePad.SetState(PlayerIndex.Two, Pad());
-		GameFixture.Frames(2);
-		InputSystem.Instance.m_CheckForNewDevice = check;
-		if (extras != null)
-			Object.DestroyImmediate(extras);
-	}
-
-	static T Under<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<T>();
-	}
-
 	/// <summary>An inactive avatar rig of player 0 over a terrain slab (top at y = 0): eye (body
 	/// without gravity, sphere, eye visuals) at (0, 1, 0), camera focus, attractor set and a pad
 	/// input map with "Move" on the left stick.</summary>

@@ -18,13 +18,6 @@ public class MenuScreenTests
 		public override void OnEvent(string ev) { Events.Add(ev); }
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject o = new GameObject(name);
-		o.transform.SetParent(parent.transform, false);
-		return o;
-	}
-
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
 		GameObject prefab = Program.Prefab("MenuScreen" + typeof(T).Name);
@@ -69,28 +62,6 @@ public class MenuScreenTests
 	static void Closed(MenuHandler menu)
 	{
 		Assert.True(GameFixture.Run(() => menu == null && !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-	}
-
-	// A keyboard join, as PlayerTests does it, when no player is in the shared world yet.
-	static PlayerSession AnyPlayer()
-	{
-		if (!PlayerSessionManager.AnyPlayers)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			Input.SetKey(KeyCode.Space, true);
-			GameFixture.Frames(2);
-			Input.SetKey(KeyCode.Space, false);
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
-		Assert.True(PlayerSessionManager.AnyPlayers);
-		return PlayerSessionManager.GetPlayer(0);
 	}
 
 	[Fact]

@@ -23,27 +23,6 @@ public class MovementTests : System.IDisposable
 		return s;
 	}
 
-	/// <summary>Player 0 on pad two, as the press-start menu joins it.</summary>
-	static PlayerSession PadPlayer()
-	{
-		GameFixture.Boot();
-		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-		if (extras != null)
-			extras.AddComponent<ExtrasManager>();
-		bool check = InputSystem.Instance.m_CheckForNewDevice;
-		InputSystem.Instance.m_CheckForNewDevice = true;
-		GamePadState start = Pad();
-		start.Buttons.Start = ButtonState.Pressed;
-		GamePad.SetState(PlayerIndex.Two, start);
-		GameFixture.Frames(2);
-		GamePad.SetState(PlayerIndex.Two, Pad());
-		GameFixture.Frames(2);
-		InputSystem.Instance.m_CheckForNewDevice = check;
-		if (extras != null)
-			Object.DestroyImmediate(extras);
-		return PlayerSessionManager.GetPlayer(0);
-	}
-
 	static InputMapDefinition.ViewDefinition View(string name, ChannelType type, System.Action<InputChannelSource> init)
 	{
 		InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = name };
@@ -52,13 +31,6 @@ public class MovementTests : System.IDisposable
 		init(source);
 		view.m_ChannelX.AddSource(source);
 		return view;
-	}
-
-	static T Under<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<T>();
 	}
 
 	/// <summary>

@@ -17,25 +17,6 @@ public class PlayerTests
 		return s;
 	}
 
-	/// <summary>Lets InputSystem look for a new device, as the press-start menu does, while a device is pressed and released.</summary>
-	static void Join(System.Action press, System.Action release)
-	{
-		GameFixture.Boot();
-		// The game scene's ExtrasManager, which preferences reach when a player joins.
-		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-		if (extras != null)
-			extras.AddComponent<ExtrasManager>();
-		bool check = InputSystem.Instance.m_CheckForNewDevice;
-		InputSystem.Instance.m_CheckForNewDevice = true;
-		press();
-		GameFixture.Frames(2);
-		release();
-		GameFixture.Frames(2);
-		InputSystem.Instance.m_CheckForNewDevice = check;
-		if (extras != null)
-			Object.DestroyImmediate(extras);
-	}
-
 	static void JoinWithPad(PlayerIndex pad)
 	{
 		Join(() => GamePad.SetState(pad, Pad(start: true)), () => GamePad.SetState(pad, new GamePadState()));

@@ -44,22 +44,7 @@ public class PropScriptTests
 	{
 		GameFixture.Boot();
 		if (PlayerSessionManager.GetPlayer(0) == null)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			GamePadState start = new GamePadState { IsConnected = true };
-			start.Buttons.Start = ButtonState.Pressed;
-			GamePad.SetState(PlayerIndex.Two, start);
-			GameFixture.Frames(2);
-			GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
+			PadPlayer();
 		PlayerSession player = PlayerSessionManager.GetPlayer(0);
 		Assert.NotNull(player);
 		return player;

@@ -165,13 +165,6 @@ public class PropTests
 		}
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		var child = new GameObject(name);
-		child.transform.SetParent(parent.transform, false);
-		return child;
-	}
-
 	[Fact]
 	public void MassModifierDragFollowsTheBubbleCountBands()
 	{

@@ -12,13 +12,6 @@ using Xunit;
 /// </summary>
 public class ScreenTests
 {
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject o = new GameObject(name);
-		o.transform.SetParent(parent.transform, false);
-		return o;
-	}
-
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
 		GameObject prefab = Program.Prefab("Screen" + typeof(T).Name);

@@ -126,20 +126,7 @@ public class ToolTests
 	{
 		GameFixture.Boot();
 		if (PlayerSessionManager.GetPlayer(0) == null)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			Input.SetKey(KeyCode.Space, true);
-			GameFixture.Frames(2);
-			Input.SetKey(KeyCode.Space, false);
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
+			KeyPlayer();
 		return PlayerSessionManager.GetPlayer(0);
 	}
 
