@@ -141,4 +141,41 @@ public static class GameFixture
 	{
 		return Child(parent, name).AddComponent<T>();
 	}
+
+	/// <summary>A menu prefab of that name with a T handler and a child Button per name.</summary>
+	public static GameObject MenuPrefabNamed<T>(string prefab, params string[] buttons) where T : MenuHandler
+	{
+		GameObject o = Program.Prefab(prefab);
+		o.AddComponent<T>();
+		foreach (string b in buttons)
+			Child(o, b).AddComponent<Button>();
+		return o;
+	}
+
+	/// <summary>Clicks the Button found at that path under the root.</summary>
+	public static void Click(Component root, string button)
+	{
+		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	/// <summary>Steps until a T is under the menu manager and no overlay covers the screen; returns it.</summary>
+	public static T Open<T>() where T : Component
+	{
+		T found = null;
+		Assert.True(Run(() => (found = Singleton<MenuManager>.Instance.GetComponentInChildren<T>()) != null
+			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
+		return found;
+	}
+
+	/// <summary>Steps until the menu is destroyed and no overlay covers the screen.</summary>
+	public static void Closed(Object menu)
+	{
+		Assert.True(Run(() => menu == null && !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
+	}
+
+	/// <summary>Steps until no overlay covers the screen.</summary>
+	public static void Uncovered()
+	{
+		Assert.True(Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
+	}
 }

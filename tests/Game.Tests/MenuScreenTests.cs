@@ -20,16 +20,7 @@ public class MenuScreenTests
 
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
-		GameObject prefab = Program.Prefab("MenuScreen" + typeof(T).Name);
-		prefab.AddComponent<T>();
-		foreach (string b in buttons)
-			Child(prefab, b).AddComponent<Button>();
-		return prefab;
-	}
-
-	static void Click(Component root, string button)
-	{
-		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+		return MenuPrefabNamed<T>("MenuScreen" + typeof(T).Name, buttons);
 	}
 
 	static SwitchSelector Switch(GameObject parent, string name)
@@ -49,19 +40,6 @@ public class MenuScreenTests
 		GameObject apply = prefab.transform.Find("Apply").gameObject;
 		Child(apply, "Label").AddComponent<Text>();
 		return apply;
-	}
-
-	static T Open<T>() where T : Component
-	{
-		T found = null;
-		Assert.True(GameFixture.Run(() => (found = Singleton<MenuManager>.Instance.GetComponentInChildren<T>()) != null
-			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-		return found;
-	}
-
-	static void Closed(MenuHandler menu)
-	{
-		Assert.True(GameFixture.Run(() => menu == null && !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
 	}
 
 	[Fact]

@@ -45,16 +45,7 @@ public class MenuTests
 
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
-		GameObject prefab = Program.Prefab(typeof(T).Name);
-		prefab.AddComponent<T>();
-		foreach (string b in buttons)
-			Child(prefab, b).AddComponent<Button>();
-		return prefab;
-	}
-
-	static void Click(Component root, string button)
-	{
-		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+		return MenuPrefabNamed<T>(typeof(T).Name, buttons);
 	}
 
 	static Text TextSetter(GameObject parent, string param, string text)
@@ -64,11 +55,6 @@ public class MenuTests
 		Text t = Child(o, "Label").AddComponent<Text>();
 		t.text = text;
 		return t;
-	}
-
-	static void Uncovered()
-	{
-		Assert.True(GameFixture.Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
 	}
 
 	[Fact]

@@ -14,16 +14,7 @@ public class ScreenTests
 {
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
-		GameObject prefab = Program.Prefab("Screen" + typeof(T).Name);
-		prefab.AddComponent<T>();
-		foreach (string b in buttons)
-			Child(prefab, b).AddComponent<Button>();
-		return prefab;
-	}
-
-	static void Click(Component root, string button)
-	{
-		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+		return MenuPrefabNamed<T>("Screen" + typeof(T).Name, buttons);
 	}
 
 	static void SetField(object target, string name, object value)
@@ -33,11 +24,6 @@ public class ScreenTests
 		for (; f == null && t != null; t = t.BaseType)
 			f = t.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 		f.SetValue(target, value);
-	}
-
-	static void Uncovered()
-	{
-		Assert.True(GameFixture.Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
 	}
 
 	static void Destroy(params Object[] objs)

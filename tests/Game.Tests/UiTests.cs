@@ -20,29 +20,7 @@ public class UiTests
 
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
-		GameObject prefab = Program.Prefab("Ui" + typeof(T).Name);
-		prefab.AddComponent<T>();
-		foreach (string b in buttons)
-			Child(prefab, b).AddComponent<Button>();
-		return prefab;
-	}
-
-	static void Click(Component root, string button)
-	{
-		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
-	}
-
-	static T Open<T>() where T : Component
-	{
-		T found = null;
-		Assert.True(GameFixture.Run(() => (found = Singleton<MenuManager>.Instance.GetComponentInChildren<T>()) != null
-			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-		return found;
-	}
-
-	static void Closed(Object menu)
-	{
-		Assert.True(GameFixture.Run(() => menu == null && !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
+		return MenuPrefabNamed<T>("Ui" + typeof(T).Name, buttons);
 	}
 
 	static InputMap Inputs(GameObject o, string button)
