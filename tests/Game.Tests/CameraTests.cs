@@ -38,14 +38,6 @@ public class CameraTests
 		return session;
 	}
 
-	static void Destroy(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			Object.DestroyImmediate(o);
-	}
-
-	static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
-
 	[Fact]
 	public void ClaimedViewPointsItsCameraAtThePlayerThroughTheInitialController()
 	{

@@ -1,5 +1,7 @@
 global using static GameFixture;
+using System.Collections.Generic;
 using Discord;
+using Discord.DInput;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -177,5 +179,88 @@ public static class GameFixture
 	public static void Uncovered()
 	{
 		Assert.True(Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
+	}
+
+	/// <summary>An event receiver that records the events it gets.</summary>
+	public class Receiver : EventReceiverMonoBehaviour
+	{
+		public List<string> Events = new List<string>();
+		public override void OnEvent(string ev) { Events.Add(ev); }
+	}
+
+	/// <summary>DestroyImmediate on each object.</summary>
+	public static void Destroy(params Object[] objs)
+	{
+		foreach (Object o in objs)
+			Object.DestroyImmediate(o);
+	}
+
+	/// <summary>DestroyImmediate on each non-null object, or on a component's game object.</summary>
+	public static void Kill(params Object[] objs)
+	{
+		foreach (Object o in objs)
+			if (o != null)
+				Object.DestroyImmediate(o is Component c ? c.gameObject : o);
+	}
+
+	/// <summary>Whether the points are closer than tol.</summary>
+	public static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
+
+	/// <summary>The object's collider.</summary>
+	public static Collider Col(GameObject go) { return go.GetComponent<Collider>(); }
+
+	/// <summary>A new object (after boot) at that world position, under the parent if given.</summary>
+	public static GameObject Obj(string name, Vector3 at, Transform parent = null)
+	{
+		Boot();
+		GameObject obj = new GameObject(name);
+		if (parent != null)
+			obj.transform.SetParent(parent, false);
+		obj.transform.position = at;
+		return obj;
+	}
+
+	/// <summary>A new object (after boot), active or not, tagged, under the parent, with a sphere collider of that radius if positive.</summary>
+	public static GameObject Obj(string name, float radius = 0f, bool trigger = true, string tag = null, GameObject parent = null, bool active = true)
+	{
+		Boot();
+		GameObject go = new GameObject(name);
+		go.SetActive(active);
+		if (tag != null)
+			go.tag = tag;
+		if (parent != null)
+			go.transform.SetParent(parent.transform, false);
+		if (radius > 0f)
+		{
+			SphereCollider col = go.AddComponent<SphereCollider>();
+			col.radius = radius;
+			col.isTrigger = trigger;
+		}
+		return go;
+	}
+
+	/// <summary>An input map view of that name and channel type with one source set up by init.</summary>
+	public static InputMapDefinition.ViewDefinition View(string name, ChannelType type, System.Action<InputChannelSource> init)
+	{
+		InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = name };
+		view.m_ChannelX.m_ChannelType = type;
+		InputChannelSource source = new InputChannelSource();
+		init(source);
+		view.m_ChannelX.AddSource(source);
+		return view;
+	}
+
+	/// <summary>A child at that local position rendering a one-triangle mesh with the material.</summary>
+	public static GameObject MeshChild(GameObject parent, Material material, Vector3 position, string name = "Part")
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		child.transform.localPosition = position;
+		Mesh mesh = new Mesh();
+		mesh.vertices = new[] { Vector3.zero, new Vector3(1, 0, 0), new Vector3(0, 1, 0) };
+		mesh.triangles = new[] { 0, 1, 2 };
+		child.AddComponent<MeshFilter>().sharedMesh = mesh;
+		child.AddComponent<MeshRenderer>().sharedMaterials = new[] { material };
+		return child;
 	}
 }

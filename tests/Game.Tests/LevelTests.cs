@@ -7,27 +7,6 @@ using Xunit;
 
 public class LevelTests
 {
-	// A new object (inactive if asked) under an optional parent, with a sphere collider if radius > 0.
-	static GameObject Obj(string name, float radius = 0f, bool trigger = true, string tag = null, GameObject parent = null, bool active = true)
-	{
-		GameFixture.Boot();
-		GameObject go = new GameObject(name);
-		go.SetActive(active);
-		if (tag != null)
-			go.tag = tag;
-		if (parent != null)
-			go.transform.SetParent(parent.transform, false);
-		if (radius > 0f)
-		{
-			SphereCollider col = go.AddComponent<SphereCollider>();
-			col.radius = radius;
-			col.isTrigger = trigger;
-		}
-		return go;
-	}
-
-	static Collider Col(GameObject go) { return go.GetComponent<Collider>(); }
-
 	static void Kill(params Object[] objs)
 	{
 		foreach (Object o in objs)

@@ -6,24 +6,6 @@ using Xunit;
 
 public class LodTests
 {
-	static GameObject Obj(string name, Vector3 at, Transform parent = null)
-	{
-		GameFixture.Boot();
-		GameObject obj = new GameObject(name);
-		if (parent != null)
-			obj.transform.SetParent(parent, false);
-		obj.transform.position = at;
-		return obj;
-	}
-
-	static void Destroy(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			Object.DestroyImmediate(o);
-	}
-
-	static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
-
 	/// <summary>
 	/// Player 0 and its view's reference camera: the test view has no camera child, so the
 	/// reference is the main camera, which this makes 5 units behind the player unless another is there.

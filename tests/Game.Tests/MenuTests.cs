@@ -22,12 +22,6 @@ public class MenuTests
 		protected override void OnCloseRequest() { gameObject.SetActive(false); }
 	}
 
-	public class Receiver : EventReceiverMonoBehaviour
-	{
-		public List<string> Events = new List<string>();
-		public override void OnEvent(string ev) { Events.Add(ev); }
-	}
-
 	public class CountingSwitch : ExtraSwitch
 	{
 		public int Shows, Hides;

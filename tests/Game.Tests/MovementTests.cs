@@ -23,16 +23,6 @@ public class MovementTests : System.IDisposable
 		return s;
 	}
 
-	static InputMapDefinition.ViewDefinition View(string name, ChannelType type, System.Action<InputChannelSource> init)
-	{
-		InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = name };
-		view.m_ChannelX.m_ChannelType = type;
-		InputChannelSource source = new InputChannelSource();
-		init(source);
-		view.m_ChannelX.AddSource(source);
-		return view;
-	}
-
 	/// <summary>
 	/// A terrain slab with its top at y = 0 and an inactive avatar rig over it: eye (body, sphere),
 	/// camera focus, attractor set (eye height 1), pad input map ("Move", "Jump") and a

@@ -64,16 +64,6 @@ public class PlayerTests
 		Assert.False(InputSystem.IsPlayerUsingMouseKeyboard(0));
 	}
 
-	static InputMapDefinition.ViewDefinition View(string name, ChannelType type, System.Action<InputChannelSource> init)
-	{
-		InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = name };
-		view.m_ChannelX.m_ChannelType = type;
-		InputChannelSource source = new InputChannelSource();
-		init(source);
-		view.m_ChannelX.AddSource(source);
-		return view;
-	}
-
 	[Fact]
 	public void ClaimedInputMapReadsThePlayersPadUntilItsFilterIsBlocked()
 	{

@@ -32,13 +32,6 @@ public class PropScriptTests
 		GameFixture.Frames(2);
 	}
 
-	static void Kill(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			if (o != null)
-				Object.DestroyImmediate(o is Component c ? c.gameObject : o);
-	}
-
 	/// <summary>Player 0, joined on pad two as the press-start menu does, if no player is there yet.</summary>
 	static PlayerSession Player()
 	{

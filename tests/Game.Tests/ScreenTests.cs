@@ -26,12 +26,6 @@ public class ScreenTests
 		f.SetValue(target, value);
 	}
 
-	static void Destroy(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			Object.DestroyImmediate(o);
-	}
-
 	[Fact]
 	public void TutorialLabelsCountTheFollowersStillNeededAndShowTheirGivenText()
 	{

@@ -127,19 +127,6 @@ public class ServiceTests
 		void MeshCombined() { ++m_Combined; }
 	}
 
-	static GameObject MeshChild(GameObject parent, Material material, Vector3 position)
-	{
-		GameObject child = new GameObject("Part");
-		child.transform.SetParent(parent.transform, false);
-		child.transform.localPosition = position;
-		Mesh mesh = new Mesh();
-		mesh.vertices = new[] { Vector3.zero, new Vector3(1, 0, 0), new Vector3(0, 1, 0) };
-		mesh.triangles = new[] { 0, 1, 2 };
-		child.AddComponent<MeshFilter>().sharedMesh = mesh;
-		child.AddComponent<MeshRenderer>().sharedMaterials = new[] { material };
-		return child;
-	}
-
 	[Fact]
 	public void MeshCombinerMergesChildrenAndDismantles()
 	{

@@ -5,38 +5,11 @@ using Xunit;
 
 public class SwitchTests
 {
-	static GameObject Obj(string name, float radius = 0f, bool trigger = true, string tag = null, GameObject parent = null, bool active = true)
-	{
-		GameFixture.Boot();
-		GameObject go = new GameObject(name);
-		go.SetActive(active);
-		if (tag != null)
-			go.tag = tag;
-		if (parent != null)
-			go.transform.SetParent(parent.transform, false);
-		if (radius > 0f)
-		{
-			SphereCollider col = go.AddComponent<SphereCollider>();
-			col.radius = radius;
-			col.isTrigger = trigger;
-		}
-		return go;
-	}
-
-	static Collider Col(GameObject go) { return go.GetComponent<Collider>(); }
-
 	static void Touch(GameObject player, bool touch, params GameObject[] volumes)
 	{
 		foreach (GameObject v in volumes)
 			if (touch) Physics.Touch(Col(v), Col(player)); else Physics.Separate(Col(v), Col(player));
 		GameFixture.Frames(2);
-	}
-
-	static void Kill(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			if (o != null)
-				Object.DestroyImmediate(o is Component c ? c.gameObject : o);
 	}
 
 	static bool Near(Vector3 a, Vector3 b) { return (a - b).magnitude < 1e-3f; }

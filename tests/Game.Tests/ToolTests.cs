@@ -5,19 +5,6 @@ using Xunit;
 
 public class ToolTests
 {
-	static GameObject MeshChild(GameObject parent, Material material, Vector3 position, string name = "Part")
-	{
-		GameObject child = new GameObject(name);
-		child.transform.SetParent(parent.transform, false);
-		child.transform.localPosition = position;
-		Mesh mesh = new Mesh();
-		mesh.vertices = new[] { Vector3.zero, new Vector3(1, 0, 0), new Vector3(0, 1, 0) };
-		mesh.triangles = new[] { 0, 1, 2 };
-		child.AddComponent<MeshFilter>().sharedMesh = mesh;
-		child.AddComponent<MeshRenderer>().sharedMaterials = new[] { material };
-		return child;
-	}
-
 	class BlockAdder : MonoBehaviour, IMaterialBlockAdder
 	{
 		public void UpdateMaterial(MaterialPropertyBlock block) { block.SetFloat("_Added", 1f); }

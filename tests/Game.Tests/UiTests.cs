@@ -12,12 +12,6 @@ using Xunit;
 /// </summary>
 public class UiTests
 {
-	public class Receiver : EventReceiverMonoBehaviour
-	{
-		public List<string> Events = new List<string>();
-		public override void OnEvent(string ev) { Events.Add(ev); }
-	}
-
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
 		return MenuPrefabNamed<T>("Ui" + typeof(T).Name, buttons);

@@ -5,24 +5,6 @@ using Xunit;
 
 public class ViewTests
 {
-	static GameObject Obj(string name, Vector3 at, Transform parent = null)
-	{
-		GameFixture.Boot();
-		GameObject obj = new GameObject(name);
-		if (parent != null)
-			obj.transform.SetParent(parent, false);
-		obj.transform.position = at;
-		return obj;
-	}
-
-	static void Destroy(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			Object.DestroyImmediate(o);
-	}
-
-	static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
-
 	// A claimed view rig (as CameraTests builds it) with an input map holding the Look axis.
 	static GameObject Rig(int id, Vector3 focusAt, out GameView view, out Camera cam, out PlayerSession player, out GameObject focus)
 	{
