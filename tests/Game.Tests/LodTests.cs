@@ -6,24 +6,6 @@ using Xunit;
 
 public class LodTests
 {
-	static GameObject Obj(string name, Vector3 at, Transform parent = null)
-	{
-		GameFixture.Boot();
-		GameObject obj = new GameObject(name);
-		if (parent != null)
-			obj.transform.SetParent(parent, false);
-		obj.transform.position = at;
-		return obj;
-	}
-
-	static void Destroy(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			Object.DestroyImmediate(o);
-	}
-
-	static bool Near(Vector3 a, Vector3 b, float tol = 0.01f) { return (a - b).magnitude < tol; }
-
 	/// <summary>
 	/// Player 0 and its view's reference camera: the test view has no camera child, so the
 	/// reference is the main camera, which this makes 5 units behind the player unless another is there.
@@ -48,22 +30,7 @@ public class LodTests
 	{
 		GameFixture.Boot();
 		if (PlayerSessionManager.GetPlayer(0) == null)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			GamePadState start = new GamePadState { IsConnected = true };
-			start.Buttons.Start = ButtonState.Pressed;
-			GamePad.SetState(PlayerIndex.Two, start);
-			GameFixture.Frames(2);
-			GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
+			PadPlayer();
 		PlayerSession player = PlayerSessionManager.GetPlayer(0);
 		// Player 0's play instance hands it its view on the first ask.
 		Assert.NotNull(BubblesGame.BubblesInstance.GetPlayInstance().View);

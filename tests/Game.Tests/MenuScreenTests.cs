@@ -12,31 +12,9 @@ using Xunit;
 /// </summary>
 public class MenuScreenTests
 {
-	public class Receiver : EventReceiverMonoBehaviour
-	{
-		public List<string> Events = new List<string>();
-		public override void OnEvent(string ev) { Events.Add(ev); }
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject o = new GameObject(name);
-		o.transform.SetParent(parent.transform, false);
-		return o;
-	}
-
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
-		GameObject prefab = Program.Prefab("MenuScreen" + typeof(T).Name);
-		prefab.AddComponent<T>();
-		foreach (string b in buttons)
-			Child(prefab, b).AddComponent<Button>();
-		return prefab;
-	}
-
-	static void Click(Component root, string button)
-	{
-		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+		return MenuPrefabNamed<T>("MenuScreen" + typeof(T).Name, buttons);
 	}
 
 	static SwitchSelector Switch(GameObject parent, string name)
@@ -56,41 +34,6 @@ public class MenuScreenTests
 		GameObject apply = prefab.transform.Find("Apply").gameObject;
 		Child(apply, "Label").AddComponent<Text>();
 		return apply;
-	}
-
-	static T Open<T>() where T : Component
-	{
-		T found = null;
-		Assert.True(GameFixture.Run(() => (found = Singleton<MenuManager>.Instance.GetComponentInChildren<T>()) != null
-			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-		return found;
-	}
-
-	static void Closed(MenuHandler menu)
-	{
-		Assert.True(GameFixture.Run(() => menu == null && !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-	}
-
-	// A keyboard join, as PlayerTests does it, when no player is in the shared world yet.
-	static PlayerSession AnyPlayer()
-	{
-		if (!PlayerSessionManager.AnyPlayers)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			Input.SetKey(KeyCode.Space, true);
-			GameFixture.Frames(2);
-			Input.SetKey(KeyCode.Space, false);
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
-		Assert.True(PlayerSessionManager.AnyPlayers);
-		return PlayerSessionManager.GetPlayer(0);
 	}
 
 	[Fact]

@@ -17,25 +17,6 @@ public class PlayerTests
 		return s;
 	}
 
-	/// <summary>Lets InputSystem look for a new device, as the press-start menu does, while a device is pressed and released.</summary>
-	static void Join(System.Action press, System.Action release)
-	{
-		GameFixture.Boot();
-		// The game scene's ExtrasManager, which preferences reach when a player joins.
-		GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-		if (extras != null)
-			extras.AddComponent<ExtrasManager>();
-		bool check = InputSystem.Instance.m_CheckForNewDevice;
-		InputSystem.Instance.m_CheckForNewDevice = true;
-		press();
-		GameFixture.Frames(2);
-		release();
-		GameFixture.Frames(2);
-		InputSystem.Instance.m_CheckForNewDevice = check;
-		if (extras != null)
-			Object.DestroyImmediate(extras);
-	}
-
 	static void JoinWithPad(PlayerIndex pad)
 	{
 		Join(() => GamePad.SetState(pad, Pad(start: true)), () => GamePad.SetState(pad, new GamePadState()));
@@ -81,16 +62,6 @@ public class PlayerTests
 		Assert.True(InputSystem.IsPlayerUsingPad(0));
 		Assert.Equal(3, InputSystem.GetPlayerPadID(0));
 		Assert.False(InputSystem.IsPlayerUsingMouseKeyboard(0));
-	}
-
-	static InputMapDefinition.ViewDefinition View(string name, ChannelType type, System.Action<InputChannelSource> init)
-	{
-		InputMapDefinition.ViewDefinition view = new InputMapDefinition.ViewDefinition { m_Name = name };
-		view.m_ChannelX.m_ChannelType = type;
-		InputChannelSource source = new InputChannelSource();
-		init(source);
-		view.m_ChannelX.AddSource(source);
-		return view;
 	}
 
 	[Fact]

@@ -32,34 +32,12 @@ public class PropScriptTests
 		GameFixture.Frames(2);
 	}
 
-	static void Kill(params Object[] objs)
-	{
-		foreach (Object o in objs)
-			if (o != null)
-				Object.DestroyImmediate(o is Component c ? c.gameObject : o);
-	}
-
 	/// <summary>Player 0, joined on pad two as the press-start menu does, if no player is there yet.</summary>
 	static PlayerSession Player()
 	{
 		GameFixture.Boot();
 		if (PlayerSessionManager.GetPlayer(0) == null)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			GamePadState start = new GamePadState { IsConnected = true };
-			start.Buttons.Start = ButtonState.Pressed;
-			GamePad.SetState(PlayerIndex.Two, start);
-			GameFixture.Frames(2);
-			GamePad.SetState(PlayerIndex.Two, new GamePadState { IsConnected = true });
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
+			PadPlayer();
 		PlayerSession player = PlayerSessionManager.GetPlayer(0);
 		Assert.NotNull(player);
 		return player;

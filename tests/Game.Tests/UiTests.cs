@@ -12,65 +12,9 @@ using Xunit;
 /// </summary>
 public class UiTests
 {
-	public class Receiver : EventReceiverMonoBehaviour
-	{
-		public List<string> Events = new List<string>();
-		public override void OnEvent(string ev) { Events.Add(ev); }
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject o = new GameObject(name);
-		o.transform.SetParent(parent.transform, false);
-		return o;
-	}
-
 	static GameObject MenuPrefab<T>(params string[] buttons) where T : MenuHandler
 	{
-		GameObject prefab = Program.Prefab("Ui" + typeof(T).Name);
-		prefab.AddComponent<T>();
-		foreach (string b in buttons)
-			Child(prefab, b).AddComponent<Button>();
-		return prefab;
-	}
-
-	static void Click(Component root, string button)
-	{
-		root.transform.Find(button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
-	}
-
-	static T Open<T>() where T : Component
-	{
-		T found = null;
-		Assert.True(GameFixture.Run(() => (found = Singleton<MenuManager>.Instance.GetComponentInChildren<T>()) != null
-			&& !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-		return found;
-	}
-
-	static void Closed(Object menu)
-	{
-		Assert.True(GameFixture.Run(() => menu == null && !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
-	}
-
-	static PlayerSession AnyPlayer()
-	{
-		if (!PlayerSessionManager.AnyPlayers)
-		{
-			GameObject extras = ExtrasManager.Exists ? null : new GameObject("Extras");
-			if (extras != null)
-				extras.AddComponent<ExtrasManager>();
-			bool check = InputSystem.Instance.m_CheckForNewDevice;
-			InputSystem.Instance.m_CheckForNewDevice = true;
-			Input.SetKey(KeyCode.Space, true);
-			GameFixture.Frames(2);
-			Input.SetKey(KeyCode.Space, false);
-			GameFixture.Frames(2);
-			InputSystem.Instance.m_CheckForNewDevice = check;
-			if (extras != null)
-				Object.DestroyImmediate(extras);
-		}
-		Assert.True(PlayerSessionManager.AnyPlayers);
-		return PlayerSessionManager.GetPlayer(0);
+		return MenuPrefabNamed<T>("Ui" + typeof(T).Name, buttons);
 	}
 
 	static InputMap Inputs(GameObject o, string button)
