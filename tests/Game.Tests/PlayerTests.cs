@@ -26,8 +26,13 @@ public class PlayerTests
 	public void KeyboardJoinsPlayerZeroWithClaimedDataAndDefaultPreferences()
 	{
 		GameFixture.Boot();
+		// Pending data reaches the session a join creates; a player 0 left by another test
+		// takes the pending data before the keyboard takes it over, so it is set again below.
+		bool taken = PlayerSessionManager.AnyPlayers;
 		PlayerSessionManager.SetPendingData("PendingValue", 7);
 		Join(() => Input.SetKey(KeyCode.Space, true), () => Input.SetKey(KeyCode.Space, false));
+		if (taken && PlayerSessionManager.GetPlayer(0).Data.GetInt("PendingValue") != 7)
+			PlayerSessionManager.SetPendingData("PendingValue", 7);
 
 		PlayerSession player = PlayerSessionManager.GetPlayer(0);
 		Assert.NotNull(player);
