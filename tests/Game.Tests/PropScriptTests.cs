@@ -7,24 +7,6 @@ using Xunit;
 
 public class PropScriptTests
 {
-	static GameObject Obj(string name, float radius = 0f, string tag = null, GameObject parent = null, bool active = true)
-	{
-		GameFixture.Boot();
-		GameObject go = new GameObject(name);
-		go.SetActive(active);
-		if (tag != null)
-			go.tag = tag;
-		if (parent != null)
-			go.transform.SetParent(parent.transform, false);
-		if (radius > 0f)
-		{
-			SphereCollider col = go.AddComponent<SphereCollider>();
-			col.radius = radius;
-			col.isTrigger = true;
-		}
-		return go;
-	}
-
 	static void Touch(GameObject a, GameObject b, bool touch = true)
 	{
 		if (touch) Physics.Touch(a.GetComponent<Collider>(), b.GetComponent<Collider>());
@@ -111,7 +93,7 @@ public class PropScriptTests
 	[Fact]
 	public void PuzzleLightsSwitchAndPopOnlyWhileUnlit()
 	{
-		GameObject root = Obj("PsLightRoot"), lightObj = Obj("PsLight", 1f, parent: root), bubbleObj = Obj("PsBubble", 0.5f, "Bubble");
+		GameObject root = Obj("PsLightRoot"), lightObj = Obj("PsLight", 1f, parent: root), bubbleObj = Obj("PsBubble", 0.5f, tag: "Bubble");
 		bubbleObj.GetComponent<Collider>().isTrigger = false;
 		bubbleObj.AddComponent<Bubble>();
 		LightActivator light = lightObj.AddComponent<LightActivator>();
@@ -191,12 +173,12 @@ public class PropScriptTests
 	[Fact]
 	public void PhysicalPropsSeekStraightenFreeSlideAndDropFruit()
 	{
-		GameObject seekerGo = Obj("PsSeeker", 2f), target = Obj("PsTarget", 0.5f, "Key"), other = Obj("PsOther", 0.5f);
+		GameObject seekerGo = Obj("PsSeeker", 2f), target = Obj("PsTarget", 0.5f, tag: "Key"), other = Obj("PsOther", 0.5f);
 		target.transform.position = new Vector3(5f, 3f, 0f);
 		ObjectSeeker seeker = seekerGo.AddComponent<ObjectSeeker>();
 		seeker.m_Seeker = Body(seekerGo);
 		seeker.m_TargetTag = "Key";
-		GameObject rbGo = Obj("PsFreed", 0.5f, "RigidBody"), changer = Obj("PsChanger", 1f);
+		GameObject rbGo = Obj("PsFreed", 0.5f, tag: "RigidBody"), changer = Obj("PsChanger", 1f);
 		Rigidbody frozen = Body(Obj("PsFrozen"));
 		frozen.constraints = RigidbodyConstraints.FreezeAll;
 		changer.AddComponent<RBRotatingChanger>().m_RBObject = frozen.gameObject;
@@ -291,7 +273,7 @@ public class PropScriptTests
 	[Fact]
 	public void PlayerTriggersStartGeyserEffectsPaintAndEndText()
 	{
-		GameObject player = Obj("PsPlayer", 0.5f, "Player"), bridge = Obj("PsBridge", 0.5f, "Bridge"), world = Obj("PsGeyserWorld");
+		GameObject player = Obj("PsPlayer", 0.5f, tag: "Player"), bridge = Obj("PsBridge", 0.5f, tag: "Bridge"), world = Obj("PsGeyserWorld");
 		world.AddComponent<ThreadManager>().m_RunOnThread = false;
 		world.AddComponent<BubbleManager>();
 		GameObject windGo = Obj("PsWind", parent: world, active: false), pfx = Obj("PsPfx", parent: windGo), at = Obj("PsAt", parent: windGo);
