@@ -1,6 +1,7 @@
 // The start: does the engine's part and no more. It builds the boot scene's objects in code,
 // registers the "GameDefinition" scene with the engine stand-in, then steps frames until
-// Application.Quit. The log is printed by Debug.Log as it comes.
+// Application.Quit. The log is printed by Debug.Log as it comes. Each line typed on standard
+// input goes to the console (Discord.Console.Execute) before the next frame.
 
 using Discord;
 using UnityEngine;
@@ -10,7 +11,21 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		BuildBoot(true);
-		int frames = EngineLoop.RunUntilQuit(100000);
+		var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+		new System.Threading.Thread(() =>
+		{
+			string line;
+			while ((line = System.Console.ReadLine()) != null)
+				lines.Enqueue(line);
+		}) { IsBackground = true }.Start();
+		int frames = 0;
+		while (!EngineLoop.QuitRequested && frames < 100000)
+		{
+			while (lines.TryDequeue(out string typed))
+				Discord.Console.Execute(typed);
+			EngineLoop.Step();
+			frames++;
+		}
 		System.Console.WriteLine("host: " + (EngineLoop.QuitRequested ? "quit" : "stopped") + " after " + frames + " frames");
 		// The engine tears the objects down on quit, so their OnDisable stops the worker threads.
 		EngineLoop.Reset();

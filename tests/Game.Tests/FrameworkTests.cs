@@ -307,4 +307,43 @@ public class FrameworkTests
 		Assert.False(state.IsInSection("start"));
 		Object.DestroyImmediate(section);
 	}
+
+	// A typed line runs the [CommandLine] member of its name with the words converted; a wrong line only logs its help.
+	[Fact]
+	public void TypedConsoleLinesRunTheirCommandLineMembers()
+	{
+		MusicSync made = MusicSync.Exists ? null : Obj("ConsoleMusic").AddComponent<MusicSync>();
+		GameObject root = Obj("ConsoleCam", active: false);
+		InputMap map = root.AddComponent<InputMap>();
+		map.m_Definitions = new List<InputMapDefinition>();
+		map.AddInputView(new InputAxis2D { m_Name = "Look" });
+		ThirdPersonCameraMk4 cam = root.AddComponent<ThirdPersonCameraMk4>();
+		PlayerSession player = new GameObject("ConsoleSession").AddComponent<PlayerSession>();
+		player.m_PlayerID = 23;
+		player.Init();
+		root.SetActive(true);
+		player.AssignGameObject(root);
+		GameFixture.Frames(1);
+		string language = Localisation.GetCurrentLanguageName(), other = language == "French" ? "German" : "French";
+		System.IO.TextWriter stdout = System.Console.Out, log = new System.IO.StringWriter();
+		try
+		{
+			foreach (string line in new[] { "SetCurrentLanguage " + other, " SetFov  40 ", "UnlockPulse ConsolePulse" })
+				Discord.Console.Execute(line);
+			Assert.Equal((other, 40f, true), (Localisation.GetCurrentLanguageName(), cam.m_FieldOfViewDegs, MusicSync.Instance.IsPulseUnlocked("ConsolePulse")));
+			Discord.Console.Execute("LockPulse ConsolePulse");
+			Assert.False(MusicSync.Instance.IsPulseUnlocked("ConsolePulse"));
+			System.Console.SetOut(log);
+			Discord.Console.Execute("NoSuchCommand 1");
+			Discord.Console.Execute("SetFov abc");
+			Assert.Equal(40f, cam.m_FieldOfViewDegs);
+			Assert.Contains("Set the fov of the game camera in degrees", log.ToString());
+		}
+		finally
+		{
+			System.Console.SetOut(stdout);
+			Localisation.SetCurrentLanguage(language);
+			Kill(root, player, made);
+		}
+	}
 }
