@@ -18,7 +18,7 @@ namespace Discord
 		{
 			if ( BootLoader.Booted == true )
 			{
-				// Nothing here calls Finish, so this state never advances the flow by itself.
+				ListenForEvent( "MenuEnded", Finish );
 				MenuManager.OpenMenu( m_MenuPrefab, m_OpenBehaviour );
 			}
 		}

@@ -145,6 +145,8 @@ public class MenuScreenTests
 		open.m_MenuPrefab = prefab;
 		open.m_OpenBehaviour = MenuOpenBehavior.addToNewLayer;
 		LaunchHandlingState launch = states.AddComponent<LaunchHandlingState>();
+		UnloadLevelState unload = states.AddComponent<UnloadLevelState>();
+		unload.m_MenuPrefab = prefab;
 		UnityEngine.SceneManagement.Scene previous = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 		LaunchController.ClearLaunchCommands();
 		try
@@ -158,6 +160,11 @@ public class MenuScreenTests
 			launch.enabled = true;
 			Assert.True(GameFixture.Run(() => !launch.enabled && GameObject.Find("MenuScreenDemoRoot") != null));
 			Assert.True(GameFixture.Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered));
+
+			// Its twin, the unload state, also finishes once its menu ends.
+			unload.enabled = true;
+			Click(Open<MainMenuHandler>(), "Play");
+			Assert.True(GameFixture.Run(() => !unload.enabled));
 		}
 		finally
 		{
