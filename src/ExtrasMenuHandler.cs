@@ -206,15 +206,15 @@ public class ExtrasMenuHandler : MenuHandler
         for (int i = 0; i < count; i++)
         {
             ExtraParams ep = m_params[i];
-            // Hidden or disabled toggles count as off, which resets their category to the default.
+            // Hidden or disabled toggles count as off, which resets their category to the default
+            // when it holds their extra.
             m_originalBools[i] = m_toggles[i].isActiveAndEnabled ? m_toggles[i].isOn : false;
             if (ep == null)
             {
                 continue;
             }
-            // The value written to a category depends on toggle order, so when several toggles
-            // share a category the last one in the list decides.
-            BubblesGame.SetPlayerPrefsValue(ep.m_Category, m_originalBools[i] ? ep.m_RegName : "Default " + ep.m_Category);
+            if (m_originalBools[i] || BubblesGame.GetPlayerPrefsString(ep.m_Category).Equals(ep.m_RegName))
+                BubblesGame.SetPlayerPrefsValue(ep.m_Category, m_originalBools[i] ? ep.m_RegName : "Default " + ep.m_Category);
         }
     }
 }

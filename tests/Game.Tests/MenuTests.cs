@@ -282,7 +282,7 @@ public class MenuTests
 	public void ExtrasMenuTogglesChooseTheExtraShownInItsCategory()
 	{
 		GameFixture.Boot();
-		GameObject manager = ExtrasManagerWith("Hats", "Hat1", "Hat2");
+		GameObject manager = ExtrasManagerWith("Hats", "Hat1", "Hat2", "Hat3");
 		BubblesGame.SetPlayerPrefsValue("Hats", "Hat1");
 		BubblesGame.AddPlayerStatus("Hat1");
 		BubblesGame.AddPlayerStatus("Hat2");
@@ -290,7 +290,9 @@ public class MenuTests
 		Assert.Equal(new[] { 1, 0, 0, 1 }, new[] { hat1.Shows, hat1.Hides, hat2.Shows, hat2.Hides });
 
 		GameObject prefab = MenuPrefab<ExtrasMenuHandler>();
-		Child(Child(prefab, "Hat2"), "Toggle").AddComponent<Toggle>();
+		// Hat3's toggle, left off, keeps the category's choice.
+		foreach (string hat in new[] { "Hat2", "Hat3" })
+			Child(Child(prefab, hat), "Toggle").AddComponent<Toggle>();
 		MenuHandler menu = MenuManager.OpenMenu(prefab);
 		Toggle toggle = menu.GetComponentInChildren<Toggle>();
 		Assert.False(toggle.isOn);
