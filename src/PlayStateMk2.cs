@@ -103,9 +103,9 @@ public class PlayStateMk2 : GameState
 				{
 					case "saveGame":
 						{
-							// Saving is skipped unless m_AllowGameSaveInEditor is set, but the job
-							// still completes so the queue keeps going.
-							if (m_AllowGameSaveInEditor)
+							// In the editor saving is skipped unless m_AllowGameSaveInEditor is set,
+							// but the job still completes so the queue keeps going.
+							if (!Application.isEditor || m_AllowGameSaveInEditor)
 							{
 								BubblesGame.BubblesInstance.SaveGame();
 							}

@@ -62,8 +62,15 @@ public class FlowTests
 		GameFixture.Boot();
 		PlayStateMk2 play = PlayStateMk2.Instance;
 		MenuHandler menu = Menu();
+		System.IO.TextWriter output = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
 		play.ReturnMainMenuAfterCompleteGame();
-		Assert.True(GameFixture.Run(() => AtRest("Bonus", menu), 1200));
+		bool rest = GameFixture.Run(() => AtRest("Bonus", menu), 1200);
+		System.Console.SetOut(output);
+		Assert.True(rest);
+		// Its save job reaches the game's save (which stops behind the launcher check).
+		Assert.Contains("Save Game Requested", log.ToString());
 		Assert.Equal(4, BubblesGame.GetPlayerDataInt("LevelID"));
 		Assert.True(BubblesGame.GetPlayerDataBool("FinishedGame"));
 
