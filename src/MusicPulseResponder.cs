@@ -232,9 +232,7 @@ public class MusicPulseResponder : MusicSyncMonoBehaviour {
 		MusicPulseResponse[] responses = Responses;
 		for ( int c = responses.Length, i = 0; i < c; ++i ) {
 			MusicPulseResponse response = responses[ i ];
-			// Trigger only checks the response's enabled flag, while PreTrigger below also
-			// requires its GameObject to be active.
-			if ( response != null && response.enabled ) {
+			if ( response != null && response.isActiveAndEnabled ) {
 				response.OnTrigger( source, note );
 			}
 		}

@@ -130,6 +130,8 @@ public class MusicTests
 		trigger.m_TriggerPositionalAudio = true;
 		trigger.m_ResponderTypes.Add("Bell");
 		Recorder bell = Responder("Bell", new Vector3(2, 0, 0));
+		Recorder off = Child(bell.gameObject, "Off").AddComponent<Recorder>();
+		off.gameObject.SetActive(false);
 		try
 		{
 			Assert.Single(sync._stingers);
@@ -142,6 +144,7 @@ public class MusicTests
 			GameFixture.Run(() => bell.Notes.Count > 0, 40);
 			Assert.Equal(new[] { 72 }, bell.Pre);
 			Assert.Equal(new[] { 72 }, bell.Notes);
+			Assert.Empty(off.Notes); // a response on an inactive child stays quiet
 			Assert.Contains(AkSoundEngine.PostedEvents, e => e.Name == "Bell" && e.GameObject == bell.gameObject);
 			Assert.Equal(72f, AkSoundEngine.ObjectRTPCs[(bell.gameObject, "MidiNote")]);
 
