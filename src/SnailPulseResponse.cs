@@ -56,10 +56,10 @@ public class SnailPulseResponse : MusicPulseResponse
             float strength = evaluation * Time.fixedDeltaTime;
 
             // With a force source the push goes along its negative forward at its position, using
-            // only the torque magnitude, and the force mode is not used.
+            // only the torque magnitude.
             if ( m_ForceSource ) 
             {
-                m_Body.AddForceAtPosition( -m_ForceSource.forward * m_Torque.magnitude * strength, m_ForceSource.position );
+                m_Body.AddForceAtPosition( -m_ForceSource.forward * m_Torque.magnitude * strength, m_ForceSource.position, m_ForceMode );
             }
             else
             {

@@ -362,6 +362,12 @@ public class RhythmTests
 			Physics.Separate(seat, frog);
 			GameFixture.Frames(2);
 			Assert.True(responder.enabled);
+
+			// From a force source the push takes the force mode too.
+			snail.m_ForceSource = lamp.transform;
+			responder.Trigger(null, -1, false);
+			GameFixture.Frames(30);
+			Assert.True(rb.velocity.magnitude > 5f);
 		}
 		finally { Clean(made); }
 	}
