@@ -429,7 +429,7 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 			// Pitch auto-settle only runs once the stick has been idle past the wait time and the
 			// player has moved within the last 0.2 seconds. It moves the pitch toward the settle
 			// angle by at most m_PitchCorrectSpeedDegsPerSec.
-			if (m_timeSincePitchInput > m_PitchAutoTrackWaitTime && m_timeSinceMoved < 0.2f)
+			if (m_timeSincePitchInput >= m_PitchAutoTrackWaitTime && m_timeSinceMoved < 0.2f)
 			{
 				
 				float pitchTrackingAngle = m_pitchSettleAngleDegs * Mathf.Deg2Rad;
@@ -447,7 +447,7 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 			}
 
 
-			if (m_timeSinceSpinInput > m_SpinAutoTrackWaitTime)
+			if (m_timeSinceSpinInput >= m_SpinAutoTrackWaitTime)
 			{
 				if (m_timeSinceMoved < 0.2f)
 				{

@@ -263,10 +263,12 @@ public class ViewTests
 		Destroy(obj, parked, cam.gameObject);
 	}
 
-	// Claimed with the view before their Start: activation must find the player's focus.
+	// Claimed with the view before their Start: activation must find the player's focus. A threat
+	// beside a moving player leaves the heading to the auto-tracking (Mk4: due with a threat near).
 	[Fact]
-	public void LaterThirdPersonCamerasActivateWithTheClaimAndTurnToTheFocus()
+	public void LaterThirdPersonCamerasActivateWithTheClaimTurnToTheFocusAndKeepTheHeadingPastAThreat()
 	{
+		Boot();
 		MusicSync music = Singleton<MusicSync>.Exists ? null : new GameObject("Music").AddComponent<MusicSync>();
 		foreach (System.Type type in new[] { typeof(ThirdPersonCameraMk2), typeof(ThirdPersonCameraMk4) })
 		{
@@ -278,6 +280,10 @@ public class ViewTests
 			GameFixture.Frames(120);
 			Vector3 look = (focus.transform.position - cam.transform.position).normalized;
 			Assert.True(Vector3.Dot(cam.transform.forward, look) > 0.95f, type.Name);
+			Obj("Threat", focus.transform.position + new Vector3(8, 0, 0), focus.transform).AddComponent<CameraFocus>();
+			for (int i = 0; i < 200; ++i, GameFixture.Frames(1))
+				focus.transform.position += new Vector3(0, 0, 0.05f);
+			Assert.True(cam.transform.forward.z > 0.95f, type.Name);
 			Destroy(root, player.gameObject, focus);
 		}
 		if (music != null)
