@@ -15,12 +15,13 @@ public class GoOGeyserActivator : Discord.ExtendedMonoBehaviour
 	
     void OnTriggerEnter(Collider other)
     {
-        // The wind is started only while m_IsDoingStuff is false, so entering during a running
-        // cycle only has no effect.
-        if(other.CompareTag("Player") && !m_TimedWind.m_IsDoingStuff)
+        // The wind is started only while m_IsDoingStuff is false; entering during a running
+        // cycle marks the player close, so the cycle repeats.
+        if(other.CompareTag("Player"))
         {
             m_TimedWind.m_IsClose = true;
-            m_TimedWind.StartTheThing();
+            if (!m_TimedWind.m_IsDoingStuff)
+                m_TimedWind.StartTheThing();
         }
 	}
 	

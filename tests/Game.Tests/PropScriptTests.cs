@@ -318,6 +318,10 @@ public class PropScriptTests
 			Assert.True(timed.m_IsDoingStuff && timed.m_IsClose);
 			Assert.Equal(1, windGo.transform.childCount - 2); // one gust spawned
 			Touch(geyser, player, false);
+			Touch(geyser, player); // back in during the cycle: the next one follows
+			GameFixture.Frames(12);
+			Assert.True(timed.m_IsDoingStuff);
+			Touch(geyser, player, false);
 			Assert.True(GameFixture.Run(() => !timed.m_IsDoingStuff, 60));
 			Assert.Equal(Vector3.zero, wind.m_Wind);
 
