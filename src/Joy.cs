@@ -309,24 +309,7 @@ public class Joy : Discord.PlayerSpecificMonoBehaviour
 			speedUsed = m_AnimationSpeed;
 		}
 
-		// The position is lerped twice a frame, once with speedUsed and once with the same rule's
-		// rate, so movement runs faster than one lerp.
 		m_SmoothPosition = UnityEngine.Vector3.Lerp(m_SmoothPosition, m_TargetPosition, UnityEngine.Time.deltaTime * speedUsed);
-		if (finalMovementRatio > 0.1f)
-		{
-			if (verticalRatio > m_EdgePusher)
-			{
-				m_SmoothPosition = UnityEngine.Vector3.Lerp(m_SmoothPosition, m_TargetPosition, UnityEngine.Time.deltaTime * m_VerticalSpeed);
-			}
-			else
-			{
-				m_SmoothPosition = UnityEngine.Vector3.Lerp(m_SmoothPosition, m_TargetPosition, UnityEngine.Time.deltaTime * m_OutwardsSpeed);
-			}
-		}
-		else
-		{
-			m_SmoothPosition = UnityEngine.Vector3.Lerp(m_SmoothPosition, m_TargetPosition, UnityEngine.Time.deltaTime * m_InwardsSpeed);
-		}
 
 		UnityEngine.Vector3 eyeDirection = m_SafeDirection;
 		// Focus is ignored until the window expires; 0 means no window is active.

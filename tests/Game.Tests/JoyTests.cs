@@ -121,7 +121,10 @@ public class JoyTests : System.IDisposable
 		GameFixture.Frames(10);
 		Assert.True(joy.IsIdle);
 		GamePad.SetState(PlayerIndex.Two, Pad(x: 1f));
-		GameFixture.Frames(60);
+		GameFixture.Frames(1);
+		// One lerp a frame at the outward rate (1/6) towards the edge pusher's first step (1/6) of the reach.
+		Assert.Equal(0.4f / 36, (joy.transform.position - avatar.m_Eye.transform.position).magnitude, 4);
+		GameFixture.Frames(59);
 		Assert.False(joy.IsIdle);
 		Vector3 offset = joy.transform.position - avatar.m_Eye.transform.position;
 		// Pushed out to the rim less the edge margin: 0.5 - 0.1.
