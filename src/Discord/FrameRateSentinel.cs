@@ -124,13 +124,12 @@ namespace Discord
             {
                 // [fps_spike] tracks 50ms+ spikes one at a time instead of cumulative time.
                 long milliseconds = diffTicks / (Stopwatch.Frequency / 1000);
+                m_Spikes++;
                 if (PlayerSessionManager.Exists && Time.time-m_LastSpikeSent > m_TrackingFrequency)
                 {
                     m_LastSpikeSent = Time.time;
-                    // m_Spikes is sent before it is incremented, so the first report carries zero.
                     PlayerSessionManager.Instance.SendTrackingPerPlayer("fps_spike", true, (int)milliseconds, (int)m_Spikes, 0);
                 }
-                m_Spikes++;
             }
         }
         #endregion
