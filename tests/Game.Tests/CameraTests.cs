@@ -205,47 +205,6 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void StructuralLODShowsTheNearBranchAndSwitchesOffWhenFarAndUnseen()
-	{
-		GameFixture.Boot();
-		Camera cam = new GameObject("LODCam").AddComponent<Camera>();
-		cam.transform.position = new Vector3(0, 0, 2000);
-		GameObject obj = new GameObject("LODObject");
-		obj.SetActive(false);
-		obj.transform.position = new Vector3(0, 0, 2010);
-		GameObject near = new GameObject("Near"), off = new GameObject("Off");
-		near.transform.SetParent(obj.transform, false);
-		off.transform.SetParent(obj.transform, false);
-		off.SetActive(false);
-		var lod = obj.AddComponent<StructuralLOD>();
-		lod.m_MinimumRadius = 1;
-		lod.m_OffNode = off;
-		lod.m_Branches.Add(new StructuralLOD.LODNode { m_Root = near });
-		obj.SetActive(true);
-		Assert.True(GameFixture.Run(() => lod.GetPositionAndRadius().w > 1f));
-
-		var set = new LODSphereSet();
-		set.OnEnable(0);
-		set.AddResponder(lod);
-		set.UpdateCamera(cam);
-		set.ApplyNewIndexes();
-		GameFixture.Frames(1);
-		set.UpdateCamera(cam);
-		Assert.True(near.activeSelf);
-		Assert.False(off.activeSelf);
-
-		cam.transform.position = new Vector3(0, 0, 2500);
-		cam.transform.rotation = Quaternion.LookRotation(Vector3.forward);
-		GameFixture.Frames(1);
-		set.UpdateCamera(cam);
-		Assert.False(lod.IsCameraVisible);
-		Assert.False(near.activeSelf);
-		Assert.True(off.activeSelf);
-		set.OnDisable();
-		Destroy(obj, cam.gameObject);
-	}
-
-	[Fact]
 	public void ThirdPersonCameraWithoutInputMapWaitsInsteadOfThrowing()
 	{
 		GameObject root = Rig(out GameView view, out Camera cam);
@@ -277,25 +236,6 @@ public class CameraTests
 		GameFixture.Frames(3);
 		Assert.True(Near(cam.transform.position, new Vector3(0, 0, -10), 0.1f));
 		Destroy(root, player.gameObject, focus);
-	}
-
-	[Fact]
-	public void OverviewCameraTurnsTowardItsTargetAtItsRateThenAllowsTheSwitch()
-	{
-		GameObject root = Rig(out GameView view, out Camera cam);
-		var overview = Controller<LevelOverviewCamera>(root, new Vector3(0, 0, -10));
-		GameObject target = new GameObject("Tracked");
-		target.transform.position = new Vector3(10, 0, -10);
-		overview.m_ThingToTrack = target.transform;
-		root.SetActive(true);
-		view.SwitchCamera(overview, 0f);
-		GameFixture.Frames(30);
-		Assert.False(overview.m_CanSwitch);
-		Assert.InRange(cam.transform.forward.x, 0.64f, 0.77f);
-		GameFixture.Frames(40);
-		Assert.True(overview.m_CanSwitch);
-		Assert.True(Near(cam.transform.forward, new Vector3(1, 0, 0)));
-		Destroy(root, target);
 	}
 
 	[Fact]

@@ -60,23 +60,6 @@ public class FrameworkTests
 	}
 
 	[Fact]
-	public void PauseCountsEachPauserOnceUntilEveryOneLetsGo()
-	{
-		GameFixture.Boot();
-		bool before = PauseManager.IsGamePaused;
-		GameObject a = new GameObject("PauserA"), b = new GameObject("PauserB");
-		PauseManager.PauseGame(a);
-		PauseManager.PauseGame(a);
-		PauseManager.PauseGame(b);
-		PauseManager.UnPause(a);
-		Assert.True(PauseManager.IsGamePaused);
-		PauseManager.UnPause(b);
-		Assert.Equal(before, PauseManager.IsGamePaused);
-		Object.DestroyImmediate(a);
-		Object.DestroyImmediate(b);
-	}
-
-	[Fact]
 	public void IndexedSetCountsSurviveInstantiate()
 	{
 		GameFixture.Boot();

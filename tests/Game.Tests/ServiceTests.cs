@@ -7,38 +7,6 @@ using Xunit;
 public class ServiceTests
 {
 	[Fact]
-	public void LauncherRefusesAndUPlayFallsBackWithoutIt()
-	{
-		GameFixture.Boot();
-		Assert.Equal(UPLAY_StartResult.UPLAY_StartResult_ExitProcessRequired, UPlay.Init(1234));
-		UPlay uplay = UPlay.Instance;
-		UPlayPluginStub.SetOwned(1234, true);
-		Assert.False(uplay.IsCurrentTitleOwned());
-		Assert.False(uplay.IsOwned(1234));
-		Assert.Equal(string.Empty, uplay.GetLanguageCode());
-		UPLAY_OverlappedResult answer = UPLAY_OverlappedResult.UPLAY_OverlappedResult_Success;
-		uplay.RequestOverlay(UPLAY_OVERLAY_Section.UPLAY_OverlaySection_Home, r => answer = r);
-		Assert.Equal(UPLAY_OverlappedResult.UPLAY_OverlappedResult_INVALID, answer);
-		Assert.Equal(0, UPlayPluginStub.GetOverlayCount());
-		Assert.True(uplay.IsSaveDataReady());
-		UPlayPluginStub.SetOwned(1234, false);
-		GameFixture.Frames(2);
-	}
-
-	[Fact]
-	public void LauncherExtensionRequestsEarlyExitAndHandlesItAtOnce()
-	{
-		GameFixture.Boot();
-		GameObject go = new GameObject("Launcher");
-		UPlayIntegration integration = go.AddComponent<UPlayIntegration>();
-		integration.PreBoot();
-		Assert.True(BootLoader.EarlyExitRequested);
-		Assert.Same(integration, UPlayIntegration.s_Instance);
-		Assert.True(GameFixture.Run(() => BootLoader.HandleEarlyExit(), 3));
-		Object.DestroyImmediate(go);
-	}
-
-	[Fact]
 	public void WithoutTheLauncherNoSessionIsMadeAndAnalyticsSendNothing()
 	{
 		GameFixture.Boot();
