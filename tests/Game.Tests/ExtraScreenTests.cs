@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The level picker start screen, the juice-count trigger label and the debug boot system.
+/// The level picker start screen and the juice-count trigger label.
 /// </summary>
 public class ExtraScreenTests
 {
@@ -180,13 +180,5 @@ public class ExtraScreenTests
 			Object.DestroyImmediate(player);
 			Object.DestroyImmediate(other);
 		}
-	}
-
-	[Fact]
-	public void DebugBootExtensionAddsTheDebugSystemToTheBootLoader()
-	{
-		GameFixture.Boot();
-		Assert.True(DebugSystem.Exists);
-		Assert.Same(GameFixture.Loader.transform, DebugSystem.Instance.transform.parent);
 	}
 }

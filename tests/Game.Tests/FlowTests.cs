@@ -48,6 +48,9 @@ public class FlowTests
 	public void BootRunsTheLaunchJobsToThePressStartMenuOnTheFirstLevel()
 	{
 		GameFixture.Boot();
+		Assert.True(Singleton<InputSystem>.Exists && Singleton<GameDefinition>.Exists && Singleton<FontLocaliser>.Exists);
+		Assert.NotNull(GameFlow.Instance);
+		Assert.Same(GameFixture.Loader.transform, DebugSystem.Instance.transform.parent);
 		Assert.NotNull(PlayStateMk2.Instance);
 		Assert.True(PlayStateMk2.Instance.enabled);
 		// As boot left it, whatever tests ran since.
