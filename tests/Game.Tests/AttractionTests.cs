@@ -167,8 +167,10 @@ public class AttractionTests : System.IDisposable
 		});
 		avatar.ActiveTransform = form;
 		fx.m_StopParticle.Play();
+		AkSoundEngine.GlobalRTPCs.Remove("Attract_Bubbles");
 		absorb.UpdateAbility(true);
 		Assert.True(avatar.State.Check(AvatarStateFlag.Attracting));
+		Assert.True(AkSoundEngine.GlobalRTPCs.ContainsKey("Attract_Bubbles"));
 		Assert.True(fx.m_PlayParticle.isPlaying);
 		Assert.False(fx.m_StopParticle.isPlaying);
 		absorb.UpdateAbility(false);

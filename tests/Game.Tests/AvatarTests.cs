@@ -40,7 +40,7 @@ public class AvatarTests : System.IDisposable
 		Object.DestroyImmediate(world);
 	}
 
-	Avatar Rig(bool avatarOn = false)
+	Avatar Rig()
 	{
 		GameFixture.Boot();
 		if (s_Session == null)
@@ -78,7 +78,7 @@ public class AvatarTests : System.IDisposable
 		eye.AddComponent<Rigidbody>().useGravity = false;
 		Avatar avatar = root.AddComponent<Avatar>();
 		avatar.m_Eye = eye;
-		avatar.enabled = avatarOn;
+		avatar.enabled = false;
 		avatar.m_Light = root.AddComponent<Light>();
 		root.AddComponent<InputMap>().m_Definitions = new List<InputMapDefinition>();
 		return avatar;
@@ -238,22 +238,6 @@ public class AvatarTests : System.IDisposable
 		GameFixture.Frames(1);
 		slinky.CopyFrameInfo(ref frame);
 		Assert.Equal(6f, frame.m_Velocity.x, 2);
-	}
-
-	[Fact]
-	public void AbsorbDrivesTheAttractRtpcWhateverTheAvatarStartsAfter()
-	{
-		Avatar avatar = Rig(true);
-		TransformDefinition form = Under<TransformDefinition>(avatar.gameObject, "Form");
-		avatar.ActiveTransform = form;
-		Absorb absorb = form.gameObject.AddComponent<Absorb>();
-		Go(avatar);
-		GameFixture.Frames(2);
-		avatar.enabled = false;
-		AkSoundEngine.GlobalRTPCs.Remove("Attract_Bubbles");
-		absorb.UpdateAbility(true);
-		Assert.True(absorb.IsCharging);
-		Assert.True(AkSoundEngine.GlobalRTPCs.ContainsKey("Attract_Bubbles"));
 	}
 
 	[Fact]
