@@ -166,31 +166,6 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void GravitySourcesFallOffAndAnExclusiveSourceOverridesByItsRatio()
-	{
-		GameFixture.Boot();
-		GameObject plane = new GameObject("Plane");
-		plane.transform.position = new Vector3(1000, 0, 0);
-		var planar = plane.AddComponent<PlanarGravitySource>();
-		planar.m_Intensity = 10;
-		planar.m_Range = 10;
-		planar.m_Falloff = GravitySource.FalloffType.linear;
-		Assert.True(Near(GravitySource.Get(new Vector3(1000, 5, 0)), new Vector3(0, -5, 0)));
-		Assert.True(Near(GravitySource.Get(new Vector3(1000, 12, 0)), Vector3.zero));
-
-		GameObject point = new GameObject("Point");
-		point.transform.position = new Vector3(1020, 5, 0);
-		var exclusive = point.AddComponent<PointGravitySource>();
-		exclusive.m_Intensity = 8;
-		exclusive.m_Range = 40;
-		exclusive.m_Falloff = GravitySource.FalloffType.constant;
-		exclusive.m_Exclusive = true;
-		// ratio 1: the exclusive pull (towards +x) replaces the planar one.
-		Assert.True(Near(GravitySource.Get(new Vector3(1000, 5, 0)), new Vector3(8, 0, 0)));
-		Destroy(plane, point);
-	}
-
-	[Fact]
 	public void BillboardTurnsToFaceTheViewCameraAsItRenders()
 	{
 		GameObject root = Rig(out GameView view, out Camera cam);

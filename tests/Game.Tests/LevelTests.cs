@@ -212,6 +212,11 @@ public class LevelTests
 			// An exclusive source that gives no ratio leaves the sum alone.
 			side.AddComponent<GravitySource>().m_Exclusive = true;
 			Assert.True(Near(GravitySource.Get(Vector3.zero), new Vector3(4f, 0f, 0f)));
+			// One with ratio 1 replaces it.
+			ConstantGravitySource over = side.AddComponent<ConstantGravitySource>();
+			over.m_Exclusive = true;
+			over.m_Intensity = 1f;
+			Assert.True(Near(GravitySource.Get(Vector3.zero), new Vector3(1f, 0f, 0f)));
 
 			side.SetActive(false);
 			planet.SetActive(true);
