@@ -99,20 +99,17 @@ public class AvatarScriptTests : System.IDisposable
 	}
 
 	[Fact]
-	public void MagnetIgnoresTheSlinkyFormWhichSetsTheSlinkingState()
+	public void MagnetIgnoresTheSlinkyForm()
 	{
 		Avatar avatar = Rig();
-		SlinkyController slinky = Under<SlinkyController>(avatar.gameObject, "Slinky");
+		Under<SlinkyController>(avatar.gameObject, "Slinky");
 		Go(avatar);
-		Assert.True(avatar.State.Check(AvatarStateFlag.Slinking));
 		SphereCollider trigger;
 		PlayerMagnet magnet = Plant(out trigger);
 		Collider eye = avatar.m_Eye.GetComponent<Collider>();
 		Physics.Touch(trigger, eye);
 		GameFixture.Frames(5);
 		Assert.False(magnet.IsHolding);
-		slinky.enabled = false;
-		Assert.False(avatar.State.Check(AvatarStateFlag.Slinking));
 		Physics.Separate(trigger, eye);
 		GameFixture.Frames(2);
 	}

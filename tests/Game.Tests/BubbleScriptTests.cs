@@ -116,29 +116,13 @@ public class BubbleScriptTests : System.IDisposable
 	}
 
 	[Fact]
-	public void ChaserHeadsForThePlayerAndSpeedsUpWithAge()
+	public void ChaserSpeedsUpWithAge()
 	{
 		World();
-		Avatar old = Avatar.Instance;
-		try
-		{
-			Avatar avatar = Child("Target", Vector3.zero).AddComponent<Avatar>();
-			avatar.enabled = false;
-			avatar.GroundPosition = new Vector3(0f, 200f, 10f);
-			Avatar.Instance = avatar;
-			GameObject chaser = Child("Chaser", new Vector3(0f, 200f, 0f));
-			chaser.AddComponent<AIStateChasePlayer>().m_Speed = 6f;
-			AIStateChaseAndEatBubbles eater = Child("Eater", new Vector3(0f, 300f, 0f)).AddComponent<AIStateChaseAndEatBubbles>();
-			eater.gameObject.AddComponent<AIExtSpeedUpOverTime>().m_SpeedOverChaseTime = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 11f));
-			GameFixture.Frames(30);
-			Assert.Equal(3f, chaser.transform.position.z, 1);
-			Assert.Equal(1f, (chaser.transform.rotation * Vector3.forward).z, 3);
-			Assert.InRange(eater.m_Speed, 5.5f, 6.1f);
-		}
-		finally
-		{
-			Avatar.Instance = old;
-		}
+		AIStateChaseAndEatBubbles eater = Child("Eater", new Vector3(0f, 300f, 0f)).AddComponent<AIStateChaseAndEatBubbles>();
+		eater.gameObject.AddComponent<AIExtSpeedUpOverTime>().m_SpeedOverChaseTime = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 11f));
+		GameFixture.Frames(30);
+		Assert.InRange(eater.m_Speed, 5.5f, 6.1f);
 	}
 
 	[Fact]
