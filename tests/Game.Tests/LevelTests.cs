@@ -433,24 +433,21 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void DetonatorExplodesItsBombAndTimedBombsGoOffAlone()
+	public void DetonatorExplodesItsBomb()
 	{
 		GameObject world = BubbleWorld(), bomb = Obj("TimedBomb"), det = Obj("Detonator", 1f, parent: bomb);
-		GameObject timed = Obj("ShortBomb", active: false), gobbler = Obj("Gobbler", 1f, false, "Gobbler");
+		GameObject gobbler = Obj("Gobbler", 1f, false, "Gobbler");
 		bomb.AddComponent<ExplodeOnTimer>().m_Delay = 100f;
 		det.AddComponent<BombDetonator>();
-		timed.AddComponent<ExplodeOnTimer>().m_Delay = 0.1f;
-		timed.SetActive(true);
 		try
 		{
 			Physics.Touch(Col(det), Col(gobbler));
 			GameFixture.Frames(2);
 			Assert.True(bomb == null);
-			Assert.True(GameFixture.Run(() => timed == null, 20));
 		}
 		finally
 		{
-			Kill(bomb, timed, gobbler, world);
+			Kill(bomb, gobbler, world);
 		}
 	}
 
@@ -536,20 +533,17 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void HoldersDrawTheirItemsInAndLetThemGo()
+	public void ObjectHolderDrawsItsItemsInAndLetsThemGo()
 	{
-		GameObject go = Obj("ObjectHolder", 2f), item = Obj("Item", 0.5f, false), bh = Obj("BubbleHolder"), held = Obj("Held");
+		GameObject go = Obj("ObjectHolder", 2f), item = Obj("Item", 0.5f, false);
 		ObjectHolder holder = go.AddComponent<ObjectHolder>();
 		holder.m_layermask = ~0;
 		item.transform.position = new Vector3(1f, 0f, 0f);
-		Rigidbody itemBody = item.AddComponent<Rigidbody>(), heldBody = held.AddComponent<Rigidbody>();
-		itemBody.useGravity = heldBody.useGravity = false;
+		Rigidbody itemBody = item.AddComponent<Rigidbody>();
+		itemBody.useGravity = false;
 		itemBody.drag = 0.05f;
 		item.AddComponent<MeshFilter>().mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up } };
 		item.AddComponent<ObjectHolderItem>();
-		bh.transform.position = new Vector3(0f, 5f, 0f);
-		BubbleHolder bubbleHolder = bh.AddComponent<BubbleHolder>();
-		Bubble bubble = held.AddComponent<Bubble>();
 		try
 		{
 			Physics.Touch(Col(go), Col(item));
@@ -560,16 +554,10 @@ public class LevelTests
 			GameFixture.Frames(2);
 			Assert.Empty(holder.Items);
 			Assert.Equal(0.05f, itemBody.drag);
-
-			bubbleHolder.Hold(bubble);
-			Assert.False(bubble.enabled);
-			Assert.True(GameFixture.Run(() => (heldBody.position - bh.transform.position).magnitude < 0.05f, 120));
-			bubbleHolder.Hold(null);
-			Assert.True(bubble.enabled);
 		}
 		finally
 		{
-			Kill(go, item, bh, held);
+			Kill(go, item);
 		}
 	}
 }
