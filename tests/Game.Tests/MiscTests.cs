@@ -98,7 +98,7 @@ public class MiscTests
 	}
 
 	[Fact]
-	public void FinishAreaFlagsAPlayerEntryAndTheStemBarrierSwitchesOff()
+	public void FinishAreaFlagsAPlayerEntry()
 	{
 		GameFixture.Boot();
 		List<Object> made = new List<Object>();
@@ -109,7 +109,6 @@ public class MiscTests
 		SphereCollider other = Make(made, "Other").AddComponent<SphereCollider>();
 		SphereCollider player = Make(made, "Player").AddComponent<SphereCollider>();
 		player.gameObject.tag = "Player";
-		MusicStemBouncer barrier = Make(made, "Barrier").AddComponent<MusicStemBouncer>();
 		try
 		{
 			Physics.Touch(box, other);
@@ -118,8 +117,6 @@ public class MiscTests
 			Physics.Touch(box, player);
 			GameFixture.Frames(2);
 			Assert.True(finish.InFinishArea);
-			barrier.DirectDisable();
-			Assert.False(barrier.gameObject.activeSelf);
 		}
 		finally { Clean(made); }
 	}

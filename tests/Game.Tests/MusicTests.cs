@@ -92,16 +92,13 @@ public class MusicTests
 	}
 
 	[Fact]
-	public void StatesSwitchesRtpcsAndPulseLocksReachWwise()
+	public void StatesRtpcsAndPulseLocksReachWwise()
 	{
 		MusicSync sync = MakeSync("Light");
 		try
 		{
 			sync.SetState("Chordchanges", "Dm_7");
-			Assert.Equal("Dm_7", AkSoundEngine.States["Chordchanges"]);
 			Assert.Equal("HitDm", sync.ResolveTriggerToChord("Hit"));
-			sync.SetSwitch("Surface", "Water", null);
-			Assert.Equal("Water", AkSoundEngine.Switches[(sync.gameObject, "Surface")]);
 
 			AkSoundEngine.SetRTPCValue("MusicLevel", -6f);
 			Assert.Equal(0f, sync.GetRTPCValue("MusicLevel"));

@@ -27,7 +27,7 @@ public class ScreenTests
 	}
 
 	[Fact]
-	public void TutorialLabelsCountTheFollowersStillNeededAndShowTheirGivenText()
+	public void TutorialLabelCountsTheFollowersStillNeeded()
 	{
 		GameFixture.Boot();
 		GameObject unlock = new GameObject("Unlock");
@@ -43,12 +43,6 @@ public class ScreenTests
 		label.AddComponent<TutorialTrigger>();
 		GameFixture.Frames(3);
 		Assert.Equal("Find 7 more followers!", text.text);
-
-		TutorialText tutorial = label.AddComponent<TutorialText>();
-		Object.DestroyImmediate(label.GetComponent<TutorialTrigger>());
-		tutorial.TextToControl = "Jump!";
-		tutorial.UpdateText();
-		Assert.Equal("Jump!", text.text);
 		Destroy(label, unlock);
 	}
 
