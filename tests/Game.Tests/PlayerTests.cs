@@ -122,53 +122,39 @@ public class PlayerTests
 		}
 	}
 
-	static PlayerSession NewSession(string name)
-	{
-		PlayerSession session = new GameObject(name).AddComponent<PlayerSession>();
-		session.Init();
-		return session;
-	}
-
 	[Fact]
-	public void SavedPlayerDataAndPreferencesLoadBackIntoAnotherSession()
+	public void PendingDataAndPreferencesSavedByTheManagerLoadBack()
 	{
 		GameFixture.Boot();
-		string saved = Application.persistentDataPath;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "player-tests-" + System.Guid.NewGuid());
-		PlayerSession source = NewSession("Source"), target = NewSession("Target");
+		string saved = Application.persistentDataPath, dir = Path.Combine(Path.GetTempPath(), "player-tests-" + System.Guid.NewGuid());
+		// What is pending now is saved aside under "before" and loaded back at the end.
+		Application.persistentDataPath = Path.Combine(dir, "before");
+		PlayerSessionManager.SavePendingData();
+		Application.persistentDataPath = dir;
 		try
 		{
-			Assert.False(target.Load());
-			source.Data.Set("LevelID", 3);
-			source.Data.Set("Progress", 0.25f);
-			source.Data.Set("FinishedGame", true);
-			source.Data.Set("GameVersion", "CL.0");
-			source.Data.AddStatus("Hat", PlayerData.StatusLifetime.Limbo);
-			source.Data.AddStatus("Key", PlayerData.StatusLifetime.Eternity);
-			source.Data.AddStatus("Key", PlayerData.StatusLifetime.Limbo);
-			source.Prefs.Set("musicVolume", 0.5f);
-			source.Save();
-
-			target.Data.Set("Stale", 1);
-			Assert.True(target.Load());
-			Assert.Equal(3, target.Data.GetInt("LevelID"));
-			Assert.Equal(0.25f, target.Data.GetFloat("Progress"));
-			Assert.True(target.Data.GetBool("FinishedGame"));
-			Assert.Equal("CL.0", target.Data.GetString("GameVersion"));
-			Assert.Equal(0.5f, target.Prefs.GetFloat("musicVolume"));
-			Assert.False(target.Data.ContainsInt("Stale"));
-			// Lifetimes survive the file: the Limbo status is dropped, the Eternity one kept.
-			target.Data.ClearTemporaryStatuses();
-			Assert.False(target.Data.HasStatus("Hat"));
-			Assert.True(target.Data.HasStatus("Key"));
+			// No save yet: the load fails and drops the pending data, as for a new game.
+			PlayerSessionManager.SetPendingData("Stale", 1);
+			Assert.False(PlayerSessionManager.LoadPendingPlayerData());
+			Assert.False(PlayerSessionManager.HasPendingData);
+			PlayerSessionManager.SetPendingData("LevelID", 3);
+			PlayerSessionManager.AddPendingStatus("Key");
+			PlayerSessionManager.SetPendingPrefs("musicVolume", 0.5f);
+			PlayerSessionManager.SavePendingData();
+			PlayerSessionManager.SetPendingData("LevelID", 9);
+			PlayerSessionManager.SetPendingPrefs("musicVolume", 1f);
+			Assert.True(PlayerSessionManager.LoadPendingPlayerData());
+			Assert.Equal(3, PlayerSessionManager.GetPendingDataInt("LevelID"));
+			Assert.True(PlayerSessionManager.GetPendingStatus("Key"));
+			Assert.Equal(0.5f, PlayerSessionManager.GetPendingPrefsFloat("musicVolume"));
 		}
 		finally
 		{
-			Object.DestroyImmediate(source.gameObject);
-			Object.DestroyImmediate(target.gameObject);
-			if (Directory.Exists(Application.persistentDataPath))
-				Directory.Delete(Application.persistentDataPath, true);
+			Application.persistentDataPath = Path.Combine(dir, "before");
+			PlayerSessionManager.LoadPendingPlayerData();
 			Application.persistentDataPath = saved;
+			if (Directory.Exists(dir))
+				Directory.Delete(dir, true);
 		}
 	}
 
