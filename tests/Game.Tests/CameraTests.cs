@@ -180,15 +180,21 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void ThirdPersonCameraWithoutInputMapWaitsInsteadOfThrowing()
+	public void ThirdPersonCameraClaimedWithItsInputsFramesTheFocus()
 	{
 		GameObject root = Rig(out GameView view, out Camera cam);
+		InputMap map = root.AddComponent<InputMap>();
+		map.m_Definitions = new List<InputMapDefinition>();
+		map.AddInputView(new InputAxis2D { m_Name = "Look" });
 		var third = Controller<BasicThirdPersonCamera>(root, new Vector3(0, 2, -6));
+		view.m_InitialCameraController = third;
 		root.SetActive(true);
 		PlayerSession player = Player(7, new Vector3(0, 0, 0.5f), out GameObject focus);
 		player.AssignGameObject(root);
-		GameFixture.Frames(1);
-		third.UpdateState();
+		GameFixture.Frames(60);
+		Vector3 look = (focus.transform.position - cam.transform.position).normalized;
+		Assert.True(cam.transform.position.y > 1f && cam.transform.position.z < -1f);
+		Assert.True(Vector3.Dot(cam.transform.forward, look) > 0.95f);
 		Destroy(root, player.gameObject, focus);
 	}
 
