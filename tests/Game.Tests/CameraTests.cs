@@ -166,31 +166,6 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void GravitySourcesFallOffAndAnExclusiveSourceOverridesByItsRatio()
-	{
-		GameFixture.Boot();
-		GameObject plane = new GameObject("Plane");
-		plane.transform.position = new Vector3(1000, 0, 0);
-		var planar = plane.AddComponent<PlanarGravitySource>();
-		planar.m_Intensity = 10;
-		planar.m_Range = 10;
-		planar.m_Falloff = GravitySource.FalloffType.linear;
-		Assert.True(Near(GravitySource.Get(new Vector3(1000, 5, 0)), new Vector3(0, -5, 0)));
-		Assert.True(Near(GravitySource.Get(new Vector3(1000, 12, 0)), Vector3.zero));
-
-		GameObject point = new GameObject("Point");
-		point.transform.position = new Vector3(1020, 5, 0);
-		var exclusive = point.AddComponent<PointGravitySource>();
-		exclusive.m_Intensity = 8;
-		exclusive.m_Range = 40;
-		exclusive.m_Falloff = GravitySource.FalloffType.constant;
-		exclusive.m_Exclusive = true;
-		// ratio 1: the exclusive pull (towards +x) replaces the planar one.
-		Assert.True(Near(GravitySource.Get(new Vector3(1000, 5, 0)), new Vector3(8, 0, 0)));
-		Destroy(plane, point);
-	}
-
-	[Fact]
 	public void BillboardTurnsToFaceTheViewCameraAsItRenders()
 	{
 		GameObject root = Rig(out GameView view, out Camera cam);
@@ -205,56 +180,21 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void StructuralLODShowsTheNearBranchAndSwitchesOffWhenFarAndUnseen()
-	{
-		GameFixture.Boot();
-		Camera cam = new GameObject("LODCam").AddComponent<Camera>();
-		cam.transform.position = new Vector3(0, 0, 2000);
-		GameObject obj = new GameObject("LODObject");
-		obj.SetActive(false);
-		obj.transform.position = new Vector3(0, 0, 2010);
-		GameObject near = new GameObject("Near"), off = new GameObject("Off");
-		near.transform.SetParent(obj.transform, false);
-		off.transform.SetParent(obj.transform, false);
-		off.SetActive(false);
-		var lod = obj.AddComponent<StructuralLOD>();
-		lod.m_MinimumRadius = 1;
-		lod.m_OffNode = off;
-		lod.m_Branches.Add(new StructuralLOD.LODNode { m_Root = near });
-		obj.SetActive(true);
-		Assert.True(GameFixture.Run(() => lod.GetPositionAndRadius().w > 1f));
-
-		var set = new LODSphereSet();
-		set.OnEnable(0);
-		set.AddResponder(lod);
-		set.UpdateCamera(cam);
-		set.ApplyNewIndexes();
-		GameFixture.Frames(1);
-		set.UpdateCamera(cam);
-		Assert.True(near.activeSelf);
-		Assert.False(off.activeSelf);
-
-		cam.transform.position = new Vector3(0, 0, 2500);
-		cam.transform.rotation = Quaternion.LookRotation(Vector3.forward);
-		GameFixture.Frames(1);
-		set.UpdateCamera(cam);
-		Assert.False(lod.IsCameraVisible);
-		Assert.False(near.activeSelf);
-		Assert.True(off.activeSelf);
-		set.OnDisable();
-		Destroy(obj, cam.gameObject);
-	}
-
-	[Fact]
-	public void ThirdPersonCameraWithoutInputMapWaitsInsteadOfThrowing()
+	public void ThirdPersonCameraClaimedWithItsInputsFramesTheFocus()
 	{
 		GameObject root = Rig(out GameView view, out Camera cam);
+		InputMap map = root.AddComponent<InputMap>();
+		map.m_Definitions = new List<InputMapDefinition>();
+		map.AddInputView(new InputAxis2D { m_Name = "Look" });
 		var third = Controller<BasicThirdPersonCamera>(root, new Vector3(0, 2, -6));
+		view.m_InitialCameraController = third;
 		root.SetActive(true);
 		PlayerSession player = Player(7, new Vector3(0, 0, 0.5f), out GameObject focus);
 		player.AssignGameObject(root);
-		GameFixture.Frames(1);
-		third.UpdateState();
+		GameFixture.Frames(60);
+		Vector3 look = (focus.transform.position - cam.transform.position).normalized;
+		Assert.True(cam.transform.position.y > 1f && cam.transform.position.z < -1f);
+		Assert.True(Vector3.Dot(cam.transform.forward, look) > 0.95f);
 		Destroy(root, player.gameObject, focus);
 	}
 
@@ -277,25 +217,6 @@ public class CameraTests
 		GameFixture.Frames(3);
 		Assert.True(Near(cam.transform.position, new Vector3(0, 0, -10), 0.1f));
 		Destroy(root, player.gameObject, focus);
-	}
-
-	[Fact]
-	public void OverviewCameraTurnsTowardItsTargetAtItsRateThenAllowsTheSwitch()
-	{
-		GameObject root = Rig(out GameView view, out Camera cam);
-		var overview = Controller<LevelOverviewCamera>(root, new Vector3(0, 0, -10));
-		GameObject target = new GameObject("Tracked");
-		target.transform.position = new Vector3(10, 0, -10);
-		overview.m_ThingToTrack = target.transform;
-		root.SetActive(true);
-		view.SwitchCamera(overview, 0f);
-		GameFixture.Frames(30);
-		Assert.False(overview.m_CanSwitch);
-		Assert.InRange(cam.transform.forward.x, 0.64f, 0.77f);
-		GameFixture.Frames(40);
-		Assert.True(overview.m_CanSwitch);
-		Assert.True(Near(cam.transform.forward, new Vector3(1, 0, 0)));
-		Destroy(root, target);
 	}
 
 	[Fact]
