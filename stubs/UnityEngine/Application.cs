@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.NetworkInformation;
 
 namespace UnityEngine
 {
@@ -19,7 +20,7 @@ namespace UnityEngine
 		Confined
 	}
 
-	/// <summary>A built game (isEditor false) with no network; the host sets the data folders.</summary>
+	/// <summary>A built game (isEditor false) on this machine's network; the host sets the data folders.</summary>
 	public static class Application
 	{
 		static readonly string s_Root = Path.Combine(Path.GetTempPath(), "unity-stand-in");
@@ -28,7 +29,19 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static bool isFocused { get { return true; } }
 		public static string productName { get { return "Game"; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+
+		/// <summary>Via the local network while any of the machine's network interfaces is up, loopback included (a server on this machine is reached through it).</summary>
+		public static NetworkReachability internetReachability
+		{
+			get
+			{
+				foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
+					if (ni.OperationalStatus == OperationalStatus.Up)
+						return NetworkReachability.ReachableViaLocalAreaNetwork;
+				return NetworkReachability.NotReachable;
+			}
+		}
+
 		public static string persistentDataPath { get; set; } = Path.Combine(s_Root, "persistent");
 		public static string streamingAssetsPath { get; set; } = Path.Combine(s_Root, "StreamingAssets");
 

@@ -1,34 +1,50 @@
-// Stand-in for the Unity engine: WWW and WWWForm; nothing goes over the network, every request fails at once with "offline".
-using System.Collections.Generic;
+// Stand-in for the Unity engine: WWW and WWWForm; a WWW sends its request through System.Net.Http as it is made
+// (a GET without a form, a POST of the form as multipart/form-data) and is done once the answer is in.
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
 	public class WWWForm
 	{
-		internal readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-		internal readonly List<KeyValuePair<string, byte[]>> m_Files = new List<KeyValuePair<string, byte[]>>();
+		internal readonly MultipartFormDataContent m_Content = new MultipartFormDataContent();
 
-		public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
+		public void AddField(string fieldName, string value) { m_Content.Add(new StringContent(value), fieldName); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) { m_Files.Add(new KeyValuePair<string, byte[]>(fieldName, contents)); }
+
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
+		{
+			ByteArrayContent file = new ByteArrayContent(contents);
+			file.Headers.ContentType = new MediaTypeHeaderValue(mimeType);
+			m_Content.Add(file, fieldName, fileName);
+		}
 	}
 
-	/// <summary>Done as soon as made, with error "offline" and empty text.</summary>
+	/// <summary>Done once the answer is in: its text, or an error for a failed request or a non-success status (null while waiting or on success).</summary>
 	public class WWW : CustomYieldInstruction
 	{
-		public WWW(string url)
+		static readonly HttpClient s_Client = new HttpClient();
+		readonly Task<string> m_Answer;
+
+		public WWW(string url) : this(url, null)
 		{
-			this.url = url;
 		}
 
-		public WWW(string url, WWWForm form) : this(url)
+		public WWW(string url, WWWForm form)
 		{
+			this.url = url;
+			m_Answer = Task.Run(async () =>
+			{
+				using (HttpResponseMessage response = form == null ? await s_Client.GetAsync(url) : await s_Client.PostAsync(url, form.m_Content))
+					return await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+			});
 		}
 
 		public string url { get; private set; }
-		public bool isDone { get { return true; } }
-		public string error { get { return "offline"; } }
-		public string text { get { return ""; } }
+		public bool isDone { get { return m_Answer.IsCompleted; } }
+		public string error { get { return m_Answer.IsFaulted ? m_Answer.Exception.InnerException.Message : null; } }
+		public string text { get { return m_Answer.IsCompletedSuccessfully ? m_Answer.Result : ""; } }
 		public override bool keepWaiting { get { return !isDone; } }
 	}
 }
