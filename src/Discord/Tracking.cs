@@ -185,6 +185,10 @@ namespace Discord
 
         public void SendRequest(ref NetRequest netRequest)
         {
+            if (m_State == TrackingState.Connected)
+                netRequest.Send(SendEventCallback);
+            else if (m_State == TrackingState.Connecting)
+                m_Pending.InsertAtEnd(netRequest);
         }
 
         public void SendEvent(string eventName, string eventVar1 = null, string eventVar2 = null, string eventVar3 = null)
@@ -221,6 +225,9 @@ namespace Discord
 
         private void FlushPending()
         {
+            if (m_State == TrackingState.Connected)
+                foreach (NetRequest req in m_Pending)
+                    req.Send(SendEventCallback);
             m_Pending.RemoveAll();
         }
 
