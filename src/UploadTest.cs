@@ -4,7 +4,7 @@ using System.Collections;
 
 public class UploadTest : MonoBehaviour
 {
-    private string screenShotURL = "http://screenshots.example/discord_upload.php";
+    public string screenShotURL = "http://screenshots.example/discord_upload.php";
 
 	// Use this for initialization
 	void Start ()
