@@ -1,5 +1,7 @@
 global using static GameFixture;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net;
 using Discord;
 using Discord.DInput;
 using UnityEngine;
@@ -29,6 +31,8 @@ public static class GameFixture
 	{
 		if (Loader != null)
 			return;
+		StartServer();
+		NetHandler.RootAddress = ServerAddress;
 		Loader = Program.BuildBoot(false);
 		// Authoring PlayStateMk2's launch jobs need right after boot: the level names (empty
 		// level scenes), the view and camera prefabs of the play instance, the press-start menu.
@@ -69,6 +73,33 @@ public static class GameFixture
 		BootMenu = menu != null ? menu.name : null;
 		BootLevel = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 		BootPaused = PauseManager.IsGamePaused;
+	}
+
+	/// <summary>The tests' HTTP server on 127.0.0.1 (a free port), NetHandler.RootAddress from boot on.</summary>
+	public static string ServerAddress { get; private set; }
+	/// <summary>What reached the server, each "path?query\nbody" (Latin-1); it answers a quoted nonce, or 500 on a path with "fail" in it.</summary>
+	public static readonly ConcurrentQueue<string> Served = new ConcurrentQueue<string>();
+
+	static void StartServer()
+	{
+		System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		ServerAddress = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add(ServerAddress + "/");
+		listener.Start();
+		System.Threading.Tasks.Task.Run(async () =>
+		{
+			while (true)
+			{
+				HttpListenerContext c = await listener.GetContextAsync();
+				Served.Enqueue(c.Request.Url.PathAndQuery + "\n" + new System.IO.StreamReader(c.Request.InputStream, System.Text.Encoding.Latin1).ReadToEnd());
+				c.Response.StatusCode = c.Request.Url.AbsolutePath.Contains("fail") ? 500 : 200;
+				c.Response.OutputStream.Write(System.Text.Encoding.ASCII.GetBytes("\"nonce42\""));
+				c.Response.Close();
+			}
+		});
 	}
 
 	/// <summary>Steps frames until the condition holds, at most the given count.</summary>

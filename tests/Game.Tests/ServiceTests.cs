@@ -70,9 +70,67 @@ public class ServiceTests
 	[Fact]
 	public void NetRequestKeepsAbsoluteUrlsAndPrefixesRelativeOnes()
 	{
+		GameFixture.Boot();
 		Assert.Equal(NetHandler.RootAddress + "/discord.php", new NetRequest("/discord.php").Start().url);
-		Assert.Equal("http://a.example/x", new NetRequest("http://a.example/x").Start().url);
-		Assert.Equal("https://a.example/x", new NetRequest("https://a.example/x").Start().url);
+		Assert.Equal(GameFixture.ServerAddress + "/x", new NetRequest(GameFixture.ServerAddress + "/x").Start().url);
+		Assert.Equal("https://127.0.0.1/x", new NetRequest("https://127.0.0.1/x").Start().url);
+	}
+
+	/// <summary>A form field as it arrives in a multipart body.</summary>
+	static string Part(string name, string value) { return "name=" + name + "\r\n\r\n" + value + "\r\n"; }
+
+	/// <summary>Steps frames (answers come in real time) until a request holding every part has reached the server; returns it.</summary>
+	static string Arrived(params string[] parts)
+	{
+		string found = null;
+		GameFixture.Run(() =>
+		{
+			System.Threading.Thread.Sleep(1);
+			return (found = System.Linq.Enumerable.FirstOrDefault(GameFixture.Served, r => System.Array.TrueForAll(parts, r.Contains))) != null;
+		}, 5000);
+		return found;
+	}
+
+	[Fact]
+	public void TrackingConnectsAndThenSendsEventsWithTheNonce()
+	{
+		GameFixture.Boot();
+		Assert.StartsWith("/discord.php", Arrived(Part("req", "connect")));
+		Assert.NotNull(Arrived(Part("name", "game_start"), Part("n", "nonce42")));
+		Tracking.Instance.SendEvent("svc_probe", "one", "two");
+		Assert.NotNull(Arrived(Part("req", "tracking_add_event"), Part("name", "svc_probe"), Part("var1", "one"), Part("var2", "two"), Part("n", "nonce42")));
+	}
+
+	[Fact]
+	public void F9UploadsTheScreenShotWithTheFrameCount()
+	{
+		GameFixture.Boot();
+		UploadTest upload = new GameObject("Upload").AddComponent<UploadTest>();
+		upload.screenShotURL = GameFixture.ServerAddress + "/upload.php";
+		GameFixture.Frames(1);
+		Input.SetKey(KeyCode.F9, true);
+		GameFixture.Frames(1);
+		Input.SetKey(KeyCode.F9, false);
+		string sent = Arrived(Part("frameCount", Time.frameCount.ToString()));
+		Object.DestroyImmediate(upload.gameObject);
+		Assert.StartsWith("/upload.php", sent);
+		Assert.Contains("Content-Type: image/jpg", sent);
+		Assert.Contains("name=upfile; filename=screenShot.png; filename*=utf-8''screenShot.png\r\n\r\nRGB24", sent);
+		Assert.True(sent.Length > Screen.width * Screen.height * 3);
+	}
+
+	[Fact]
+	public void AnErrorStatusFailsTheRequestAndTheGameGoesOn()
+	{
+		GameFixture.Boot();
+		NetRequest req = new NetRequest("fail.php");
+		req.AddValue("req", "svc");
+		Assert.True(req.Send(r => { }));
+		Assert.True(GameFixture.Run(() => { System.Threading.Thread.Sleep(1); return req.Done; }, 5000));
+		Assert.False(req.SentAndSuceeded);
+		Assert.Contains("500", req.ErrorText);
+		GameFixture.Frames(3);
+		Assert.True(new NetRequest("discord.php").Send(r => { })); // sending stays on
 	}
 
 	[Fact]
