@@ -87,6 +87,31 @@ public class ServiceTests
 		Assert.True(sent.Length > Screen.width * Screen.height * 3);
 	}
 
+	// A 50-200 ms frame is a spike; its report counts it (var2 1 for a sentinel's first).
+	[Fact]
+	public void AFrameSpikeIsReportedWithItsOwnCount()
+	{
+		GameFixture.AnyPlayer();
+		FrameRateSentinel boot = GameFixture.Loader.GetComponent<FrameRateSentinel>();
+		boot.enabled = false;
+		GameObject fresh = new GameObject("Sentinel");
+		fresh.AddComponent<FrameRateSentinel>();
+		GameFixture.Run(() => Time.time > 6f, 1000);
+		GameFixture.Frames(1);
+		int before = GameFixture.Served.Count;
+		System.Threading.Thread.Sleep(80);
+		GameFixture.Frames(1);
+		string sent = null;
+		GameFixture.Run(() =>
+		{
+			System.Threading.Thread.Sleep(1);
+			return (sent = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Skip(GameFixture.Served, before), r => r.Contains(Part("name", "fps_spike")))) != null;
+		}, 5000);
+		Object.DestroyImmediate(fresh);
+		boot.enabled = true;
+		Assert.Contains(Part("var2", "1"), sent);
+	}
+
 	[Fact]
 	public void AnErrorStatusFailsTheRequestAndTheGameGoesOn()
 	{
