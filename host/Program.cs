@@ -18,14 +18,11 @@ public static class Program
 			while ((line = System.Console.ReadLine()) != null)
 				lines.Enqueue(line);
 		}) { IsBackground = true }.Start();
-		int frames = 0;
-		while (!EngineLoop.QuitRequested && frames < 100000)
+		int frames = EngineLoop.RunUntilQuit(100000, () =>
 		{
 			while (lines.TryDequeue(out string typed))
 				Discord.Console.Execute(typed);
-			EngineLoop.Step();
-			frames++;
-		}
+		});
 		System.Console.WriteLine("host: " + (EngineLoop.QuitRequested ? "quit" : "stopped") + " after " + frames + " frames");
 		// The engine tears the objects down on quit, so their OnDisable stops the worker threads.
 		EngineLoop.Reset();

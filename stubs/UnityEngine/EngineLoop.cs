@@ -82,12 +82,13 @@ namespace UnityEngine
 			Camera.current = null;
 		}
 
-		/// <summary>Steps until Application.Quit or maxFrames; returns the frames run.</summary>
-		public static int RunUntilQuit(int maxFrames)
+		/// <summary>Steps until Application.Quit or maxFrames, calling beforeFrame (if any) before each; returns the frames run.</summary>
+		public static int RunUntilQuit(int maxFrames, Action beforeFrame = null)
 		{
 			int frames = 0;
 			while (!QuitRequested && frames < maxFrames)
 			{
+				beforeFrame?.Invoke();
 				Step();
 				frames++;
 			}
