@@ -47,14 +47,14 @@ public class ServiceTests
 	/// <summary>A form field as it arrives in a multipart body.</summary>
 	static string Part(string name, string value) { return "name=" + name + "\r\n\r\n" + value + "\r\n"; }
 
-	/// <summary>Steps frames (answers come in real time) until a request holding every part has reached the server; returns it.</summary>
-	static string Arrived(params string[] parts)
+	/// <summary>Steps frames (answers come in real time) until a request holding every part has reached the server (after the first `from`); returns it.</summary>
+	static string Arrived(int from, params string[] parts)
 	{
 		string found = null;
 		GameFixture.Run(() =>
 		{
 			System.Threading.Thread.Sleep(1);
-			return (found = System.Linq.Enumerable.FirstOrDefault(GameFixture.Served, r => System.Array.TrueForAll(parts, r.Contains))) != null;
+			return (found = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Skip(GameFixture.Served, from), r => System.Array.TrueForAll(parts, r.Contains))) != null;
 		}, 5000);
 		return found;
 	}
@@ -63,10 +63,10 @@ public class ServiceTests
 	public void TrackingConnectsAndThenSendsEventsWithTheNonce()
 	{
 		GameFixture.Boot();
-		Assert.StartsWith("/discord.php", Arrived(Part("req", "connect")));
-		Assert.NotNull(Arrived(Part("name", "game_start"), Part("n", "nonce42")));
+		Assert.StartsWith("/discord.php", Arrived(0, Part("req", "connect")));
+		Assert.NotNull(Arrived(0, Part("name", "game_start"), Part("n", "nonce42")));
 		Tracking.Instance.SendEvent("svc_probe", "one", "two");
-		Assert.NotNull(Arrived(Part("req", "tracking_add_event"), Part("name", "svc_probe"), Part("var1", "one"), Part("var2", "two"), Part("n", "nonce42")));
+		Assert.NotNull(Arrived(0, Part("req", "tracking_add_event"), Part("name", "svc_probe"), Part("var1", "one"), Part("var2", "two"), Part("n", "nonce42")));
 	}
 
 	[Fact]
@@ -79,7 +79,7 @@ public class ServiceTests
 		Input.SetKey(KeyCode.F9, true);
 		GameFixture.Frames(1);
 		Input.SetKey(KeyCode.F9, false);
-		string sent = Arrived(Part("frameCount", Time.frameCount.ToString()));
+		string sent = Arrived(0, Part("frameCount", Time.frameCount.ToString()));
 		Object.DestroyImmediate(upload.gameObject);
 		Assert.StartsWith("/upload.php", sent);
 		Assert.Contains("Content-Type: image/jpg", sent);
@@ -101,12 +101,7 @@ public class ServiceTests
 		int before = GameFixture.Served.Count;
 		System.Threading.Thread.Sleep(80);
 		GameFixture.Frames(1);
-		string sent = null;
-		GameFixture.Run(() =>
-		{
-			System.Threading.Thread.Sleep(1);
-			return (sent = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Skip(GameFixture.Served, before), r => r.Contains(Part("name", "fps_spike")))) != null;
-		}, 5000);
+		string sent = Arrived(before, Part("name", "fps_spike"));
 		Object.DestroyImmediate(fresh);
 		boot.enabled = true;
 		Assert.Contains(Part("var2", "1"), sent);
