@@ -5,11 +5,8 @@ public class ClubActionOnTrigger : MonoBehaviour
 {
     public  string      m_ActionId;
 
-    /// <summary>
-    /// Any collider entering completes the action, not only the player.
-    /// </summary>
-    void OnTriggerEnter() {
-        if( Discord.BootLoader.Booted && !string.IsNullOrEmpty( m_ActionId ) )
+    void OnTriggerEnter( Collider other ) {
+        if( Discord.BootLoader.Booted && other.CompareTag( "Player" ) && !string.IsNullOrEmpty( m_ActionId ) )
         {
             ClubActions.CompleteAction( m_ActionId );
         }

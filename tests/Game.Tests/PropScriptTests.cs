@@ -32,7 +32,7 @@ public class PropScriptTests
 	{
 		string run = System.Guid.NewGuid().ToString("N").Substring(0, 8);
 		PlayerSession player = Player();
-		GameObject body = Obj("PsBody", 0.5f), trig = Obj("ActionTrigger", 1f), anim = Obj("ActionAnim"), status = Obj("ActionStatus", active: false);
+		GameObject body = Obj("PsBody", 0.5f, tag: "Player"), other = Obj("PsOther", 0.5f), trig = Obj("ActionTrigger", 1f), anim = Obj("ActionAnim"), status = Obj("ActionStatus", active: false);
 		trig.AddComponent<ClubActionOnTrigger>().m_ActionId = "t" + run;
 		anim.AddComponent<ClubActionOnAnimation>();
 		ClubActionOnStatus onStatus = status.AddComponent<ClubActionOnStatus>();
@@ -40,6 +40,8 @@ public class PropScriptTests
 		onStatus.m_Statuses = new List<string> { "A" + run, "B" + run };
 		try
 		{
+			Touch(trig, other);
+			Assert.False(Done("t" + run)); // only the player completes it
 			Touch(trig, body);
 			Assert.True(Done("t" + run));
 			anim.SendMessage("TriggerCompleteAction", "a" + run);
@@ -55,7 +57,7 @@ public class PropScriptTests
 		}
 		finally
 		{
-			Kill(body, trig, anim, status);
+			Kill(body, other, trig, anim, status);
 		}
 	}
 
