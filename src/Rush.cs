@@ -43,10 +43,12 @@ public class Rush : Charge {
 
     protected override bool ChargeRelease()
     {
+        // Read before the base release, because the release resets the charge.
+        float chargeRatio = ChargeRatio;
         bool released = base.ChargeRelease();
         if (released)
         {
-            EnableRush();
+            EnableRush(chargeRatio);
         }
         return released;
     }
@@ -59,7 +61,7 @@ public class Rush : Charge {
         return base.StartCharging();
     }
 
-    private void EnableRush()
+    private void EnableRush(float chargeRatio)
     {
         //enable overrides on the avatar
         if (m_RushAttractorSet)
@@ -79,13 +81,13 @@ public class Rush : Charge {
         {
             
             // Strength scales with charge, for example 0.5 ratio between 2 and 4 gives 3.
-            float currentStrength = Mathf.Lerp(m_MinStrength, m_MaxStrength, ChargeRatio);
+            float currentStrength = Mathf.Lerp(m_MinStrength, m_MaxStrength, chargeRatio);
             
             m_Avatar.ActiveAttractors.SetOverrideSpeedScale(currentStrength);
         }
 
         //set the timer to the length of the ability
-        float currentAbilityLength = Mathf.Lerp(m_MinAbilityLength, m_MaxAbilityLength, ChargeRatio);
+        float currentAbilityLength = Mathf.Lerp(m_MinAbilityLength, m_MaxAbilityLength, chargeRatio);
         // Adding the cooldown keeps the timer running past the rush, through the cooldown part.
         m_Timer = currentAbilityLength + m_Cooldown;
         m_CurrentlyActive = true;

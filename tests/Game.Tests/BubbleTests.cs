@@ -270,6 +270,29 @@ public class BubbleTests
 	}
 
 	[Fact]
+	public void RushSpeedScalesWithTheChargeReachedAtRelease()
+	{
+		Avatar avatar = Rig(out TransformDefinition form, SetPrefab("RushSet", 1f));
+		Rush rush = form.gameObject.AddComponent<Rush>();
+		rush.m_MaxStrength = 4f;
+		try
+		{
+			GameFixture.Frames(1);
+			float speed = avatar.ActiveAttractors.GetCurrentMaxSpeed();
+			for (int i = 0; i < 4; ++i)
+				rush.UpdateAbility(true);
+			float ratio = rush.ChargeRatio;
+			Assert.InRange(ratio, 0.1f, 0.9f);
+			rush.UpdateAbility(false);
+			Assert.Equal(speed * Mathf.Lerp(2f, 4f, ratio), avatar.ActiveAttractors.GetCurrentMaxSpeed(), 3);
+		}
+		finally
+		{
+			Object.DestroyImmediate(avatar.transform.parent.gameObject);
+		}
+	}
+
+	[Fact]
 	public void ClearedFormStillPopsBackToItsBaseSet()
 	{
 		Avatar avatar = Rig(out TransformDefinition form, SetPrefab("BaseSet", 7f));
