@@ -1104,14 +1104,14 @@ public class MusicSync : Singleton<MusicSync>
         }
         foreach (StingerInfo stinger in _stingers)
         {
-            if (stinger._stateName == wwiseState)
+            if (stinger._instrument == "Light" && stinger._trigger != null)
             {
-                stinger._trigger.RemoveResponderType(gameState);
+                stinger._trigger.RemoveResponderType("Light" + gameState);
+            }
 
-                if (!sendToWwise && stinger._trigger != null)
-                {
-                    StopCoroutine(stinger._trigger.MidiPatternTrigger_OccasionalUpdate());
-                }
+            if (stinger._stateName == wwiseState && !sendToWwise && stinger._trigger != null)
+            {
+                StopCoroutine(stinger._trigger.MidiPatternTrigger_OccasionalUpdate());
             }
         }
     }

@@ -95,6 +95,7 @@ public class MusicTests
 	public void StatesRtpcsAndPulseLocksReachWwise()
 	{
 		MusicSync sync = MakeSync("Light");
+		MidiPatternTrigger light = null;
 		try
 		{
 			sync.SetState("Chordchanges", "Dm_7");
@@ -112,8 +113,17 @@ public class MusicTests
 			Assert.True(MusicSync.LockPulse("Glow"));
 			Assert.Equal("Off", AkSoundEngine.States["Glow"]);
 			Assert.False(sync.IsPulseUnlocked("Glow"));
+
+			// A zone's lights (ProximityPulseState) pulse while its state is unlocked, and stop once locked.
+			light = new GameObject("LightTrigger").AddComponent<MidiPatternTrigger>();
+			light.m_instrument = "Light";
+			GameFixture.Frames(1); // the trigger registers at Start
+			MusicSync.UnlockPulse("Zone", "Light");
+			Assert.True(light.m_ResponderTypes.Contains("LightZone"));
+			MusicSync.LockPulse("Zone", "Light");
+			Assert.False(light.m_ResponderTypes.Contains("LightZone"));
 		}
-		finally { Clean(sync); }
+		finally { Clean(light, sync); }
 	}
 
 	[Fact]
