@@ -225,6 +225,11 @@ namespace Discord
 
 		public void FindAndApplySkyDefinition( GameView target )
 		{
+			SkyDefinition sky = FindObjectOfType<SkyDefinition>();
+			if ( sky != null )
+			{
+				sky.Apply( target.GetMainCamera() );
+			}
 		}
 	}
 }

@@ -284,31 +284,6 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void SkyDefinitionSetsTheCameraBackgroundAndFog()
-	{
-		GameFixture.Boot();
-		Camera cam = new GameObject("SkyCam").AddComponent<Camera>();
-		SkyDefinition sky = new GameObject("Sky").AddComponent<SkyDefinition>();
-		sky.m_SkyBox = new Material((Shader)null);
-		sky.m_FogEnabled = true;
-		sky.m_FogDensity = 0.05f;
-		sky.Apply(cam);
-		Assert.Same(sky.m_SkyBox, cam.GetComponent<Skybox>().material);
-		Assert.Equal(CameraClearFlags.Skybox, cam.clearFlags);
-		Assert.True(RenderSettings.fog);
-		Assert.Equal(0.05f, RenderSettings.fogDensity);
-		sky.m_SkyBox = null;
-		sky.m_FogEnabled = false;
-		sky.Apply(cam);
-		GameFixture.Frames(1);
-		Assert.Null(cam.GetComponent<Skybox>());
-		Assert.Equal(CameraClearFlags.SolidColor, cam.clearFlags);
-		Assert.False(RenderSettings.fog);
-		Object.DestroyImmediate(sky.gameObject);
-		Object.DestroyImmediate(cam.gameObject);
-	}
-
-	[Fact]
 	public void OnlyActiveEnabledSpawnLocationsAreChosen()
 	{
 		GameFixture.Boot();

@@ -46,6 +46,30 @@ public class ViewTests
 	}
 
 	[Fact]
+	public void ClaimingAViewAppliesTheLevelsSkyDefinitionToItsCamera()
+	{
+		GameObject root = Rig(23, Vector3.zero, out GameView view, out Camera cam, out PlayerSession player, out GameObject focus);
+		SkyDefinition sky = new GameObject("Sky").AddComponent<SkyDefinition>();
+		sky.m_SkyBox = new Material((Shader)null);
+		sky.m_FogEnabled = true;
+		sky.m_FogDensity = 0.05f;
+		root.SetActive(true);
+		player.AssignGameObject(root);
+		Assert.Same(sky.m_SkyBox, cam.GetComponent<Skybox>().material);
+		Assert.Equal(CameraClearFlags.Skybox, cam.clearFlags);
+		Assert.True(RenderSettings.fog);
+		Assert.Equal(0.05f, RenderSettings.fogDensity);
+		sky.m_SkyBox = null;
+		sky.m_FogEnabled = false;
+		sky.Apply(cam);
+		GameFixture.Frames(1);
+		Assert.Null(cam.GetComponent<Skybox>());
+		Assert.Equal(CameraClearFlags.SolidColor, cam.clearFlags);
+		Assert.False(RenderSettings.fog);
+		Destroy(root, player.gameObject, focus, sky.gameObject);
+	}
+
+	[Fact]
 	public void ThirdPersonCameraPullsInToItsOuterDistanceFromTheFocus()
 	{
 		GameObject root = Rig(21, new Vector3(0, 0, 40), out GameView view, out Camera cam, out PlayerSession player, out GameObject focus);
