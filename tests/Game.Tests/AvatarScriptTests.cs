@@ -19,24 +19,8 @@ public class AvatarScriptTests : System.IDisposable
 	/// sphere, eye visuals), camera focus, attractor set and an empty input map.</summary>
 	Avatar Rig()
 	{
-		PadPlayer();
-		world = new GameObject("AvatarScriptWorld");
-		world.AddComponent<ThreadManager>().m_RunOnThread = false;
-		world.AddComponent<BubbleManager>();
-		GameObject root = new GameObject("ScriptRig");
-		root.SetActive(false);
-		root.transform.SetParent(world.transform, false);
-		GameObject eye = new GameObject("Eye");
-		eye.transform.SetParent(root.transform, false);
-		eye.transform.position = new Vector3(0f, 1f, 0f);
-		eye.AddComponent<SphereCollider>().radius = 0.5f;
-		eye.AddComponent<Rigidbody>().useGravity = false;
-		Under<LODGroup>(eye, "Visuals");
-		Avatar avatar = root.AddComponent<Avatar>();
-		avatar.m_Eye = eye;
-		Under<CameraFocus>(root, "Focus");
-		Under<AttractorSet>(root, "Set").m_EyeHeight = 1f;
-		root.AddComponent<InputMap>().m_Definitions = new List<InputMapDefinition>();
+		Avatar avatar = AvatarRig("AvatarScript", out world, ground: false, gravity: false, visuals: true);
+		avatar.gameObject.AddComponent<InputMap>().m_Definitions = new List<InputMapDefinition>();
 		return avatar;
 	}
 

@@ -175,6 +175,39 @@ public static class GameFixture
 		return Child(parent, name).AddComponent<T>();
 	}
 
+	/// <summary>An inactive avatar rig for player 0 (joined on pad two) in a bubble world of its own:
+	/// eye (body, sphere, eye visuals if asked) at (0, 1, 0), camera focus and attractor set (eye
+	/// height 1), over a terrain slab with its top at y = 0 if asked. The caller adds the input map.</summary>
+	public static Avatar AvatarRig(string name, out GameObject world, bool ground, bool gravity, bool visuals)
+	{
+		PadPlayer();
+		world = new GameObject(name + "World");
+		world.AddComponent<ThreadManager>().m_RunOnThread = false;
+		world.AddComponent<BubbleManager>();
+		if (ground)
+		{
+			BoxCollider slab = Under<BoxCollider>(world, "Ground");
+			slab.size = new Vector3(100f, 1f, 100f);
+			slab.transform.position = new Vector3(0f, -0.5f, 0f);
+			slab.gameObject.layer = LayerMask.NameToLayer("Terrain");
+		}
+		GameObject root = new GameObject(name + "Rig");
+		root.SetActive(false);
+		root.transform.SetParent(world.transform, false);
+		GameObject eye = new GameObject("Eye");
+		eye.transform.SetParent(root.transform, false);
+		eye.transform.position = new Vector3(0f, 1f, 0f);
+		eye.AddComponent<SphereCollider>().radius = 0.5f;
+		eye.AddComponent<Rigidbody>().useGravity = gravity;
+		if (visuals)
+			Under<LODGroup>(eye, "Visuals");
+		Avatar avatar = root.AddComponent<Avatar>();
+		avatar.m_Eye = eye;
+		Under<CameraFocus>(root, "Focus");
+		Under<AttractorSet>(root, "Set").m_EyeHeight = 1f;
+		return avatar;
+	}
+
 	/// <summary>A menu prefab of that name with a T handler and a child Button per name.</summary>
 	public static GameObject MenuPrefabNamed<T>(string prefab, params string[] buttons) where T : MenuHandler
 	{

@@ -27,35 +27,12 @@ public class JoyTests : System.IDisposable
 	/// input map with "Move" on the left stick.</summary>
 	Avatar Rig()
 	{
-		PadPlayer();
+		Avatar avatar = AvatarRig("Joy", out world, ground: true, gravity: false, visuals: true);
 		// Player 0's play instance hands it its view, which the stick is mapped through.
 		Assert.NotNull(BubblesGame.BubblesInstance.GetPlayInstance().View);
-		world = new GameObject("JoyWorld");
-		world.AddComponent<ThreadManager>().m_RunOnThread = false;
-		world.AddComponent<BubbleManager>();
-		BoxCollider ground = Under<BoxCollider>(world, "Ground");
-		ground.size = new Vector3(100f, 1f, 100f);
-		ground.transform.position = new Vector3(0f, -0.5f, 0f);
-		ground.gameObject.layer = LayerMask.NameToLayer("Terrain");
-		GameObject root = new GameObject("JoyRig");
-		root.SetActive(false);
-		root.transform.SetParent(world.transform, false);
-		GameObject eye = new GameObject("Eye");
-		eye.transform.SetParent(root.transform, false);
-		eye.transform.position = new Vector3(0f, 1f, 0f);
-		eye.AddComponent<SphereCollider>().radius = 0.5f;
-		eye.AddComponent<Rigidbody>().useGravity = false;
-		Under<LODGroup>(eye, "Visuals");
-		Avatar avatar = root.AddComponent<Avatar>();
-		avatar.m_Eye = eye;
-		Under<CameraFocus>(root, "Focus");
-		Under<AttractorSet>(root, "Set").m_EyeHeight = 1f;
+		GameObject root = avatar.gameObject;
 		InputMapDefinition def = ScriptableObject.CreateInstance<InputMapDefinition>();
-		InputMapDefinition.ViewDefinition move = new InputMapDefinition.ViewDefinition { m_Name = "Move" };
-		move.m_ChannelX.m_ChannelType = ChannelType.Axis2D;
-		InputChannelSource x = new InputChannelSource();
-		x.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_X, 1f);
-		move.m_ChannelX.AddSource(x);
+		InputMapDefinition.ViewDefinition move = View("Move", ChannelType.Axis2D, s => s.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_X, 1f));
 		InputChannelSource y = new InputChannelSource();
 		y.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_Y, 1f);
 		move.m_ChannelY.AddSource(y);

@@ -30,28 +30,10 @@ public class MovementTests : System.IDisposable
 	/// </summary>
 	Avatar Rig()
 	{
-		PadPlayer();
+		Avatar avatar = AvatarRig("Movement", out world, ground: true, gravity: true, visuals: false);
 		// Player 0's play instance hands it its view, which steering maps the stick through.
 		Assert.NotNull(BubblesGame.BubblesInstance.GetPlayInstance().View);
-		world = new GameObject("MovementWorld");
-		world.AddComponent<ThreadManager>().m_RunOnThread = false;
-		world.AddComponent<BubbleManager>();
-		BoxCollider ground = Under<BoxCollider>(world, "Ground");
-		ground.size = new Vector3(100f, 1f, 100f);
-		ground.transform.position = new Vector3(0f, -0.5f, 0f);
-		ground.gameObject.layer = LayerMask.NameToLayer("Terrain");
-		GameObject root = new GameObject("MoveRig");
-		root.SetActive(false);
-		root.transform.SetParent(world.transform, false);
-		GameObject eye = new GameObject("Eye");
-		eye.transform.SetParent(root.transform, false);
-		eye.transform.position = new Vector3(0f, 1f, 0f);
-		eye.AddComponent<SphereCollider>().radius = 0.5f;
-		eye.AddComponent<Rigidbody>();
-		Avatar avatar = root.AddComponent<Avatar>();
-		avatar.m_Eye = eye;
-		Under<CameraFocus>(root, "Focus");
-		Under<AttractorSet>(root, "Set").m_EyeHeight = 1f;
+		GameObject root = avatar.gameObject;
 		InputMapDefinition def = ScriptableObject.CreateInstance<InputMapDefinition>();
 		def.m_Views.Add(View("Jump", ChannelType.Button, s => s.InitAsGamepadButton(GamepadButton.Button_A)));
 		InputMapDefinition.ViewDefinition move = View("Move", ChannelType.Axis2D, s => s.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_X, 1f));
