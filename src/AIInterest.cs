@@ -214,7 +214,6 @@ public class AIInterest : MonoBehaviour
 						if (dist <= test.radiusSq && dist < maxDist)
 						{
 							maxVal = test.value;
-							maxDist = dist;
 							found = test;
 						}
 					}
@@ -256,7 +255,6 @@ public class AIInterest : MonoBehaviour
 						if (dist <= test.radiusSq && dist < maxDist)
 						{
 							maxVal = test.value;
-							maxDist = dist;
 							found = test;
 						}
 					}
@@ -409,7 +407,7 @@ public class AIInterest : MonoBehaviour
 			{
 				if (s_AllInterests != null && data.slot >= 0)
 				{
-					s_AllInterests[data.slot].interest = null;
+					s_AllInterests[data.slot].interest = new System.WeakReference(null, false);
 					s_AllInterests[data.slot] = null;
 					data.slot = -1;
 
