@@ -56,7 +56,7 @@ public class AttractorSet : MusicSyncMonoBehaviour
 	
 	private void  OnEnable()
 	{
-		// Before boot, references stay null, and Update and CurrentBubbleVolume index m_Attractors
+		// Before boot, references stay null, and CurrentBubbleVolume indexes m_Attractors
 		// without a null check.
 		if (BootLoader.Booted)
 		{
@@ -116,7 +116,7 @@ public class AttractorSet : MusicSyncMonoBehaviour
 	{
 		int  bubbleCount = 0;
 		
-		for (int count = m_Attractors.Length, i = 0; i < count; ++i)
+		for (int count = (m_Attractors != null ? m_Attractors.Length : 0), i = 0; i < count; ++i)
 		{
 			if (m_Attractors[i].enabled)
 				bubbleCount += m_Attractors[i].BubbleCount();
