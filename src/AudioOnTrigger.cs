@@ -2,6 +2,7 @@ using Discord;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -369,8 +370,8 @@ public class AudioTrigger
         {
             // For RTPC types the enter and exit strings must be numeric, or float.Parse throws
             // here and initialisation stops.
-            m_fEnter = float.Parse(m_Enter);
-            m_fExit = float.Parse(m_Exit);
+            m_fEnter = float.Parse(m_Enter, CultureInfo.InvariantCulture);
+            m_fExit = float.Parse(m_Exit, CultureInfo.InvariantCulture);
 
             m_WwiseRtpc = WwiseRtpc.CreateGlobalRtpc(
                 m_Name, m_Name, m_fEnter, m_fExit, m_fEnter, m_fExit, m_FlipRtpc,
@@ -379,8 +380,8 @@ public class AudioTrigger
         }
         else if (m_MessageType == AudioMessage.RtpcToObject)
         {
-            m_fEnter = float.Parse(m_Enter);
-            m_fExit = float.Parse(m_Exit);
+            m_fEnter = float.Parse(m_Enter, CultureInfo.InvariantCulture);
+            m_fExit = float.Parse(m_Exit, CultureInfo.InvariantCulture);
 
             if (m_Scope == AudioMessageScope.Global)
             {
@@ -400,8 +401,8 @@ public class AudioTrigger
         }
         else if (m_MessageType == AudioMessage.RtpcDistanceToAvatar)
         {
-            m_fEnter = float.Parse(m_Enter);
-            m_fExit = float.Parse(m_Exit);
+            m_fEnter = float.Parse(m_Enter, CultureInfo.InvariantCulture);
+            m_fExit = float.Parse(m_Exit, CultureInfo.InvariantCulture);
             if (m_Scope == AudioMessageScope.Global)
             {
                 m_WwiseRtpc = WwiseRtpc.CreateGlobalRtpc(

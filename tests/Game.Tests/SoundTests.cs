@@ -98,17 +98,21 @@ public class SoundTests
 		Sync(out bool made);
 		GameObject zone = Inactive("NearZone");
 		AudioOnTrigger audio = zone.AddComponent<AudioOnTrigger>();
-		audio.m_Triggers.Add(Trig(AudioMessage.RtpcDistanceToAvatar, "NearZone", "0", "10"));
+		audio.m_Triggers.Add(Trig(AudioMessage.RtpcDistanceToAvatar, "NearZone", "0", "10.5"));
 		AkSoundEngine.GlobalRTPCs.Remove("NearZone");
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
 		try
 		{
+			// The authored numbers read the same on a French machine.
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
 			zone.SetActive(true);
 			GameFixture.Frames(1);
+			System.Globalization.CultureInfo.CurrentCulture = culture;
 			// As a level exit does to its zone's sound.
 			audio.DestroyWithFade();
 			Assert.True(GameFixture.Run(() => Rtpc("NearZone") == 1f, 30));
 		}
-		finally { Clean(made, zone); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; Clean(made, zone); }
 	}
 
 	class Sender : MonoBehaviour
