@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Discord;
 
 [Serializable]
@@ -49,7 +50,7 @@ public class AudioStateList : MonoBehaviour
                 float v = 0f;
                 // If the text does not parse, TryParse sets v to 0, so the RTPC is set to 0 rather
                 // than skipped.
-                float.TryParse(inst.m_Name, out v);
+                float.TryParse(inst.m_Name, NumberStyles.Float, CultureInfo.InvariantCulture, out v);
                 SoundEngine.SetGlobalRTPC(inst.m_Group, v, 0f);
             }
         }
