@@ -66,7 +66,7 @@ public class AvatarEyeCollider : MusicSyncMonoBehaviour
                 // The clamp keeps Acos inside its domain when rounding pushes the dot product just
                 // past 1 or -1. Example: an impulse straight up gives 0 degrees, which counts as
                 // vertical.
-                float verticalAngle = Mathf.Rad2Deg * Mathf.Acos(Mathf.Clamp(verticalDot, -1, 1));
+                float verticalAngle = Mathf.Rad2Deg * Mathf.Acos(Mathf.Clamp(Mathf.Abs(verticalDot), -1, 1));
 
                 if (verticalAngle > m_VerticalAngleLimit)
                     TriggerHorizontalCollision();
