@@ -23,8 +23,8 @@ public class BodyAttractor : MonoBehaviour
 
     public void AttractBody(Rigidbody body)
     {
-        // Passing null stops the pull. Setting a new body while one is being pulled starts a
-        // second coroutine alongside the first.
+        // Passing null stops the pull. Setting a new body while one is being pulled replaces the
+        // running coroutine with a new one.
         m_Body = body;
 
         if (m_Body == null)
@@ -33,6 +33,7 @@ public class BodyAttractor : MonoBehaviour
         }
         else
         {
+            StopAllCoroutines();
             StartCoroutine(KeepBodyAttracted());
         }
     }
