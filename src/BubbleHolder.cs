@@ -52,6 +52,7 @@ public class BubbleHolder : MonoBehaviour
   private void OnDisable()
   {
     // Disabling stops the pull coroutine, so the body is frozen in place until re-enabled.
+    StopAllCoroutines();
     if( m_HeldBody && !m_KeepKinematic )
     {
       m_HeldBody.isKinematic = true;
