@@ -208,11 +208,16 @@ public class ViewTests
 		GameFixture.Frames(2);
 		Assert.Equal(10f, follow.m_DesiredHeight);
 		Assert.Equal(2f, follow.m_DesiredTargetHeight);
+		// A second collider entering meanwhile does not make the swapped values the originals.
+		Collider other = Obj("Other", new Vector3(300, 0, 0)).AddComponent<SphereCollider>();
+		Physics.Touch(zone.GetComponent<Collider>(), other);
+		GameFixture.Frames(2);
 		Physics.Separate(zone.GetComponent<Collider>(), man.GetComponent<Collider>());
+		Physics.Separate(zone.GetComponent<Collider>(), other);
 		GameFixture.Frames(2);
 		Assert.Equal(15f, follow.m_DesiredHeight);
 		Assert.Equal(7.5f, follow.m_DesiredTargetHeight);
-		Destroy(zone, man, cam.gameObject);
+		Destroy(zone, man, other.gameObject, cam.gameObject);
 	}
 
 	[Fact]
