@@ -5,6 +5,7 @@ using Discord;
 public class ClaimableObjectAntiSpawner : ClaimableObject
 {
     bool m_IsAntiSpawned = false;
+    Coroutine m_DisableCoroutine = null;
 
     public float m_Offset = -10.0f;
 
@@ -19,7 +20,7 @@ public class ClaimableObjectAntiSpawner : ClaimableObject
 
         if(m_ClaimAnimationTime > 0.0f)
         {
-            StartCoroutine(HandleDisable());
+            m_DisableCoroutine = StartCoroutine(HandleDisable());
         }
         else
         {
@@ -65,6 +66,8 @@ public class ClaimableObjectAntiSpawner : ClaimableObject
             // The children come back only once the last owner has let go.
             if(IsClaimed)
                 return true;
+            if(m_DisableCoroutine != null)
+                StopCoroutine(m_DisableCoroutine);
             // Force snaps the children back at once and skips the animation.
             if(force)
             {

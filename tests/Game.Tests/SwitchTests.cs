@@ -35,6 +35,19 @@ public class SwitchTests
 			GameFixture.Frames(3);
 			Assert.True(child.transform.localPosition.y < 0f);
 			Assert.True(GameFixture.Run(() => !child.activeSelf, 30));
+			// Let go by the last owner during the slide: the children come back and stay;
+			// let go by one of two owners: the slide goes on.
+			anti.Unclaim(a);
+			anti.Claim(a, false);
+			GameFixture.Frames(3);
+			anti.Unclaim(a);
+			GameFixture.Frames(30);
+			Assert.True(child.activeSelf);
+			anti.Claim(a, false);
+			anti.Claim(b, false);
+			GameFixture.Frames(3);
+			anti.Unclaim(a);
+			Assert.True(GameFixture.Run(() => !child.activeSelf, 30));
 		}
 		finally
 		{
