@@ -528,8 +528,13 @@ public class ClaimableObjectColourChanger : ClaimableObject
             {
                 // Force none claim
                 UpdateRatio( 0.0f, m_UnclaimAnimationCurve );
+                m_Pulsing       = false;
                 m_Updating      = false;
                 StopAllCoroutines();
+                if( m_ConstantlyMoving && this.isActiveAndEnabled )
+                {
+                    StartCoroutine( HandleConstantMotion() );
+                }
             }
             // If different states and we're not already doing something
             else if( !m_Updating )
