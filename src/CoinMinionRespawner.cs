@@ -29,6 +29,14 @@ public class CoinMinionRespawner : Discord.ExtendedMonoBehaviour
     
     void OnEnable()
     {
+        if(m_State == RespawnState.Spawning || m_State == RespawnState.Hiding)
+        {
+            if(m_SpawnedObject != null)
+                Destroy(m_SpawnedObject);
+            m_SpawnedObject = null;
+            m_State = RespawnState.Hidden;
+        }
+        
         if(Discord.BootLoader.Booted)
             RequestRespawn();
     }
@@ -55,7 +63,7 @@ public class CoinMinionRespawner : Discord.ExtendedMonoBehaviour
     {
         if(m_State == RespawnState.Active)
             StartCoroutine(HandleHiding());
-        else if(m_State != RespawnState.Hidden)
+        else if(m_State == RespawnState.Spawning)
             StartCoroutine(HandleDelayedHiding());
     }
     
@@ -69,11 +77,11 @@ public class CoinMinionRespawner : Discord.ExtendedMonoBehaviour
     
     IEnumerator HandleSpawning()
     {
-        // A random wait of up to 1 second spreads out respawns. The state stays Hidden during it,
-        // so a second RequestRespawn in that second starts a second spawn.
-        yield return Discord.YieldUtils.Seconds(Random.value);
-        
+        // A random wait of up to 1 second spreads out respawns. The state is Spawning during it,
+        // so a second RequestRespawn in that second is refused.
         m_State = RespawnState.Spawning;
+        
+        yield return Discord.YieldUtils.Seconds(Random.value);
 
         float time = 0;
         

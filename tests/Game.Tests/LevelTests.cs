@@ -348,7 +348,13 @@ public class LevelTests
 		go.SetActive(true);
 		try
 		{
+			Assert.False(respawner.RequestRespawn()); // one spawn at a time, its random wait included
+			// Switched off while rising, it rises again once back on.
+			Assert.True(GameFixture.Run(() => go.transform.childCount > 0, 120));
+			go.SetActive(false);
+			go.SetActive(true);
 			Assert.True(GameFixture.Run(() => respawner.CurrentState == CoinMinionRespawner.RespawnState.Active, 120));
+			Assert.Equal(1, go.transform.childCount);
 			Transform spawned = go.transform.GetChild(0);
 			Assert.Equal(Vector3.zero, spawned.localPosition);
 			respawner.RequestHide();
