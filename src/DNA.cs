@@ -198,6 +198,10 @@ public class DNA : DiscordSystem<DNA>
         {
             m_DLCInitialised = true;
         }
+        else
+        {
+            m_DLCDataRemote.Clear();
+        }
     }
 
     void OnProductsUpdated(UbiServices.sdk_AsyncResult_Empty result)
