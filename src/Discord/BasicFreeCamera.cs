@@ -69,6 +69,13 @@ namespace Discord
             ValidateReferences();
             m_MoveInput = m_InputSet.GetInput<InputAxis2D>("Move");
             m_LookInput = m_InputSet.GetInput<InputAxis2D>("Look");
+            m_lastFrameTime = Time.realtimeSinceStartup;
+        }
+
+        public override void OnCameraActivation()
+        {
+            // A camera switched back in measures its first step from here, not from its last update.
+            m_lastFrameTime = Time.realtimeSinceStartup;
         }
 
         protected override void OnReleasedByPlayer(int playerID)
@@ -98,9 +105,8 @@ namespace Discord
                     }
                     else
                     {
-                        // Wall-clock time since the last full update, so frames skipped while not
-                        // fully updating do not accumulate into one jump... except that the first
-                        // full update measures from startup and can produce a large step.
+                        // Wall-clock time since the last update, claim or activation, so frames skipped
+                        // while not fully updating do not accumulate into one jump.
                         deltaTime = Time.realtimeSinceStartup - m_lastFrameTime;
                     }
 

@@ -205,8 +205,11 @@ public class CameraTests
 		InputMap map = root.AddComponent<InputMap>();
 		map.enabled = false;
 		map.m_Definitions = new List<InputMapDefinition>();
-		map.AddInputView(new InputAxis2D { m_Name = "Move" });
+		InputAxis2D move = new InputAxis2D { m_Name = "Move" };
+		map.AddInputView(move);
 		map.AddInputView(new InputAxis2D { m_Name = "Look" });
+		// Pushed forward: the first updates step by frame time, not by the time since startup.
+		typeof(InputAxis2D).GetField("m_CurrentValue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(move, new Vector2(0, 1));
 		var free = Controller<BasicFreeCamera>(root, new Vector3(0, 0, -10));
 		view.m_InitialCameraController = free;
 		root.SetActive(true);
@@ -216,6 +219,12 @@ public class CameraTests
 		free.m_TargetPosition.SetNow(free.m_CurrTargetPos);
 		GameFixture.Frames(3);
 		Assert.True(Near(cam.transform.position, new Vector3(0, 0, -10), 0.1f));
+		// Switched away and back, its first step is one frame's, not the whole time it was out.
+		free.SwitchCamera(Controller<BasicFixedTrackingCamera>(root, new Vector3(0, 5, -10)), 0f);
+		GameFixture.Frames(30);
+		free.SwitchCamera(free, 0f);
+		GameFixture.Frames(1);
+		Assert.InRange(free.m_CurrTargetPos.z, -10f, -9f);
 		Destroy(root, player.gameObject, focus);
 	}
 
