@@ -163,7 +163,7 @@ namespace Discord
 		}
 
 		void OnColliderDestroyed() {
-			for (int i = 0, count = m_Collectors.Count; i < count; ++i) {
+			for (int i = m_Collectors.Count - 1; i >= 0; i--) {
 				
 				// Collection pattern should call method internally between itself and target GameObject
 				m_Collectors[i].Squander(gameObject);
