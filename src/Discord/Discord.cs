@@ -268,8 +268,9 @@ public class ScreenOverlayManager : Discord.DiscordSystem<ScreenOverlayManager>
     {
         if (IsScreenFullyCovered && m_InvokeOnFullyCovered != null)
         {
-            m_InvokeOnFullyCovered();
+            VoidDelegate calls = m_InvokeOnFullyCovered;
             m_InvokeOnFullyCovered = null;
+            calls();
         }
     }
 
@@ -277,8 +278,9 @@ public class ScreenOverlayManager : Discord.DiscordSystem<ScreenOverlayManager>
     {
         if (IsLoadingScreenFullyVisible && m_InvokeOnLoadingScreen != null)
         {
-            m_InvokeOnLoadingScreen();
+            VoidDelegate calls = m_InvokeOnLoadingScreen;
             m_InvokeOnLoadingScreen = null;
+            calls();
         }
     }
 
@@ -290,8 +292,9 @@ public class ScreenOverlayManager : Discord.DiscordSystem<ScreenOverlayManager>
         {
             if (m_InvokeOnUncoverStart != null)
             {
-                m_InvokeOnUncoverStart();
+                VoidDelegate calls = m_InvokeOnUncoverStart;
                 m_InvokeOnUncoverStart = null;
+                calls();
             }
         }
     }
@@ -300,8 +303,9 @@ public class ScreenOverlayManager : Discord.DiscordSystem<ScreenOverlayManager>
     {
         if (m_Stage == Stages.OverlayOff && m_InvokeOnFullyUncovered != null)
         {
-            m_InvokeOnFullyUncovered();
+            VoidDelegate calls = m_InvokeOnFullyUncovered;
             m_InvokeOnFullyUncovered = null;
+            calls();
         }
     }
 
