@@ -62,17 +62,15 @@ namespace Discord
 		{
 			int frame = Time.frameCount;
 
-			if (frame != m_LastFrame)
-			{
-				Vector3 newPos = m_Owner.position;
+			Vector3 newPos = m_Owner.position;
 
-				// The cache is kept only while the sampled position stays within the accuracy
-				// radius; moving further resamples all sources.
-				if ((newPos - m_PrevTest).sqrMagnitude > m_Accuracy)
-				{
-					m_PrevTest = newPos;
-					m_PrevResult = GravitySource.Get (newPos);
-				}
+			// The cache is kept only within one frame and while the sampled position stays within
+			// the accuracy radius; a new frame or moving further resamples all sources.
+			if (frame != m_LastFrame || (newPos - m_PrevTest).sqrMagnitude > m_Accuracy)
+			{
+				m_LastFrame = frame;
+				m_PrevTest = newPos;
+				m_PrevResult = GravitySource.Get (newPos);
 			}
 
 			return m_PrevResult;
@@ -86,13 +84,11 @@ namespace Discord
 		{
 			int frame = Time.frameCount;
 
-			if (frame != m_LastFrame)
+			if (frame != m_LastFrame || (test - m_PrevTest).sqrMagnitude > m_Accuracy)
 			{
-				if ((test - m_PrevTest).sqrMagnitude > m_Accuracy)
-				{
-					m_PrevTest = test;
-					m_PrevResult = GravitySource.Get (test);
-				}
+				m_LastFrame = frame;
+				m_PrevTest = test;
+				m_PrevResult = GravitySource.Get (test);
 			}
 
 			return m_PrevResult;

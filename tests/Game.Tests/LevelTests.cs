@@ -208,7 +208,8 @@ public class LevelTests
 		ps.m_Falloff = GravitySource.FalloffType.exponential;
 		try
 		{
-			Assert.True(Near(new Gravity(owner.transform).Value, new Vector3(4f, 0f, 0f)));
+			Gravity held = new Gravity(owner.transform);
+			Assert.True(Near(held.Value, new Vector3(4f, 0f, 0f)));
 			// An exclusive source that gives no ratio leaves the sum alone.
 			side.AddComponent<GravitySource>().m_Exclusive = true;
 			Assert.True(Near(GravitySource.Get(Vector3.zero), new Vector3(4f, 0f, 0f)));
@@ -220,6 +221,9 @@ public class LevelTests
 
 			side.SetActive(false);
 			planet.SetActive(true);
+			// An owner that stays put sees the sources change from the next frame on.
+			GameFixture.Frames(1);
+			Assert.Equal(Vector3.zero, held.Value);
 			// 2.5 above a radius-10 surface with range 5: (1 - 0.5)^2 of the intensity.
 			Assert.True(Near(GravitySource.Get(new Vector3(0f, 12.5f, 1000f)), new Vector3(0f, -2f, 0f)));
 			Assert.True(Near(GravitySource.Get(new Vector3(0f, 5f, 1000f)), new Vector3(0f, -8f, 0f)));
