@@ -194,12 +194,16 @@ namespace Discord
                     int Length = m_VertCount;
                     Vector3[] norms = new Vector3[Length];
                     Vector3[] verts = new Vector3[Length];
+                    Vector2[] uvs0 = new Vector2[Length];
+                    Vector2[] uvs1 = new Vector2[Length];
 
                     for (int i = 0; i < Length; ++i)
                     {
                         MeshVertex vert = m_Verts[i];
                         verts[i] = vert.m_Position;
                         norms[i] = vert.m_Norm;
+                        uvs0[i] = vert.m_UV0;
+                        uvs1[i] = vert.m_UV1;
                     }
 
                     // Clear comes before assigning vertices so the old triangle list never points
@@ -207,6 +211,8 @@ namespace Discord
                     target.Clear();
                     target.vertices = verts;
                     target.normals = norms;
+                    target.uv = uvs0;
+                    target.uv2 = uvs1;
                     target.triangles = tris;
                   
                     return true;
@@ -283,9 +289,6 @@ namespace Discord
             // A quad advances the base by four because its two triangles share two corners.
             m_PrimIndexCount += 4;
 
-            // This marks the stored indices as references, so Generate treats local-index quads as
-            // vertex-source indices.
-            m_IndicesAreReferences = true;
             GenerateSubmeshIfNeeded();
         }
 
@@ -311,6 +314,7 @@ namespace Discord
             indices.v2 = Index0;
 
             m_PolyCount++;
+            m_IndicesAreReferences = true;
 
             GenerateSubmeshIfNeeded();
         }
@@ -326,9 +330,11 @@ namespace Discord
             {
 
                 // All triangles share the current primitive base, and that base moves forward by
-                // the whole index count.
+                // the highest local index plus one.
+                int nMax = -1;
                 for (int i = 0; i < nLen; i += 3)
                 {
+                    nMax = Mathf.Max(nMax, Mathf.Max(idx[i], Mathf.Max(idx[i + 1], idx[i + 2])));
                     MeshTriangleIndex indices = m_Index[m_PolyCount];
 
                     indices.v0 = idx[i] + m_PrimIndexStart;
@@ -337,7 +343,7 @@ namespace Discord
 
                     m_PolyCount++;
                 }
-                m_PrimIndexCount += nLen;
+                m_PrimIndexCount += nMax + 1;
 
                 return true;
             }
