@@ -1353,9 +1353,9 @@ public class MeshMarcher
       {  
         for (int cx = 0; cx < 2; cx++)
         {
-          int gx = x + cx;
-          int gy = y + cy;
-          int gz = z + cz;
+          int gx = (x + cx) * m_SubScale;
+          int gy = (y + cy) * m_SubScale;
+          int gz = (z + cz) * m_SubScale;
           
           float val = 0f;
           
