@@ -30,6 +30,10 @@ namespace Discord
 			for (int n = 0; n < count; ++n)
 			{
 				// All slots are created in one call, so this build can't be split across frames.
+				if (m_Prefabs[n].m_Prefab == null)
+				{
+					continue;
+				}
 				GameObject child = CreateChild( m_Prefabs[n].m_Prefab );
 				if (!string.IsNullOrEmpty( m_Prefabs[n].m_Rename ))
 				{
