@@ -231,27 +231,44 @@ namespace Discord
 		}
 		
 		/// <summary>
-		/// Queues every nested prefab below, not just direct ones; each BuildThis then queues its
-		/// own children again, so deeper ones can be built more than once.
+		/// Queues only the nested prefabs directly below this one; each BuildThis then queues its
+		/// own children, so deeper ones are built once.
 		/// </summary>
 		private void AddChildJobs( IJobInterface job )
 		{
 			NestedPrefabBase[] childPrefabs = GetComponentsInChildren<NestedPrefabBase>( true );
 			foreach (NestedPrefabBase child in childPrefabs)
 			{
-				if (child != this)
+				if (child != this && GetParentNestedPrefab( child ) == this)
 					AddBuildJob( child.BuildThis, job.Builder );
 			}
+		}
+
+		private static NestedPrefabBase GetParentNestedPrefab( NestedPrefabBase child )
+		{
+			Transform current = child.transform.parent;
+			while (current != null)
+			{
+				NestedPrefabBase nested = current.GetComponent<NestedPrefabBase>();
+				if (nested != null)
+					return nested;
+
+				current = current.parent;
+			}
+
+			return null;
 		}
 		
 		private void InformFixupObjectsOfJobComplete()
 		{
 			NestedFixupMonoBehaviour[] fixups = GetComponentsInChildren<NestedFixupMonoBehaviour>( true );
+			NestedFixupMonoBehaviour own = GetComponent<NestedFixupMonoBehaviour>();
 			
 			int count = fixups.Length;
 			for (int n = 0; n < count; ++n)
 			{
-				fixups[n].OnBuildComplete();
+				if (fixups[n] != own)
+					fixups[n].OnBuildComplete();
 			}
 		}
 		

@@ -148,11 +148,13 @@ public class ServiceTests
 		GameObject innerNested = new GameObject("InnerNested");
 		innerNested.transform.SetParent(inner.transform, false);
 		innerNested.AddComponent<NestedPrefab>().m_Prefab = leaf;
+		Obj("Deep", Vector3.zero, innerNested.transform).AddComponent<NestedPrefab>().m_Prefab = leaf;
 		GameObject outer = Program.Prefab("Outer");
 		outer.AddComponent<NestedPrefab>().m_Prefab = inner;
 
 		GameObject copy = new GameObject("Holder").transform.InstantiateNested(outer);
 		Assert.NotNull(copy.transform.Find("Inner/InnerNested/Leaf"));
+		Assert.Equal(1, copy.transform.Find("Inner/InnerNested/Deep").childCount); // built once, by its nearest nested parent
 
 		GameObject multi = Program.Prefab("Multi");
 		MultiNestedPrefab mp = multi.AddComponent<MultiNestedPrefab>();
@@ -163,7 +165,7 @@ public class ServiceTests
 		Assert.Equal(new[] { "Leaf0", "Leaf1", "Leaf2" }, new[] { multiCopy.transform.GetChild(0).name, multiCopy.transform.GetChild(1).name, multiCopy.transform.GetChild(2).name });
 		Fixup fixup = multiCopy.GetComponent<Fixup>();
 		Assert.Equal(1, fixup.m_Started);
-		Assert.Equal(2, fixup.m_Completed); // its own CompleteFixup, then every fixup below and on it
+		Assert.Equal(1, fixup.m_Completed);
 		Object.DestroyImmediate(copy.transform.parent.gameObject);
 	}
 
