@@ -689,7 +689,7 @@ namespace Discord
                         }
                     }
 
-                    if (iterEdge.edge0.ValidVerts)
+                    if (iterEdge.ValidVerts)
                     {
                         Face f0 = iterEdge.f0;
                         Face f1 = iterEdge.f1;
@@ -778,6 +778,7 @@ namespace Discord
             // walk can still reach them. Only after the walk are they dropped from the mesh.
             removedVerts.RemoveAll();
             removedFaces.RemoveAll();
+            InvalidateInfo();
         }
 
         public void FixThinFaces(float thresh)
@@ -1230,8 +1231,8 @@ namespace Discord
             if (thresh < 7)
                 thresh = 7;
 
-            // info may still be null when this loop runs. RebuildVertexInfo is only called inside
-            // the retry loop.
+            // Vertex info is built before this loop so every vertex with faces has info to reset.
+            RebuildVertexInfo();
             Vertex iterVert = m_Verts.Root;
             while (iterVert != null)
             {
@@ -1705,10 +1706,9 @@ namespace Discord
             Vertex other0 = edge0.OtherVertex;
             Vertex other1 = edge1.OtherVertex;
 
-            // These are stored as Vector2, so the z of each face normal is dropped before the
-            // average.
-            Vector2 normal0 = edge0.face.FaceNormal;
-            Vector2 normal1 = edge1.face.FaceNormal;
+            // The two face normals are summed and normalised to give the average.
+            Vector3 normal0 = edge0.face.FaceNormal;
+            Vector3 normal1 = edge1.face.FaceNormal;
             Vector3 normalSum = normal0 + normal1;
             Vector3 avgNormal = normalSum.normalized;
 
