@@ -107,6 +107,7 @@ namespace Discord
 			PauseManager.PauseGame( this );
 			yield return ScreenOverlayManager.YieldUntilScreenFullyCovered();
 
+		LoadJobs:
 			while ( m_Jobs.Count > 0 )
 			{
 				SceneLoaderJob job = m_Jobs.Root;
@@ -166,11 +167,13 @@ namespace Discord
 			}
 
 
-			// The global callbacks are cleared after running, so each registration fires once.
+			// The global callbacks are cleared before running, so each registration fires once.
 			if ( OnAllScenesLoaded != null )
 			{
-				OnAllScenesLoaded();
+				VoidDelegate calls = OnAllScenesLoaded;
 				OnAllScenesLoaded = null;
+				calls();
+				goto LoadJobs;
 			}
 
 			// The loading flag is cleared before the overlay is released and the game unpaused.

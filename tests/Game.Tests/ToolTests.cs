@@ -92,18 +92,22 @@ public class ToolTests
 			MeshChild(root, material, new Vector3(1, 1, 1));
 		});
 		EngineLoop.RegisterScene("ToolSceneB", () => new GameObject("ToolRootB"));
+		EngineLoop.RegisterScene("ToolSceneC", () => new GameObject("ToolRootC"));
 		List<string> done = new List<string>();
 		SceneLoader.Load("ToolSceneA", true, () => done.Add("A"));
 		SceneLoader.Load("ToolSceneB", true, () => done.Add("B"));
+		// A load asked for by a batch-end callback runs in the same batch.
+		SceneLoader.CallOnSceneLoaded(() => SceneLoader.Load("ToolSceneC", true, () => done.Add("C")));
 		Assert.True(PauseManager.IsGamePaused);
 		GameFixture.Run(() => !SceneLoader.Instance.IsLoading);
-		Assert.Equal(new[] { "A", "B" }, done.ToArray());
+		Assert.Equal(new[] { "A", "B", "C" }, done.ToArray());
 		Assert.Equal(1, probe.m_Calls);
 		Assert.Equal(1, hidden.m_Calls);
 		Assert.Equal(MeshCombiner.CombineType.MultiMaterialBig, probe.GetComponent<MeshCombiner>().m_CombineType);
 		Assert.False(PauseManager.IsGamePaused);
 		SceneLoader.Unload("ToolSceneA");
 		SceneLoader.Unload("ToolSceneB");
+		SceneLoader.Unload("ToolSceneC");
 		GameFixture.Run(() => GameObject.Find("ToolRootB") == null, 10);
 		GameFixture.Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered);
 	}
