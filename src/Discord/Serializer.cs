@@ -545,7 +545,7 @@ namespace Discord
 
 			byte[] bytes = Convert.FromBase64String(base64);
 
-			m_memoryStream = new MemoryStream(bytes, 0, bytes.Length);
+			m_memoryStream = new MemoryStream(bytes, 0, bytes.Length, true, true);
 			if (m_mode == Mode.Writing)
 			{
 				m_binaryWriter = new BinaryWriter(m_memoryStream);
@@ -564,8 +564,9 @@ namespace Discord
 			if (m_mode == Mode.Writing)
 			{
 				MemoryStream ms = new MemoryStream();
-				GZipStream compressedzipStream = new GZipStream(ms, CompressionMode.Compress);
+				GZipStream compressedzipStream = new GZipStream(ms, CompressionMode.Compress, true);
 				compressedzipStream.Write(m_memoryStream.GetBuffer(), 0, (int)m_memoryStream.Length);
+				compressedzipStream.Close();
 				m_memoryStream = ms;
 				return true;
 			}
@@ -580,9 +581,16 @@ namespace Discord
 			if (m_mode == Mode.Reading)
 			{
 				MemoryStream ms = new MemoryStream();
-				GZipStream decompressedzipStream = new GZipStream(ms, CompressionMode.Decompress);
-				decompressedzipStream.Write(m_memoryStream.GetBuffer(), 0, (int)m_memoryStream.Length);
+				GZipStream decompressedzipStream = new GZipStream(m_memoryStream, CompressionMode.Decompress);
+				byte[] buffer = new byte[4096];
+				int read;
+				while ((read = decompressedzipStream.Read(buffer, 0, buffer.Length)) > 0)
+				{
+					ms.Write(buffer, 0, read);
+				}
+				ms.Position = 0;
 				m_memoryStream = ms;
+				m_binaryReader = new BinaryReader(m_memoryStream);
 				return true;
 			}
 			else
