@@ -74,6 +74,8 @@ public class SoundHandle : DListNode<SoundHandle>
 	
 	AKTempSource m_TempSource = null;
 
+	object m_PlayCookie = null;
+
 	GameObject m_TrackedObject = null;
 
  	string m_EventName;
@@ -123,6 +125,7 @@ public class SoundHandle : DListNode<SoundHandle>
 		if (m_TempSource == null)
 		{
 			m_TempSource = AKTempSourceManager.GetSource(m_EniroAware, m_TrackedObject, name);
+			m_PlayCookie = new object();
 			UpdateTransform();
 		}
 		return m_TempSource != null;
@@ -132,6 +135,7 @@ public class SoundHandle : DListNode<SoundHandle>
 	{
 		AKTempSourceManager.ReleaseSource(m_TempSource);
 		m_TempSource = null;
+		m_PlayCookie = null;
 	}
 
 	public void SetPosition(Vector3 pos) 
@@ -244,7 +248,7 @@ public class SoundHandle : DListNode<SoundHandle>
 			m_TempSource.SourceObject,
 			m_Callbacktype, 
 			new AkCallbackManager.EventCallback(EventCallbackHandler),
-			m_TempSource);
+			m_PlayCookie);
 			m_Playing = true;
 		}
 	}
@@ -261,7 +265,7 @@ public class SoundHandle : DListNode<SoundHandle>
 				m_TempSource.SourceObject,
 				m_Callbacktype, 
 				new AkCallbackManager.EventCallback(EventCallbackHandler),
-				m_TempSource);
+				m_PlayCookie);
 				m_Playing = true;
 			}
 		}
@@ -347,7 +351,7 @@ public class SoundHandle : DListNode<SoundHandle>
 	void EventCallbackHandler(object in_cookie, AkCallbackType in_type, object in_info)
 	{
 		// Only end-of-event callbacks end playback; other callback types are ignored.
-		if (in_type == AkCallbackType.AK_EndOfEvent && this != null)
+		if (in_type == AkCallbackType.AK_EndOfEvent && this != null && in_cookie == m_PlayCookie)
 		{
 			OnStopPlaying();
 		}

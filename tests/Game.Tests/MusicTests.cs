@@ -228,12 +228,17 @@ public class MusicTests
 		AkPostedEvent ping = AkSoundEngine.PostedEvents[AkSoundEngine.PostedEvents.Count - 1];
 		GameObject emitter = ping.GameObject;
 		Assert.Equal("Ping", ping.Name);
+		first.PostEvent("Echo");
+		AkPostedEvent echo = AkSoundEngine.PostedEvents[AkSoundEngine.PostedEvents.Count - 1];
 		Assert.True(AkSoundEngine.RaiseCallback(ping.PlayingId, AkCallbackType.AK_EndOfEvent, null));
 		GameFixture.Frames(1);
 
 		Assert.True(emitter);
-		SoundEngine.PlayEvent2D("Pong");
+		SoundHandle second = SoundEngine.PlayEvent2D("Pong");
 		Assert.Same(emitter, AkSoundEngine.PostedEvents[AkSoundEngine.PostedEvents.Count - 1].GameObject);
-		Assert.NotNull(first);
+		Assert.Same(first, second);
+		// The echo of the handle's last use ends late: it leaves the new play alone.
+		Assert.True(AkSoundEngine.RaiseCallback(echo.PlayingId, AkCallbackType.AK_EndOfEvent, null));
+		Assert.True(second.Playing);
 	}
 }
