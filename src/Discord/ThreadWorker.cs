@@ -159,7 +159,14 @@ namespace Discord
 							}
 							if (execute)
 							{
-								node.Execute();
+								try
+								{
+									node.Execute();
+								}
+								catch (System.Exception e)
+								{
+									UnityEngine.Debug.LogException(e);
+								}
 								m_CPUTimeTicks += node.m_TimeTicks;
 							}
 							else
@@ -200,8 +207,9 @@ namespace Discord
 					}
 					copyBlock.Clear();
 				}
-				catch (System.Exception)
+				catch (System.Exception e)
 				{
+					UnityEngine.Debug.LogException(e);
 				}
 				// Wait here
 				m_FrameSync.WaitOne();

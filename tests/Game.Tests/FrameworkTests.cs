@@ -189,6 +189,21 @@ public class FrameworkTests
 	}
 
 	[Fact]
+	public void AThrowingThreadJobLeavesTheJobsAfterItRunning()
+	{
+		GameFixture.Boot();
+		JobOwner owner = new GameObject("Thrower").AddComponent<JobOwner>();
+		GameFixture.Frames(1);
+		int done = 0;
+		// Two throwers a worker, so the next job lands behind one whichever worker takes it.
+		for (int i = 0; i < 2 * Singleton<ThreadHandler>.Instance.m_WorkerCount; i++)
+			ThreadHandler.CallOnThread(job => throw new System.InvalidOperationException("thrower"), owner);
+		ThreadHandler.CallOnceOnThread(job => System.Threading.Interlocked.Increment(ref done), owner);
+		Assert.True(GameFixture.Run(() => { System.Threading.Thread.Sleep(1); return done == 1; }, 500));
+		Object.DestroyImmediate(owner.gameObject);
+	}
+
+	[Fact]
 	public void TokenReaderReadsAWordListAndTheConnectAnswer()
 	{
 		TokenReader words = new TokenReader();
