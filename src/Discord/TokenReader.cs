@@ -693,6 +693,11 @@ namespace Discord
 				this.OpenArray();
 				while (!this.CloseArray(false) && this.HasNoErrors)
 				{
+					if (!this.IsValid)
+					{
+						this.AddError("Syntax : expected close array bracket");
+						break;
+					}
 					reader(this);
 				}
 				this.OptionalSymbol(",");
@@ -707,6 +712,11 @@ namespace Discord
 				this.OpenScope();
 				while (!this.CloseScope(false) && this.HasNoErrors)
 				{
+					if (!this.IsValid)
+					{
+						this.AddError("Syntax : expected close scope");
+						break;
+					}
 					reader(this);
 				}
 				this.OptionalSymbol(",");

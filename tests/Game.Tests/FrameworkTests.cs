@@ -220,6 +220,11 @@ public class FrameworkTests
 			list.Add(broken.Identifier());
 		Assert.Equal(new[] { "one", "" }, list.ToArray());
 		Assert.True(broken.HasErrors);
+		// An array left open at the end stops there, with an error.
+		TokenReader open = new TokenReader();
+		open.Load("list : [ 1, 2");
+		open.ArrayParam("list", r => { r.Int(); r.OptionalSymbol(","); });
+		Assert.True(open.HasErrors);
 		// The tracking server's connect answer: one (quoted) string.
 		TokenReader nonce = new TokenReader();
 		nonce.Load("\"ab\\\"c 12\"");
