@@ -39,7 +39,7 @@ public class ExamplePlayState : GameState
 
     void OnDisable()
     {
-        
+        PlayerSessionManager.RemovePlayerJoinHandler(OnNewPlayer);
     }
 
     void Update()
