@@ -120,6 +120,11 @@ public class JoySquishStretch : MonoBehaviour
 			return;
 		}
 
+		if (m_SharedVerts.Count < m_Meshes.Length)
+		{
+			return;
+		}
+
 		// Position is taken relative to the grandparent, so velocity is local to that container
 		// and its own motion is ignored.
 		Vector3	position = transform.parent.transform.position - transform.parent.transform.parent.transform.position ;
