@@ -173,6 +173,11 @@ public class LODSphereSet
 				if (slot != m_Count)
 				{
 					m_Responders [slot] = m_Responders [m_Count];
+					ExpectedState movedState = m_ExpectedState [m_Count];
+					m_ExpectedState [m_Count] = m_ExpectedState [slot];
+					m_ExpectedState [m_Count].m_Index = m_Count;
+					m_ExpectedState [slot] = movedState;
+					movedState.m_Index = slot;
 					// The moved responder is told its new handle, which is the handle of the slot
 					// it now fills.
 					m_Responders [slot].OnIndexChanged (handle);
@@ -193,10 +198,15 @@ public class LODSphereSet
 
 			m_Group.SetBoundingSphereCount (m_Count);
 
-			// Pending new indexes past the shrunken count no longer exist and are dropped.
+			// Pending new indexes past the shrunken count are dropped, except the moved responder's,
+			// which follows it to its new slot.
 			for (int i=m_NewIndexes.Count - 1; i>= 0; i--)
 			{
-				if (m_NewIndexes[i] >= m_Count)
+				if (m_NewIndexes[i] == m_Count && slot < m_Count)
+				{
+					m_NewIndexes[i] = slot;
+				}
+				else if (m_NewIndexes[i] >= m_Count)
 				{
 					m_NewIndexes.RemoveAt(i);
 				}
@@ -225,6 +235,7 @@ public class LODSphereSet
 		m_WorkingNewIndexes.Clear();
 		// Iterates a copy so callbacks that add or remove responders do not alter the loop.
 		m_WorkingNewIndexes.AddRange(m_NewIndexes);
+		m_NewIndexes.Clear();
 
 		for (int i=0; i<count; i++)
 		{
@@ -238,7 +249,5 @@ public class LODSphereSet
 				m_Responders[index].OnVisibilityStateChanged(isVis, distance);
 			}
 		}
-
-		m_NewIndexes.Clear();
 	}
 }

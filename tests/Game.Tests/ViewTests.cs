@@ -292,6 +292,37 @@ public class ViewTests
 		Destroy(obj, parked, cam.gameObject);
 	}
 
+	class SlotProbe : ILODResponder
+	{
+		public Vector4 m_Sphere;
+		public int m_Calls, m_Band = -1;
+		public Vector4 GetPositionAndRadius() { return m_Sphere; }
+		public void OnVisibilityStateChanged(bool isVisible, int distanceBand) { ++m_Calls; m_Band = distanceBand; }
+		public void OnIndexChanged(uint newHandle) { }
+		public int GetIdealLODSet() { return 0; }
+	}
+
+	[Fact]
+	public void LODSphereSetHandsAMovedResponderItsOwnQueuedStateAndItsFirstState()
+	{
+		Camera cam = Obj("SetCam", new Vector3(0, 0, 5000)).AddComponent<Camera>();
+		var set = new LODSphereSet();
+		set.OnEnable(0);
+		set.UpdateCamera(cam);
+		SlotProbe gone = new SlotProbe { m_Sphere = new Vector4(0, 0, 5010, 1) }, far = new SlotProbe { m_Sphere = new Vector4(0, 0, 5100, 1) };
+		uint handle = set.AddResponder(gone);
+		set.ApplyNewIndexes();
+		set.AddResponder(far);
+		GameFixture.Frames(1);
+		// far moves into slot 0 with its queued change (band 2) and its first state still due.
+		set.RemoveResponder(handle);
+		set.ApplyNewIndexes();
+		set.UpdateCamera(cam);
+		Assert.Equal((2, 2), (far.m_Calls, far.m_Band));
+		set.OnDisable();
+		Destroy(cam.gameObject);
+	}
+
 	// Claimed with the view before their Start: activation must find the player's focus. A threat
 	// beside a moving player leaves the heading to the auto-tracking (Mk4: due with a threat near).
 	[Fact]
