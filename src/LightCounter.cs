@@ -622,7 +622,14 @@ public class LightLOD : MonoBehaviour
 	{
 		if (BootLoader.Booted)
 		{
-			m_OriginalIntensity = m_Light.intensity;
+			if (m_Light == null)
+			{
+				m_Light = GetComponent<Light>();
+			}
+			if (m_Light != null)
+			{
+				m_OriginalIntensity = m_Light.intensity;
+			}
 			StopAllCoroutines();
 			StartCoroutine(CheckLOD());
 		}
@@ -630,7 +637,10 @@ public class LightLOD : MonoBehaviour
 
 	private void OnDisable()
 	{
-		m_Light.intensity = m_OriginalIntensity;
+		if (m_Light != null)
+		{
+			m_Light.intensity = m_OriginalIntensity;
+		}
 		StopAllCoroutines();
 	}
 

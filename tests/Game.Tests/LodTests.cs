@@ -181,6 +181,17 @@ public class LodTests
 	}
 
 	[Fact]
+	public void LightLODTakesItsOwnLightWhenNoneIsSet()
+	{
+		GameFixture.Boot();
+		GameObject go = new GameObject("LODLight");
+		Light light = go.AddComponent<Light>();
+		LightLOD lod = go.AddComponent<LightLOD>();
+		Assert.Same(light, lod.m_Light);
+		Object.DestroyImmediate(go);
+	}
+
+	[Fact]
 	public void WheelSpinsAtGroundSpeedOverItsCircumferenceDecaysInTheAirAndStopsWithTheAvatar()
 	{
 		Avatar avatar = Rolling(out PlayerSession session, out AttractorSet set, out Scaler scaler);
