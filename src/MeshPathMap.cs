@@ -106,6 +106,9 @@ public class MeshPathMap : ISerializable
                 //Clear the cache
                 uvCache.Clear();
 
+                if(targets[i].sharedMesh == null)
+                    continue;
+
                 int vertCount = targets[i].sharedMesh.vertexCount;
                 for(int j = 0;j < vertCount;j++)
                 {
@@ -137,7 +140,7 @@ public class MeshPathMap : ISerializable
         int lim = meshes.Length;
         for(int i = 0;i < lim;i++)
         {
-            m_MeshStarts[i] = meshes[i].m_FirstVertex;
+            m_MeshStarts[i] = meshes[i] != null ? meshes[i].m_FirstVertex : 0;
         }
 
         lim = valsX.Length;
@@ -202,6 +205,7 @@ public class MPBuildData
 
     public float m_BuildProgress;
     public string m_BuildInfo = string.Empty;
+    public bool m_Cancelled;
 
     class MapJob : DListNode<MapJob>
     {
@@ -489,6 +493,8 @@ public class MPBuildData
 
         //Apply to the maps
         m_BuildInfo = "Applying result";
+        if(m_Cancelled)
+            yield break;
         target.Set(m_UVTargets, minDist, yVal);
 
         //Done
@@ -799,6 +805,8 @@ public class MeshPathMapper : MusicSyncMonoBehaviour
         // StopAllCoroutines only stops coroutines on this component, not the build started through
         // EditorCoroutine.
         StopAllCoroutines();
+        if(m_CurrentBuild != null)
+            m_CurrentBuild.m_Cancelled = true;
         m_CurrentBuild = null;
     }
 }
