@@ -17,6 +17,9 @@ public class Mine : MonoBehaviour
     BallRelease m_BallRelease;
     float ResetAcceleration;
     public float StunnedAccelleration;
+    static int s_StunCount;
+    static float s_ResetAcceleration;
+    bool m_Stunning;
 
     public bool StunOnHit;
     public bool DropBubblesOnHit;
@@ -119,15 +122,21 @@ public class Mine : MonoBehaviour
         {
             m_BallRelease.KeepParented = false;
             m_BallRelease.Release();
-            StartCoroutine(Stunned(3f));
+            m_BallRelease.StartCoroutine(Stunned(3f));
         }
         if(StunOnHit == true)
         {
-            // The player's current acceleration is saved here and restored by Stunned after 3
-            // seconds.
-            ResetAcceleration = m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration;
+            // The player's acceleration is saved here when no stun is active and restored by
+            // Stunned once the last active stun has run its 3 seconds.
+            if (s_StunCount == 0)
+            {
+                s_ResetAcceleration = m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration;
+            }
+            s_StunCount++;
+            m_Stunning = true;
+            ResetAcceleration = s_ResetAcceleration;
             m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration = StunnedAccelleration;
-            StartCoroutine(Stunned(3f));
+            m_Player.GetComponent<ControllerBehaviour>().StartCoroutine(Stunned(3f));
         }
     }
     void OnCollisionEnter(Collision collision)
@@ -147,9 +156,14 @@ public class Mine : MonoBehaviour
             m_BallRelease.Attract();
             m_BallRelease.KeepParented = true;
         }
-        if (StunOnHit == true)
+        if (StunOnHit == true && m_Stunning)
         {
-            m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration = ResetAcceleration;
+            m_Stunning = false;
+            s_StunCount--;
+            if (s_StunCount == 0)
+            {
+                m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration = ResetAcceleration;
+            }
         }
     }
 }

@@ -297,6 +297,32 @@ public class BubbleScriptTests : System.IDisposable
 	}
 
 	[Fact]
+	public void StunsOfTwoMinesEndWithThePlayersOwnAcceleration()
+	{
+		World();
+		if (GameObject.FindWithTag("Player") == null)
+			Child("MinePlayer", Vector3.zero).tag = "Player";
+		Mine[] mines = new Mine[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject go = Child("StunMine", new Vector3(20f * i, 200f, 0f));
+			Trigger(go);
+			mines[i] = go.AddComponent<Mine>();
+			mines[i].StunOnHit = true;
+			mines[i].StunnedAccelleration = 1f;
+			mines[i].m_Delay = 30 * i;
+		}
+		ControllerBehaviour body = mines[0].m_Player.GetComponent<ControllerBehaviour>() ?? mines[0].m_Player.AddComponent<ControllerBehaviour>();
+		float own = body.m_MaxAcceleration;
+		foreach (Mine mine in mines)
+			mine.SendMessage("OnTriggerEnter");
+		// The second blast comes half a second into the first stun.
+		Assert.True(GameFixture.Run(() => body.m_MaxAcceleration == 1f, 20));
+		GameFixture.Frames(300);
+		Assert.Equal(own, body.m_MaxAcceleration);
+	}
+
+	[Fact]
 	public void BlastFlingsItsPiecesThatStickToTheGround()
 	{
 		World();
