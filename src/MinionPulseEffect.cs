@@ -69,6 +69,11 @@ public class MinionPulseEffect : MonoBehaviour {
 		m_Pulsing = false;
 	}
 	
+	void OnDisable()
+	{
+		m_Pulsing = false;
+	}
+	
 	void Start()
 	{
 		if (Discord.BootLoader.Booted)
