@@ -51,6 +51,7 @@ public class MoleculeDestroyer : MonoBehaviour
             }
             else if (hitCount > (hitPoints * 0.75f) && hitCount < hitPoints)
             {
+                FullHealth.SetActive(false);
                 HalfHealth.SetActive(false);
                 QuaterHealth.SetActive(true);
             }
