@@ -361,7 +361,14 @@ public class OptionsMenuHandler : MenuHandler
         {
 
             m_CurrentResolutionSlot = m_ResolutionSwitch.CurrentlySelectedIndex;
-            DiscordUtils.SetFullScreenFixedRes(m_Resolutions[m_CurrentResolutionSlot].width, m_Resolutions[m_CurrentResolutionSlot].height, m_Fullscreen.isOn);
+            if (m_CurrentResolutionSlot >= 0 && m_CurrentResolutionSlot < m_Resolutions.Count)
+            {
+                DiscordUtils.SetFullScreenFixedRes(m_Resolutions[m_CurrentResolutionSlot].width, m_Resolutions[m_CurrentResolutionSlot].height, m_Fullscreen.isOn);
+            }
+            else
+            {
+                Screen.fullScreen = m_Fullscreen.isOn;
+            }
         }
         PlayerSessionManager.GetPlayer(s_TargetPlayerID).Prefs.Set("invertCameraY", m_InvertLook.isOn);
         QualitySettings.vSyncCount = m_VSync.isOn ? 1 : 0;

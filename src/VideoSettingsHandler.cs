@@ -303,11 +303,17 @@ public class VideoSettingsHandler : MenuHandler {
         if (m_ResolutionSwitch != null)
         {
             m_CurrentResolutionSlot = m_ResolutionSwitch.CurrentlySelectedIndex;
-            // With no resolutions listed, m_Resolutions is empty, so this index fails.
-            DiscordUtils.SetFullScreenFixedRes(m_Resolutions[m_CurrentResolutionSlot].width, m_Resolutions[m_CurrentResolutionSlot].height, m_Fullscreen.isOn);
-            m_OriginalResolution = m_Resolutions[m_CurrentResolutionSlot];
-            BubblesGame.SetPlayerPrefsValue("screenResX", m_OriginalResolution.width);
-            BubblesGame.SetPlayerPrefsValue("screenResY", m_OriginalResolution.height);
+            if (m_CurrentResolutionSlot >= 0 && m_CurrentResolutionSlot < m_Resolutions.Count)
+            {
+                DiscordUtils.SetFullScreenFixedRes(m_Resolutions[m_CurrentResolutionSlot].width, m_Resolutions[m_CurrentResolutionSlot].height, m_Fullscreen.isOn);
+                m_OriginalResolution = m_Resolutions[m_CurrentResolutionSlot];
+                BubblesGame.SetPlayerPrefsValue("screenResX", m_OriginalResolution.width);
+                BubblesGame.SetPlayerPrefsValue("screenResY", m_OriginalResolution.height);
+            }
+            else
+            {
+                Screen.fullScreen = m_Fullscreen.isOn;
+            }
         }
 
         m_OriginalFullScreen = m_Fullscreen.isOn;
