@@ -331,6 +331,7 @@ public class PlayState : GameState
 		// game waits for a join.
 		if ( m_SwitchLevelOnStartScreen )
 		{
+			m_SwitchLevelOnStartScreen = false;
 			Singleton<InputSystem>.Instance.m_CheckForNewDevice = true;
 			PlayerSessionManager.AddPlayerJoinHandler( OnNewPlayer );
 		}
