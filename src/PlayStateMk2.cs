@@ -192,14 +192,10 @@ public class PlayStateMk2 : GameState
 							CompleteCurrentJob();
 							break;
 						}
-					// If the save data is not ready the job stays pending and is never retried,
-					// since StartNextJob only looks at the next job.
+					// The job stays pending until the save data is ready, polled each frame.
 					case "waitOnUplayFetch":
 						{
-							if (UPlay.Instance.IsSaveDataReady())
-							{
-								CompleteCurrentJob();
-							}
+							this.StartCoroutine(WaitOnUplayFetch(CompleteCurrentJob));
 							break;
 						}
 				}
@@ -238,6 +234,16 @@ public class PlayStateMk2 : GameState
 		{
 			callOnIntroComplete();
 		}
+	}
+
+	private IEnumerator WaitOnUplayFetch(VoidDelegate callWhenReady)
+	{
+		while (!UPlay.Instance.IsSaveDataReady())
+		{
+			yield return null;
+		}
+
+		callWhenReady();
 	}
 
 	IEnumerator WaitOnStart(VoidDelegate callOnIntroComplete)
