@@ -559,6 +559,15 @@ public class PlayerMagnet : PlayerSpecificMonoBehaviour {
         {
             DropIt(false);
             
+            // enable the physics collider(s), as the restore coroutine does not run while inactive
+            for(int i = 0, iEnd = m_DisableColliders.Count; i < iEnd; ++i)
+            {
+                if(m_DisableColliders[i] != null && !m_DisableColliders[i].isTrigger)
+                {
+                    m_DisableColliders[i].enabled = true;
+                }
+            }
+            
             if(m_EyeVisuals != null)
             {
                 m_EyeVisuals.transform.localPosition = VectorUtils.zero3;
@@ -585,6 +594,11 @@ public class PlayerMagnet : PlayerSpecificMonoBehaviour {
 			if(m_ConnectedBody != null)
 			{
 				m_ConnectedBody.useGravity = true;
+
+				if(m_ForceKinematic && m_State == State.Sucking)
+				{
+					m_ConnectedBody.isKinematic = m_cachedKinematic;
+				}
 				
 				// Any FixedJoint found on the held body is destroyed when it is dropped.
 				FixedJoint joint = m_ConnectedBody.gameObject.GetComponent<FixedJoint>();
@@ -595,7 +609,7 @@ public class PlayerMagnet : PlayerSpecificMonoBehaviour {
 				}
 				
 				// A coroutine cannot start on an inactive object, so from OnDisable the velocity
-				// handoff and the collider restore are skipped.
+				// handoff is skipped and OnDisable restores the colliders itself.
 				if(isActiveAndEnabled)
 				{
 					StartCoroutine (PlayerMagnet_DisableAndRestore(m_ConnectedPlayer, m_ConnectedBody, jumping));

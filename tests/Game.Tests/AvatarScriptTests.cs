@@ -83,6 +83,26 @@ public class AvatarScriptTests : System.IDisposable
 	}
 
 	[Fact]
+	public void MagnetDisabledMidPullFreesTheBodyAndItsColliders()
+	{
+		Avatar avatar = Rig();
+		Go(avatar);
+		SphereCollider trigger;
+		PlayerMagnet magnet = Plant(out trigger);
+		magnet.m_ForceKinematic = true;
+		BoxCollider solid = Under<BoxCollider>(magnet.gameObject, "Solid");
+		magnet.m_DisableCollider = solid.gameObject;
+		Collider eye = avatar.m_Eye.GetComponent<Collider>();
+		Physics.Touch(trigger, eye);
+		Assert.True(GameFixture.Run(() => magnet.IsHolding, 5));
+		Assert.False(solid.enabled);
+		magnet.gameObject.SetActive(false); // still pulling (Sucking)
+		Physics.Separate(trigger, eye);
+		Assert.False(avatar.Body.isKinematic);
+		Assert.True(solid.enabled);
+	}
+
+	[Fact]
 	public void MagnetIgnoresTheSlinkyForm()
 	{
 		Avatar avatar = Rig();
