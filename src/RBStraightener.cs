@@ -41,9 +41,8 @@ public class RBStraightener : LODResponderMonoBehaviour
 		
 		if(BodyValid())
 		{
-			// m_CentreOfMass is turned by the world rotation at enable time and then used as the
-			// body's centre of mass.
-			m_Body.centerOfMass = this.transform.TransformDirection(m_CentreOfMass);
+			// m_CentreOfMass is given in local space and used as the body's centre of mass.
+			m_Body.centerOfMass = m_CentreOfMass;
 		}
 	}
 	
