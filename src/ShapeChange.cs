@@ -32,6 +32,7 @@ public class ShapeChange : MonoBehaviour
 
     public int currentShape = 1;
     float OldDensity = 1.0f;
+    int DensityShape = 0;
     public float TriggerDensity = 0.5f;
 
     void Awake()
@@ -314,6 +315,7 @@ public class ShapeChange : MonoBehaviour
     /// </summary>
     public void ChangeDensity()
     {
+        DensityShape = currentShape;
         if (currentShape == 0)
         {
             OldDensity = m_Shape00.GetComponent<Scaler>().m_DesiredBubbleDensity;
@@ -342,28 +344,28 @@ public class ShapeChange : MonoBehaviour
     }
 
     /// <summary>
-    /// If the shape changes while the trigger is held, the old density is written to the new shape
-    /// and the altered one keeps TriggerDensity.
+    /// The old density is written back to the shape that ChangeDensity altered, even if the shape
+    /// changed while the trigger was held.
     /// </summary>
     public void ResetDensity()
     {
-        if (currentShape == 0)
+        if (DensityShape == 0)
         {
             m_Shape00.GetComponent<Scaler>().m_DesiredBubbleDensity = OldDensity;
         }
-        if (currentShape == 1)
+        if (DensityShape == 1)
         {
             m_Shape01.GetComponent<Scaler>().m_DesiredBubbleDensity = OldDensity;
         }
-        if (currentShape == 2)
+        if (DensityShape == 2)
         {
             m_Shape02.GetComponent<Scaler>().m_DesiredBubbleDensity = OldDensity;
         }
-        if (currentShape == 3)
+        if (DensityShape == 3)
         {
             m_Shape03.GetComponent<Scaler>().m_DesiredBubbleDensity = OldDensity;
         }
-        if (currentShape == 4)
+        if (DensityShape == 4)
         {
             m_Shape04.GetComponent<Scaler>().m_DesiredBubbleDensity = OldDensity;
         }

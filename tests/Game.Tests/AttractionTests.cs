@@ -278,6 +278,17 @@ public class AttractionTests : System.IDisposable
 		Input.SetAxis("RT", 0f);
 		GameFixture.Frames(2);
 		Assert.True(shapes[0].activeSelf);
+		// The left trigger's density goes back to the shape it was set on, even after a switch.
+		Scaler s0 = shapes[0].AddComponent<Scaler>(), s2 = shapes[2].AddComponent<Scaler>();
+		s0.m_DesiredBubbleDensity = 2f;
+		s2.m_DesiredBubbleDensity = 3f;
+		Input.SetAxis("LT", 1f);
+		GameFixture.Frames(2);
+		Press("Fire2", true);
+		Input.SetAxis("LT", 0f);
+		GameFixture.Frames(2);
+		Assert.Equal(2f, s0.m_DesiredBubbleDensity);
+		Assert.Equal(3f, s2.m_DesiredBubbleDensity);
 	}
 
 	GameObject[] Parts(GameObject parent, out GameObject[] fields)
