@@ -198,6 +198,7 @@ public class SnailAttraction : MonoBehaviour
             {
                 m_OnAttractStart.Signal();
                 m_timeAttracting = 0.0f;
+                m_timeStopAttracting = 0.0f;
             }
             else
             {
