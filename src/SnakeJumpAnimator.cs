@@ -82,7 +82,7 @@ public class SnakeJumpAnimator : MonoBehaviour
 			for (int i = 0; i < m_Nodes.Length; i++)
 			{
 				m_NodesFraction[i] = (float)i;
-				num = (float)i;
+				num = Mathf.Max(num, (float)i);
 			}
 			Vector3 endOffset = groundPos - position;
 			for (int j = 0; j < m_Nodes.Length; j++)

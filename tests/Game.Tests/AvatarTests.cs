@@ -309,6 +309,10 @@ public class AvatarTests : System.IDisposable
 		Assert.False(drop.IsCharging);
 		Assert.False(focus.m_chaseStyle);
 		Assert.Equal(2f, focus.m_radius);
+		// One node to stretch sits on the body, not at 0/0.
+		NodeFollower node = Under<NodeFollower>(form.gameObject, "Node");
+		snake.TriggerStretch(Vector3.zero);
+		Assert.False(float.IsNaN(node.transform.position.x));
 	}
 
 	[Fact]
