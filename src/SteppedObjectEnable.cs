@@ -39,6 +39,7 @@ public class SteppedObjectEnable : MonoBehaviour
 			// restores 13.5 and 22.
 			m_CameraFollow.m_DesiredTargetHeight = 25f;
 			m_CameraFollow.m_DesiredDistance = 40f;
+			StopAllCoroutines();
 			activateShape();
 		}
 	}

@@ -188,6 +188,16 @@ public class GadgetTests : System.IDisposable
 		Assert.Equal(0, show.ShapeIndex);
 		Assert.Equal(22f, follow.m_DesiredDistance);
 		Assert.Equal(13.5f, follow.m_DesiredTargetHeight);
+		// A second press restarts the wait rather than running a second chain that skips shapes.
+		for (int i = 0; i < 2; i++)
+		{
+			Input.SetButton("Fire4", true);
+			GameFixture.Frames(1);
+			Input.SetButton("Fire4", false);
+			GameFixture.Frames(1);
+		}
+		GameFixture.Frames(12);
+		Assert.Equal(1, show.ShapeIndex);
 	}
 
 	[Fact]
