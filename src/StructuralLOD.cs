@@ -151,6 +151,7 @@ public class StructuralLOD : ExtendedMonoBehaviour, ILODResponder
 	{
 		LODVisManager.RemoveResponder(m_LODHandle);
 		StopAllCoroutines();
+		m_UpdatingLOD = false;
 	}
 
 	private void GatherResponders()

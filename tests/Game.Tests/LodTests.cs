@@ -155,6 +155,15 @@ public class LodTests
 		Assert.Equal(Animator.StringToHash("Walk"), anim.GetCurrentAnimatorStateInfo(0).fullPathHash);
 		Assert.Equal(0.25f, anim.GetCurrentAnimatorStateInfo(0).normalizedTime);
 		Assert.Equal(2.5f, anim.GetFloat("Speed"));
+		// Turned off while retrying a refused switch, it still switches once back on.
+		held.m_Held = true;
+		lod.OnVisibilityStateChanged(false, 1);
+		obj.SetActive(false);
+		obj.SetActive(true);
+		held.m_Held = false;
+		body.Sleep();
+		lod.OnVisibilityStateChanged(false, 1);
+		Assert.False(near.activeSelf);
 		Destroy(obj);
 	}
 
