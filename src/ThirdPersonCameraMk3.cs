@@ -178,7 +178,7 @@ public class ThirdPersonCameraMk3 : Discord.CameraMonoBehaviour
                 m_DesiredOrientation.w *= -1.0f;
             }
 
-            Quaternion orientationErrorQuat = Quaternion.Inverse(m_Body.rotation) * m_DesiredOrientation;
+            Quaternion orientationErrorQuat = m_DesiredOrientation * Quaternion.Inverse(m_Body.rotation);
             Vector3 Axis;
             float Angle;
             orientationErrorQuat.ToAngleAxis(out Angle, out Axis);
