@@ -58,11 +58,14 @@ public class WindPit : MonoBehaviour
         {
             m_SuckVolume.gameObject.SetActive(true);
             m_BlowVolume.gameObject.SetActive(false);
+            m_BodyAttractor.gameObject.SetActive(true);
             m_SuckedBody = null;
 
             if (m_SuckEffect)
             {
                 m_SuckEffect.gameObject.SetActive(true);
+                var emission = m_SuckEffect.emission;
+                emission.enabled = true;
                 m_SuckEffect.Play();
             }
         }

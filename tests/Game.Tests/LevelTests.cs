@@ -403,6 +403,11 @@ public class LevelTests
 			Assert.True(body.velocity.y >= pit.m_ImpulseStrength - 0.01f);
 			Assert.True(GameFixture.Run(() => pit.m_SuckVolume.gameObject.activeSelf && pit.m_SuckedBody == null, 60));
 			Assert.False(pit.m_BlowVolume.gameObject.activeSelf);
+			// Turned off during a jump-cancel's pause, it pulls again once back on.
+			pit.SendMessage("OnPlayerJump");
+			go.SetActive(false);
+			go.SetActive(true);
+			Assert.True(pit.m_BodyAttractor.isActiveAndEnabled);
 		}
 		finally
 		{
