@@ -34,7 +34,7 @@ namespace Discord
         private long m_FramesSinceFPSCheck = 0;
 
         private float m_LastSpikeSent = 0f;
-        private float m_TrackingFrequency = 5f;
+        private float m_TrackingInterval = 5f;
         #endregion
         //=====================================================================
         #region Public Functions
@@ -46,8 +46,8 @@ namespace Discord
         {
             while(true)
             {
-                // Each wait varies by up to 0.1 seconds either side of m_TrackingFrequency.
-                yield return YieldUtils.Seconds(m_TrackingFrequency + UnityEngine.Random.Range(-0.1f, 0.1f));
+                // Each wait varies by up to 0.1 seconds either side of m_TrackingInterval.
+                yield return YieldUtils.Seconds(m_TrackingInterval + UnityEngine.Random.Range(-0.1f, 0.1f));
                 if(PlayerSessionManager.Exists)
                     PlayerSessionManager.Instance.SendTrackingPerPlayer("fps", true, (int)m_CurrentFPS, 0, 0);
             }
@@ -113,8 +113,8 @@ namespace Discord
                 // [fps_critical_spike] tracking event for 200ms+ spikes
                 m_CriticalSpikes++;
                 // Critical and ordinary spike reports share one cooldown, so at most one is sent
-                // per m_TrackingFrequency seconds of game time.
-                if (PlayerSessionManager.Exists && Time.time-m_LastSpikeSent > m_TrackingFrequency)
+                // per m_TrackingInterval seconds of game time.
+                if (PlayerSessionManager.Exists && Time.time-m_LastSpikeSent > m_TrackingInterval)
                 {
                     m_LastSpikeSent = Time.time;
                     PlayerSessionManager.Instance.SendTrackingPerPlayer("fps_critical_spike", true, (int)milliseconds, (int)m_CriticalSpikes, 0);
@@ -125,7 +125,7 @@ namespace Discord
                 // [fps_spike] tracks 50ms+ spikes one at a time instead of cumulative time.
                 long milliseconds = diffTicks / (Stopwatch.Frequency / 1000);
                 m_Spikes++;
-                if (PlayerSessionManager.Exists && Time.time-m_LastSpikeSent > m_TrackingFrequency)
+                if (PlayerSessionManager.Exists && Time.time-m_LastSpikeSent > m_TrackingInterval)
                 {
                     m_LastSpikeSent = Time.time;
                     PlayerSessionManager.Instance.SendTrackingPerPlayer("fps_spike", true, (int)milliseconds, (int)m_Spikes, 0);

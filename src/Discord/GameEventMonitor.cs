@@ -158,10 +158,10 @@ namespace Discord
       }
 
       StringIndexedSet eventNames = TempObjects.Get<StringIndexedSet>();
-      StringIndexedSet valuNnames = TempObjects.Get<StringIndexedSet>();
+      StringIndexedSet valueNames = TempObjects.Get<StringIndexedSet>();
 
       eventNames.Clear();
-      valuNnames.Clear();
+      valueNames.Clear();
 
       int count = monos.Count;
       for (int m = 0; m < count; ++m)
@@ -215,7 +215,7 @@ namespace Discord
             if (evt != null)
             {
               evt.Connect(this, name);
-              valuNnames.AddUnique(name);
+              valueNames.AddUnique(name);
             }
           }
           else if (t == typeof(GameFloatValue))
@@ -232,7 +232,7 @@ namespace Discord
             if (evt != null)
             {
               evt.Connect(this, name);
-              valuNnames.AddUnique(name);
+              valueNames.AddUnique(name);
             }
           }
           else if (t == typeof(GameEventDictionary))
@@ -263,10 +263,10 @@ namespace Discord
       m_EventNames.Clear();
       m_ValueNames.Clear();
       m_EventNames.AddRange(eventNames.List);
-      m_ValueNames.AddRange(valuNnames.List);
+      m_ValueNames.AddRange(valueNames.List);
 
-      valuNnames.Clear();
-      TempObjects.Release<StringIndexedSet>(valuNnames);
+      valueNames.Clear();
+      TempObjects.Release<StringIndexedSet>(valueNames);
 
       eventNames.Clear();
       TempObjects.Release<StringIndexedSet>(eventNames);

@@ -195,13 +195,13 @@ namespace Discord
           for (int z = minZ; z <= maxZ; ++z)
           {
             uint hash = GetHash(x, z);
-            List<ObjectInfo<T>> buckets = null;
-            if (m_ProbedHashes.Add(hash) && m_HashedGrid.TryGetValue(hash, out buckets) == true)
+            List<ObjectInfo<T>> bucket = null;
+            if (m_ProbedHashes.Add(hash) && m_HashedGrid.TryGetValue(hash, out bucket) == true)
             {
-              int count = buckets.Count;
+              int count = bucket.Count;
               for (int o = 0; o < count; ++o)
               {
-                Vector3 p = position - buckets[o].m_Position;
+                Vector3 p = position - bucket[o].m_Position;
                 if (ignoreY == true)
                 {
                   p.y = 0.0f;
@@ -210,7 +210,7 @@ namespace Discord
                 float dotp = p.sqrMagnitude;
                 if (dotp <= sq)
                 {
-                  result.Add(buckets[o].m_Object);
+                  result.Add(bucket[o].m_Object);
                 }
               }
             }

@@ -141,18 +141,18 @@ namespace Discord{
 		/// if any of them returned true.
 		/// </summary>
 		public void SignalCancelEvent(){
-			bool HandleCancel = false;
+			bool cancelHandled = false;
 			int count = m_ActiveMenus.Count;
 			for (int i = 0;i<count;i++){
 				MenuHandler menu = m_ActiveMenus [i];
 				if (menu != null) {
 					if (menu.gameObject.activeInHierarchy) {
-						HandleCancel |= menu.OnCancel ();
+						cancelHandled |= menu.OnCancel ();
 					}
 				}
 			}
 
-			if (HandleCancel && m_OnMenuCancel != null) {
+			if (cancelHandled && m_OnMenuCancel != null) {
 				m_OnMenuCancel.Invoke ();
 			}
 		}

@@ -169,8 +169,7 @@ namespace Discord
                 // count is allowed in that mode.
                 if (m_VertCount > 0 || m_IndicesAreReferences)
                 {
-                    int TrisArraySize = (m_PolyCount * 3);
-                    int[] tris = new int[TrisArraySize];
+                    int[] tris = new int[m_PolyCount * 3];
 
                     if(m_IndicesAreReferences)
                     {
@@ -183,11 +182,11 @@ namespace Discord
                     {
                         for (int i = 0; i < m_PolyCount; ++i)
                         {
-                            MeshTriangleIndex Verts = m_Index[i];
+                            MeshTriangleIndex triangle = m_Index[i];
                             int n = i * 3;
-                            tris[n] = Verts.v0;
-                            tris[n + 1] = Verts.v1;
-                            tris[n + 2] = Verts.v2;
+                            tris[n] = triangle.v0;
+                            tris[n + 1] = triangle.v1;
+                            tris[n + 2] = triangle.v2;
                         }
                     }
                     
@@ -494,8 +493,8 @@ namespace Discord
                 go.transform.position = VectorUtils.zero3;
                 go.transform.rotation = Quaternion.identity;
 
-                var invScale = m_Parent.transform.localScale;
-                go.transform.localScale = new Vector3(1f / invScale.x, 1f / invScale.y, 1f / invScale.z);
+                var parentScale = m_Parent.transform.localScale;
+                go.transform.localScale = new Vector3(1f / parentScale.x, 1f / parentScale.y, 1f / parentScale.z);
 
 
                 MeshFilter mf = ExtendedMonoBehaviour.CheckForOrAddComponent<MeshFilter>(go, true);
@@ -578,9 +577,9 @@ namespace Discord
         {
             GenerateSubmesh();
 
-            int SubmessCount = m_SubMeshIndex;
+            int subMeshCount = m_SubMeshIndex;
 
-            string nextMeshName = m_Parent.name + "_sub" + m_Append + SubmessCount.ToString();
+            string nextMeshName = m_Parent.name + "_sub" + m_Append + subMeshCount.ToString();
             GameObject nextmeshgo = GetChildGameObject(nextMeshName);
             // The walk stops at the first missing name, so children past a gap in numbering are
             // not hidden.
@@ -592,15 +591,15 @@ namespace Discord
                     mr.enabled = false;
                 }
 
-                SubmessCount++;
-                nextMeshName = m_Parent.name + "_sub" + m_Append + SubmessCount.ToString();
+                subMeshCount++;
+                nextMeshName = m_Parent.name + "_sub" + m_Append + subMeshCount.ToString();
                 nextmeshgo = GetChildGameObject(nextMeshName);
             }
-            SubmessCount = m_SubMeshIndex;
+            subMeshCount = m_SubMeshIndex;
 
             m_SubMeshIndex = 0;
 
-            return SubmessCount;
+            return subMeshCount;
         }
         #endregion
 

@@ -117,7 +117,7 @@ namespace Discord {
 		/// </summary>
 		public void ValidateState() {
 			if( IsCombined ) {
-				bool erase = true;
+				bool keepState = true;
 				switch(m_CombineType) {
 				case CombineType.ReuseSingleMesh:
 				case CombineType.SingleMaterialBig:
@@ -125,11 +125,11 @@ namespace Discord {
 				case CombineType.MultiMaterialBig:
 					Transform t = FindTransformInChildrenOnly( transform, "Combined" );
 					if( t == null ) {
-						erase = false;
+						keepState = false;
 					}
 					break;
 				}
-				if( !erase ) {
+				if( !keepState ) {
 					m_CombineType = CombineType.NotCombined;
 				}
 

@@ -1158,19 +1158,19 @@ public class MeshMarcher
       if (m_IndexCache[startVert,endVert] != -1)
         return m_IndexCache[startVert,endVert];
       
-      int marcher = endVert;
-      int normer = startVert;
-      if (marcher < normer) {
-        int swap = normer;
-        normer = marcher;
-        marcher = swap;
+      int high = endVert;
+      int low = startVert;
+      if (high < low) {
+        int swap = low;
+        low = high;
+        high = swap;
       }
       
-      int edgeVert = normer ^ marcher;
+      int edgeVert = low ^ high;
       
-      int vx = m_x + (normer & 1);
-      int vy = m_y + ((normer & 2) >> 1);
-      int vz = m_z + ((normer & 4) >> 2);
+      int vx = m_x + (low & 1);
+      int vy = m_y + ((low & 2) >> 1);
+      int vz = m_z + ((low & 4) >> 2);
       
       int ox = edgeVert & 1;
       int oy = (edgeVert & 2) >> 1;
@@ -1184,15 +1184,15 @@ public class MeshMarcher
       
       // The id is stored under the sorted pair. A lookup in the reverse order misses the cache and
       // recomputes the same index.
-      m_IndexCache[normer,marcher] = index;
+      m_IndexCache[low,high] = index;
       
       
       // The position is computed only once per march. Normals are reset at that moment, so faces
       // accumulate into a clean sum.
       if (m_VertMapFlag[index] != m_CurrentFlag)
       {
-        float ratio = m_Marcher.GetRatio(normer, marcher, ref m_Grid);
-        m_VertMapPos[index] = m_BasePos + Vector3.Lerp(m_CellVerts[normer], m_CellVerts[marcher], ratio);
+        float ratio = m_Marcher.GetRatio(low, high, ref m_Grid);
+        m_VertMapPos[index] = m_BasePos + Vector3.Lerp(m_CellVerts[low], m_CellVerts[high], ratio);
         m_VertMapNorm[index] = VectorUtils.zero3;
         m_VertMapFlag[index] = m_CurrentFlag;
       }
@@ -1256,9 +1256,9 @@ public class MeshMarcher
     CellState[,,] cellStates = new CellState[m_SubStepStop,m_SubStepStop,m_SubStepStop];
     
     Vector3 pt0;
-    int maxStartPos = 0;
+    int startIndex = 0;
 
-    while (m_Data.GetStartPos(maxStartPos, out pt0)) {
+    while (m_Data.GetStartPos(startIndex, out pt0)) {
 
       Vector3 scaled = m_Scale * m_SubScale;
       
@@ -1271,7 +1271,7 @@ public class MeshMarcher
       
       AddToPending(pending, cellStates, startx, starty, startz);
       
-      maxStartPos++;
+      startIndex++;
     }
     
     while (pending.Count > 0)

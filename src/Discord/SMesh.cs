@@ -1114,10 +1114,10 @@ namespace Discord
 
                 for (int i = 0; i < 3; ++i)
                 {
-                    Edge f0 = iter.GetEdge(i);
-                    Edge f1 = iter.GetBorderEdge(i);
+                    Edge edge = iter.GetEdge(i);
+                    Edge borderEdge = iter.GetBorderEdge(i);
 
-                    if (f0.v0 == f1.v0 && f0.v1 == f1.v1)
+                    if (edge.v0 == borderEdge.v0 && edge.v1 == borderEdge.v1)
                         ++flipped;
                 }
 
@@ -1325,10 +1325,10 @@ namespace Discord
                                         // ratio changes least is chosen.
                                         if (angleRangeRatioDst < (angleRangeRatioSrc * 1.5f))
                                         {
-                                            int numEndVerts = endVert.info.m_Faces.Length;
+                                            int endVertFaceCount = endVert.info.m_Faces.Length;
                                             // The far vertex gains a face from the turn, so it
                                             // must stay under the threshold.
-                                            if (numEndVerts < thresh)
+                                            if (endVertFaceCount < thresh)
                                             {
                                                 if (angleRatioDelta < bestAngleRatioDelta)
                                                 {

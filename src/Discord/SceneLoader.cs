@@ -137,7 +137,7 @@ namespace Discord
 							builder.AddJob( nested.BuildThis );
 						}
 
-						// Builds at most 30 jobs per frame to spread the cost across frames.
+						// Works on the jobs for about 30 ms a frame to spread the cost across frames.
 						while ( builder.DoSomeJobs( 30 ) )
 						{
 							yield return null;

@@ -110,8 +110,8 @@ public class SoundEngine : DiscordSystem<SoundEngine>
         else 
         {
             // Must adjust time to move into milliseconds.
-            int kimeInms = (int)(time * 1000.0f);
-            AkSoundEngine.SetRTPCValue(RTPCName, value, null, kimeInms);
+            int timeInMs = (int)(time * 1000.0f);
+            AkSoundEngine.SetRTPCValue(RTPCName, value, null, timeInMs);
         }
     }
 

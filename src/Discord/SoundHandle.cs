@@ -65,7 +65,7 @@ public class SoundHandle : DListNode<SoundHandle>
             AudioInterruption	        = 0x22000000,
     };
 	
-	bool m_EniroAware = true;
+	bool m_EnvironmentAware = true;
 	/// <summary>
 	/// EndOfEvent by default, so the engine's callback reaches OnStopPlaying, which releases the
 	/// source and fires the completion delegates.
@@ -124,7 +124,7 @@ public class SoundHandle : DListNode<SoundHandle>
 	{
 		if (m_TempSource == null)
 		{
-			m_TempSource = AKTempSourceManager.GetSource(m_EniroAware, m_TrackedObject, name);
+			m_TempSource = AKTempSourceManager.GetSource(m_EnvironmentAware, m_TrackedObject, name);
 			m_PlayCookie = new object();
 			UpdateTransform();
 		}
@@ -179,12 +179,12 @@ public class SoundHandle : DListNode<SoundHandle>
 
 	public void SetEnvironmentalAware(bool value) 
 	{
-		if (value != m_EniroAware)
+		if (value != m_EnvironmentAware)
 		{
-			m_EniroAware = value;
+			m_EnvironmentAware = value;
 			if (m_TempSource != null)
 			{
-				m_TempSource.SetEnvironmentalAware(m_EniroAware);
+				m_TempSource.SetEnvironmentalAware(m_EnvironmentAware);
 			}
 		}
 	}
@@ -319,8 +319,8 @@ public class SoundHandle : DListNode<SoundHandle>
 			else 
 			{
 				// Must adjust time to move into milliseconds.
-				int kimeInms = (int)(time * 1000.0f);
-				AKRESULT result = AkSoundEngine.SetRTPCValue(RTPCName, value, m_TempSource.SourceObject, kimeInms);
+				int timeInMs = (int)(time * 1000.0f);
+				AKRESULT result = AkSoundEngine.SetRTPCValue(RTPCName, value, m_TempSource.SourceObject, timeInMs);
 				CheckResult(result, "Unable to set RTPC value!");
 			}
 		}
