@@ -67,8 +67,7 @@ namespace Discord
 		public static List<T> FindAllObjects<T> (bool includeInactive)
 		{
 			List<T> output = new List<T> ();
-			var transforms = FindAllRootObjects ();
-			foreach (GameObject obj in transforms) {
+			foreach (GameObject obj in FindAllRootObjects ()) {
 				// Each root is searched with its children, so every matching component in a loaded
 				// scene is returned once. includeInactive also reaches disabled subtrees.
 				output.AddRange (obj.GetComponentsInChildren<T> (includeInactive));

@@ -50,7 +50,7 @@ namespace Discord
 
     public static GameObject InstantiateDisabled(this Transform folder, GameObject obj, Vector3 position = default(Vector3), Quaternion rotation = default(Quaternion))
     {
-      GameObject newObj = (GameObject)Object.Instantiate(obj, position, rotation, GetDisabledParent());
+      GameObject newObj = Object.Instantiate(obj, position, rotation, GetDisabledParent());
       newObj.SetActive(false);
       newObj.transform.SetParent(folder);
       // Replaces the "(Clone)" suffix the engine adds to copies.

@@ -9,8 +9,7 @@ namespace Discord
 	public class PlayerSessionManager : DiscordSystem<PlayerSessionManager>
 	{
 		/// <summary>
-		/// The session array built in Start has a hard-coded length of 6, so this limit and that
-		/// length must change together.
+		/// The length of the session array built in Start.
 		/// </summary>
 		private const int c_SessionLimit = 6;
 
@@ -444,7 +443,7 @@ namespace Discord
 		private void Start()
 		{
 			// Must be allocated before device callbacks start, because they index this array.
-			m_Sessions = new PlayerSession[6];
+			m_Sessions = new PlayerSession[c_SessionLimit];
 			InputSystem.ListenForPlayerDevice( OnNewPlayerDevice, OnPlayerDeviceChange );
 		}
 

@@ -167,13 +167,13 @@ namespace Discord
       // An empty or null test set counts as contained, even when this set is empty.
       if (count == 0 || this.Count == 0 && count == 0)
         return true;
-      return this.Data.Contains((ValueSet<string>) testSet.Data);
+      return this.Data.Contains(testSet.Data);
     }
 
     public bool Intersects(StringSet testSet)
     {
       // Throws when testSet is null, unlike Contains.
-      return this.Data.Data.Overlaps((IEnumerable<string>) testSet.Data.Data);
+      return this.Data.Data.Overlaps(testSet.Data.Data);
     }
 
     public IEnumerator<string> GetEnumerator()
