@@ -44,8 +44,7 @@ public class ExampleAvatar : PlayerSpecificMonoBehaviour
             m_Forward.Update(Time.deltaTime);
             
             transform.transform.position += (m_Move.Value * m_MaxSpeed * Time.deltaTime);
-            Quaternion rot = Quaternion.LookRotation(m_Forward.Value);
-            transform.rotation = rot;
+            transform.rotation = Quaternion.LookRotation(m_Forward.Value);
 
             m_Focus.m_forward = m_Forward.Value;
         }

@@ -20,8 +20,8 @@ public class ExamplePlayState : GameState
 
     void OnNewPlayer(PlayerSession player)
     {
-        GameObject view = UnityEngine.Object.Instantiate(m_PlayerViewPrefab) as GameObject;
-        GameObject avatar = UnityEngine.Object.Instantiate(m_PlayerAvatarPrefab) as GameObject;
+        GameObject view = UnityEngine.Object.Instantiate(m_PlayerViewPrefab);
+        GameObject avatar = UnityEngine.Object.Instantiate(m_PlayerAvatarPrefab);
 
         // Temp way to determine where the avatar should spawn
         SpawnLocation sl = SpawnLocation.GetRandomSpawnLocation();

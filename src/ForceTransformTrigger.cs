@@ -196,9 +196,8 @@ public class ForceTransformTrigger : Discord.ExtendedMonoBehaviour
 			}
 		}
 		
-		int bubbleCount = m_BubbleSet.Count;
 		// The bubble routine only stops once both the player and every bubble have left.
-		if (m_Player == null && bubbleCount == 0)
+		if (m_Player == null && m_BubbleSet.Count == 0)
 		{
 			StopKeepBubblesTransformed();
 		}

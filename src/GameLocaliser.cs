@@ -6,8 +6,7 @@ public class GameLocaliser : BootExtension
 {
     public override void PreBoot()
     {
-        UPlay uplay = Singleton<UPlay>.Instance;
-        SetLanguage(uplay.GetLanguageCode());
+        SetLanguage(Singleton<UPlay>.Instance.GetLanguageCode());
     }
 
     private static Dictionary<string, int> CountryMap;

@@ -592,8 +592,7 @@ public class MPBuildData
     {
         // Flattens x, y and z with x varying fastest. With 10 sectors in x and 5 in y, position
         // (3,2,1) gives 50 + 20 + 3 = 73.
-        int ret = (z * (m_XSectorCount * m_YSectorCount)) + (y * m_XSectorCount) + x;
-        return ret;
+        return (z * (m_XSectorCount * m_YSectorCount)) + (y * m_XSectorCount) + x;
     }
 
     void GetSectorPos(int id, out int x, out int y, out int z)

@@ -164,7 +164,7 @@ public partial class NestedPrefabScatter : NestedPrefabBase
 			{
 				// Modulo keeps a stored slot in range when the prefab array has shrunk since
 				// generation.
-				GameObject inst = (GameObject)transform.Instantiate( m_Prefabs[m_SpawnSlot[i] % m_Prefabs.Length], default(Vector3), default(Quaternion) );
+				GameObject inst = transform.Instantiate( m_Prefabs[m_SpawnSlot[i] % m_Prefabs.Length], default(Vector3), default(Quaternion) );
 
 				if (inst)
 				{

@@ -34,7 +34,7 @@ public class NodeFollower : NodeAnimator
 			m_BoxCollider = GetComponent<BoxCollider>();
 			// Ground checks hit both the Terrain and Sand layers.
 			m_TerrainMask = (LayerMask)((1 << LayerMask.NameToLayer("Terrain")) | (1 << LayerMask.NameToLayer("Sand")));
-			m_Avatar = GetComponentInParent<Avatar>() as Avatar;
+			m_Avatar = GetComponentInParent<Avatar>();
 			
 			if (m_NodeToFollow == null)
 				m_NodeToFollow = transform.parent;
@@ -89,7 +89,7 @@ public class NodeFollower : NodeAnimator
 
 			for (int i = 0; i < attractorCount; ++i)
 			{
-				BubbleAttractor attr = nodeFollowers[i].GetComponent<BubbleAttractor>() as BubbleAttractor;
+				BubbleAttractor attr = nodeFollowers[i].GetComponent<BubbleAttractor>();
 
 				if (attr && attr.m_Genus == genus)
 				{
@@ -218,11 +218,9 @@ public class NodeFollower : NodeAnimator
 			}
 			else
 			{
-				var followSpeed = m_FollowSpeed;
-				
 				// The blend factor is clamped to 1, so a large time step never overshoots the
 				// target.
-				newPosition = Vector3.Lerp(newPosition, targetPos, Mathf.Clamp01(deltaTime * followSpeed));
+				newPosition = Vector3.Lerp(newPosition, targetPos, Mathf.Clamp01(deltaTime * m_FollowSpeed));
 			}
 
 

@@ -36,19 +36,16 @@ namespace Discord
 			{
 				if(string.IsNullOrEmpty(m_SourceName))
 				{
-					string err = "Line "+m_CurrToken.m_Line+" : "+ text;
-					m_Errors.Add(err);
+					m_Errors.Add("Line "+m_CurrToken.m_Line+" : "+ text);
 				}
 				else
 				{
-					string err = m_SourceName+"(Line "+ m_CurrToken.m_Line+") : " + text;
-					m_Errors.Add(err);
+					m_Errors.Add(m_SourceName+"(Line "+ m_CurrToken.m_Line+") : " + text);
 				}
 			}
 			else
 			{
-				string err=  text;
-				m_Errors.Add(err);
+				m_Errors.Add(text);
 			}
 		}
 
