@@ -50,11 +50,11 @@ public class EyeCopier : MonoBehaviour
 
             if (m_Avatar.State.Check(AvatarStateFlag.Dropping))
             {
-                PlayerSession nearsetPlayerSession = PlayerSessionManager.GetNearestPlayer(transform.position);
+                PlayerSession nearestPlayerSession = PlayerSessionManager.GetNearestPlayer(transform.position);
 
-                if (nearsetPlayerSession)
+                if (nearestPlayerSession)
                 {
-                    Camera referenceCamera = nearsetPlayerSession.GetView().CamManager.ReferenceCamera;
+                    Camera referenceCamera = nearestPlayerSession.GetView().CamManager.ReferenceCamera;
                     if (referenceCamera != null)
                     {
                         Vector3 direction = referenceCamera.transform.forward;

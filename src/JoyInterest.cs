@@ -223,17 +223,17 @@ public class JoyInterest : PlayerSpecificMonoBehaviour
 
 			// Calculate stats
 
-			float minMax		= 0;
-			float minDunn		= float.MaxValue;
+			float maxDistance		= 0;
+			float minDistance		= float.MaxValue;
 
 			for (int i=0; i<count; i++)
 			{
-				float dunn = Vector3.Distance( potential[i].transform.position, transform.position );
+				float distance = Vector3.Distance( potential[i].transform.position, transform.position );
 
-				scores.Add (dunn * potential[i].m_ScoreMultiplier );
+				scores.Add (distance * potential[i].m_ScoreMultiplier );
 
-				minDunn = Mathf.Min( minDunn, dunn );
-				minMax = Mathf.Max( minMax, dunn );
+				minDistance = Mathf.Min( minDistance, distance );
+				maxDistance = Mathf.Max( maxDistance, distance );
 			}
 
 			// Normalise...
@@ -241,9 +241,9 @@ public class JoyInterest : PlayerSpecificMonoBehaviour
 			float total = 0;
 			for (int i=0; i<count; i++)
 			{
-				// Take distance from minMax and add minDunn to get score value adjustad for distance...
+				// Take distance from maxDistance and add minDistance to get score value adjustad for distance...
 
-				scores[i] = minMax - scores[i] + minDunn;
+				scores[i] = maxDistance - scores[i] + minDistance;
 				total += scores[i];
 			}
 

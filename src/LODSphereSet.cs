@@ -86,14 +86,14 @@ public class LODSphereSet
 		if (m_StateJobs.Count > 0)
 		{
 			Stopwatch sw = Stopwatch.StartNew();
-			long ms = 1000;
+			long budgetMicroseconds = 1000;
 
 			// Ticks per microsecond times 1000, so the budget is about one millisecond.
-			long ticksPerms = Stopwatch.Frequency / 1000000 * ms;
+			long budgetTicks = Stopwatch.Frequency / 1000000 * budgetMicroseconds;
 
 			long start = sw.ElapsedTicks;
 			long elapsed = start;
-			while(elapsed - start < ticksPerms && m_StateJobs.Count > 0)
+			while(elapsed - start < budgetTicks && m_StateJobs.Count > 0)
 			{
 				elapsed = sw.ElapsedTicks;
 				ExpectedState s = m_StateJobs.Root;

@@ -121,7 +121,7 @@ public class LevelExitHandler : MonoBehaviour
 			m_BubbleState = new List< BubbleEffectState >( m_LevelBubbleCount );
 
 			// One state per bubble, each starting on the unit sphere with a curl-noise velocity.
-			for ( int i = m_LevelBubbleCount, l = 0; l < i; ++l )
+			for ( int count = m_LevelBubbleCount, i = 0; i < count; ++i )
 			{
 				BubbleEffectState	newState = new BubbleEffectState();
 
@@ -231,12 +231,12 @@ public class LevelExitHandler : MonoBehaviour
 			Vector3		localForce = VectorUtils.zero3;
 			for ( int j = 0; j < 6; ++j )
 			{
-				int		oldBestBubble = m_BubbleState[i].m_Local[j];
+				int		neighbour = m_BubbleState[i].m_Local[j];
 
 				// Sometimes points on the edge might not have 6 close bubbles.
-				if ( oldBestBubble != -1 )
+				if ( neighbour != -1 )
 				{
-					Vector3 diff = m_BubbleState[i].m_Position - m_BubbleState[oldBestBubble].m_Position;
+					Vector3 diff = m_BubbleState[i].m_Position - m_BubbleState[neighbour].m_Position;
 					// Repulsion falls with squared distance and is capped at 1, e.g. distance 0.2
 					// gives 0.01/0.04 = 0.25.
 					float forceForPosition = Mathf.Clamp01( 0.01f / diff.sqrMagnitude );
@@ -248,14 +248,14 @@ public class LevelExitHandler : MonoBehaviour
 			// Fifth power keeps the flattening push tiny near the equator and strong near the
 			// poles, e.g. y 0.5 gives about 0.03.
 			a = a * a * a * a * a;
-			float xzForceMultiple = Mathf.Sign( m_BubbleState[i].m_Position.y ) * -a * m_FlattenForceScale;
-			localForce.y += xzForceMultiple;
+			float yForce = Mathf.Sign( m_BubbleState[i].m_Position.y ) * -a * m_FlattenForceScale;
+			localForce.y += yForce;
 
 			float x, y, z;
 			Vector3 v = m_BubbleState[i].m_Position * 0.25f;
 			CurlNoise.OctaveCurl3D( v.x, v.y + m_TotalTime * 0.25f, v.z, out x, out y, out z, 0.75f, 4 );
-			Vector3 block = new Vector3( x, y, z );
-			localForce += block * m_MoveChaos;
+			Vector3 curl = new Vector3( x, y, z );
+			localForce += curl * m_MoveChaos;
 
 			// Only the tangential part is kept so the force slides bubbles over the sphere.
 			localForce = VectorUtils.ProjectOntoPlane( localForce, m_BubbleState[i].m_Position );
@@ -492,12 +492,12 @@ public class LevelExitHandler : MonoBehaviour
 	void UpdateBubblePositionsDuringGrace()
 	{
 		// Pull fades from full at the start of grace to nothing as it runs out.
-		float				flatten = m_DropGraceTime / m_GracePeriod;
+		float				graceRatio = m_DropGraceTime / m_GracePeriod;
 
 		List< BubbleInstance >	allBubbles = BubbleManager.Bubbles;
 		int					totalBubbles = allBubbles.Count;
 
-		float				notInsaneForce = m_SpinSpeedByExitTime.Evaluate( 0.0f ) * flatten;
+		float				notInsaneForce = m_SpinSpeedByExitTime.Evaluate( 0.0f ) * graceRatio;
 
 		// Capped by both the live bubble count and the state list size so indices stay valid.
 		int					applyingTimes = Mathf.Min( totalBubbles, m_LevelBubbleCount );
@@ -680,11 +680,11 @@ public class LevelExitHandler : MonoBehaviour
 
 				for ( int j = 0; j < 6; ++j )
 				{
-					int oldBestBubble = m_BubbleState[i].m_Local[j];
+					int neighbour = m_BubbleState[i].m_Local[j];
 
-					if ( oldBestBubble != -1 )
+					if ( neighbour != -1 )
 					{
-						Gizmos.DrawLine( m_FinalPosition + m_BubbleState[i].m_FinalPosition * radius, m_FinalPosition + m_BubbleState[oldBestBubble].m_FinalPosition * radius );
+						Gizmos.DrawLine( m_FinalPosition + m_BubbleState[i].m_FinalPosition * radius, m_FinalPosition + m_BubbleState[neighbour].m_FinalPosition * radius );
 					}
 				}
 			}

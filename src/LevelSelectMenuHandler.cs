@@ -131,7 +131,7 @@ public class LevelSelectMenuHandler : MenuHandler
         MenuManager.CloseAllMenus();
     }
 
-    private void GotoNiavety()
+    private void GotoNaivety()
     {
         GotoLevel(0);
     }
@@ -163,7 +163,7 @@ public class LevelSelectMenuHandler : MenuHandler
         }
         else if (name.Equals("Naivety"))
         {
-            FadeCloseMenuThenHandle(new VoidDelegate(GotoNiavety));
+            FadeCloseMenuThenHandle(new VoidDelegate(GotoNaivety));
         }
         else if (name.Equals("Excitement"))
         {

@@ -60,17 +60,17 @@ public class LightConnectionArc : ExtendedMonoBehaviour
 	/// <summary>
 	/// Expects a non-empty list; an empty one throws.
 	/// </summary>
-	private LightActivator SelectRandom(List<LightActivator> cols)
+	private LightActivator SelectRandom(List<LightActivator> lights)
 	{
-		int count = cols.Count;
+		int count = lights.Count;
 		if (count > 1)
 		{
 			int index = Random.Range(0, count);
-			return cols[index];
+			return lights[index];
 		}
 		else
 		{
-			return cols[0];
+			return lights[0];
 		}
 	}
 
@@ -162,7 +162,7 @@ public class LightConnectionArc : ExtendedMonoBehaviour
 		bool running = true;
 		bool first = true;
 		// A random start staggers the first refresh of the light list across many arcs.
-		int colliderUpdate = Random.Range(10, 50);
+		int lightRefreshCountdown = Random.Range(10, 50);
 		List<LightActivator> otherLights = new List<LightActivator>();
 		int count = 0;
 		while (running == true)
@@ -182,9 +182,9 @@ public class LightConnectionArc : ExtendedMonoBehaviour
 						yield return YieldUtils.Seconds((Random.value + 0.5f) * 2.0f);
 					}
 
-					if (colliderUpdate <= 0)
+					if (lightRefreshCountdown <= 0)
 					{
-						colliderUpdate = Random.Range(2, 5);
+						lightRefreshCountdown = Random.Range(2, 5);
 						otherLights.Clear();
 						// The other lit lights are rebuilt only every few arcs (2 to 4), not each
 						// time.
@@ -200,7 +200,7 @@ public class LightConnectionArc : ExtendedMonoBehaviour
 						yield return null;
 						count = otherLights.Count;
 					}
-					colliderUpdate--;
+					lightRefreshCountdown--;
 
 					if (count > 0)
 					{

@@ -160,7 +160,7 @@ public class LightCounter : ExtendedMonoBehaviour
 	//Keep track of active counters for counting
 	private void OnEnable()
 	{
-		// The static list holds only enabled counters, and CountLightCouters reads it to total up
+		// The static list holds only enabled counters, and CountLightCounters reads it to total up
 		// every puzzle in play.
 		s_AllCounters.Add(this);
 		TryFindFocus();
@@ -171,7 +171,7 @@ public class LightCounter : ExtendedMonoBehaviour
 		s_AllCounters.Remove(this);
 	}
 
-	private void CountLightCouters(out int activated, out int deactivated)
+	private void CountLightCounters(out int activated, out int deactivated)
 	{
 		activated = 0;
 		deactivated = 0;

@@ -35,16 +35,16 @@ public class LineRtpc : MonoBehaviour
 
     public static Vector3 ProjectPointLine(Vector3 point, Vector3 lineStart, Vector3 lineEnd) {
         Vector3 lhs = point - lineStart;
-        Vector3 vector2 = lineEnd - lineStart;
-        float magnitude = vector2.magnitude;
-        Vector3 rhs = vector2;
+        Vector3 lineDir = lineEnd - lineStart;
+        float magnitude = lineDir.magnitude;
+        Vector3 rhs = lineDir;
         if (magnitude > 1E-06f)
         {
-            rhs = (Vector3)(rhs / magnitude);
+            rhs = rhs / magnitude;
         }
         // Clamping keeps the result on the segment. A zero-length segment clamps to 0 and returns
         // lineStart.
-        float num2 = Mathf.Clamp(Vector3.Dot(rhs, lhs), 0f, magnitude);
-        return (lineStart + ((Vector3)(rhs * num2)));
+        float projectedLength = Mathf.Clamp(Vector3.Dot(rhs, lhs), 0f, magnitude);
+        return (lineStart + (rhs * projectedLength));
     }
 }

@@ -159,15 +159,15 @@ public class MidiPatternTrigger : MusicSyncMonoBehaviour
 	private void GetCandidates(Vector3 position, float radiusMin, float radiusMax)
 	{
 		List<MusicPulseResponder> list = Discord.TempObjects.Get<List<MusicPulseResponder>>();
-		List<MusicPulseResponder> list2 = Discord.TempObjects.Get<List<MusicPulseResponder>>();
+		List<MusicPulseResponder> typeResponders = Discord.TempObjects.Get<List<MusicPulseResponder>>();
 		int count = m_ResponderTypes.Count;
 		for (int i = 0; i < count; i++)
 		{
-			MusicPulseResponder.GetResponders(m_ResponderTypes[i], position, radiusMax, ref list2);
-			list.AddRange(list2);
+			MusicPulseResponder.GetResponders(m_ResponderTypes[i], position, radiusMax, ref typeResponders);
+			list.AddRange(typeResponders);
 		}
-		list2.Clear();
-		Discord.TempObjects.Release(list2);
+		typeResponders.Clear();
+		Discord.TempObjects.Release(typeResponders);
 		// Both lists are rebuilt from scratch with the same contents on every call.
 		m_Candidates.Clear();
 		m_PreCandidates.Clear();
@@ -180,12 +180,12 @@ public class MidiPatternTrigger : MusicSyncMonoBehaviour
 			{
 				continue;
 			}
-			bool flag = false;
+			bool eligible = false;
 			if (m_IgnoreVisibility || musicPulseResponder.Visible)
 			{
-				flag = true;
+				eligible = true;
 			}
-			if (flag)
+			if (eligible)
 			{
 				m_Candidates.Add(musicPulseResponder);
 				m_PreCandidates.Add(musicPulseResponder);
@@ -198,46 +198,46 @@ public class MidiPatternTrigger : MusicSyncMonoBehaviour
 	private void ClaimUnlockedLayerObjects(bool claim)
 	{
 		List<MusicPulseResponder> list = Discord.TempObjects.Get<List<MusicPulseResponder>>();
-		List<ClaimableObject> list2 = Discord.TempObjects.Get<List<ClaimableObject>>();
+		List<ClaimableObject> claimables = Discord.TempObjects.Get<List<ClaimableObject>>();
 		int count = m_ResponderTypes.Count;
 		for (int i = 0; i < count; i++)
 		{
 			MusicPulseResponder.GetAllResponders(m_ResponderTypes[i], ref list);
 			for (int j = 0; j < list.Count; j++)
 			{
-				// Unity fills list2 afresh for each responder, including components on the
+				// Unity fills claimables afresh for each responder, including components on the
 				// responder's own object.
-				list[j].GetComponentsInChildren(list2);
-				int count2 = list2.Count;
+				list[j].GetComponentsInChildren(claimables);
+				int count2 = claimables.Count;
 				for (int k = 0; k < count2; k++)
 				{
 					if (claim)
 					{
-						list2[k].Claim(base.gameObject, false);
+						claimables[k].Claim(base.gameObject, false);
 					}
 					else
 					{
-						list2[k].Unclaim(base.gameObject, false);
+						claimables[k].Unclaim(base.gameObject, false);
 					}
 				}
 			}
 		}
 		list.Clear();
 		Discord.TempObjects.Release(list);
-		list2.Clear();
-		Discord.TempObjects.Release(list2);
+		claimables.Clear();
+		Discord.TempObjects.Release(claimables);
 	}
 
 	private void UpdateCandidates(MusicSync musicSync)
 	{
 		// A missing MusicSync counts as locked, so an earlier claim is released.
-		bool flag = musicSync != null && musicSync.WwiseStateUnlocked(m_PulseState);
+		bool unlocked = musicSync != null && musicSync.WwiseStateUnlocked(m_PulseState);
 		// Claims change only when the state flips, so the once-a-second refresh does not claim or
 		// release the same objects again.
-		if (flag != m_IsOn)
+		if (unlocked != m_IsOn)
 		{
-			ClaimUnlockedLayerObjects(flag);
-			m_IsOn = flag;
+			ClaimUnlockedLayerObjects(unlocked);
+			m_IsOn = unlocked;
 		}
 		// Candidates refresh whether or not the layer is unlocked.
 		GetCandidates(base.transform.position, 0f, m_MaxDistance);
@@ -263,13 +263,13 @@ public class MidiPatternTrigger : MusicSyncMonoBehaviour
 			int result = -1;
 			// Starting at MaxValue makes the first candidate win at once; the strict comparison
 			// keeps the earlier index on ties.
-			float num = float.MaxValue;
+			float closestDistSq = float.MaxValue;
 			for (int i = 0; i < count; i++)
 			{
-				float num2 = Discord.VectorUtils.DistanceSq(base.transform.position, candidates[i].gameObject.transform.position);
-				if (num2 < num)
+				float distSq = Discord.VectorUtils.DistanceSq(base.transform.position, candidates[i].gameObject.transform.position);
+				if (distSq < closestDistSq)
 				{
-					num = num2;
+					closestDistSq = distSq;
 					result = i;
 				}
 			}
@@ -321,18 +321,18 @@ public class MidiPatternTrigger : MusicSyncMonoBehaviour
 		candidates.Clear();
 		if (m_SinglePick)
 		{
-			int num = -1;
+			int pick = -1;
 			if (m_ResponderPick == ResponderType.Random)
 			{
-				num = GetRandomCandidate(ref m_PreCandidates);
+				pick = GetRandomCandidate(ref m_PreCandidates);
 			}
 			else if (m_ResponderPick == ResponderType.Closest)
 			{
-				num = GetClosestCandidate(ref m_PreCandidates);
+				pick = GetClosestCandidate(ref m_PreCandidates);
 			}
-			if (num != -1)
+			if (pick != -1)
 			{
-				candidates.Add(m_PreCandidates[num]);
+				candidates.Add(m_PreCandidates[pick]);
 			}
 		}
 		else if (m_PreCandidates.Count > m_MaximumCandidates)
@@ -343,18 +343,18 @@ public class MidiPatternTrigger : MusicSyncMonoBehaviour
 			// candidates and a maximum of 4, Closest yields the four nearest, nearest first.
 			for (int i = 0; i < m_MaximumCandidates; i++)
 			{
-				int num2 = -1;
+				int pick = -1;
 				if (m_ResponderPick == ResponderType.Random)
 				{
-					num2 = GetRandomCandidate(ref list);
+					pick = GetRandomCandidate(ref list);
 				}
 				else if (m_ResponderPick == ResponderType.Closest)
 				{
-					num2 = GetClosestCandidate(ref list);
+					pick = GetClosestCandidate(ref list);
 				}
-				MusicPulseResponder item = list[num2];
+				MusicPulseResponder item = list[pick];
 				candidates.Add(item);
-				list.RemoveAt(num2);
+				list.RemoveAt(pick);
 			}
 			list.Clear();
 			Discord.TempObjects.Release(list);

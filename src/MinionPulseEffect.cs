@@ -15,7 +15,7 @@ public class MinionPulseEffect : MonoBehaviour {
 	private bool m_Pulsing;
 	
 	private float m_PulseStartTime;
-	private GameObject m_PulseLineRenderer;
+	private GameObject m_PulseLineObject;
 	private LineRenderer m_PulseLine;
 	private Vector3 m_PulseOriginalScale = Discord.VectorUtils.one3;
 	private CoinMinionSpawner m_minion;
@@ -92,11 +92,11 @@ public class MinionPulseEffect : MonoBehaviour {
 	
 	void UpdateRatio()
 	{
-		if(m_PulseLineRenderer == null && Discord.Singleton<MusicSync>.Instance.m_LightPulseMaterial != null)
+		if(m_PulseLineObject == null && Discord.Singleton<MusicSync>.Instance.m_LightPulseMaterial != null)
 		{
-			m_PulseLineRenderer = new GameObject("MinionLineRenderer");
-			m_PulseLineRenderer.transform.SetParent(transform, false);
-			m_PulseLine = m_PulseLineRenderer.AddComponent<LineRenderer>() as LineRenderer;
+			m_PulseLineObject = new GameObject("MinionLineRenderer");
+			m_PulseLineObject.transform.SetParent(transform, false);
+			m_PulseLine = m_PulseLineObject.AddComponent<LineRenderer>();
 			
 			m_PulseLine.material = Discord.Singleton<MusicSync>.Instance.m_LightPulseMaterial;
 			m_PulseLine.startWidth = m_PulseLightWidth * 3;
@@ -113,14 +113,14 @@ public class MinionPulseEffect : MonoBehaviour {
 			{		
 				m_PulseLine.enabled = true;
 				Color startColor = m_PulseLightColor;
-				// pulseRatio is the elapsed fraction, 0 to 1, so the line grows while alpha and
+				// elapsedRatio is the elapsed fraction, 0 to 1, so the line grows while alpha and
 				// width shrink.
-				float pulseRatio = (1 - PulseRatio);
+				float elapsedRatio = (1 - PulseRatio);
 				startColor.a = PulseRatio * 0.25f;
 				// The line reaches twice as far along up as down; with width 0.5 at half time it
 				// spans -2.475 to +4.95.
-				Vector3 start = transform.position - (transform.up * m_PulseLightWidth * 9f * (pulseRatio + 0.05f));
-				Vector3 end = transform.position + (transform.up * m_PulseLightWidth * 18f * (pulseRatio + 0.05f));
+				Vector3 start = transform.position - (transform.up * m_PulseLightWidth * 9f * (elapsedRatio + 0.05f));
+				Vector3 end = transform.position + (transform.up * m_PulseLightWidth * 18f * (elapsedRatio + 0.05f));
 				
 				m_PulseLine.startColor = startColor;
 				m_PulseLine.endColor = startColor;
@@ -133,7 +133,7 @@ public class MinionPulseEffect : MonoBehaviour {
 				{
 					// Rises steeply over the first tenth, then falls back: at 0.05 it is 0.5, at
 					// 0.5 it is 0.55, at 1 it is 0.
-					float scaleFactor = Mathf.Min(pulseRatio * 10, (1 - pulseRatio) * 1.1f);
+					float scaleFactor = Mathf.Min(elapsedRatio * 10, (1 - elapsedRatio) * 1.1f);
 					float x_Scale = 1.0f + scaleFactor * 0.25f;
 					float y_Scale = 1.0f + scaleFactor;
 					float z_Scale = 1.0f + scaleFactor * 0.25f;

@@ -283,7 +283,7 @@ public class MoveController : PlayerSpecificMonoBehaviour
         Vector3 groundPointAtCurrentPosition = currentBodyCenter;
 
         bool didHitBall = GetClosestSphereHit(ray, RaycastDistance, m_LayerMask.value, ref hit);
-        float maxVelocityOverSlope = 0;
+        float maxRiseAhead = 0;
 
         if (didHitBall)
         {
@@ -309,13 +309,13 @@ public class MoveController : PlayerSpecificMonoBehaviour
 				if (GetClosestHit(ray, radius, m_SmoothLayerMask, ref hitAhead))
 				{
 					float testDelta = radius - hitAhead.distance;
-					if (testDelta > maxVelocityOverSlope)
+					if (testDelta > maxRiseAhead)
 					{
                         // Only ground flatter than the smoothing angle raises the target height,
                         // so walls are not counted.
                         if (hitAhead.normal.y > Mathf.Cos(m_MaxSmoothSlopeAngle * Mathf.Deg2Rad))
                         {
-						    maxVelocityOverSlope = testDelta;
+						    maxRiseAhead = testDelta;
                         }
 					}
 				}
@@ -323,7 +323,7 @@ public class MoveController : PlayerSpecificMonoBehaviour
 
             // The target height rises by the largest rise ahead, lifting the eye before it reaches
             // a bump.
-            ToFloorDistance += maxVelocityOverSlope;
+            ToFloorDistance += maxRiseAhead;
         }
 
 		Vector3 groundNormal = VectorUtils.up3;
@@ -397,11 +397,11 @@ public class MoveController : PlayerSpecificMonoBehaviour
                 {
                     if (m_AvatarCollider != null)
                     {
-                        float groundedFor = Time.time - m_OnAirStart;
+                        float airTime = Time.time - m_OnAirStart;
 
                         // Landing collisions fire only after at least the minimum air time, so
                         // brief hops stay silent.
-                        if (groundedFor > m_MinLandCollisionTime) 
+                        if (airTime > m_MinLandCollisionTime) 
                         {
                             m_AvatarCollider.TriggerVerticalCollision();
                         }
@@ -446,18 +446,18 @@ public class MoveController : PlayerSpecificMonoBehaviour
 
         // The horizontal part of the normal points downhill and produces a slide scaled by top
         // speed.
-        Vector3 planarVelocity = groundNormal;
-        planarVelocity.y = 0;
+        Vector3 downhill = groundNormal;
+        downhill.y = 0;
 
-        goalVelocity += maxVelocity * planarVelocity * m_SlipDownSlopeStrength;
+        goalVelocity += maxVelocity * downhill * m_SlipDownSlopeStrength;
 
         // On steep ground with no smoothing rise, uphill motion into the slope is removed and a
         // push downhill is added.
-        if (m_Avatar.State.Check(AvatarStateFlag.OnGround) && didHitBall && maxVelocityOverSlope <= 0 && groundNormal.y < Mathf.Cos(m_MaxSlopeAngle * Mathf.Deg2Rad))
+        if (m_Avatar.State.Check(AvatarStateFlag.OnGround) && didHitBall && maxRiseAhead <= 0 && groundNormal.y < Mathf.Cos(m_MaxSlopeAngle * Mathf.Deg2Rad))
         {
-            planarVelocity.Normalize();
+            downhill.Normalize();
 
-            goalVelocity -= planarVelocity * (Mathf.Min(Vector3.Dot(planarVelocity, goalVelocity), 0) - m_MaxSlopePenalty * maxVelocity);
+            goalVelocity -= downhill * (Mathf.Min(Vector3.Dot(downhill, goalVelocity), 0) - m_MaxSlopePenalty * maxVelocity);
         }
 
         Vector3 goalAdjustment = goalVelocity - m_Avatar.Body.velocity;
@@ -475,8 +475,8 @@ public class MoveController : PlayerSpecificMonoBehaviour
                     speedLimit *= m_OnAirInputMultiplier;
                 }
             }
-            float property = Mathf.Min(goalAdjustment.magnitude, speedLimit) / goalAdjustment.magnitude;
-            goalAdjustment *= property;
+            float scale = Mathf.Min(goalAdjustment.magnitude, speedLimit) / goalAdjustment.magnitude;
+            goalAdjustment *= scale;
         }
 
         goalAdjustment *= m_AccelerationScale;

@@ -160,9 +160,9 @@ public class MoveControllerWheel : PlayerSpecificMonoBehaviour
 
                 Vector3 groundNormal = VectorUtils.ProjectOntoPlane(m_Avatar.GroundNormal, VectorUtils.up3);
                 Vector3 avatarVelocity   = VectorUtils.ProjectOntoPlane(m_Avatar.GetVelocity(), VectorUtils.up3);
-                float   normalizedSpeed  = avatarVelocity.magnitude;
+                float   speed  = avatarVelocity.magnitude;
                 float   dotProduct       = Vector3.Dot(groundNormal, avatarVelocity);
-                float   hillEffectDecay  = Mathf.Exp(Time.deltaTime * -1.0f * (m_HillEffectDecay / (normalizedSpeed + 0.01f))) * m_HillEffectSum;
+                float   hillEffectDecay  = Mathf.Exp(Time.deltaTime * -1.0f * (m_HillEffectDecay / (speed + 0.01f))) * m_HillEffectSum;
                 hillEffectDecay += dotProduct * Time.deltaTime;
                 m_HillEffectSum = hillEffectDecay;
                 Vector3 desiredVelocity  = viewMappedInput * (maxSpeed * m_HillEffectByDistCurve.Evaluate(m_HillEffectSum));
@@ -207,7 +207,7 @@ public class MoveControllerWheel : PlayerSpecificMonoBehaviour
     }
 
     const int m_MaxSphereCastHits = 64;
-    RaycastHit[] m_SphereCastHits = new RaycastHit[64];
+    RaycastHit[] m_SphereCastHits = new RaycastHit[m_MaxSphereCastHits];
 
     bool GetClosestSphereHit(Ray ray, float maxDistance, int layerMask, ref RaycastHit result)
     {
@@ -309,7 +309,7 @@ public class MoveControllerWheel : PlayerSpecificMonoBehaviour
         float vertDisplace    = 0.0f;
         bool  collisionEyeGot = false;
         Vector3 hitPoint      = top;
-        bool  didHit          = GetClosestSphereHit(ray, rayCastLength, (int)m_LayerMask.value, ref hit);
+        bool  didHit          = GetClosestSphereHit(ray, rayCastLength, m_LayerMask.value, ref hit);
 
         float groundHeightEffect = 0.0f;
 
@@ -350,12 +350,12 @@ public class MoveControllerWheel : PlayerSpecificMonoBehaviour
         Vector3 newHitNormal = VectorUtils.up3;
         Vector3 groundVelocity = VectorUtils.zero3;
         Vector3 angularVelocity = VectorUtils.zero3;
-        float   jumpableMod = 1.0f;
+        float   groundWeight = 1.0f;
         m_Avatar.m_Forward.SetExternalAngularVelocity(VectorUtils.zero3);
         if (didHit)
         {
             newHitNormal = hit.normal;
-            jumpableMod = 0.5f;
+            groundWeight = 0.5f;
 
             if ( hit.rigidbody != null )
             {
@@ -368,7 +368,7 @@ public class MoveControllerWheel : PlayerSpecificMonoBehaviour
 
         if(m_Avatar.State.Check(AvatarStateFlag.Floating))
         {
-            groundVelocity += m_Avatar.WaterCurrent * jumpableMod;
+            groundVelocity += m_Avatar.WaterCurrent * groundWeight;
         }
 
         m_Avatar.m_Forward.SetExternalAngularVelocity(angularVelocity);
@@ -449,19 +449,19 @@ public class MoveControllerWheel : PlayerSpecificMonoBehaviour
             }
         }
 
-        Vector3 tempVec = newHitNormal;
-        tempVec.y = 0;
+        Vector3 downhill = newHitNormal;
+        downhill.y = 0;
 
         // Add extra desired velocity due to the slope.
-        finalDesiredVel += currentMaxSpeed * tempVec * m_SlipDownSlopeStrength;
+        finalDesiredVel += currentMaxSpeed * downhill * m_SlipDownSlopeStrength;
 
         if (!m_Avatar.State.Check(AvatarStateFlag.Jumping | AvatarStateFlag.Flying) && collisionEyeGot && groundHeightEffect <= 0.0f)
         {
             // Check max steering angle.
             if (newHitNormal.y < Mathf.Cos(m_MaxSlopeAngle * Mathf.Deg2Rad))
             {
-                tempVec.Normalize();
-                finalDesiredVel -= tempVec * (Mathf.Min(Vector3.Dot(tempVec, finalDesiredVel), 0.0f) - m_MaxSlopePenalty * currentMaxSpeed);
+                downhill.Normalize();
+                finalDesiredVel -= downhill * (Mathf.Min(Vector3.Dot(downhill, finalDesiredVel), 0.0f) - m_MaxSlopePenalty * currentMaxSpeed);
             }
         }
 

@@ -53,8 +53,8 @@ public class MusicPulseResponder : MusicSyncMonoBehaviour {
 				int newCapacity = Mathf.Max( 256, s_Capacity * 2 );
 				MusicPulseResponder[] newArray = new MusicPulseResponder[newCapacity];
 				if ( s_AllResponders != null ) {
-					for (int i = s_Capacity, c = 0; c < i; ++c) {
-						newArray[c] = s_AllResponders[c];
+					for (int count = s_Capacity, i = 0; i < count; ++i) {
+						newArray[i] = s_AllResponders[i];
 					}
 				}
 				s_AllResponders = newArray;
@@ -125,10 +125,10 @@ public class MusicPulseResponder : MusicSyncMonoBehaviour {
 				s_AllResponders[s_Count] = null;
 				responder.m_Linkage = -1;
 			} else {
-				MusicPulseResponder descheduledResponder = s_AllResponders[s_Count];
-				descheduledResponder.m_Linkage = responder.m_Linkage;
+				MusicPulseResponder movedResponder = s_AllResponders[s_Count];
+				movedResponder.m_Linkage = responder.m_Linkage;
 				responder.m_Linkage = -1;
-				s_AllResponders[descheduledResponder.m_Linkage] = descheduledResponder;
+				s_AllResponders[movedResponder.m_Linkage] = movedResponder;
 				s_AllResponders[s_Count] = null;
 			}
 			s_RespondersGrid.Remove( responder.m_AddedPosition, responder );

@@ -219,9 +219,9 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 		} else {
 
 			bool y2dMode = false;
-			List< MusicPulseResponder > gatheved = TempObjects.Get<List< MusicPulseResponder >>();
-			MusicPulseResponder.s_RespondersGrid.Query( transform.position, m_Range, gatheved, y2dMode );
-			int count = gatheved.Count;
+			List< MusicPulseResponder > gathered = TempObjects.Get<List< MusicPulseResponder >>();
+			MusicPulseResponder.s_RespondersGrid.Query( transform.position, m_Range, gathered, y2dMode );
+			int count = gathered.Count;
 			if ( m_Responders == null ) {
 				m_Responders = new List<ResponderHolder>();
 			} else {
@@ -229,7 +229,7 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 			}
 			int halfMax = m_DurationInBeats * 2;
 			for ( int i = 0; i < count; ++i ) {
-				MusicPulseResponder responder = gatheved[ i ];
+				MusicPulseResponder responder = gathered[ i ];
 				if ( responder ) {
 					Vector3 deltaPos = responder.transform.position - transform.position;
 					if ( y2dMode ) {
@@ -250,14 +250,14 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 						// offset 1 give pre 3 and trigger 4. Closer responders keep pre 0 and
 						// trigger 1.
 						if ( distance >= m_ZeroZone ) {
-							bool stop = true;
-							for ( int k = 1; k < halfMax + 1 && stop; ++k ) {
+							bool searching = true;
+							for ( int k = 1; k < halfMax + 1 && searching; ++k ) {
 								float timeRate = (float)k/(float)halfMax;
 								float currentSize = timeRate * m_Range;
 								if ( currentSize > distance ) {
 									holder.m_PreHalfIndex = Mathf.Max( k -1 - responder.m_PreHalfsOffset, 0 );
 									holder.m_HalfIndex = holder.m_PreHalfIndex + responder.m_PreHalfsOffset;
-									stop = false;
+									searching = false;
 								}
 							}
 						}
@@ -265,8 +265,8 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 					}
 				} 
 			}
-			gatheved.Clear();
-			TempObjects.Release( gatheved );
+			gathered.Clear();
+			TempObjects.Release( gathered );
 		}
 	}
 	void Trigger()

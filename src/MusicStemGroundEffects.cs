@@ -68,7 +68,7 @@ public class MusicStemGroundEffects : MusicSyncMonoBehaviour
 	MeshRenderer[] m_Meshes = null;
 	MusicStemSource m_Stem1 = null;
 	bool m_Valid = false;
-	float m_CurrPulseValu1 = 0.0f;
+	float m_CurrPulseValue = 0.0f;
 	int m_ApplyPos = 0;
 	Transform m_SpawnPosition = null;
 	Discord.SmoothFloat m_SmoothBubbleCount = new Discord.SmoothFloat(1.0f, 0.0f);
@@ -147,9 +147,9 @@ public class MusicStemGroundEffects : MusicSyncMonoBehaviour
 			// The factor is close to 1 at normal frame times, e.g. 16 ms gives about 0.998, so
 			// this nearly takes the new value at once.
 			float pulsMod = Mathf.Exp(Time.deltaTime * 0.1f * -1.0f);
-			pulseBasic = Mathf.Lerp(m_CurrPulseValu1, pulseBasic, pulsMod);
+			pulseBasic = Mathf.Lerp(m_CurrPulseValue, pulseBasic, pulsMod);
 			
-			m_CurrPulseValu1 = pulseBasic;
+			m_CurrPulseValue = pulseBasic;
 			
 			// The smoothed value keeps updating while disabled, so restarting resumes from the
 			// live pulse rather than a stale one.

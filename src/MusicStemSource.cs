@@ -195,7 +195,7 @@ public class MusicStemSource : MusicSyncMonoBehaviour, IContextMenuCallback
         if (PlayerSessionManager.GetNearestPlayerPosition(
                 transform.position, out avatarPosition)) {
             distance = Vector3.Distance(avatarPosition, transform.position);
-            m_DistanceToPlayer.Value = (float)distance;
+            m_DistanceToPlayer.Value = distance;
         }
         
         m_SmoothActivated.Update(Time.deltaTime);
@@ -254,30 +254,29 @@ public class MusicStemSource : MusicSyncMonoBehaviour, IContextMenuCallback
         }
         
         // Rounds up so a partial blob still shows. Example: 9 beats at 4 per blob gives 3 orbs.
-        int bubbles = (m_RemainingBeats + m_BeatsPerBlob - 1) / m_BeatsPerBlob;
-        if (bubbles > BlobPointCount) {
-            bubbles = BlobPointCount;
+        int visibleOrbs = (m_RemainingBeats + m_BeatsPerBlob - 1) / m_BeatsPerBlob;
+        if (visibleOrbs > BlobPointCount) {
+            visibleOrbs = BlobPointCount;
         }
 
-        float timePassedPerc =
+        float barRemainingRatio =
             SyncController.TimeBeforeBar / SyncController.BarTimeLength;
         
         for (int i = 0; i < BlobPointCount; ++i) {
             float t = (float)i / BlobPointCount;
             float angle = t * Mathf.PI * 2.0f;
             // Two waves travel around the ring, phased by progress through the current bar.
-            float animationAngle = (t * 2 + timePassedPerc) * Mathf.PI * 2.0f;
+            float animationAngle = (t * 2 + barRemainingRatio) * Mathf.PI * 2.0f;
             
             float wave = Mathf.Sin(animationAngle) * m_FillPoints[i].m_CurrentScale;
-            float radiusMod = wave;
-            float radius = c_FloorPointRadius + radiusMod * 0.25f;
+            float radius = c_FloorPointRadius + wave * 0.25f;
             Vector3 floorLoc = new Vector3(
                 Mathf.Cos(angle) * radius,
                 c_FloorPointHeight + wave * 0.5f,
                 Mathf.Sin(angle) * radius);
             floorLoc = transform.TransformPoint(floorLoc);
 
-            if (i < bubbles) {
+            if (i < visibleOrbs) {
                 // Any visible orb resets the grace timer, so cleanup only begins once every orb
                 // has shrunk away.
                 m_Grace = 0;

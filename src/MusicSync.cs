@@ -878,12 +878,12 @@ public class MusicSync : Singleton<MusicSync>
         {
             float val = 0;
 
-            int count2 = 2;
+            int valueType = 2;
 
             int numItems = m_CachedRTPCNames.Count;
             for (int i = 0; i < numItems; i++)
             {
-                AKRESULT result = AkSoundEngine.GetRTPCValue(m_CachedRTPCNames[i], gameObject, 0, out val, ref count2);
+                AKRESULT result = AkSoundEngine.GetRTPCValue(m_CachedRTPCNames[i], gameObject, 0, out val, ref valueType);
                 if (result == AKRESULT.AK_Success)
                 {
                     m_CachedRTPCResults[m_CachedRTPCNames[i]] = val;
@@ -902,8 +902,8 @@ public class MusicSync : Singleton<MusicSync>
     {
         // The info is cast to the music sync type for every callback type. Callbacks without music
         // sync info would fail here.
-        AkCallbackManager.AkMusicSyncCallbackInfo cookie = (AkCallbackManager.AkMusicSyncCallbackInfo)in_info;
-        m_BeatsPerMinute = 60.0f / cookie.segmentInfo.fBeatDuration;
+        AkCallbackManager.AkMusicSyncCallbackInfo syncInfo = (AkCallbackManager.AkMusicSyncCallbackInfo)in_info;
+        m_BeatsPerMinute = 60.0f / syncInfo.segmentInfo.fBeatDuration;
         switch (in_type)
         {
             case AkCallbackType.AK_MusicPlaylistSelect:
@@ -916,7 +916,7 @@ public class MusicSync : Singleton<MusicSync>
                 SignalList(MusicSyncJob.JobType.SyncBeat);
                 SignalList(MusicSyncJob.JobType.SyncHalfBeat);
                 {
-                    float beatDuration = cookie.segmentInfo.fBeatDuration;
+                    float beatDuration = syncInfo.segmentInfo.fBeatDuration;
                     m_beatDuration = beatDuration;
                     m_BeatsPerMinute = 60.0f / beatDuration;
                     // On each beat, every countdown below the bar is reset from the engine's beat
@@ -953,8 +953,8 @@ public class MusicSync : Singleton<MusicSync>
             case AkCallbackType.AK_MusicSyncBar:
                 SignalList(MusicSyncJob.JobType.SyncBar);
                 {
-                    m_barDuration = cookie.segmentInfo.fBarDuration;
-                    m_timeBeforeQuant[(int)BeatQuantisation.Bar] = cookie.segmentInfo.fBarDuration;
+                    m_barDuration = syncInfo.segmentInfo.fBarDuration;
+                    m_timeBeforeQuant[(int)BeatQuantisation.Bar] = syncInfo.segmentInfo.fBarDuration;
                     m_CurrentBar++;
 
                     _tickBar ++;
@@ -975,7 +975,7 @@ public class MusicSync : Singleton<MusicSync>
                 SignalList(MusicSyncJob.JobType.SyncPoint);
                 break;
             case AkCallbackType.AK_MusicSyncUserCue:
-                SignalListOnQue(MusicSyncJob.JobType.SyncUserCue, cookie.pszUserCueName);
+                SignalListOnCue(MusicSyncJob.JobType.SyncUserCue, syncInfo.pszUserCueName);
                 break;
             case AkCallbackType.AK_MusicSyncEntry:
                 {
@@ -1087,18 +1087,18 @@ public class MusicSync : Singleton<MusicSync>
         _activatePulses.Remove(gameState);
 
         // Another game state still mapped to the same Wwise state keeps it "On".
-        bool sendToWwise = false;
+        bool stillInUse = false;
 
         foreach (KeyValuePair<string, string> pair in _activatePulses)
         {
             if (pair.Value == wwiseState)
             {
-                sendToWwise = true;
+                stillInUse = true;
                 break;
             }
         }
 
-        if (!sendToWwise && wwiseState != "Light" && wwiseState != "light")
+        if (!stillInUse && wwiseState != "Light" && wwiseState != "light")
         {
             SetState(wwiseState, "Off", true);
         }
@@ -1109,7 +1109,7 @@ public class MusicSync : Singleton<MusicSync>
                 stinger._trigger.RemoveResponderType("Light" + gameState);
             }
 
-            if (stinger._stateName == wwiseState && !sendToWwise && stinger._trigger != null)
+            if (stinger._stateName == wwiseState && !stillInUse && stinger._trigger != null)
             {
                 StopCoroutine(stinger._trigger.MidiPatternTrigger_OccasionalUpdate());
             }
@@ -1185,7 +1185,7 @@ public class MusicSync : Singleton<MusicSync>
         return 0.0f;
     }
 
-    private void SignalListOnQue(MusicSyncJob.JobType type, string cueName)
+    private void SignalListOnCue(MusicSyncJob.JobType type, string cueName)
     {
         MusicSyncJob jobIterator = m_Jobs[(int)type].Root;
         while (jobIterator!=null)

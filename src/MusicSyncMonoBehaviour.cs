@@ -54,8 +54,7 @@ public class MusicSyncMonoBehaviour : ExtendedMonoBehaviour
 		float rtpc = SyncController.GetRTPCValue(name);
 		// Maps the RTPC into 0..1: with min 20 and max 60, a value of 40 gives 0.5. Equal min and
 		// max divides by zero.
-		float value = Mathf.Clamp01((rtpc - minValue) / (maxValue - minValue));
-		return value;
+		return Mathf.Clamp01((rtpc - minValue) / (maxValue - minValue));
 	}
 	
 	/// <summary>
@@ -76,7 +75,7 @@ public class MusicSyncMonoBehaviour : ExtendedMonoBehaviour
 	public void CallOnMusicPlaylistSelect( VoidDelegate call, int waitCount = 0, int callCount = int.MaxValue )	{	SyncController.AddJob( this, call, waitCount, callCount, MusicSyncJob.JobType.PlaylistSelect, string.Empty ); }
 	
 	// ( For custom design cue calls )
-	public void CallOnMusicUserCue( VoidDelegate call, string queName, int waitCount = 0, int callCount = int.MaxValue)	{	SyncController.AddJob( this, call, waitCount, callCount, MusicSyncJob.JobType.SyncUserCue, queName );	}
+	public void CallOnMusicUserCue( VoidDelegate call, string cueName, int waitCount = 0, int callCount = int.MaxValue)	{	SyncController.AddJob( this, call, waitCount, callCount, MusicSyncJob.JobType.SyncUserCue, cueName );	}
 	
 	
 	

@@ -8,7 +8,7 @@ using Discord;
 public class ObjectActivator : MonoBehaviour {
 
 	public GameObject ObjectToActivate;
-	bool switch1 = false;
+	bool m_PlayerInside = false;
 	public GameObject m_WindObject;
 	WindVolume m_WindV;
 	Vector3 m_OriginalWindValue;
@@ -23,21 +23,21 @@ public class ObjectActivator : MonoBehaviour {
 
 
 	void OnTriggerEnter(Collider other) {
-		if(other.CompareTag("Player")&& switch1 == false)
+		if(other.CompareTag("Player")&& m_PlayerInside == false)
 		{
 		ObjectToActivate.SetActive(true);
 			m_WindV.m_Wind = m_OriginalWindValue;
-			switch1 = true;
+			m_PlayerInside = true;
 		}
 	}
 
 	void OnTriggerExit(Collider other)
 	{
-		if(other.CompareTag("Player") && switch1 == true)
+		if(other.CompareTag("Player") && m_PlayerInside == true)
 		{
 			m_WindV.m_Wind = VectorUtils.zero3;
 			ObjectToActivate.SetActive(false);
-			switch1 = false;
+			m_PlayerInside = false;
 		}
 	}
 }
