@@ -54,7 +54,7 @@ public class AIExtBigByEating : ExtendedMonoBehaviour
 			if (focus)
 			{
 				// With radius 2 and scale 3 the focus radius becomes 6.
-				focus.m_radius = m_InitialRadius * (float)new_scale;
+				focus.m_radius = m_InitialRadius * new_scale;
 			}
 		}
 	}

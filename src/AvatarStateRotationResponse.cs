@@ -165,13 +165,13 @@ public class AvatarStateRotationResponse : AvatarStateResponse
                            m_MinRatio,
                            normalisedDistance);
 
-            Vector3 id = m_RotationAcceleration * distRatio;
+            Vector3 acceleration = m_RotationAcceleration * distRatio;
 
             m_RotationSpeed =
                 VectorUtils.MoveTowards(m_RotationSpeed,
                                         m_MaxSpeed * distRatio,
                                         Time.fixedDeltaTime *
-                                        id * Mathf.Sqrt
+                                        acceleration * Mathf.Sqrt
                                         (Mathf.Clamp01(m_AttractTime * 2f)));
 
 

@@ -111,9 +111,9 @@ public class BallController : MonoBehaviour
 		{
 		    // This is the y position of the floor that was hit. The target is set eyeHeight above
 		    // it.
-		    float distance = m_Eye.transform.position.y - info.distance;
-		    float floor = distance + eyeHeight;
-		    targetPosition.y = floor;
+		    float floorY = m_Eye.transform.position.y - info.distance;
+		    float targetY = floorY + eyeHeight;
+		    targetPosition.y = targetY;
 		    if (m_OffFloor == true)
 		    {
 		        this.GetComponent<ShapeMorpher>().becomeAttractive();

@@ -53,13 +53,13 @@ public class BlownByTheWind : MonoBehaviour
 
         Vector3 wind = BubbleManager.Instance.CalculateWind(transform.position, radius, out waterLevel, isAvatar);
         Vector3 force = Discord.VectorUtils.zero3;
-        bool CalculateFloating = false;
+        bool isFloating = false;
 
         // A positive water level means submerged; buoyancy opposes gravity in proportion to depth,
         // e.g. depth 0.5 with buoyancy 1 gives -1 times gravity.
         if (waterLevel > 0)
         {
-            CalculateFloating = true;
+            isFloating = true;
             force = Physics.gravity * (-2.0f * waterLevel * m_Buoyancy);
 
             // Drag pulls the velocity toward the scaled current rather than adding to it, so the
@@ -83,8 +83,8 @@ public class BlownByTheWind : MonoBehaviour
 
         if (m_Avatar != null)
         {
-            m_Avatar.State.Set(AvatarStateFlag.Floating, CalculateFloating);
-            if (CalculateFloating)
+            m_Avatar.State.Set(AvatarStateFlag.Floating, isFloating);
+            if (isFloating)
             {
                 m_Avatar.WaterCurrent = wind * m_CurrentStrength;
             }

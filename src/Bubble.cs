@@ -138,10 +138,10 @@ public class Bubble : ExtendedMonoBehaviour, IPoolObject
         transform.localScale = new Vector3(modifiedScale, modifiedScale, modifiedScale);
         if(m_SphereCollider != null)
         {
-            float trueScale = modifiedScale * m_SphereCollider.radius;
+            float scaledRadius = modifiedScale * m_SphereCollider.radius;
             // 4.18879 is 4/3 pi, so this is the sphere volume for the scaled collider radius; a
             // radius of 0.5 gives about 0.52.
-            m_Volume = trueScale * trueScale * trueScale * 4.18879f;
+            m_Volume = scaledRadius * scaledRadius * scaledRadius * 4.18879f;
         }
         else
         {

@@ -28,7 +28,7 @@ public class BubbleAttractor : MonoBehaviour
     float           m_BubbleVolume = 0.001f;
 
     AttractorSet	m_AttractorSet;
-    Scaler m_Scale;
+    Scaler m_Scaler;
     NodeAnimator m_Animator;
     Avatar m_Avatar;
 
@@ -53,7 +53,7 @@ public class BubbleAttractor : MonoBehaviour
             UpdateVolume();
             
             m_AttractorSet = GetComponentInParent<AttractorSet>();
-            m_Scale = GetComponent<Scaler>();
+            m_Scaler = GetComponent<Scaler>();
             m_Animator = GetComponent<NodeAnimator>();
             m_Avatar = GetComponentInParent<Avatar>();
         }
@@ -182,9 +182,9 @@ public class BubbleAttractor : MonoBehaviour
         {
             data.m_CachedOwnershipDistance = m_AttractorSet.GetCurrentOwnershipDistance();
         }
-        if (m_Scale != null)
+        if (m_Scaler != null)
         {
-            data.m_CachedScale = m_Scale.GetScale();
+            data.m_CachedScale = m_Scaler.GetScale();
         }
         if(m_Animator)
         {

@@ -7,7 +7,7 @@ public class BubbleHolderAttractor : MonoBehaviour
 {
   private BubbleHolder m_Holder;
 
-  public int m_Genus = -1;
+  public int m_Genus = BubbleDefine.Genus.Anything;
 
 	// Use this for initialization
 	void Start ()
@@ -24,7 +24,7 @@ public class BubbleHolderAttractor : MonoBehaviour
       if (bub != null )
       {
         // Genus -1 accepts any bubble.
-        if (m_Genus == -1 || m_Genus == bub.m_Genus)
+        if (m_Genus == BubbleDefine.Genus.Anything || m_Genus == bub.m_Genus)
         {
           m_Holder.Hold(bub);
         }

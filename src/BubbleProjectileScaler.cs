@@ -34,7 +34,7 @@ public class BubbleProjectileScaler : MonoBehaviour
         // Scale is a whole multiple of the starting local scale.
         transform.localScale = baseScale * startSize;
 
-        currScale = (int)startSize;
+        currScale = startSize;
 
         targetScale = baseScale * (float)startSize;
 	}

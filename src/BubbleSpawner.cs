@@ -118,7 +118,7 @@ public class BubbleSpawner : MonoBehaviour
           
             // With m_TransformVelocity the velocity is in local space, so it turns with the
             // spawner.
-            Vector3 rotatedVelocity = (m_TransformVelocity) ? transform.TransformDirection(m_InitialVelocity) : (Vector3)m_InitialVelocity;
+            Vector3 rotatedVelocity = (m_TransformVelocity) ? transform.TransformDirection(m_InitialVelocity) : m_InitialVelocity;
             bubble.AddVelocity(rotatedVelocity);
             bubble.m_SpawnedBy = this;
             bubble.m_DropDeadline = Time.time + m_DropDeadlineTime;

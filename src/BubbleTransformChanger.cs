@@ -132,7 +132,7 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 	/// </summary>
 	IEnumerator BubbleTransformChanger_UpdateTracking()
 	{
-		var frequency = 2f;
+		var interval = 2f;
 
 		while (m_Avatar != null)
 		{
@@ -142,7 +142,7 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 				m_TrackingDropped = 0;
 			}
 
-			yield return YieldUtils.Seconds(frequency + UnityEngine.Random.Range(-0.1f, 0.1f));
+			yield return YieldUtils.Seconds(interval + UnityEngine.Random.Range(-0.1f, 0.1f));
 		}
 	}
 
@@ -154,8 +154,8 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 	{
 		var modified = false;
 
-		var currenColor = light.color;
-		var currentVector = new Vector4(currenColor.r, currenColor.g, currenColor.b, currenColor.a);
+		var currentColor = light.color;
+		var currentVector = new Vector4(currentColor.r, currentColor.g, currentColor.b, currentColor.a);
 
 		if (Vector4.Distance(currentVector, targetColor) > 0.01f)
 		{
@@ -709,7 +709,7 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 
 	float GetRandomChangeTime()
 	{
-		var varadence = 0.0f;
+		var randomDelay = 0.0f;
 
 		if (m_RandomDelayMax > 0.01f)
 		{
@@ -719,11 +719,11 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 
 			if (maxRand > 0.01f)
 			{
-				varadence = m_PopCurve.Evaluate(UnityEngine.Random.Range(0, 1.0f)) * maxRand;
+				randomDelay = m_PopCurve.Evaluate(UnityEngine.Random.Range(0, 1.0f)) * maxRand;
 			}
 		}
 
-		return Time.time + varadence;
+		return Time.time + randomDelay;
 	}
 
 	void RequeueOwned()
@@ -799,8 +799,7 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 			return;
 		}
 
-		var change = GetMapping(transformPrefab);
-		m_CurrentMapping = change;
+		m_CurrentMapping = GetMapping(transformPrefab);
 
 		var eyeScale = m_CurrentMapping.m_Scale * m_EyeScaleMultiplier;
 
@@ -827,7 +826,7 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 			changesBody = m_OverridenBodyValues;
 		}
 
-		var droppedEvents = 0;
+		var orphanAbsorbEvents = 0;
 		var reverseDroppedEvents = 0;
 		var changedEvents = 0;
 
@@ -888,7 +887,7 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 					// return after 0.4 seconds counts as a reverse drop instead.
 					if ((bub.m_orphan || timeOrphaned > _timeToOrphan) && timeOrphaned > 1.0f)
 					{
-						++droppedEvents;
+						++orphanAbsorbEvents;
 
 						bub.m_orphan = false;
 						bub.m_orphanDropTime = 0.0f;
@@ -934,22 +933,22 @@ public class BubbleTransformChanger : ExtendedMonoBehaviour
 
 		// Bursts over the cap are cut to the cap at most once every 0.3 seconds; otherwise the
 		// whole burst is silenced.
-		if (droppedEvents > m_MaxEventsPerFrame && playOrphanSignal)
+		if (orphanAbsorbEvents > m_MaxEventsPerFrame && playOrphanSignal)
 		{
-			droppedEvents = (int) m_MaxEventsPerFrame;
+			orphanAbsorbEvents = (int) m_MaxEventsPerFrame;
             _timeLastClusterAudio = currTime;
 		}
-        else if (droppedEvents > m_MaxEventsPerFrame && !playOrphanSignal)
+        else if (orphanAbsorbEvents > m_MaxEventsPerFrame && !playOrphanSignal)
         {
-            droppedEvents = 0;
+            orphanAbsorbEvents = 0;
         }
 
-		for (int i = 0; i < droppedEvents; ++i)
+		for (int i = 0; i < orphanAbsorbEvents; ++i)
 		{
 			m_OrphanAbsorb.Signal();
 		}
 
-		if (droppedEvents > 0 || reverseDroppedEvents > 0)
+		if (orphanAbsorbEvents > 0 || reverseDroppedEvents > 0)
 		{
 			if (m_Avatar.State.Check(AvatarStateFlag.Attracting))
 			{

@@ -156,7 +156,7 @@ public class BubblesGame : GameDefinition {
 	//	This is typically used for scene preloading such that an objects 'Awake' event can in turn load other game objects into the scene.
 	//	Once a scene is to be brought to life and made visible to the player, this method needs to be called to assign the instance to
 	//	the player.
-	private void AssingGlobalPlayInstance( PlayerSession player )
+	private void AssignGlobalPlayInstance( PlayerSession player )
 	{
 		if ( m_GlobalInstance != null )
 		{
@@ -226,7 +226,7 @@ public class BubblesGame : GameDefinition {
 			// is claimed instead of a second child being created.
 			if ( m_GlobalInstance != null )
 			{
-				AssingGlobalPlayInstance( player );
+				AssignGlobalPlayInstance( player );
 			}
             return GetPlayInstance(player, true);
         }
@@ -749,7 +749,7 @@ public class BubblesGame : GameDefinition {
 	//	Player data get/set values
 	public static bool LoadPlayerData()
 	{
-		bool isNewGame = false;
+		bool hasPlayedBefore = false;
 		
 		if ( PlayerSessionManager.AnyPlayers )
 		{
@@ -758,7 +758,7 @@ public class BubblesGame : GameDefinition {
             {
 				// When pending data exists, the return value only says whether there was pending
 				// data; slots 1 and 2 are not read in this branch.
-				isNewGame = PlayerSessionManager.HasPendingData;
+				hasPlayedBefore = PlayerSessionManager.HasPendingData;
 				PlayerSessionManager.ClaimPendingDataAndPrefs( player );
 			}
 			else
@@ -766,7 +766,7 @@ public class BubblesGame : GameDefinition {
 				Load(1, "PlayerPreferences", player.Prefs);
 				// The return value of the data slot load becomes the return value of this method.
 				// The preferences slot result is ignored.
-				isNewGame = Load(2, "PlayerData", player.Data);
+				hasPlayedBefore = Load(2, "PlayerData", player.Data);
 			}
 		}
 		else
@@ -775,17 +775,17 @@ public class BubblesGame : GameDefinition {
             // write into PendingPrefs and PendingData.
             Singleton<PlayerSessionManager>.Instance.PreparePendingPlayerData();
             Load(1, "PlayerPreferences", PlayerSessionManager.PendingPrefs);
-            isNewGame = Load(2, "PlayerData", PlayerSessionManager.PendingData);
+            hasPlayedBefore = Load(2, "PlayerData", PlayerSessionManager.PendingData);
 		}
 
 		//	Clear's whether we are 'new' or not - done here because starting
 		//	new requires loading the player profile file first to check if its a new game or not!
-		SetPlayerDataValue("IsNewGame", !isNewGame);
+		SetPlayerDataValue("IsNewGame", !hasPlayedBefore);
         // Written on every load, so a saved file always records the changelist of the build that
         // last loaded it.
         SetPlayerDataValue("GameVersion", "CL." + VersionInfo.ChangeListNumber);
 		
-		return isNewGame;
+		return hasPlayedBefore;
 	}
 
 

@@ -78,7 +78,7 @@ public class ClaimableObjectColourChanger : ClaimableObject
 
     private     Vector3                                   m_PulseOriginalScale                            = VectorUtils.one3;
 
-    private     GameObject                                m_PulseLineRenderer                             = null;
+    private     GameObject                                m_PulseLineObject                               = null;
     private     LineRenderer                              m_PulseLine                                     = null;
 
     private     List<MeshRenderer>                        m_Renderers                                     = null;
@@ -351,12 +351,12 @@ public class ClaimableObjectColourChanger : ClaimableObject
         m_CurrentCurve      = animCurve;
 
         // Generate a pulse if needed
-        if( ratio > 0.003f && m_PulseLineRenderer == null && MusicSync.Exists && MusicSync.Instance.m_LightPulseMaterial != null )
+        if( ratio > 0.003f && m_PulseLineObject == null && MusicSync.Exists && MusicSync.Instance.m_LightPulseMaterial != null )
         {
             // Create the object
-            m_PulseLineRenderer         = new GameObject( "ClaimLineRenderer" );
-            m_PulseLineRenderer.transform.SetParent( m_RootObject.transform, false );
-            m_PulseLine                 = m_PulseLineRenderer.AddComponent<LineRenderer>();
+            m_PulseLineObject           = new GameObject( "ClaimLineRenderer" );
+            m_PulseLineObject.transform.SetParent( m_RootObject.transform, false );
+            m_PulseLine                 = m_PulseLineObject.AddComponent<LineRenderer>();
             m_PulseLine.material        = MusicSync.Instance.m_LightPulseMaterial;
             m_PulseLine.startWidth      = m_PulseLightWidth;
             m_PulseLine.endWidth        = m_PulseLightWidth;

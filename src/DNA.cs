@@ -246,8 +246,8 @@ public class DNA : DiscordSystem<DNA>
         {
             // Seconds are multiplied by 1000, so the clock receives milliseconds; 90.5 s becomes
             // 90500. A uint holds about 49.7 days of total play.
-            uint playSeconds = (uint)((float)m_TotalPlayTime * 1000);
-            m_EventClient.updatePlayTimeClock(playSeconds);
+            uint playMilliseconds = (uint)(m_TotalPlayTime * 1000);
+            m_EventClient.updatePlayTimeClock(playMilliseconds);
         }
     }
 

@@ -8,7 +8,7 @@ namespace Discord
 
 	public class AutoGravityLOD : MonoBehaviour
 	{
-		private AutoGravity m_Ref;
+		private AutoGravity m_AutoGravity;
 		private Rigidbody m_Body;
 
 		// Component interface
@@ -34,9 +34,9 @@ namespace Discord
 				// Random wait of 1 to 3 seconds, so many bodies don't all poll in the same frame.
 				yield return YieldUtils.Seconds ((Random.value + 0.5f) * 2.0f);
 
-				if (m_Ref == null)
+				if (m_AutoGravity == null)
 				{
-					m_Ref = GetComponent<AutoGravity> ();
+					m_AutoGravity = GetComponent<AutoGravity> ();
 				}
 
 				if (m_Body == null)
@@ -47,10 +47,10 @@ namespace Discord
 					{
 						// no rigidbody, no gravity.
 
-						if (m_Ref != null)
+						if (m_AutoGravity != null)
 						{
-							Object.Destroy (m_Ref);
-							m_Ref = null;
+							Object.Destroy (m_AutoGravity);
+							m_AutoGravity = null;
 						}
 
 						// Without a rigidbody there is nothing to drive, so this loop ends for
@@ -59,7 +59,7 @@ namespace Discord
 					}
 				}
 
-				if (m_Body != null && m_Ref != null)
+				if (m_Body != null && m_AutoGravity != null)
 				{
 					// if our velocity drops below some limit (and is not affected by gravity) then stop the rigidbody. this is
 					// primarily so that gravity lod'ing doesn't interfere with physics joint stability when both objects are
@@ -79,7 +79,7 @@ namespace Discord
 
 					// Gravity is only applied while the body is awake, and a sleeping body is left
 					// alone.
-					m_Ref.enabled = !m_Body.IsSleeping ();
+					m_AutoGravity.enabled = !m_Body.IsSleeping ();
 				}
 			}
 		}

@@ -167,8 +167,8 @@ namespace Discord
 
                 // When true, secondaryFocus holds a sphere within trigger distance that the camera
                 // should also frame; otherwise it is overwritten below.
-                bool coverFocusMaster = CameraFocusFollowModule.GetGlobalSecondaryFocus(m_InputSet.Player.FocusFollow.Position,
-                                                                                        m_SecondaryTriggerDistance, out secondaryFocus);
+                bool hasSecondaryFocus = CameraFocusFollowModule.GetGlobalSecondaryFocus(m_InputSet.Player.FocusFollow.Position,
+                                                                                         m_SecondaryTriggerDistance, out secondaryFocus);
 
                 //======================================================
                 // poll/calculate all inputs
@@ -238,7 +238,7 @@ namespace Discord
 
                 float finalDistance = m_InputSet.Player.FocusFollow.Radius + m_Distance;
 
-                if (coverFocusMaster)
+                if (hasSecondaryFocus)
                 {
                     Vector3 deltaDist = secondaryFocus.position - trackPosition;
                     // Distance grows so the secondary sphere fits: at least its centre distance
@@ -468,8 +468,7 @@ namespace Discord
 
             // The orbit centre is blended toward the smoothed secondary focus by the current blend
             // amount.
-            Vector3 secondaryFocusPos = Vector3.Lerp(focusPos, m_SmoothSecondaryPosition.Value, (float)m_SecondaryBlend);
-            Vector3 focusPosition = secondaryFocusPos;
+            Vector3 focusPosition = Vector3.Lerp(focusPos, m_SmoothSecondaryPosition.Value, (float)m_SecondaryBlend);
 
             Vector3 finalPos = focusPosition + (finalOffset * distance);
 

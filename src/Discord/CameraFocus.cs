@@ -68,8 +68,7 @@ namespace Discord
 
         public Vector3 GetPosition()
         {
-            Vector3 position = transform.position;
-            return position;
+            return transform.position;
         }
 
         public DSphere GetBounds()

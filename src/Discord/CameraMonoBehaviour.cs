@@ -279,7 +279,7 @@ namespace Discord
                     int primaryCounter = 0;
                     // Counts how many colliders the sweep is inside; it starts at the number
                     // overlapping the pivot, and a segment is only free while the count is zero.
-                    int minInteriorCount = overlapCount;
+                    int interiorCount = overlapCount;
                     float curCamPosition = 0.0f;
                     Vector3 curNormal = VectorUtils.zero3;
                     float curTarget0 = 0.0f;
@@ -314,7 +314,7 @@ namespace Discord
                             curTargetNormal1 = camNormal;
                         }
 
-                        if (minInteriorCount == 0)
+                        if (interiorCount == 0)
                         {
                             //add a breakdown
                             CamSpaceSegment segment = TempObjects.Get<CamSpaceSegment>();
@@ -328,14 +328,14 @@ namespace Discord
                         //advance to the next position.
                         if (curTarget0 < curTarget1)
                         {
-                            minInteriorCount += 1;
+                            interiorCount += 1;
                             curCamPosition = curTarget0;
                             curNormal = curTargetNormal0;
                             primaryCounter += 1;
                         }
                         else
                         {
-                            minInteriorCount -= 1;
+                            interiorCount -= 1;
                             curCamPosition = curTarget1;
                             curNormal = curTargetNormal1;
                             secondaryCounter += 1;
@@ -417,7 +417,7 @@ namespace Discord
                 int bestSegment = -1;
                 int lastInteriorSegment = 0;
                 float shortestSegmentDist = float.MaxValue;
-                int lastSegment = -1;
+                int closestSegment = -1;
                 // bestSegment stays -1 in the loop, so every segment is scored.
                 // lastInteriorSegment records the farthest segment that ends before the wanted
                 // distance.
@@ -440,7 +440,7 @@ namespace Discord
                     }
                     if (curSegmentDist < shortestSegmentDist)
                     {
-                        lastSegment = i;
+                        closestSegment = i;
                         shortestSegmentDist = curSegmentDist;
                     }
                 }
@@ -448,7 +448,7 @@ namespace Discord
                 // snaps in to the last segment ending before the wanted distance.
                 if (shortestSegmentDist < 0.5f)
                 {
-                    bestSegment = lastSegment;
+                    bestSegment = closestSegment;
                 }
                 else
                 {

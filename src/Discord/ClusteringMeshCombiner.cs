@@ -371,13 +371,13 @@ namespace Discord
 
         void BuildNextCombinedMesh(GameObject combineObj, List<CombineInstance> meshes, CombineMaterialSet set, int id)
         {
-            const string Split = "_";
-            const string Seperator = "Combined";
-            const string SuffixMesh = "mesh";
+            const string Separator = "_";
+            const string CombinedSuffix = "Combined";
+            const string MeshPrefix = "mesh";
 
             m_NameBuilder.Length = 0;
-            m_NameBuilder.Append(SuffixMesh);
-            m_NameBuilder.Append(Split);
+            m_NameBuilder.Append(MeshPrefix);
+            m_NameBuilder.Append(Separator);
             // id is passed by value, so the increment below has no effect on the caller's counter.
             m_NameBuilder.Append(id.ToStringLookup());
             ++id;
@@ -393,7 +393,7 @@ namespace Discord
             MeshFilter filter = CheckForOrAddComponent<MeshFilter>(obj, true);
             MeshRenderer renderer = CheckForOrAddComponent<MeshRenderer>(obj, true);
 
-            m_NameBuilder.Append(Seperator);
+            m_NameBuilder.Append(CombinedSuffix);
             string name = m_NameBuilder.ToString();
             CreateClusterSet(name, filter, meshes.ToArray());
             renderer.sharedMaterials = set.m_Materials;
