@@ -277,11 +277,11 @@ public class BubbleManager : MonoBehaviour
 						// to the camera are checked. Otherwise every bubble is checked each frame.
 						if (!m_UseThreadedCulling || m_Bubbles[i].m_ThreadData.m_CloseToCamera)
 						{
-							MeshRenderer componentInChildren = bubble.GetComponentInChildren<MeshRenderer>();
-							if (componentInChildren != null)
+							MeshRenderer meshRenderer = bubble.GetComponentInChildren<MeshRenderer>();
+							if (meshRenderer != null)
 							{
 								float radius = 0.5f * bubble.transform.localScale.x;
-								MoveAwayFromCamera(componentInChildren, position, radius, m_CullDistance);
+								MoveAwayFromCamera(meshRenderer, position, radius, m_CullDistance);
 							}
 						}
 					}
@@ -300,21 +300,21 @@ public class BubbleManager : MonoBehaviour
 	{
 		if ((bool)renderer)
 		{
-			Vector3 vector = renderer.transform.parent.transform.position - campos;
-			float num = cameraSize - (vector.magnitude - radius);
-			if (num > 0f)
+			Vector3 cameraToParent = renderer.transform.parent.transform.position - campos;
+			float penetration = cameraSize - (cameraToParent.magnitude - radius);
+			if (penetration > 0f)
 			{
-				Vector3 normalized = vector.normalized;
-				normalized *= num;
+				Vector3 offset = cameraToParent.normalized;
+				offset *= penetration;
 				// The offset is converted into the parent's local space because localPosition is
 				// relative to the parent.
-				renderer.transform.localPosition = renderer.transform.parent.worldToLocalMatrix.MultiplyVector(normalized);
+				renderer.transform.localPosition = renderer.transform.parent.worldToLocalMatrix.MultiplyVector(offset);
 			}
 			else
 			{
 				renderer.transform.localPosition = VectorUtils.zero3;
 			}
-			return num > radius;
+			return penetration > radius;
 		}
 		return false;
 	}
@@ -479,7 +479,7 @@ public class BubbleManager : MonoBehaviour
 
 	public Vector3 CalculateWind(Vector3 position, float radius, out float buoyancy, bool avatar)
 	{
-		Vector3 vector = VectorUtils.zero3;
+		Vector3 wind = VectorUtils.zero3;
 		buoyancy = 0f;
 		int count = m_Wind.Count;
 		for (int i = 0; i < count; i++)
@@ -492,18 +492,18 @@ public class BubbleManager : MonoBehaviour
 			Matrix4x4 cachedTransform = windVolume.m_CachedTransform;
 			float howInside = 0f;
 			Vector3 surfaceNormal = VectorUtils.zero3;
-			Vector3 vector2 = new Vector3(cachedTransform.m03, cachedTransform.m13, cachedTransform.m23);
-			float magnitude = (position - vector2).magnitude;
-			float num = windVolume.m_DropoffDistance;
+			Vector3 volumeCentre = new Vector3(cachedTransform.m03, cachedTransform.m13, cachedTransform.m23);
+			float centreDistance = (position - volumeCentre).magnitude;
+			float reach = windVolume.m_DropoffDistance;
 			if (windVolume.m_ApplyBuoyancy)
 			{
-				num = radius;
+				reach = radius;
 			}
 			// Coarse test using the distance between centres. Only volumes whose reach is larger
 			// than that distance get the more costly box test.
-			num += windVolume.m_CachedLossyScale.magnitude;
-			num *= 2f;
-			if (magnitude < num)
+			reach += windVolume.m_CachedLossyScale.magnitude;
+			reach *= 2f;
+			if (centreDistance < reach)
 			{
 				ThreadFunctions.CollideBubbleBox(position, cachedTransform, windVolume.m_CachedLossyScale, ref howInside, ref surfaceNormal);
 				if (windVolume.m_ApplyBuoyancy)
@@ -514,7 +514,7 @@ public class BubbleManager : MonoBehaviour
 						// With radius 0.5, howInside 0 gives 0.5, and howInside −0.5 or less gives
 						// 1. When volumes overlap, the strongest value wins.
 						buoyancy = Mathf.Max(buoyancy, Mathf.Min(1f, (radius - howInside) / (2f * radius)));
-						vector += cachedTransform.MultiplyVector(windVolume.m_CachedWindNormalised) * windVolume.m_CachedWindMagnitude * buoyancy;
+						wind += cachedTransform.MultiplyVector(windVolume.m_CachedWindNormalised) * windVolume.m_CachedWindMagnitude * buoyancy;
 					}
 				}
 				else if (howInside < windVolume.m_DropoffDistance)
@@ -522,8 +522,8 @@ public class BubbleManager : MonoBehaviour
 					// Wind fades linearly from full strength inside the box to zero at the dropoff
 					// distance. With dropoff 2 and howInside 1 the factor is 0.5. Negative depths
 					// are clamped so the factor never goes above 1.
-					float num2 = (windVolume.m_DropoffDistance - Mathf.Max(howInside, 0f)) / windVolume.m_DropoffDistance;
-					vector += cachedTransform.MultiplyVector(windVolume.m_CachedWindNormalised) * windVolume.m_CachedWindMagnitude * num2;
+					float falloff = (windVolume.m_DropoffDistance - Mathf.Max(howInside, 0f)) / windVolume.m_DropoffDistance;
+					wind += cachedTransform.MultiplyVector(windVolume.m_CachedWindNormalised) * windVolume.m_CachedWindMagnitude * falloff;
 				}
 			}
 			else
@@ -551,38 +551,38 @@ public class BubbleManager : MonoBehaviour
 			{
 				continue;
 			}
-			Vector3 vector3 = cachedTransform.MultiplyVector(windVolume.m_CachedWindNormalised);
-			Vector3 vector4 = -1f * cachedTransform.MultiplyVector(surfaceNormal);
-			float num3 = Vector3.Dot(vector4, vector3);
-			if (num3 < 0f)
+			Vector3 windDirection = cachedTransform.MultiplyVector(windVolume.m_CachedWindNormalised);
+			Vector3 offsetFromSurface = -1f * cachedTransform.MultiplyVector(surfaceNormal);
+			float distanceAlongWind = Vector3.Dot(offsetFromSurface, windDirection);
+			if (distanceAlongWind < 0f)
 			{
 				windVolume.SetWindActive(false);
 				continue;
 			}
-			if ((vector4 - vector3 * num3).magnitude < windVolume.m_DropoffDistance)
+			if ((offsetFromSurface - windDirection * distanceAlongWind).magnitude < windVolume.m_DropoffDistance)
 			{
-				float num4 = 0f;
+				float rtpcValue = 0f;
 				// Maps distance 0..10 along the wind onto an RTPC value of 100..0. For example,
 				// 2.5 gives 75. At 10 or more the value stays 0.
-				if (num3 < 10f)
+				if (distanceAlongWind < 10f)
 				{
-					num4 = 100f - num3 / 10f * 100f;
+					rtpcValue = 100f - distanceAlongWind / 10f * 100f;
 				}
 				windVolume.SetWindActive(true);
-				windVolume.UpdateRtpc(num4);
+				windVolume.UpdateRtpc(rtpcValue);
 			}
 			else
 			{
 				windVolume.SetWindActive(false);
 			}
 		}
-		return vector;
+		return wind;
 	}
 
 	public void ProcessBubble(int i, int threadID)
 	{
 		BubbleThreadData threadData = m_Bubbles[i].m_ThreadData;
-		Vector3 vector = VectorUtils.zero3;
+		Vector3 force = VectorUtils.zero3;
 		float howFar = 10000f;
 		bool haloCondition = false;
 		Vector3 nearestPoint = VectorUtils.zero3;
@@ -591,35 +591,35 @@ public class BubbleManager : MonoBehaviour
 		{
 			for (int j = 0; j < m_Attractors.Count; j++)
 			{
-				AttractorThreadData threadData2 = m_Attractors[j].m_ThreadData;
-				if (threadData2.m_Genus != threadData.m_Genus)
+				AttractorThreadData candidate = m_Attractors[j].m_ThreadData;
+				if (candidate.m_Genus != threadData.m_Genus)
 				{
 					continue;
 				}
 				float distance = 0f;
-				Vector3 nearestPoint2 = VectorUtils.zero3;
-				bool flag = ThreadFunctions.CompareDistance(threadData, threadData2, ref distance, ref nearestPoint2);
+				Vector3 candidatePoint = VectorUtils.zero3;
+				bool inHalo = ThreadFunctions.CompareDistance(threadData, candidate, ref distance, ref candidatePoint);
 				// Keeps the nearest attractor of the same genus. The first match is always
 				// accepted, whatever its distance.
 				if (attractorThreadData == null || distance < howFar)
 				{
 					howFar = distance;
-					attractorThreadData = threadData2;
-					haloCondition = flag;
-					nearestPoint = nearestPoint2;
+					attractorThreadData = candidate;
+					haloCondition = inHalo;
+					nearestPoint = candidatePoint;
 				}
 			}
 			if (attractorThreadData != null)
 			{
-				vector = ThreadFunctions.Force(threadData, attractorThreadData, haloCondition, howFar * m_ExtraAttractionDistanceMultiplier, nearestPoint);
-				vector *= m_ExtraAttractionMultiplier;
+				force = ThreadFunctions.Force(threadData, attractorThreadData, haloCondition, howFar * m_ExtraAttractionDistanceMultiplier, nearestPoint);
+				force *= m_ExtraAttractionMultiplier;
 				if (haloCondition)
 				{
 					// Several worker threads can count bubbles for the same attractor in one pass,
 					// so the increment has to be atomic.
 					Interlocked.Increment(ref attractorThreadData.m_OwnedCount);
-					float value2;
-					float num;
+					float oldVolume;
+					float newVolume;
 					// Adds the bubble volume to a float shared by every worker thread. Interlocked
 					// has no float add, so this loop rereads the value and retries the
 					// CompareExchange until no other thread has written between the read and the
@@ -627,10 +627,10 @@ public class BubbleManager : MonoBehaviour
 					// attractor at once.
 					do
 					{
-						value2 = attractorThreadData.m_BubbleVolume;
-						num = value2 + threadData.m_Volume;
+						oldVolume = attractorThreadData.m_BubbleVolume;
+						newVolume = oldVolume + threadData.m_Volume;
 					}
-					while (value2 != Interlocked.CompareExchange(ref attractorThreadData.m_BubbleVolume, num, value2));
+					while (oldVolume != Interlocked.CompareExchange(ref attractorThreadData.m_BubbleVolume, newVolume, oldVolume));
 				}
 			}
 		}
@@ -640,19 +640,19 @@ public class BubbleManager : MonoBehaviour
 		{
 			windForce = CalculateWind(threadData.m_CachedPosition, threadData.m_Radius, out buoyancy, false);
 		}
-		vector += ExplosionForce(threadData.m_CachedPosition);
+		force += ExplosionForce(threadData.m_CachedPosition);
 		// Ground pulses push only genus 0 bubbles.
 		if (threadData.m_Genus == 0)
 		{
-			vector += PulseForce(threadData);
+			force += PulseForce(threadData);
 		}
 		// The attractor is passed on only when the bubble is within its halo.
-		ThreadFunctions.BubbleUpdate(threadData, haloCondition ? attractorThreadData : null, vector, windForce, buoyancy);
-		Vector3 vector2 = threadData.m_CachedPosition - m_CurrentCameraPosition;
+		ThreadFunctions.BubbleUpdate(threadData, haloCondition ? attractorThreadData : null, force, windForce, buoyancy);
+		Vector3 fromCamera = threadData.m_CachedPosition - m_CurrentCameraPosition;
 		// Twice the cull distance is used here, so LateUpdate also checks bubbles that are close
 		// to the push zone and not only those already in it.
-		float num2 = m_CullDistance * 2f - (vector2.magnitude - threadData.m_GraphicalRadius);
-		threadData.m_CloseToCamera = num2 > 0f;
+		float cullMargin = m_CullDistance * 2f - (fromCamera.magnitude - threadData.m_GraphicalRadius);
+		threadData.m_CloseToCamera = cullMargin > 0f;
 	}
 
 	public void ProcessBubbleCollision(int i, int threadID)
@@ -667,13 +667,13 @@ public class BubbleManager : MonoBehaviour
 				Vector3 normal;
 				if (ThreadFunctions.CompareDistance(threadData, threadData2, out distance, out normal))
 				{
-					Vector3 vector = threadData2.m_CachedVelocity - threadData.m_CachedVelocity;
-					float num = Vector3.Dot(vector, normal);
-					if (num < 0f)
+					Vector3 relativeVelocity = threadData2.m_CachedVelocity - threadData.m_CachedVelocity;
+					float normalSpeed = Vector3.Dot(relativeVelocity, normal);
+					if (normalSpeed < 0f)
 					{
-						float value = m_SeparationSpeed - num;
-						float d = value * threadData.m_Mass * threadData2.m_Mass / (threadData.m_Mass + threadData2.m_Mass);
-						threadData.m_RequiredImpulse += -d * normal;
+						float speedChange = m_SeparationSpeed - normalSpeed;
+						float impulse = speedChange * threadData.m_Mass * threadData2.m_Mass / (threadData.m_Mass + threadData2.m_Mass);
+						threadData.m_RequiredImpulse += -impulse * normal;
 					}
 				}
 			}
@@ -698,8 +698,8 @@ public class BubbleManager : MonoBehaviour
 				// With soft force enabled, bounds are widened by the external radius so that pairs
 				// in the force band are found. The broadphase sorts only on x, so some listed
 				// pairs may not really overlap.
-				float num = threadData.m_Radius * m_ExternalRadius;
-				broadphase.AddElement(x - num, x + num, i);
+				float halfWidth = threadData.m_Radius * m_ExternalRadius;
+				broadphase.AddElement(x - halfWidth, x + halfWidth, i);
 			}
 		}
 		else
@@ -734,31 +734,31 @@ public class BubbleManager : MonoBehaviour
 		BubbleThreadData threadData2 = m_Bubbles[object2ID].m_ThreadData;
 		float distance;
 		Vector3 normal;
-		bool flag = ThreadFunctions.CompareDistance(threadData, threadData2, out distance, out normal);
-		if (m_UseImpulse && flag)
+		bool touching = ThreadFunctions.CompareDistance(threadData, threadData2, out distance, out normal);
+		if (m_UseImpulse && touching)
 		{
-			Vector3 vector = threadData2.m_CachedVelocity - threadData.m_CachedVelocity;
-			float num = Vector3.Dot(vector, normal);
-			if (num < 0f)
+			Vector3 relativeVelocity = threadData2.m_CachedVelocity - threadData.m_CachedVelocity;
+			float normalSpeed = Vector3.Dot(relativeVelocity, normal);
+			if (normalSpeed < 0f)
 			{
 				// The separation speed is at least m_SeparationSpeed, and the restitution response
 				// is used when it is larger. The impulse uses the reduced mass: with masses 1 and
 				// 1, the factor is 0.5.
-				float num2 = Mathf.Max((0f - num) * m_Restitution, m_SeparationSpeed);
-				float num3 = num2 - num;
-				float d = num3 * threadData.m_Mass * threadData2.m_Mass / (threadData.m_Mass + threadData2.m_Mass);
-				Vector3 b = d * normal;
+				float separationSpeed = Mathf.Max((0f - normalSpeed) * m_Restitution, m_SeparationSpeed);
+				float speedChange = separationSpeed - normalSpeed;
+				float impulseMagnitude = speedChange * threadData.m_Mass * threadData2.m_Mass / (threadData.m_Mass + threadData2.m_Mass);
+				Vector3 impulse = impulseMagnitude * normal;
 				// Each thread writes only to its own row of the [threadID, bubble] impulse table.
 				// Two pairs that share a bubble can then run at the same time without racing.
 				// ApplyPairImpulses later adds the rows together.
-				m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] -= b;
-				m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] += b;
-				Vector3 vector2 = vector - normal * num;
+				m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] -= impulse;
+				m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] += impulse;
+				Vector3 tangentVelocity = relativeVelocity - normal * normalSpeed;
 				// Friction removes part of the tangential relative velocity. It is clamped so that
 				// at most half of it is removed from each side.
-				Vector3 b2 = vector2 * (0.5f * Mathf.Clamp01(m_Friction));
-				m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] += b2 * threadData.m_Mass;
-				m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] -= b2 * threadData2.m_Mass;
+				Vector3 frictionImpulse = tangentVelocity * (0.5f * Mathf.Clamp01(m_Friction));
+				m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] += frictionImpulse * threadData.m_Mass;
+				m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] -= frictionImpulse * threadData2.m_Mass;
 			}
 		}
 		if (!m_UseForce)
@@ -767,28 +767,28 @@ public class BubbleManager : MonoBehaviour
 		}
 		float radius = threadData.m_Radius;
 		float radius2 = threadData2.m_Radius;
-		float num4 = (radius + radius2) / 2f;
-		float num5 = num4 * m_ExternalRadius;
-		if (distance < num5)
+		float averageRadius = (radius + radius2) / 2f;
+		float outerRadius = averageRadius * m_ExternalRadius;
+		if (distance < outerRadius)
 		{
 			// Force ramps up between the external and internal radius and is full strength inside.
 			// The 0.001 floor avoids dividing by zero when the two radii are equal. For example,
 			// average radius 1, external 1.2 and internal 0.8 give a span of 0.4. At distance 1.0
 			// the ratio is (1.2 − 1.0) / 0.4 = 0.5, which squares to 0.25.
-			float num6 = num4 * Mathf.Max(m_ExternalRadius - m_InternalRadius, 0.001f);
-			float num7 = (num5 - distance) / num6;
-			num7 = Mathf.Min(num7, 1f);
-			num7 *= num7;
-			float num8 = (threadData.m_Mass + threadData2.m_Mass) / 2f;
-			Vector3 b3 = num7 * m_MaxForce * num8 * normal;
-			m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] -= b3;
-			m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] += b3;
-			Vector3 vector3 = threadData2.m_CachedVelocity - threadData.m_CachedVelocity;
-			float num9 = Vector3.Dot(vector3, normal);
-			Vector3 vector4 = vector3 - normal * num9;
-			Vector3 b4 = vector4 * (0.5f * Mathf.Clamp01(m_ForceFriction));
-			m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] += b4 * threadData.m_Mass;
-			m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] -= b4 * threadData2.m_Mass;
+			float forceSpan = averageRadius * Mathf.Max(m_ExternalRadius - m_InternalRadius, 0.001f);
+			float forceRatio = (outerRadius - distance) / forceSpan;
+			forceRatio = Mathf.Min(forceRatio, 1f);
+			forceRatio *= forceRatio;
+			float averageMass = (threadData.m_Mass + threadData2.m_Mass) / 2f;
+			Vector3 softForce = forceRatio * m_MaxForce * averageMass * normal;
+			m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] -= softForce;
+			m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] += softForce;
+			Vector3 forceRelativeVelocity = threadData2.m_CachedVelocity - threadData.m_CachedVelocity;
+			float forceNormalSpeed = Vector3.Dot(forceRelativeVelocity, normal);
+			Vector3 forceTangentVelocity = forceRelativeVelocity - normal * forceNormalSpeed;
+			Vector3 forceFrictionImpulse = forceTangentVelocity * (0.5f * Mathf.Clamp01(m_ForceFriction));
+			m_BroadphaseData.m_CollisionImpulses[threadID, object1ID] += forceFrictionImpulse * threadData.m_Mass;
+			m_BroadphaseData.m_CollisionImpulses[threadID, object2ID] -= forceFrictionImpulse * threadData2.m_Mass;
 		}
 	}
 
@@ -814,19 +814,19 @@ public class BubbleManager : MonoBehaviour
 		AddAndRemoveWind();
 		AddAndRemoveExplosions();
 		AddAndRemovePulses();
-		bool flag = false;
+		bool hasAnythingAttractor = false;
 		int count = m_Attractors.Count;
 		for (int i = 0; i < count; i++)
 		{
 			if (m_Attractors[i].m_Attractor.m_Genus == BubbleDefine.Genus.Anything)
 			{
-				flag = true;
+				hasAnythingAttractor = true;
 				break;
 			}
 		}
 		// Only attractors of genus Anything count for these timers. One timer grows while the
 		// other is held at zero.
-		if (flag)
+		if (hasAnythingAttractor)
 		{
 			m_NoAttractorsTime = 0f;
 			m_HasAttractorsTime += Time.fixedDeltaTime;
@@ -868,7 +868,7 @@ public class BubbleManager : MonoBehaviour
 
 	private void AddAndRemoveAttractors()
 	{
-		bool flag = false;
+		bool listChanged = false;
 		int count = m_AttractorsToRemove.Count;
 		for (int i = 0; i < count; i++)
 		{
@@ -877,7 +877,7 @@ public class BubbleManager : MonoBehaviour
 			AttractorInstance item = m_Attractors.Find((AttractorInstance x) => x.m_Attractor == att);
 			if (m_Attractors.Remove(item))
 			{
-				flag = true;
+				listChanged = true;
 			}
 			else
 			{
@@ -892,12 +892,12 @@ public class BubbleManager : MonoBehaviour
 			bubbleAttractor.AddCallback();
 			AttractorInstance item2 = new AttractorInstance(bubbleAttractor, new AttractorThreadData());
 			m_Attractors.Add(item2);
-			flag = true;
+			listChanged = true;
 		}
 		m_AttractorsToAdd.Clear();
 		// The sorted attractor order depends on the list, so it is rebuilt whenever the list
 		// changes.
-		if (flag)
+		if (listChanged)
 		{
 			InitialiseSortedAttractorList();
 		}
@@ -1063,18 +1063,18 @@ public class BubbleManager : MonoBehaviour
 
 	private Vector3 ExplosionForce(Vector3 bubblePos)
 	{
-		Vector3 vector = VectorUtils.zero3;
+		Vector3 force = VectorUtils.zero3;
 		int count = m_Explosions.Count;
 		for (int i = 0; i < count; i++)
 		{
 			Vector3 position = m_Explosions[i].m_Position;
 			float strength = m_Explosions[i].m_Strength;
-			Vector3 vector2 = bubblePos - position;
+			Vector3 fromExplosion = bubblePos - position;
 			// Force falls off as strength divided by distance, but within one unit it stays at
 			// full strength. This avoids a huge push when a bubble is at the centre.
-			vector += vector2.normalized * strength / Mathf.Max(vector2.magnitude, 1f);
+			force += fromExplosion.normalized * strength / Mathf.Max(fromExplosion.magnitude, 1f);
 		}
-		return vector;
+		return force;
 	}
 
 	private Vector3 PulseForce(BubbleThreadData bub)
@@ -1090,23 +1090,23 @@ public class BubbleManager : MonoBehaviour
 				continue;
 			}
 			float distance = pulseInstance.m_Distance;
-			float num = distance + pulseInstance.m_Timestep * pulseInstance.m_Speed;
-			Vector3 vector = bub.m_CachedPosition - pulseInstance.m_Position;
-			vector.y = 0f;
-			float magnitude = vector.magnitude;
+			float nextDistance = distance + pulseInstance.m_Timestep * pulseInstance.m_Speed;
+			Vector3 flatOffset = bub.m_CachedPosition - pulseInstance.m_Position;
+			flatOffset.y = 0f;
+			float flatDistance = flatOffset.magnitude;
 			// Only bubbles in the ring that the wavefront sweeps this step, measured flat in x and
 			// z, are pushed. m_LastPulseID stops the same pulse from pushing a bubble twice. It
 			// also skips pulses with an older or equal ID.
-			if (!(magnitude > distance) || !(magnitude < num))
+			if (!(flatDistance > distance) || !(flatDistance < nextDistance))
 			{
 				continue;
 			}
-			Vector3 up = VectorUtils.up3;
-			up.x += ThreadSafeRNG.Value(0f - pulseInstance.m_RandomRange, pulseInstance.m_RandomRange);
-			up.z += ThreadSafeRNG.Value(0f - pulseInstance.m_RandomRange, pulseInstance.m_RandomRange);
-			up.Normalize();
-			up *= pulseInstance.m_Strength / pulseInstance.m_Timestep;
-			result += up;
+			Vector3 push = VectorUtils.up3;
+			push.x += ThreadSafeRNG.Value(0f - pulseInstance.m_RandomRange, pulseInstance.m_RandomRange);
+			push.z += ThreadSafeRNG.Value(0f - pulseInstance.m_RandomRange, pulseInstance.m_RandomRange);
+			push.Normalize();
+			push *= pulseInstance.m_Strength / pulseInstance.m_Timestep;
+			result += push;
 			if (bub.m_LastPulseID < pulseInstance.m_ID)
 			{
 				bub.m_LastPulseID = pulseInstance.m_ID;
