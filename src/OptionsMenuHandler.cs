@@ -105,7 +105,7 @@ public class OptionsMenuHandler : MenuHandler
         sortedRes.AddRange(Screen.resolutions);
         sortedRes.Sort(new SortResolution());
 
-    HashSet<int> tm_Resolutions = new HashSet<int>();
+    HashSet<int> seenSizes = new HashSet<int>();
 
         int count = sortedRes.Count;
         for (int i = 0; i < count; ++i)
@@ -114,7 +114,7 @@ public class OptionsMenuHandler : MenuHandler
             // collapse to one; 1920 x 1080 gives 1920 * 65536 + 1080 = 125830200.
             int resKey = (sortedRes[i].width << 16) + sortedRes[i].height;
 
-            if (!tm_Resolutions.Contains(resKey))
+            if (!seenSizes.Contains(resKey))
             {
 
                 if (sortedRes[i].width == currWidth)
@@ -125,7 +125,7 @@ public class OptionsMenuHandler : MenuHandler
                     }
                 }
                 m_Resolutions.Add(sortedRes[i]);
-                tm_Resolutions.Add(resKey);
+                seenSizes.Add(resKey);
             }
         }
 
@@ -152,8 +152,7 @@ public class OptionsMenuHandler : MenuHandler
                 options = new string[count];
                 for (int i = 0; i < count; ++i)
                 {
-                    string resString = m_Resolutions[i].width + " x " + m_Resolutions[i].height;
-                    options[i] = resString;
+                    options[i] = m_Resolutions[i].width + " x " + m_Resolutions[i].height;
                 }
             }
             else

@@ -246,14 +246,14 @@ public class PlayStateMk2 : GameState
 		callWhenReady();
 	}
 
-	IEnumerator WaitOnStart(VoidDelegate callOnIntroComplete)
+	IEnumerator WaitOnStart(VoidDelegate callWhenPlayerJoined)
 	{
 		while (!PlayerSessionManager.AnyPlayers)
 		{
 			yield return null;
 		}
 
-		callOnIntroComplete();
+		callWhenPlayerJoined();
 	}
 
 	IEnumerator HandleIntro(VoidDelegate callOnIntroComplete)

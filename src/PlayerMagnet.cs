@@ -300,17 +300,17 @@ public class PlayerMagnet : PlayerSpecificMonoBehaviour {
 	
 	private Vector3 GetAvatarTargetPosition()
 	{	
-		Vector3 offset = m_AttractPosition.transform.position;
+		Vector3 targetPosition = m_AttractPosition.transform.position;
         
 		if(m_ConnectedPlayer)
 		{
 			// The offset scales with EyeRadius, so a larger eye sits farther from the attract
 			// point.
 			Vector3 radiusPos = (m_ConnectedPlayer.EyeRadius * m_RadiusOffset);
-			offset += m_AttractPosition.transform.rotation * radiusPos;
+			targetPosition += m_AttractPosition.transform.rotation * radiusPos;
 		}
 		
-		return offset;
+		return targetPosition;
 	}
 	
 	// mono behaviour
@@ -404,13 +404,13 @@ public class PlayerMagnet : PlayerSpecificMonoBehaviour {
 			// The pitch is the angle from vertical below or above the root: atan(horizontal /
 			// vertical). For example, horizontal 1 and vertical 1 gives 45°. It stays 0 when
 			// straight below or when level, which avoids a division by zero.
-			float magnitude = Mathf.Abs(localPos.y);
+			float verticalDistance = Mathf.Abs(localPos.y);
 			
 			if((localPos.x != 0.0f || localPos.z != 0.0f)
-				&& magnitude != 0.0f)
+				&& verticalDistance != 0.0f)
 			{
 				float MagnitudeInXZPlane = Mathf.Sqrt(Mathf.Pow(localPos.x, 2) + Mathf.Pow(localPos.z, 2));
-				pitch = Mathf.Atan(MagnitudeInXZPlane/magnitude);
+				pitch = Mathf.Atan(MagnitudeInXZPlane/verticalDistance);
 				pitch = pitch * Mathf.Rad2Deg;
 			}
 			else
@@ -468,17 +468,17 @@ public class PlayerMagnet : PlayerSpecificMonoBehaviour {
                           
              Vector3 finalVelocity = verticalDirection * mag * m_MaxSpeed * transform.lossyScale.y;
              
-			Vector3 incrementus = finalVelocity - m_MyBody.velocity;
+			Vector3 velocityChange = finalVelocity - m_MyBody.velocity;
             
-            if(incrementus.magnitude > 0.001f)
+            if(velocityChange.magnitude > 0.001f)
             {
                 // The velocity change is clamped to the acceleration limit. For example, a gap of
                 // 0.5 with a limit of 0.04 gives scaling 0.08.
-                float scaling = Mathf.Min(incrementus.magnitude, acceleration) / incrementus.magnitude;
+                float scaling = Mathf.Min(velocityChange.magnitude, acceleration) / velocityChange.magnitude;
                 
-                incrementus *= scaling;
+                velocityChange *= scaling;
                 
-                m_MyBody.AddForce(incrementus, ForceMode.VelocityChange);
+                m_MyBody.AddForce(velocityChange, ForceMode.VelocityChange);
             }
 		}
 	}

@@ -17,7 +17,7 @@ public class PlayerSandParticles : MonoBehaviour
 	
 	void Awake()
 	{
-		m_Avatar = GetComponentInParent<Avatar>() as Avatar;
+		m_Avatar = GetComponentInParent<Avatar>();
 		m_ParticleSystem = GetComponent<ParticleSystem>();
 	}
 

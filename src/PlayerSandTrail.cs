@@ -18,7 +18,7 @@ public class PlayerSandTrail : MonoBehaviour
 	
 	void OnEnable()
 	{
-		m_Avatar = GetComponentInParent<Avatar>() as Avatar;
+		m_Avatar = GetComponentInParent<Avatar>();
 		m_Trail = GetComponent<TrailRenderer>();
 	}
 

@@ -92,14 +92,14 @@ public class PressStartScreenHandler : MonoBehaviour
     {
         if (m_CurrentLogo >= 0 && m_CurrentLogo < m_NavControls.Length)
         {
-            float targetBrightness = m_PulseBrightness.SetAndUpdate(Time.deltaTime, m_Hiding ? 0f : 1f);
+            float brightness = m_PulseBrightness.SetAndUpdate(Time.deltaTime, m_Hiding ? 0f : 1f);
             // pulse runs from 0 to 1, so alpha swings between half and full brightness, and
             // SmoothFloat eases that brightness to 0 while hiding.
             float pulse = Mathf.Cos(m_Pulse) * 0.5f + 0.5f;
             // 3 radians a second, wrapped to 0..2π, gives one pulse about every 2.1 seconds.
             m_Pulse += Time.deltaTime * 3f;
             m_Pulse = Mathf.Repeat(m_Pulse, MathUtils.TWO_PI);
-            m_NavControls[m_CurrentLogo].SetSelectAlpha(targetBrightness * (pulse * 0.5f + 0.5f));
+            m_NavControls[m_CurrentLogo].SetSelectAlpha(brightness * (pulse * 0.5f + 0.5f));
         }
 
         if(m_Hiding == false)

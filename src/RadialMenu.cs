@@ -54,7 +54,7 @@ public class RadialMenu : ExtendedMonoBehaviour
     /// This is a ring buffer of the last 10 stick readings, averaged so a brief flick of the stick
     /// does not change the selection.
     /// </summary>
-    private Vector3[] m_AverageInput = new Vector3[10];
+    private Vector3[] m_AverageInput = new Vector3[m_AverageInputSize];
     private const int m_AverageInputSize = 10;
     private int m_AverageInputPos = 0;
     private bool m_PlayingAnimation = false;
@@ -343,7 +343,7 @@ public class RadialMenu : ExtendedMonoBehaviour
             int count = m_Items.Count;
             float anglePerItem = 360f / m_Items.Count;
 
-            Vector3 rotation = VectorUtils.zero3;
+            Vector3 averageInput = VectorUtils.zero3;
             m_AverageInput[m_AverageInputPos] = m_MoveInput.Value;
             if (++m_AverageInputPos >= m_AverageInputSize)
             {
@@ -353,7 +353,7 @@ public class RadialMenu : ExtendedMonoBehaviour
             {
                 // Dividing by 10 averages the whole buffer. Slots not yet written still hold zero,
                 // which damps the first frames after the wheel opens.
-                rotation += m_AverageInput[a] / 10f;
+                averageInput += m_AverageInput[a] / m_AverageInputSize;
             }
 
             int bestIndex = -1;
@@ -367,14 +367,14 @@ public class RadialMenu : ExtendedMonoBehaviour
                 bestIndex = GetSelection(tm.ActiveTransformPrefab);
             }
 
-            float selected = 0f;
-            selected = Vector2.Angle(VectorUtils.up2, rotation);
-            if (rotation.x < 0f)
+            float stickAngle = 0f;
+            stickAngle = Vector2.Angle(VectorUtils.up2, averageInput);
+            if (averageInput.x < 0f)
             {
-                selected = 360 - selected;
+                stickAngle = 360 - stickAngle;
             }
 
-            bool overDeadStick = rotation.magnitude >= m_DeadInput;
+            bool overDeadStick = averageInput.magnitude >= m_DeadInput;
             float closestDiff = float.MaxValue;
 
             for (int a = 0; a < count; ++a)
@@ -388,7 +388,7 @@ public class RadialMenu : ExtendedMonoBehaviour
                     {
                         // The +360 and -360 terms cover the wrap at 0 degrees either way: an item
                         // at 10 degrees with the stick at 350 gives 20, and so does the reverse.
-                        float diff = Mathf.Min(Mathf.Abs(angle - selected), Mathf.Min(Mathf.Abs((angle + 360f) - selected), Mathf.Abs((angle - 360f) - selected)));
+                        float diff = Mathf.Min(Mathf.Abs(angle - stickAngle), Mathf.Min(Mathf.Abs((angle + 360f) - stickAngle), Mathf.Abs((angle - 360f) - stickAngle)));
                         if (diff < closestDiff)
                         {
                             closestDiff = diff;

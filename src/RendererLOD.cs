@@ -66,10 +66,10 @@ public class RendererLOD : MonoBehaviour {
 
 				// With the defaults, hiding starts past 50 units (2500 squared) and showing starts
 				// within 30 units (900 squared).
-				float closerDistanceSquared = (m_LODStart + m_LODRange) * (m_LODStart + m_LODRange);
-				float farDistanceSquared = m_LODStart * m_LODStart;
+				float hideDistanceSquared = (m_LODStart + m_LODRange) * (m_LODStart + m_LODRange);
+				float showDistanceSquared = m_LODStart * m_LODStart;
 
-				if(squaredDistance > closerDistanceSquared)
+				if(squaredDistance > hideDistanceSquared)
 				{
 					for (int i = 0, count = m_Renderer.Length; i < count; ++i)
 					{
@@ -77,7 +77,7 @@ public class RendererLOD : MonoBehaviour {
 					}
 					waitTime = (Random.value + 0.5f) * 3f;
 				}
-				else if(squaredDistance <= farDistanceSquared)
+				else if(squaredDistance <= showDistanceSquared)
 				{
 					for (int i = 0, count = m_Renderer.Length; i < count; ++i)
 					{

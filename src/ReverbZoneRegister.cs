@@ -39,7 +39,7 @@ public class ReverbZoneRegister : MonoBehaviour
 	/// </summary>
 	public static void InsideReverbZone(AKTempSource source)
 	{
-		Collider defaultReverbZone = null;
+		Collider chosenReverbZone = null;
 
 		foreach(ReverbZoneRegister zone in m_ReverbZones)
 		{
@@ -48,8 +48,8 @@ public class ReverbZoneRegister : MonoBehaviour
 			{
 				// A non-default zone always wins; a default zone is taken only while nothing has
 				// been picked yet, so a later default never overrides a non-default.
-				if((zone.m_isDefault && defaultReverbZone == null) || !zone.m_isDefault)
-					defaultReverbZone = reverbCollider;
+				if((zone.m_isDefault && chosenReverbZone == null) || !zone.m_isDefault)
+					chosenReverbZone = reverbCollider;
 			}
 			else if (reverbCollider != null)
 			{
@@ -61,14 +61,14 @@ public class ReverbZoneRegister : MonoBehaviour
 			}
 		}
 
-		if(defaultReverbZone != null)
+		if(chosenReverbZone != null)
 		{
-			AkEnvironment defaultEnv = defaultReverbZone.GetComponent<AkEnvironment>();
+			AkEnvironment chosenEnv = chosenReverbZone.GetComponent<AkEnvironment>();
 
 			// Enter fires only once per environment, because repeated calls skip a zone already
 			// active.
-			if (!source.AudioObject.m_envData.activeEnvironments.Contains (defaultEnv))
-				source.AudioObject.OnTriggerEnter (defaultReverbZone);
+			if (!source.AudioObject.m_envData.activeEnvironments.Contains (chosenEnv))
+				source.AudioObject.OnTriggerEnter (chosenReverbZone);
 		}
 	}
 }

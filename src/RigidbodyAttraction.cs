@@ -35,9 +35,8 @@ public class RigidbodyAttraction : AvatarStateResponse
         Vector3 vDelta = targetPosition - transform.position;
         Vector3 vTargetVelocity = Vector3.ClampMagnitude( toVel * vDelta, maxVel );
 
-        Vector3 vForceToApply = vTargetVelocity - m_Body.velocity;
-        Vector3 va = Vector3.ClampMagnitude( gain * vForceToApply, maxForce);
-        return va;
+        Vector3 vVelocityError = vTargetVelocity - m_Body.velocity;
+        return Vector3.ClampMagnitude( gain * vVelocityError, maxForce);
     }
 
 	IEnumerator RigidbodyAttraction_Attract( Avatar avatar )

@@ -52,8 +52,8 @@ class ScaleRiseRtpc
             n.m_iRootNote = StingerPulseInfo.MidiNoteNameToNoteNumber(n.m_RootNote);
             // A root can be written as a number or as a note name; names are converted to MIDI
             // numbers.
-            bool notesAreFloats = int.TryParse(n.m_RootNote, out realRootNote);
-            if (notesAreFloats == false)
+            bool parsedAsNumber = int.TryParse(n.m_RootNote, out realRootNote);
+            if (parsedAsNumber == false)
             {
                 realRootNote = StingerPulseInfo.MidiNoteNameToNoteNumber(n.m_RootNote);
             }
@@ -61,8 +61,8 @@ class ScaleRiseRtpc
 	        if (n.m_Type == ScaleRise.ScaleRiseType.Minor)
 	        {
                 int realNoteBit = -1;
-                notesAreFloats = int.TryParse(realNotes[0], out realNoteBit);
-                if (notesAreFloats == false)
+                parsedAsNumber = int.TryParse(realNotes[0], out realNoteBit);
+                if (parsedAsNumber == false)
                 {
                     realNoteBit = StingerPulseInfo.MidiNoteNameToNoteNumber(realNotes[0]);
                 }
@@ -79,8 +79,8 @@ class ScaleRiseRtpc
 	        else if (n.m_Type == ScaleRise.ScaleRiseType.Major)
 	        {
                 int realNoteBit = -1;
-                notesAreFloats = int.TryParse(realNotes[0], out realNoteBit);
-                if (notesAreFloats == false)
+                parsedAsNumber = int.TryParse(realNotes[0], out realNoteBit);
+                if (parsedAsNumber == false)
                 {
                     realNoteBit = StingerPulseInfo.MidiNoteNameToNoteNumber(realNotes[0]);
                 }
@@ -97,8 +97,8 @@ class ScaleRiseRtpc
 	            foreach (string s in realNotes)
 	            {
                     int realNoteBit = -1;
-                    notesAreFloats = int.TryParse(s, out realNoteBit);
-                    if (notesAreFloats == false)
+                    parsedAsNumber = int.TryParse(s, out realNoteBit);
+                    if (parsedAsNumber == false)
                     {
                         realNoteBit = StingerPulseInfo.MidiNoteNameToNoteNumber(s);
 						realNoteBit -= realRootNote;
@@ -113,8 +113,8 @@ class ScaleRiseRtpc
 		        foreach (string s in realNotesDown)
 		        {
                     int realNoteBit = -1;
-                    notesAreFloats = int.TryParse(s, out realNoteBit);
-                    if (notesAreFloats == false)
+                    parsedAsNumber = int.TryParse(s, out realNoteBit);
+                    if (parsedAsNumber == false)
                     {
                         realNoteBit = StingerPulseInfo.MidiNoteNameToNoteNumber(s);
 						realNoteBit -= realRootNote;

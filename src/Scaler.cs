@@ -61,8 +61,7 @@ public class Scaler : MonoBehaviour {
 
     void SetScale(float scale) {
         float clampedScale = Mathf.Clamp(scale, m_MinScale ,m_MaxScale);
-        Vector3 scaleV = new Vector3(clampedScale,clampedScale,clampedScale);
-        transform.localScale =  scaleV;
+        transform.localScale =  new Vector3(clampedScale,clampedScale,clampedScale);
         m_CurrentScale = clampedScale;
     }
 

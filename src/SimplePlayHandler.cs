@@ -20,8 +20,8 @@ public class SimplePlayHandler : ExtendedMonoBehaviour
 
     void OnNewPlayer(PlayerSession player)
     {
-        GameObject view = UnityEngine.Object.Instantiate(m_PlayerViewPrefab) as GameObject;
-        GameObject avatar = UnityEngine.Object.Instantiate(m_PlayerAvatarPrefab) as GameObject;
+        GameObject view = UnityEngine.Object.Instantiate(m_PlayerViewPrefab);
+        GameObject avatar = UnityEngine.Object.Instantiate(m_PlayerAvatarPrefab);
 
         player.AssignGameObject(avatar);
         player.AssignGameObject(view);

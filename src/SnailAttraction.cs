@@ -79,9 +79,9 @@ public class SnailAttraction : MonoBehaviour
                     Array.Reverse(brokenUp);
 
                     string tempString = string.Empty;
-                    foreach (string randomString in brokenUp)
+                    foreach (string note in brokenUp)
                     {
-                        tempString += randomString;
+                        tempString += note;
                         tempString += ";";
                     }
                     // Drops the trailing ";" added by the loop.
@@ -128,9 +128,8 @@ public class SnailAttraction : MonoBehaviour
     {
         Vector3 offset = targetPosition - transform.position;
         Vector3 tVel = Vector3.ClampMagnitude(toVel * offset, maxVel);
-        Vector3 forceStep = tVel - m_Body.velocity;
-        Vector3 tForce = Vector3.ClampMagnitude(gain * forceStep, maxForce);
-        return tForce;
+        Vector3 velocityError = tVel - m_Body.velocity;
+        return Vector3.ClampMagnitude(gain * velocityError, maxForce);
     }
 
     private float m_lastAvatarY;
@@ -162,18 +161,18 @@ public class SnailAttraction : MonoBehaviour
         else if (m_AudioRtpcType == AudioRtpcType.DistanceAndSin && m_Avatar != null)
         {
             float distance = (transform.position - m_Avatar.EyePosition).magnitude;
-            float orderBasedOnDistanceOfAvatar = distance / m_MaxDistanceAudio;
+            float closeness = distance / m_MaxDistanceAudio;
 
-            orderBasedOnDistanceOfAvatar = 1 - orderBasedOnDistanceOfAvatar;
+            closeness = 1 - closeness;
             // The phase advances faster the closer the player is. It goes backwards beyond
             // m_MaxDistanceAudio.
-            m_timeAttracting += Time.deltaTime * orderBasedOnDistanceOfAvatar;
+            m_timeAttracting += Time.deltaTime * closeness;
             float ramp = m_timeAttracting - Mathf.Floor(m_timeAttracting);
             // A triangle wave in -1..1 over each unit of phase, then scaled into
             // 0..m_MaxDistanceAudio.
-            float sin = Mathf.Min(2.0f * ramp, 2.0f * (1 - ramp)) * 2 - 1;
+            float triangle = Mathf.Min(2.0f * ramp, 2.0f * (1 - ramp)) * 2 - 1;
 
-            value = m_MaxDistanceAudio / 2.0f + (sin * (m_MaxDistanceAudio / 2.0f));
+            value = m_MaxDistanceAudio / 2.0f + (triangle * (m_MaxDistanceAudio / 2.0f));
         }
 
         return value;
@@ -325,8 +324,8 @@ public class SnailAttraction : MonoBehaviour
 
                 // Keeps the current heading but brings the up axis back to world up.
                 Vector3 lookDir = Vector3.Cross(transform.right, snailUpDir);
-                Quaternion delta = VectorUtils.SafeLookRotation(lookDir, snailUpDir);
-                m_Body.MoveRotation(Quaternion.RotateTowards(m_Body.rotation, delta, Time.fixedDeltaTime * m_ReorientateSpeed));
+                Quaternion uprightRotation = VectorUtils.SafeLookRotation(lookDir, snailUpDir);
+                m_Body.MoveRotation(Quaternion.RotateTowards(m_Body.rotation, uprightRotation, Time.fixedDeltaTime * m_ReorientateSpeed));
             }
 
             yield return YieldUtils.FixedUpdate;

@@ -74,24 +74,24 @@ public class SnakeJumpAnimator : MonoBehaviour
 		if (m_Avatar != null && m_Nodes.Length > 0)
 		{
 			m_NodesFraction = new float[m_Nodes.Length];
-			Vector3 position = m_Avatar.GetPosition();
+			Vector3 bodyPosition = m_Avatar.GetPosition();
 			m_State = SnakeJumpAnimator.State.Stretch;
 			m_Base = groundPos;
 			// With one node the divisor stays 0.0001, giving fraction 0 instead of 0/0.
-			float num = 0.0001f;
+			float lastIndex = 0.0001f;
 			for (int i = 0; i < m_Nodes.Length; i++)
 			{
 				m_NodesFraction[i] = (float)i;
-				num = Mathf.Max(num, (float)i);
+				lastIndex = Mathf.Max(lastIndex, (float)i);
 			}
-			Vector3 endOffset = groundPos - position;
+			Vector3 endOffset = groundPos - bodyPosition;
 			for (int j = 0; j < m_Nodes.Length; j++)
 			{
 				// Fractions run 0 to 1 along the chain, e.g. four nodes give 0, 1/3, 2/3, 1; the
 				// first node sits on the body and the last on the ground point.
-				m_NodesFraction[j] /= num;
-				Vector3 position2 = this.GetPosition(position, endOffset, j);
-				m_Nodes[j].HardOverridePosition(position2);
+				m_NodesFraction[j] /= lastIndex;
+				Vector3 nodePosition = this.GetPosition(bodyPosition, endOffset, j);
+				m_Nodes[j].HardOverridePosition(nodePosition);
 			}
 		}
 		else if (activeTransform && m_AttractorSetToUse)
@@ -113,14 +113,14 @@ public class SnakeJumpAnimator : MonoBehaviour
 	{
 		if (m_State != SnakeJumpAnimator.State.Inactive)
 		{
-			Vector3 position = m_Avatar.GetPosition();
-			Vector3 endOffset = m_Base - position;
+			Vector3 bodyPosition = m_Avatar.GetPosition();
+			Vector3 endOffset = m_Base - bodyPosition;
 			for (int i = 0; i < m_Nodes.Length; i++)
 			{
 				if (m_Nodes[i] != null)
 				{
-					Vector3 position2 = this.GetPosition(position, endOffset, i);
-					m_Nodes[i].OverridePosition(position2);
+					Vector3 nodePosition = this.GetPosition(bodyPosition, endOffset, i);
+					m_Nodes[i].OverridePosition(nodePosition);
 				}
 				else
 				{
@@ -135,14 +135,14 @@ public class SnakeJumpAnimator : MonoBehaviour
 			}
 			if (m_State == SnakeJumpAnimator.State.Snap)
 			{
-				Vector3 a = position - m_Base;
+				Vector3 toBody = bodyPosition - m_Base;
 				// Moves the base at most m_SnapVelocity units per second; once the remaining gap
 				// fits in one step, the snap ends.
-				float num = m_SnapVelocity * Time.fixedDeltaTime;
-				if (a.magnitude > num)
+				float maxStep = m_SnapVelocity * Time.fixedDeltaTime;
+				if (toBody.magnitude > maxStep)
 				{
-					a *= num / a.magnitude;
-					m_Base += a;
+					toBody *= maxStep / toBody.magnitude;
+					m_Base += toBody;
 				}
 				else
 				{
@@ -170,7 +170,6 @@ public class SnakeJumpAnimator : MonoBehaviour
 	/// </summary>
 	private Vector3 GetPosition(Vector3 startPos, Vector3 endOffset, int i)
 	{
-		Vector3 result = startPos + endOffset * m_NodesFraction[i];
-		return result;
+		return startPos + endOffset * m_NodesFraction[i];
 	}
 }

@@ -34,10 +34,10 @@ public class SpawnBubbleWhenMoving : MonoBehaviour {
 	}
 	void FixedUpdate()
 	{
-		var num1 = VectorUtils.SquaredMagnitudeXZ(m_rb.velocity);
+		var horizontalSpeedSq = VectorUtils.SquaredMagnitudeXZ(m_rb.velocity);
 		// Squared values are compared to avoid a square root; e.g. the default 2.0 means a
 		// horizontal speed of 2 or more.
-		if (num1 >= m_SpawnSpeed * m_SpawnSpeed)
+		if (horizontalSpeedSq >= m_SpawnSpeed * m_SpawnSpeed)
 		{
 			for(int i = 0; i < m_MaxFruit; i ++)
 			{

@@ -32,8 +32,8 @@ public class SpawnWhenHit : MonoBehaviour {
 	}
 	void FixedUpdate()
 	{
-		var num1 = VectorUtils.SquaredMagnitudeXZ(m_rb.velocity);
-		if (num1 > m_SpawnSpeed * m_SpawnSpeed)
+		var horizontalSpeedSq = VectorUtils.SquaredMagnitudeXZ(m_rb.velocity);
+		if (horizontalSpeedSq > m_SpawnSpeed * m_SpawnSpeed)
 		{
 			for(int i = 0; i < m_FruitCount; i ++)
 			{

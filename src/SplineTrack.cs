@@ -221,7 +221,7 @@ public class SplineTrack : ExtendedMonoBehaviour
 
                 // now work out the rotations of the points
                 int curPoint = 0; 
-                float curPointLength = 0.0f;
+                float curSegRatio = 0.0f;
 
                 // A fixed diagonal up vector avoids a degenerate LookRotation on vertical or
                 // horizontal segments, but gives a zero-length look direction if a segment runs
@@ -232,8 +232,8 @@ public class SplineTrack : ExtendedMonoBehaviour
                 for (int i=0; i<count; i++)
                 {
                     // Each point faces along the curve, sampled 0.1 units on either side of it.
-                    Vector3 a = GetPos(m_Pos[i]-0.1f, ref curPoint, ref curPointLength);
-                    Vector3 b = GetPos(m_Pos[i]+0.1f, ref curPoint, ref curPointLength);
+                    Vector3 a = GetPos(m_Pos[i]-0.1f, ref curPoint, ref curSegRatio);
+                    Vector3 b = GetPos(m_Pos[i]+0.1f, ref curPoint, ref curSegRatio);
 
                     m_Points[i].transform.rotation = Quaternion.LookRotation((b-a).normalized, up);
                 }
@@ -269,15 +269,15 @@ public class SplineTrack : ExtendedMonoBehaviour
         lengthPos = 0.0f;
         segment = 0;
 
-        int numPoints = m_Points != null ? m_Points.Length-1 : 0;
+        int numSegments = m_Points != null ? m_Points.Length-1 : 0;
 
-        if (numPoints > 0)
+        if (numSegments > 0)
         {
             int intersectSeg = -1;
-            float intersectBestLenSqr = float.MaxValue;
+            float intersectBestDist = float.MaxValue;
             float intersectBestRatio = 0.0f;
             
-            for (int i=0; i<numPoints; ++i)
+            for (int i=0; i<numSegments; ++i)
             {
                 Vector3 p = m_Points[i].transform.position;
                 Vector3 n =  m_Points[i+1].transform.position;
@@ -285,14 +285,13 @@ public class SplineTrack : ExtendedMonoBehaviour
                 Vector3 pos;
                 float ratio = MathUtils.NearpointOnLine(p, n, test, out pos);
                 
-                // Holds the plain distance, not the squared distance; only the ordering between
-                // segments matters.
-                float distSqr = Vector3.Distance(pos, test);
-                if (distSqr < intersectBestLenSqr)
+                // Only the ordering between segments matters, so the plain distance is used.
+                float dist = Vector3.Distance(pos, test);
+                if (dist < intersectBestDist)
                 {
                     intersectBestRatio = ratio;
                     intersectSeg = i;
-                    intersectBestLenSqr = distSqr;
+                    intersectBestDist = dist;
                 }
             }
 
@@ -359,10 +358,9 @@ public class SplineTrack : ExtendedMonoBehaviour
         float segRatioLocal = (lengthPos - m_Pos[startPoint]) / m_Lengths[startPoint];
         segRatio = segRatioLocal;
 
-        Vector3 r = VectorUtils.CubicHermite(m_Points[p0].transform.position, m_Points[p1].transform.position, 
+        return VectorUtils.CubicHermite(m_Points[p0].transform.position, m_Points[p1].transform.position, 
                                              m_Points[p2].transform.position, m_Points[p3].transform.position, 
                                              segRatioLocal);
-        return r;
     }
 
 
@@ -373,19 +371,19 @@ public class SplineTrack : ExtendedMonoBehaviour
         float dist = 0.0f;
 
         int curPoint = 0; 
-        float curPointLength = 0.0f;
-        Vector3 p = GetPos(dist, ref curPoint, ref curPointLength);
+        float curSegRatio = 0.0f;
+        Vector3 p = GetPos(dist, ref curPoint, ref curSegRatio);
         Vector3 n;
 
         while (dist < m_TotalLength)
         {
             dist = Mathf.Min(dist + minStep, m_TotalLength);
-            n = GetPos(dist, ref curPoint, ref curPointLength);
+            n = GetPos(dist, ref curPoint, ref curSegRatio);
             Gizmos.DrawLine(p,n);
             p = n;
         }
 
-        n = GetPos(m_TotalLength, ref curPoint, ref curPointLength);
+        n = GetPos(m_TotalLength, ref curPoint, ref curSegRatio);
         Gizmos.DrawLine(p,n);
     }
     
@@ -396,9 +394,9 @@ public class SplineTrack : ExtendedMonoBehaviour
         if (IsValid)
         {
             // Skips drawing very long tracks to keep the number of gizmo segments bounded.
-            int maxDelim = 2000;
+            int maxDrawLength = 2000;
 
-            if( m_TotalLength < maxDelim )
+            if( m_TotalLength < maxDrawLength )
             {
                 Gizmos.color = Color.green;
                 DrawLineGizmo();

@@ -349,8 +349,8 @@ public class ThirdPersonCameraMk2 : CameraMonoBehaviour
             // Example: 5 deg/s at 60 fps is about 0.083 degrees per frame.
             if (m_timeSincePitchInput >= m_PitchAutoTrackWaitTime && m_timeSinceMoved < 0.2f)
             {
-                float pitchDegreeTarget = m_pitchSettleAngleDegs * Mathf.Deg2Rad;
-                float pitchTrackDiff = pitchDegreeTarget - targetPitchAngle;
+                float pitchSettleTarget = m_pitchSettleAngleDegs * Mathf.Deg2Rad;
+                float pitchTrackDiff = pitchSettleTarget - targetPitchAngle;
                 float pitchDiffLimit = m_PitchCorrectSpeedDegsPerSec * Mathf.Deg2Rad * Time.deltaTime;
                 pitchTrackDiff = Mathf.Clamp(pitchTrackDiff, -pitchDiffLimit, pitchDiffLimit);
                 targetPitchAngle += pitchTrackDiff;
@@ -535,8 +535,7 @@ public class ThirdPersonCameraMk2 : CameraMonoBehaviour
 
         // m_SecondaryBlend reaches at most 0.5, so framing stops halfway between the player and
         // the threat.
-        Vector3 framePosition = Vector3.Lerp(focusPos, m_SmoothSecondaryPosition.Value, m_SecondaryBlend);
-        Vector3 frameFocusPos = framePosition;
+        Vector3 frameFocusPos = Vector3.Lerp(focusPos, m_SmoothSecondaryPosition.Value, m_SecondaryBlend);
         Vector3 targetPosition = frameFocusPos + (finalOffset * distance);
         Vector3 lookVec = (frameFocusPos - targetPosition).normalized;
         Quaternion lookRotation = Quaternion.LookRotation(lookVec, VectorUtils.up3) * Quaternion.Euler(m_framingPitchDegs, 0f, 0f);
@@ -713,8 +712,6 @@ public class ThirdPersonCameraMk2 : CameraMonoBehaviour
     private Quaternion GetTargetRotationNoSmoothing()
     {
         Vector3 lookDirection = MathUtils.CalcDirFromAngles(m_TargetSpinAngle, m_TargetPitchAngle);
-        Quaternion lookRotation = Quaternion.LookRotation(lookDirection, VectorUtils.up3);
-                
-        return lookRotation;
+        return Quaternion.LookRotation(lookDirection, VectorUtils.up3);
     }
 }

@@ -199,8 +199,8 @@ public class ThirdPersonCameraMk3 : Discord.CameraMonoBehaviour
                 {
                     // The rate is chosen to close the remaining angle in one time constant. For
                     // example, a 90 degree error with T = 0.5 gives about 3.14 rad/s.
-                    Vector3 simpleOrientationAccel = Axis * Angle * Mathf.Deg2Rad / m_OrientationTimeConstant;
-                    m_Body.angularVelocity = simpleOrientationAccel;
+                    Vector3 simpleAngularVelocity = Axis * Angle * Mathf.Deg2Rad / m_OrientationTimeConstant;
+                    m_Body.angularVelocity = simpleAngularVelocity;
                 }
                 else 
                 {
@@ -275,7 +275,6 @@ public class ThirdPersonCameraMk3 : Discord.CameraMonoBehaviour
         float k2 = -4.0f / timeConstant;
         float k3 = -2.0f / timeConstant;
 
-        Vector3 Acceleration = (k1 * targetOffset) + (k2 * currentVelocity) + (k3 * targetVelocity);
-        return Acceleration;
+        return (k1 * targetOffset) + (k2 * currentVelocity) + (k3 * targetVelocity);
     }
 }

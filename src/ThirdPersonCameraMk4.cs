@@ -309,10 +309,10 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 			m_SmoothDistance.SetAndUpdate(Time.deltaTime, distanceInBubbles);
 			m_SmoothLookDirection.Update(Time.deltaTime);
 
-			// These are converted to radians despite the Degs names. Max/Min keep the clamp range
+			// These are converted to radians. Max/Min keep the clamp range
 			// valid even if the inspector values get swapped.
-			float pitchMaxDegs = Mathf.Deg2Rad * Mathf.Max(m_pitchMaxDegs, m_pitchMinDegs);
-			float pitchMinDegs = Mathf.Deg2Rad * Mathf.Min(m_pitchMaxDegs, m_pitchMinDegs);
+			float pitchMaxRads = Mathf.Deg2Rad * Mathf.Max(m_pitchMaxDegs, m_pitchMinDegs);
+			float pitchMinRads = Mathf.Deg2Rad * Mathf.Min(m_pitchMaxDegs, m_pitchMinDegs);
 
 			Vector3 lastNormal = m_SmoothGroundNormal;
 			
@@ -424,7 +424,7 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 			}
 
 			float spin = m_TargetSpinAngle + rawSpinScaled;
-			float pitch = Mathf.Clamp(m_TargetPitchAngle + rawPitchScaled, pitchMinDegs, pitchMaxDegs);
+			float pitch = Mathf.Clamp(m_TargetPitchAngle + rawPitchScaled, pitchMinRads, pitchMaxRads);
 
 			// Pitch auto-settle only runs once the stick has been idle past the wait time and the
 			// player has moved within the last 0.2 seconds. It moves the pitch toward the settle
@@ -441,8 +441,8 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 
 				float pitchTrackDif = pitchTrackingAngle - pitch;
 
-				float dispAdd =  m_PitchCorrectSpeedDegsPerSec * Mathf.Deg2Rad * Time.deltaTime;
-				pitchTrackDif = Mathf.Clamp(pitchTrackDif, -dispAdd, dispAdd);
+				float pitchDiffLimit =  m_PitchCorrectSpeedDegsPerSec * Mathf.Deg2Rad * Time.deltaTime;
+				pitchTrackDif = Mathf.Clamp(pitchTrackDif, -pitchDiffLimit, pitchDiffLimit);
 				pitch += pitchTrackDif;
 			}
 
@@ -473,12 +473,12 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 				if (CameraRail.IsRailActive && CameraRail.Constraint != CameraRail.ConstraintType.HardFixed)
 				{
 					Vector3 toRailDir = (CameraRail.CameraPosition - trackingPosition).normalized;
-					float USUSEDSPIN = 0f;
-					float otheAngle = 0f;
-					MathUtils.CalcAnglesFromDir(toRailDir, ref USUSEDSPIN, ref otheAngle);
+					float railSpin = 0f;
+					float railPitch = 0f;
+					MathUtils.CalcAnglesFromDir(toRailDir, ref railSpin, ref railPitch);
 					
 
-					float dif = MathUtils.CalcMinAngleDif(spin, USUSEDSPIN);
+					float dif = MathUtils.CalcMinAngleDif(spin, railSpin);
 					float limit = m_RailSpinLimitDegsPerSec * Time.deltaTime * Mathf.Deg2Rad;
 
 					// The pull toward the rail is proportional and is also capped at the rail spin
@@ -611,7 +611,6 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 	{
 
 		Vector3 offset = VectorUtils.zero3;
-		float spinAngle1 = spinAngle;
 
 		float pitchCameraPositionMinAngle = m_pitchCameraPositionMinDegs * Mathf.Deg2Rad;
 		float pitchCameraPositionSmoothing = m_pitchCameraPositionSmoothingDegs * Mathf.Deg2Rad;
@@ -628,14 +627,14 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 		}
 
 
-		float pitchAngle1 = Mathf.Clamp(pitchAngle + floorPitch, -0.5f * Mathf.PI + 10f * Mathf.Deg2Rad, 0.5f * Mathf.PI - 10f * Mathf.Deg2Rad);
+		float clampedPitch = Mathf.Clamp(pitchAngle + floorPitch, -0.5f * Mathf.PI + 10f * Mathf.Deg2Rad, 0.5f * Mathf.PI - 10f * Mathf.Deg2Rad);
 
-		offset.y = Mathf.Sin(pitchAngle1);		
+		offset.y = Mathf.Sin(clampedPitch);		
 		// The cosine comes from the sine of the clamped pitch, so the horizontal part shrinks as
 		// pitch rises and the offset stays close to unit length before it is normalised.
 		float cosAngle = Mathf.Sqrt(1.0f - offset.y *offset.y);
-		offset.x = Mathf.Sin(spinAngle1);
-		offset.z = Mathf.Cos(spinAngle1);
+		offset.x = Mathf.Sin(spinAngle);
+		offset.z = Mathf.Cos(spinAngle);
 
 		offset.x *= cosAngle;
 		offset.z *= cosAngle; 
@@ -648,9 +647,9 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 	{
 		float pitchWithSlideEffects = Mathf.Clamp(pitchAngle + floorPitchAngle, -0.5f * Mathf.PI + 10f * Mathf.Deg2Rad, 0.5f * Mathf.PI - 10f * Mathf.Deg2Rad);
 
-		Vector3 flatDir = MathUtils.CalcDirFromAngles(spinAngle, pitchWithSlideEffects);
+		Vector3 offsetDir = MathUtils.CalcDirFromAngles(spinAngle, pitchWithSlideEffects);
 
-		return CalculateState(focusPosition, flatDir, -flatDir, secondary);
+		return CalculateState(focusPosition, offsetDir, -offsetDir, secondary);
 	}
 
 	void UpdateRailState()
@@ -868,10 +867,10 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 		Vector3 up = VectorUtils.up3;
 		Vector3 down = -up;
 		RaycastHit hit;
-		Vector3 gN1 = VectorUtils.zero3;
+		Vector3 normalTotal = VectorUtils.zero3;
 		
-		Vector3 posAg = position;
-		Vector3 fAgr = forward;
+		Vector3 testPos = position;
+		Vector3 ahead = forward;
 
 		Vector3 side = Vector3.Cross(forward, VectorUtils.up3);
 		m_OnGround = false;
@@ -881,12 +880,12 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 		for (int f = 0; f < 5; f ++)
 		{
 
-			if (Physics.Raycast(posAg + up, down, out hit, 2f, m_RaycastTestSet.value, QueryTriggerInteraction.Ignore))
+			if (Physics.Raycast(testPos + up, down, out hit, 2f, m_RaycastTestSet.value, QueryTriggerInteraction.Ignore))
 			{
-				gN1 += hit.normal;
-				posAg = hit.point;
-				fAgr = VectorUtils.ProjectOntoPlane(fAgr, hit.normal).normalized;
-				fAgr = VectorUtils.ProjectOntoPlane(fAgr, side).normalized;
+				normalTotal += hit.normal;
+				testPos = hit.point;
+				ahead = VectorUtils.ProjectOntoPlane(ahead, hit.normal).normalized;
+				ahead = VectorUtils.ProjectOntoPlane(ahead, side).normalized;
 
 				if (f == 0)
 				{
@@ -897,26 +896,26 @@ public class ThirdPersonCameraMk4 : CameraMonoBehaviour
 
 			}
 			
-			Vector3 posAft = posAg + fAgr * stepDist;
-			Vector3 topLeg = posAft + up;
-			Vector3 topDif = topLeg - posAg;
+			Vector3 candidatePosition = testPos + ahead * stepDist;
+			Vector3 downTest = candidatePosition + up;
+			Vector3 testDownVec = downTest - testPos;
 
-			if (Physics.Raycast(posAg, topDif.normalized, out hit, topDif.magnitude, m_RaycastTestSet.value, QueryTriggerInteraction.Ignore))
+			if (Physics.Raycast(testPos, testDownVec.normalized, out hit, testDownVec.magnitude, m_RaycastTestSet.value, QueryTriggerInteraction.Ignore))
 			{
-				posAg = hit.point;							
+				testPos = hit.point;							
 			}
 			else 
 			{
-				posAg = posAft;
+				testPos = candidatePosition;
 			}
 
 		}
 
 		float floorPitch = 0f;
 
-		if (gN1.magnitude > 0.01f)
+		if (normalTotal.magnitude > 0.01f)
 		{
-			groundNormal = gN1.normalized;
+			groundNormal = normalTotal.normalized;
 
 			// The floor pitch is the complement of the angle between the averaged normal and the
 			// flat forward. A flat floor gives 0, and uphill ahead gives a positive value, clamped

@@ -127,17 +127,17 @@ public class ThreadFunctions
     public static void CollideBubbleBox(Vector3 pos, Matrix4x4 mat, Vector3 scale, ref float closestDistance, ref Vector3 closestSeparationA)
     {
         // Transform to the 2Dbox's oriented space             
-        Vector3 bubx = new Vector3(mat.m00, mat.m10, mat.m20);
-        Vector3 buby = new Vector3(mat.m01, mat.m11, mat.m21);
-        Vector3 bubz = new Vector3(mat.m02, mat.m12, mat.m22);
+        Vector3 boxX = new Vector3(mat.m00, mat.m10, mat.m20);
+        Vector3 boxY = new Vector3(mat.m01, mat.m11, mat.m21);
+        Vector3 boxZ = new Vector3(mat.m02, mat.m12, mat.m22);
         // This is the vector from the bubble to the box centre, so the separation points toward
         // the box.
         Vector3 p = new Vector3(mat.m03 - pos.x, mat.m13 - pos.y, mat.m23 - pos.z);
 
         // Vector p in the OBB's transformed space
-        float pbx = Vector3.Dot(bubx, p);
-        float pby = Vector3.Dot(buby, p);
-        float pbz = Vector3.Dot(bubz, p);
+        float pbx = Vector3.Dot(boxX, p);
+        float pby = Vector3.Dot(boxY, p);
+        float pbz = Vector3.Dot(boxZ, p);
 
         // Reduce to positive quadrant
         float dbx = Mathf.Sign(pbx);
@@ -235,7 +235,7 @@ public class ThreadFunctions
             wind -= winDot * forceDir;
         }
 
-        Vector3 pos = bub.m_CachedVelocity + (gravity + (force / bub.m_Mass)) * bub.m_FixedDeltaTime;   // by(v) 
+        Vector3 newVelocity = bub.m_CachedVelocity + (gravity + (force / bub.m_Mass)) * bub.m_FixedDeltaTime;   // by(v) 
 
         if (buoyancy == 0.0f)
         {            
@@ -255,15 +255,15 @@ public class ThreadFunctions
 
         wind = wind + baseWind;
 
-        Vector3 newForce = (pos - wind);
-        float magnitude = Vector3.Magnitude(newForce);        
+        Vector3 relativeVelocity = (newVelocity - wind);
+        float magnitude = Vector3.Magnitude(relativeVelocity);        
 
         // Bias drag towards max drag coeffecient because as bubbles go too slow they seem to randomise direction too much.
         // By increasing drag as they slow down we restrict the amount a bubble which has no force and lower than threshold can move away
         float coeff = (Mathf.Clamp(magnitude / dragMaxSpeed, 0.0f, 0.5f));
         float dragcoeffslow = 1 - Mathf.Pow(coeff, dragCoeff);
 
-        Vector3 final = wind + (newForce * dragcoeffslow); // bv(t)
+        Vector3 final = wind + (relativeVelocity * dragcoeffslow); // bv(t)
 
         // Add breath effect, making bubbles deviate from there linear paths
         final -= swirl * bub.m_FixedDeltaTime;

@@ -9,7 +9,7 @@ using Discord;
 /// </summary>
 public class TimedWind : ExtendedMonoBehaviour
 {
-	Vector3 m_OriginalWindPos;
+	Vector3 m_OriginalWind;
 	WindVolume m_WindVolume;
 
 	public float m_WindOnTime = 10;
@@ -38,7 +38,7 @@ public class TimedWind : ExtendedMonoBehaviour
 		m_PSStruct = m_PSystem.emission;
 		// The inspector wind vector is cached here because WindOff zeroes it and WindOn restores
 		// it.
-		m_OriginalWindPos = m_WindVolume.m_Wind;
+		m_OriginalWind = m_WindVolume.m_Wind;
 		// Starts off, so the volume stays still until StartTheThing is called.
 		WindOff ();
 	}
@@ -46,7 +46,7 @@ public class TimedWind : ExtendedMonoBehaviour
 	void WindOn()
 	{
 		m_BlowingWind.Signal ();
-		m_WindVolume.m_Wind = m_OriginalWindPos;
+		m_WindVolume.m_Wind = m_OriginalWind;
 		m_PSStruct.enabled = true;
 	}
 
@@ -59,7 +59,7 @@ public class TimedWind : ExtendedMonoBehaviour
 
 	void SpawnInstance()
 	{
-		GameObject instance = (GameObject)GameObject.Instantiate (m_PrefabToInstantiate, m_InstaniatePosition.transform.position, Quaternion.identity);
+		GameObject instance = GameObject.Instantiate (m_PrefabToInstantiate, m_InstaniatePosition.transform.position, Quaternion.identity);
 		instance.transform.parent = this.transform;
 	}
 

@@ -263,11 +263,11 @@ public class TransformManager : PlayerSpecificMonoBehaviour
         // Captures the old form's hierarchy and audio flag before the instance is destroyed. These
         // values decide whether an up or down cue plays afterward.
         int prevHierarchy = -1, postHierarchy = -1;
-        bool TFEAudioCue = false;
+        bool playAudioCue = false;
         if (m_Avatar.ActiveTransform != null)
         {
             prevHierarchy = m_Avatar.ActiveTransform.m_TransformHierarchy;
-            TFEAudioCue = m_Avatar.ActiveTransform.m_Audio;
+            playAudioCue = m_Avatar.ActiveTransform.m_Audio;
         }
 
         if (m_ActiveObject)
@@ -284,17 +284,17 @@ public class TransformManager : PlayerSpecificMonoBehaviour
         {
             Player.Data.AddStatus("Used"+prefab.name, PlayerData.StatusLifetime.Eternity);
 
-            m_ActiveObject = (GameObject)Instantiate(prefab,this.transform.position,this.transform.rotation);
+            m_ActiveObject = Instantiate(prefab,this.transform.position,this.transform.rotation);
             m_ActiveObject.transform.SetParent(this.transform);
         }
 
-        var oldPopulation = (m_CurrentActivePrefab == null) ? "null" : m_CurrentActivePrefab.name;
-        var newPopulation = (prefab == null) ? "null" : prefab.name;
+        var oldFormName = (m_CurrentActivePrefab == null) ? "null" : m_CurrentActivePrefab.name;
+        var newFormName = (prefab == null) ? "null" : prefab.name;
 
         if (DNA.Exists)
         {            
-            DNA.Instance.StopContext("transform", oldPopulation, s_VerbosePopulation);
-            DNA.Instance.StartContext("transform", newPopulation, s_VerbosePopulation);
+            DNA.Instance.StopContext("transform", oldFormName, s_VerbosePopulation);
+            DNA.Instance.StartContext("transform", newFormName, s_VerbosePopulation);
         }
 
         // Set before ResetChildObjects and AssignGameObject, so the active prefab matches the new
@@ -318,10 +318,10 @@ public class TransformManager : PlayerSpecificMonoBehaviour
             postHierarchy = m_Avatar.ActiveTransform.m_TransformHierarchy;
         }
         // The cue plays only when both the old and new forms have audio enabled.
-        TFEAudioCue = TFEAudioCue && m_Avatar.ActiveTransform != null && m_Avatar.ActiveTransform.m_Audio;
+        playAudioCue = playAudioCue && m_Avatar.ActiveTransform != null && m_Avatar.ActiveTransform.m_Audio;
 
         // Forms with equal hierarchy, or with no definition, signal nothing.
-        if (prevHierarchy >= 0 && postHierarchy >= 0 && TFEAudioCue)
+        if (prevHierarchy >= 0 && postHierarchy >= 0 && playAudioCue)
         {
             if (postHierarchy > prevHierarchy)
             {

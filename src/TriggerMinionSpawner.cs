@@ -43,7 +43,7 @@ public class TriggerMinionSpawner : CoinMinionSpawner
 			{
 				// The main effect is placed at the child "Scaler". Without that child no main
 				// effect is created.
-				m_mainParticle = Instantiate(m_MainParticleEffect, scaler.position, m_MainParticleEffect.transform.rotation) as ParticleSystem;
+				m_mainParticle = Instantiate(m_MainParticleEffect, scaler.position, m_MainParticleEffect.transform.rotation);
 			}
         }
 		
@@ -64,7 +64,7 @@ public class TriggerMinionSpawner : CoinMinionSpawner
 					child.SetActive(false);
 					// m_children and m_subParticles are filled together, so the same index pairs
 					// each child with its effect.
-					m_subParticles.Add(Instantiate(m_SubParticleEffect, child.transform.position, rotation) as ParticleSystem);
+					m_subParticles.Add(Instantiate(m_SubParticleEffect, child.transform.position, rotation));
 				}
 			}
 			// Clears the pooled list before returning it.

@@ -96,27 +96,26 @@ public class VideoSettingsHandler : MenuHandler {
     {
         if (m_ResolutionSwitch != null)
         {
-            int numResReplacements = m_Resolutions.Count;
-            string[] newWords = null;
+            int numResolutions = m_Resolutions.Count;
+            string[] options = null;
 
-            if (numResReplacements > 0)
+            if (numResolutions > 0)
             {
-                newWords = new string[numResReplacements];
+                options = new string[numResolutions];
 
-                for (int i = 0; i < numResReplacements; ++i)
+                for (int i = 0; i < numResolutions; ++i)
                 {
-                    string value = m_Resolutions[i].width + " x " + m_Resolutions[i].height;
-                    newWords[i] = value;
+                    options[i] = m_Resolutions[i].width + " x " + m_Resolutions[i].height;
                 }
             }
             else
             {
-                newWords = new string[1];
+                options = new string[1];
                 // With no resolutions reported, a single placeholder entry is shown instead.
-                newWords[0] = m_Fullscreen.isOn ? "Fullscreen mode?" : "Windowed mode?";
+                options[0] = m_Fullscreen.isOn ? "Fullscreen mode?" : "Windowed mode?";
             }
 
-            m_ResolutionSwitch.Options = newWords;
+            m_ResolutionSwitch.Options = options;
             m_ResolutionSwitch.CurrentlySelectedIndex = m_CurrentResolutionSlot;
         }
     }
@@ -125,16 +124,16 @@ public class VideoSettingsHandler : MenuHandler {
     {
         // Quality names are listed in reverse, so the switch shows the highest level first. A
         // level is converted to an index as names.Length - 1 - level.
-        int numQualityReplacements = QualitySettings.names.Length;
-        string[] newWords = new string[numQualityReplacements];
+        int numQualityLevels = QualitySettings.names.Length;
+        string[] options = new string[numQualityLevels];
 
-        for (int i = 0; i < numQualityReplacements; ++i)
+        for (int i = 0; i < numQualityLevels; ++i)
         {
-            newWords[i] = Localisation.GetString('#' + QualitySettings.names[numQualityReplacements - 1 - i]);
+            options[i] = Localisation.GetString('#' + QualitySettings.names[numQualityLevels - 1 - i]);
         }
 
-        m_QualitySwitch.Options = newWords;
-        m_QualitySwitch.CurrentlySelectedIndex = numQualityReplacements - 1 - m_QualityLevel;
+        m_QualitySwitch.Options = options;
+        m_QualitySwitch.CurrentlySelectedIndex = numQualityLevels - 1 - m_QualityLevel;
     }
 
     private class ResUtils : EqualityComparer<Resolution>, IComparer<Resolution>
@@ -184,15 +183,15 @@ public class VideoSettingsHandler : MenuHandler {
     void SetupVolumeSwitch()
     {
         // Eleven entries give volume levels 0 to 10, matching m_VolumeSteps.
-        int numVolReplacements = 11;
-        string[] newWords = new string[numVolReplacements];
+        int numVolumeLevels = 11;
+        string[] options = new string[numVolumeLevels];
 
-        for (int i = 0; i < numVolReplacements; ++i)
+        for (int i = 0; i < numVolumeLevels; ++i)
         {
-            newWords[i] = i.ToString();
+            options[i] = i.ToString();
         }
 
-        m_VolumeSwitch.Options = newWords;
+        m_VolumeSwitch.Options = options;
         m_VolumeSwitch.CurrentlySelectedIndex = m_VolumeLevel;
     }
 
@@ -271,8 +270,8 @@ public class VideoSettingsHandler : MenuHandler {
         bool originalChanged = false;
         originalChanged |= (m_CurrentResolutionSlot != m_ResolutionSwitch.CurrentlySelectedIndex);
 
-        int numQualityReplacements = QualitySettings.names.Length;
-        m_QualityLevel = numQualityReplacements - 1 - m_QualitySwitch.CurrentlySelectedIndex;
+        int numQualityLevels = QualitySettings.names.Length;
+        m_QualityLevel = numQualityLevels - 1 - m_QualitySwitch.CurrentlySelectedIndex;
 
         originalChanged |= m_QualityLevel != QualitySettings.GetQualityLevel();
         originalChanged |= m_OriginalVSync != m_VSync.isOn;
@@ -280,7 +279,7 @@ public class VideoSettingsHandler : MenuHandler {
 
         //AUDIO SWITCH
         int workingVolumeLevel = m_VolumeSwitch.CurrentlySelectedIndex;
-        float volRTPC = (workingVolumeLevel / 10.0f);
+        float volRTPC = (workingVolumeLevel / (float)m_VolumeSteps);
         AkSoundEngine.SetRTPCValue("UserControlVolume", volRTPC);
 
         originalChanged |= (workingVolumeLevel != m_VolumeLevel);
@@ -318,8 +317,8 @@ public class VideoSettingsHandler : MenuHandler {
 
         m_OriginalFullScreen = m_Fullscreen.isOn;
 
-        int numQualityReplacements = QualitySettings.names.Length;
-        m_QualityLevel = numQualityReplacements - 1 - m_QualitySwitch.CurrentlySelectedIndex;
+        int numQualityLevels = QualitySettings.names.Length;
+        m_QualityLevel = numQualityLevels - 1 - m_QualitySwitch.CurrentlySelectedIndex;
 
         if (m_QualityLevel != QualitySettings.GetQualityLevel())
         {

@@ -59,7 +59,7 @@ public class WheelAnimator : MusicSyncMonoBehaviour
         if (m_Avatar != null && m_Avatar.ActiveAttractors != null)
         {
             // calculate the actual circumference of the wheel
-            float wheelCircumference = m_WheelRad * 2.0f * Mathf.PI;
+            float wheelCircumference = m_WheelRad * MathUtils.TWO_PI;
 
             // calculate the number of times the wheel will turn per second based on our
             // current ground speed
@@ -100,8 +100,7 @@ public class WheelAnimator : MusicSyncMonoBehaviour
         float deltaVal = Time.deltaTime * animationRate;
 
         // calculate new animation time
-        float animTime = GetAnimationBetween01(m_AnimationTime + deltaVal);
-        m_AnimationTime = animTime;
+        m_AnimationTime = GetAnimationBetween01(m_AnimationTime + deltaVal);
 
         ApplyAnimationTime(m_AnimationTime, animationRate, currentScale);
     }

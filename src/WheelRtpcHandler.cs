@@ -185,13 +185,13 @@ public class WheelRtpcHandler : MonoBehaviour
         int numWheelStates = 6;
 
         // value should be 1.0 / 7, and is divided evenly across the six wheel states
-        float tertiaryRate = 1.0f / ((float)numWheelStates + 1.0f);
+        float stateBandWidth = 1.0f / ((float)numWheelStates + 1.0f);
 
         // Thresholds are 1/7 to 6/7 of the maximum. For example, speedRatio 0.5 is below 4/7 but
         // not 3/7, giving "Four". At 6/7 or above, no state is set and the previous one stays.
         for (int i = 0; i < numWheelStates; i++)
         {
-            if (speedRatio < tertiaryRate * (float)(i + 1))
+            if (speedRatio < stateBandWidth * (float)(i + 1))
             {
                 AkSoundEngine.SetState("JoyWheelSpeed", m_wheelSpeedArray[i]);
                 break;

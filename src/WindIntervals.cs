@@ -16,7 +16,7 @@ public class WindIntervals : MusicSyncMonoBehaviour
 
     public int m_QuartersBetweenChanges = 1;
     public int m_BeatsToWait;
-    private Vector3 m_OriginalWindPos;
+    private Vector3 m_OriginalWind;
     private WindVolume m_WindVolume;
     public List<bool> m_Pattern;
     private int m_BeatWait;
@@ -53,7 +53,7 @@ public class WindIntervals : MusicSyncMonoBehaviour
 		{
 			m_PSystem = m_PFX.GetComponent<ParticleSystem>();
 		}
-        m_OriginalWindPos = m_WindVolume.m_Wind;
+        m_OriginalWind = m_WindVolume.m_Wind;
         m_BeatWait = m_BeatsToWait;
         m_CurrSlot = 0;
     }
@@ -79,7 +79,7 @@ public class WindIntervals : MusicSyncMonoBehaviour
             if (m_blowing)
             {
                 m_BlowingWind.Signal();
-                m_WindVolume.m_Wind = m_OriginalWindPos;
+                m_WindVolume.m_Wind = m_OriginalWind;
             }
 
             else if (!m_blowing)
