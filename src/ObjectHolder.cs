@@ -69,13 +69,13 @@ public class ObjectHolder : ExtendedMonoBehaviour
 			m_Collider = GetComponent<SphereCollider>();
 		}
 		m_ForceEnabled = true;
-		int maxColliders;
+		int overlapCount;
 		// Searches twice the trigger radius, so bodies already overlapping when forces are
 		// switched on are captured without waiting for a trigger enter.
-		Collider[] array = PhysicsUtils.OverlapSphereNonAlloc(base.transform.position, m_Collider.radius * 2f, m_layermask, out maxColliders);
-		for (int i = 0; i < maxColliders; i++)
+		Collider[] hits = PhysicsUtils.OverlapSphereNonAlloc(base.transform.position, m_Collider.radius * 2f, m_layermask, out overlapCount);
+		for (int i = 0; i < overlapCount; i++)
 		{
-			Collider other = array[i];
+			Collider other = hits[i];
 			if ((bool)other)
 			{
 				ObjectHolderItem component = other.GetComponent<ObjectHolderItem>();
@@ -203,20 +203,20 @@ public class ObjectHolder : ExtendedMonoBehaviour
 			holderItem.CalcMajorAxis();
 			Vector3 position = base.transform.position;
 			position.y += m_liftHeight;
-			Vector3 vector = position - holderItem.m_LiftPoint;
-			Vector3 vector2 = vector;
-			float num = Mathf.Abs(vector.y);
-			vector2.y = 0f;
+			Vector3 toHoldPoint = position - holderItem.m_LiftPoint;
+			Vector3 horizontalOffset = toHoldPoint;
+			float verticalDistance = Mathf.Abs(toHoldPoint.y);
+			horizontalOffset.y = 0f;
 			// Horizontal and vertical pulls use separate curves; e.g. radius 2 and horizontal
 			// offset 1 evaluates m_PullCurve at 0.5.
-			float t = m_PullCurve.Evaluate(vector2.magnitude / m_Collider.radius);
-			float t2 = m_YPullCurve.Evaluate(num / m_Collider.radius);
-			float t3 = m_DragCurve.Evaluate(vector.magnitude / m_Collider.radius);
-			holderItem.rigidbody.drag = Mathf.Lerp(holderItem.m_OriginalDrag, m_liftDrag, t3);
-			holderItem.rigidbody.angularDrag = Mathf.Lerp(holderItem.m_OriginalAngDrag, m_turnDrag, t3);
-			Vector3 vector3 = Vector3.zero;
-			Vector3 a = new Vector3(t, t2, t);
-			if (vector.magnitude <= m_closeHoldDistance)
+			float horizontalPull = m_PullCurve.Evaluate(horizontalOffset.magnitude / m_Collider.radius);
+			float verticalPull = m_YPullCurve.Evaluate(verticalDistance / m_Collider.radius);
+			float dragBlend = m_DragCurve.Evaluate(toHoldPoint.magnitude / m_Collider.radius);
+			holderItem.rigidbody.drag = Mathf.Lerp(holderItem.m_OriginalDrag, m_liftDrag, dragBlend);
+			holderItem.rigidbody.angularDrag = Mathf.Lerp(holderItem.m_OriginalAngDrag, m_turnDrag, dragBlend);
+			Vector3 force = Vector3.zero;
+			Vector3 pullScale = new Vector3(horizontalPull, verticalPull, horizontalPull);
+			if (toHoldPoint.magnitude <= m_closeHoldDistance)
 			{
 				holderItem.m_NearHoldTime += Time.fixedDeltaTime;
 			}
@@ -226,8 +226,8 @@ public class ObjectHolder : ExtendedMonoBehaviour
 			}
 			// Releases bodies farther than ten radii from the hold point, e.g. beyond 20 units for
 			// radius 2, restoring their original drag.
-			float num2 = m_Collider.radius * 10f;
-			if (vector.sqrMagnitude > num2 * num2)
+			float releaseDistance = m_Collider.radius * 10f;
+			if (toHoldPoint.sqrMagnitude > releaseDistance * releaseDistance)
 			{
 				holderItem.m_RigidBody.drag = holderItem.m_OriginalDrag;
 				holderItem.m_RigidBody.angularDrag = holderItem.m_OriginalAngDrag;
@@ -235,22 +235,22 @@ public class ObjectHolder : ExtendedMonoBehaviour
 				continue;
 			}
 			// Skips the force near the exact hold point, where normalizing would be unstable.
-			if (vector.sqrMagnitude > 1E-05f)
+			if (toHoldPoint.sqrMagnitude > 1E-05f)
 			{
-				Vector3 normalized = vector.normalized;
-				a.x *= normalized.x * m_movingForce;
-				a.y *= normalized.y * m_liftForce;
-				a.z *= normalized.z * m_movingForce;
-				vector3 = a;
+				Vector3 normalized = toHoldPoint.normalized;
+				pullScale.x *= normalized.x * m_movingForce;
+				pullScale.y *= normalized.y * m_liftForce;
+				pullScale.z *= normalized.z * m_movingForce;
+				force = pullScale;
 				// Total acceleration is capped at m_liftForce even though horizontal components
 				// scale by m_movingForce.
-				VectorUtils.LimitLength(ref vector3, m_liftForce);
-				holderItem.rigidbody.AddForce(vector3, ForceMode.Acceleration);
+				VectorUtils.LimitLength(ref force, m_liftForce);
+				holderItem.rigidbody.AddForce(force, ForceMode.Acceleration);
 			}
 			// Torque turns the item's major axis toward world up; it is zero once they are
 			// parallel.
-			Vector3 vector4 = Vector3.Cross(holderItem.m_MajorAxis, VectorUtils.up3);
-			holderItem.rigidbody.AddTorque(vector4 * m_turnForce, ForceMode.Acceleration);
+			Vector3 torqueAxis = Vector3.Cross(holderItem.m_MajorAxis, VectorUtils.up3);
+			holderItem.rigidbody.AddTorque(torqueAxis * m_turnForce, ForceMode.Acceleration);
 		}
 		ClearScratchObjects();
 	}
@@ -274,17 +274,17 @@ public class ObjectHolder : ExtendedMonoBehaviour
 		// still fires even when neither holds.
 		if ((bool)obj && ((1 << obj.gameObject.layer) & m_layermask) > 0)
 		{
-			Rigidbody component = obj.GetComponent<Rigidbody>();
-			if ((bool)component)
+			Rigidbody body = obj.GetComponent<Rigidbody>();
+			if ((bool)body)
 			{
-				HolderItem holderItem2 = new HolderItem();
-				holderItem2.m_Object = obj;
-				holderItem2.m_OriginalDrag = component.drag;
-				holderItem2.m_OriginalAngDrag = component.angularDrag;
-				holderItem2.rigidbody.drag = m_liftDrag;
-				holderItem2.rigidbody.angularDrag = m_turnDrag;
-				holderItem2.CalcMajorAxis();
-				m_Items.Add(holderItem2);
+				HolderItem newItem = new HolderItem();
+				newItem.m_Object = obj;
+				newItem.m_OriginalDrag = body.drag;
+				newItem.m_OriginalAngDrag = body.angularDrag;
+				newItem.rigidbody.drag = m_liftDrag;
+				newItem.rigidbody.angularDrag = m_turnDrag;
+				newItem.CalcMajorAxis();
+				m_Items.Add(newItem);
 				m_Changed = true;
 			}
 		}

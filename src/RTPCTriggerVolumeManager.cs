@@ -61,9 +61,9 @@ public class RTPCTriggerVolumeManager : MonoBehaviour
 				
 			// The fraction is 0 at the minimum count. With min 0 and max 100, 25 occupants give
 			// 0.25. The divisor is held at 1 or more, and the fraction is not capped at 1.
-			float a = Mathf.Max( m_Collected - m_MinCollection, 0 ) / (float)Mathf.Max( (m_MaxCollection - m_MinCollection), 1 );
+			float fraction = Mathf.Max( m_Collected - m_MinCollection, 0 ) / (float)Mathf.Max( (m_MaxCollection - m_MinCollection), 1 );
 			
-			UpdateValue(Mathf.Lerp( m_MinValue, m_MaxValue, a ) );
+			UpdateValue(Mathf.Lerp( m_MinValue, m_MaxValue, fraction ) );
 		}
 	}
 }

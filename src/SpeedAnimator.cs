@@ -57,8 +57,8 @@ public class SpeedAnimator : MusicSyncMonoBehaviour
 		// at 2 loops gives 0.
 		if (loopsPerBar > 0)
 		{
-			float num = 1f - SyncController.TimeBeforeBar / SyncController.BarTimeLength;
-			return this.GetAnimationBetween01(num * (float)loopsPerBar);
+			float barProgress = 1f - SyncController.TimeBeforeBar / SyncController.BarTimeLength;
+			return this.GetAnimationBetween01(barProgress * (float)loopsPerBar);
 		}
 		return 0f;
 	}
@@ -71,27 +71,27 @@ public class SpeedAnimator : MusicSyncMonoBehaviour
 		{
 			this.m_LoopsPerBar = loopsPerBar;
 		}
-		float num = this.m_AnimationTime;
+		float phase = this.m_AnimationTime;
 		if (this.m_LoopsPerBar > 0)
 		{
-			num = this.CalculateOnBarAnimationTime(this.m_LoopsPerBar);
+			phase = this.CalculateOnBarAnimationTime(this.m_LoopsPerBar);
 		}
 		if (loopsPerBar != this.m_LoopsPerBar)
 		{
-			float num2 = this.CalculateOnBarAnimationTime(loopsPerBar);
+			float newPhase = this.CalculateOnBarAnimationTime(loopsPerBar);
 			// Also checks the gap one cycle over so a phase near 0 can match one near 1.
-			float num3 = Mathf.Min(Mathf.Abs(num2 - this.m_AnimationTime), Mathf.Abs(num2 + 1f - this.m_AnimationTime));
-			if (num3 <= this.m_MaxLoopsSwitchDistance)
+			float phaseGap = Mathf.Min(Mathf.Abs(newPhase - this.m_AnimationTime), Mathf.Abs(newPhase + 1f - this.m_AnimationTime));
+			if (phaseGap <= this.m_MaxLoopsSwitchDistance)
 			{
 				this.m_LoopsPerBar = loopsPerBar;
-				num = num2;
+				phase = newPhase;
 			}
 		}
 		this.m_SmoothedFixedBlend.SetTrackingRate(this.m_StoppedBlendRate);
 		// At zero loops the time blends toward m_StoppedAnimationTime at m_StoppedBlendRate.
-		float smoothedValue = (this.m_LoopsPerBar == 0) ? 1f : 0f;
-		this.m_SmoothedFixedBlend.SetAndUpdate(Time.deltaTime, smoothedValue);
-		this.m_AnimationTime = Mathf.Lerp(num, this.m_StoppedAnimationTime, this.m_SmoothedFixedBlend.Value);
+		float targetBlend = (this.m_LoopsPerBar == 0) ? 1f : 0f;
+		this.m_SmoothedFixedBlend.SetAndUpdate(Time.deltaTime, targetBlend);
+		this.m_AnimationTime = Mathf.Lerp(phase, this.m_StoppedAnimationTime, this.m_SmoothedFixedBlend.Value);
 	}
 
 	protected void Update()
@@ -100,12 +100,12 @@ public class SpeedAnimator : MusicSyncMonoBehaviour
 		{
 			return;
 		}
-		float num = 1f;
+		float scale = 1f;
 		if (this.m_Avatar.ActiveScaler != null)
 		{
-			num = this.m_Avatar.ActiveScaler.GetScale();
+			scale = this.m_Avatar.ActiveScaler.GetScale();
 		}
-		float num2 = 0f;
+		float animationRate = 0f;
 		if (this.m_Avatar != null && this.m_Avatar.ActiveAttractors != null)
 		{
 			if (this.m_Avatar.State.Check(AvatarStateFlag.OnGround) || this.m_Avatar.State.Check(AvatarStateFlag.Floating))
@@ -117,36 +117,36 @@ public class SpeedAnimator : MusicSyncMonoBehaviour
 				this.m_AirTime += Time.deltaTime;
 			}
 			// After m_AirTimeToStopAnimating seconds in the air, speed counts as zero.
-			float num3 = (this.m_AirTime >= this.m_AirTimeToStopAnimating) ? 0f : this.m_Avatar.GroundSpeed;
-			num3 = Mathf.Min(num3, this.m_Avatar.ActiveAttractors.GetCurrentMaxSpeed());
-			float num4 = this.m_AnimationSpeed * num;
+			float groundSpeed = (this.m_AirTime >= this.m_AirTimeToStopAnimating) ? 0f : this.m_Avatar.GroundSpeed;
+			groundSpeed = Mathf.Min(groundSpeed, this.m_Avatar.ActiveAttractors.GetCurrentMaxSpeed());
+			float distancePerCycle = this.m_AnimationSpeed * scale;
 			// Guards against division by zero when the scale or m_AnimationSpeed is zero.
-			if (num4 > 0f)
+			if (distancePerCycle > 0f)
 			{
-				num2 = num3 / num4;
+				animationRate = groundSpeed / distancePerCycle;
 			}
 		}
 		if (this.m_AnimateOnBeat)
 		{
-			int num5 = 0;
-			float num6 = num2;
+			int bestLoopsPerBar = 0;
+			float bestRateDiff = animationRate;
 			float barTimeLength = SyncController.BarTimeLength;
 			// Picks the loops per bar among 1, 2, 4, 8, 16 whose rate is nearest the speed-based
 			// rate; staying at 0 when none is nearer than the rate itself.
 			for (int i = 1; i <= 16; i *= 2)
 			{
-				float num7 = 1f / barTimeLength * (float)i;
-				float num8 = Mathf.Abs(num7 - num2);
-				if (num8 < num6)
+				float loopRate = 1f / barTimeLength * (float)i;
+				float rateDiff = Mathf.Abs(loopRate - animationRate);
+				if (rateDiff < bestRateDiff)
 				{
-					num5 = i;
-					num6 = num8;
+					bestLoopsPerBar = i;
+					bestRateDiff = rateDiff;
 				}
 			}
-			this.UpdateLoopsPerBar(num5);
+			this.UpdateLoopsPerBar(bestLoopsPerBar);
 			if (barTimeLength > 0f)
 			{
-				num2 = 1f / barTimeLength * (float)this.m_LoopsPerBar;
+				animationRate = 1f / barTimeLength * (float)this.m_LoopsPerBar;
 			}
 		}
 		else
@@ -161,11 +161,11 @@ public class SpeedAnimator : MusicSyncMonoBehaviour
 			{
 				this.m_SmoothedFixedBlend.SetAndUpdate(Time.deltaTime, 0f);
 			}
-			float num9 = Time.deltaTime * num2;
-			float animationBetween = this.GetAnimationBetween01(this.m_AnimationTime + num9);
+			float timeStep = Time.deltaTime * animationRate;
+			float animationBetween = this.GetAnimationBetween01(this.m_AnimationTime + timeStep);
 			this.m_AnimationTime = Mathf.Lerp(animationBetween, this.m_AirAnimationTime, this.m_SmoothedFixedBlend.Value);
 		}
-		this.ApplyAnimationTime(this.m_AnimationTime, num2, num);
+		this.ApplyAnimationTime(this.m_AnimationTime, animationRate, scale);
 	}
 
 	public void ApplyAnimationTime(float time, float timeRateOfChange, float scale)

@@ -19,7 +19,7 @@ public class Split : Charge
 	public float  m_TargetOwnershipDistance;
 	private float  m_TargetScale;
 	
-	private int  m_ActiveHack;
+	private int  m_GroundCheckDelaySteps;
 	
 	
 	private void  OnDisable()
@@ -68,9 +68,9 @@ public class Split : Charge
 		
 		// Skips the ground check for the first few fixed steps after the kick, so the avatar can
 		// leave the ground before landing ends the split.
-		if (m_ActiveHack > 0)
+		if (m_GroundCheckDelaySteps > 0)
 		{
-			m_ActiveHack--;
+			m_GroundCheckDelaySteps--;
 			return;
 		}
 		
@@ -88,15 +88,15 @@ public class Split : Charge
 		m_Avatar.State.Enable(AvatarStateFlag.Jumping);
         if (m_AttractorSet != null)
         {
-            TransformDefinition componentItem = this.GetComponent<TransformDefinition>();
-            if (componentItem != null)
+            TransformDefinition transformDefinition = this.GetComponent<TransformDefinition>();
+            if (transformDefinition != null)
             {
-                componentItem.PushAttractorSet(this.m_AttractorSet);
+                transformDefinition.PushAttractorSet(this.m_AttractorSet);
             }
         }
         
         m_Avatar.Body.AddForce(VectorUtils.up3 * strength, ForceMode.VelocityChange);
-		m_ActiveHack = 5;
+		m_GroundCheckDelaySteps = 5;
 		
 		// estimated total volume of the bubbles in model-space
 		
@@ -133,10 +133,10 @@ public class Split : Charge
 	private void  DisableSplit()
 	{
 		m_Avatar.State.Disable(AvatarStateFlag.Jumping);
-        TransformDefinition collectedItem = this.GetComponent<TransformDefinition>();
-        if (collectedItem != null)
+        TransformDefinition transformDefinition = this.GetComponent<TransformDefinition>();
+        if (transformDefinition != null)
         {
-            collectedItem.PopAttractorSet(this.m_AttractorSet);
+            transformDefinition.PopAttractorSet(this.m_AttractorSet);
         }
 		
 		m_SplitActive = false;

@@ -116,19 +116,19 @@ public class StatusGiver : MonoBehaviour
 		public bool Evaluate(PlayerData data)
 		{
 			// An int stat of the name takes precedence over a float one.
-			float num = 0f;
+			float statValue = 0f;
 			if (data.ContainsInt(this.m_Rule.m_Stat))
 			{
-				num = (float)data.GetInt(this.m_Rule.m_Stat);
+				statValue = (float)data.GetInt(this.m_Rule.m_Stat);
 			}
 			else
 			{
-				num = data.GetFloat(this.m_Rule.m_Stat);
+				statValue = data.GetFloat(this.m_Rule.m_Stat);
 			}
-			bool flag = this.m_Rule.Evaluate(num);
-			if (flag != this.m_Active)
+			bool ruleMet = this.m_Rule.Evaluate(statValue);
+			if (ruleMet != this.m_Active)
 			{
-				if (flag)
+				if (ruleMet)
 				{
 					if (!string.IsNullOrEmpty(this.m_Rule.m_Status))
 					{
@@ -143,7 +143,7 @@ public class StatusGiver : MonoBehaviour
 				{
 					data.RemoveStatus(this.m_Rule.m_Status);
 				}
-				this.m_Active = flag;
+				this.m_Active = ruleMet;
 			}
 			// A permanent rule that has fired returns false and is dropped, so it fires once.
 			return !this.m_Rule.m_Permanent || !this.m_Active;

@@ -41,8 +41,8 @@ public class TransformByBubbleCount : PlayerSpecificMonoBehaviour
 		// matching the current config resets it.
 		if (this.m_CurrentCfg != switchToCfg)
 		{
-			float num = (switchToCfg != null) ? switchToCfg.m_GracePeriod : this.m_GracePeriod;
-			if (this.m_GraceTimer >= num)
+			float requiredGrace = (switchToCfg != null) ? switchToCfg.m_GracePeriod : this.m_GracePeriod;
+			if (this.m_GraceTimer >= requiredGrace)
 			{
 				if (this.m_XFormDef != null)
 				{

@@ -33,11 +33,11 @@ public class TransformBySpeed : MonoBehaviour
 	{
 		if (this.m_CurrentCfg != switchToCfg)
 		{
-			float num = (switchToCfg != null) ? switchToCfg.m_GracePeriod : this.m_GracePeriod;
-			if (this.m_GraceTimer >= num)
+			float requiredGrace = (switchToCfg != null) ? switchToCfg.m_GracePeriod : this.m_GracePeriod;
+			if (this.m_GraceTimer >= requiredGrace)
 			{
-				TransformDefinition component = base.GetComponent<TransformDefinition>();
-				if (component != null)
+				TransformDefinition transformDefinition = base.GetComponent<TransformDefinition>();
+				if (transformDefinition != null)
 				{
 					this.m_GraceTimer = 0f;
 					if (switchToCfg != null)
@@ -45,14 +45,14 @@ public class TransformBySpeed : MonoBehaviour
 						if (switchToCfg.m_Set != null)
 						{
 							// Pushes on top without clearing, so earlier sets stay beneath it.
-							if (component.PushAttractorSet(switchToCfg.m_Set))
+							if (transformDefinition.PushAttractorSet(switchToCfg.m_Set))
 							{
 								this.m_CurrentCfg = switchToCfg;
 							}
 						}
 						else if (this.m_CurrentCfg != null)
 						{
-							if (component.PopAttractorSet(this.m_CurrentCfg.m_Set))
+							if (transformDefinition.PopAttractorSet(this.m_CurrentCfg.m_Set))
 							{
 								this.m_CurrentCfg = null;
 							}
@@ -66,7 +66,7 @@ public class TransformBySpeed : MonoBehaviour
 					{
 						if (this.m_CurrentCfg.m_Set != null)
 						{
-							component.PopAttractorSet(this.m_CurrentCfg.m_Set);
+							transformDefinition.PopAttractorSet(this.m_CurrentCfg.m_Set);
 						}
 						this.m_CurrentCfg = null;
 					}

@@ -48,22 +48,22 @@ public class TransformDefinition : MonoBehaviour
 		{
 			return false;
 		}
-		bool flag = false;
+		bool removed = false;
 		for (int i = this.m_AttractorSets.Count - 1; i >= 0; i--)
 		{
 			if (this.m_AttractorSets[i] == oldSet)
 			{
 				this.m_AttractorSets.RemoveAt(i);
-				flag = true;
+				removed = true;
 				break;
 			}
 		}
-		if (flag)
+		if (removed)
 		{
 			// The new top is instantiated only if it differs from the prefab already showing.
 			this.SetAttractorSet(this.m_AttractorSets[this.m_AttractorSets.Count - 1]);
 		}
-		return flag;
+		return removed;
 	}
 
 	/// <summary>

@@ -76,9 +76,9 @@ public class interpolator
 
 		// The magnitude of the cross product of two unit vectors is the sine of the angle between
 		// them, so Asin gives that angle in radians.
-		float magnitude = Mathf.Asin( m_AngVel.magnitude ) / time;
+		float angularSpeed = Mathf.Asin( m_AngVel.magnitude ) / time;
 
-		m_AngVel = m_AngVel.normalized * magnitude;
+		m_AngVel = m_AngVel.normalized * angularSpeed;
 		m_Value = newVal;
 	}
 }
