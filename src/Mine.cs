@@ -15,10 +15,9 @@ public class Mine : MonoBehaviour
     public Material[] m_ExplodeMaterials = new Material[2];
     public GameObject m_Player;
     BallRelease m_BallRelease;
-    float ResetAcceleration;
+    static float ResetAcceleration;
     public float StunnedAccelleration;
     static int s_StunCount;
-    static float s_ResetAcceleration;
     bool m_Stunning;
 
     public bool StunOnHit;
@@ -130,11 +129,10 @@ public class Mine : MonoBehaviour
             // Stunned once the last active stun has run its 3 seconds.
             if (s_StunCount == 0)
             {
-                s_ResetAcceleration = m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration;
+                ResetAcceleration = m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration;
             }
             s_StunCount++;
             m_Stunning = true;
-            ResetAcceleration = s_ResetAcceleration;
             m_Player.GetComponent<ControllerBehaviour>().m_MaxAcceleration = StunnedAccelleration;
             m_Player.GetComponent<ControllerBehaviour>().StartCoroutine(Stunned(3f));
         }
