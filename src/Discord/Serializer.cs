@@ -582,12 +582,7 @@ namespace Discord
 			{
 				MemoryStream ms = new MemoryStream();
 				GZipStream decompressedzipStream = new GZipStream(m_memoryStream, CompressionMode.Decompress);
-				byte[] buffer = new byte[4096];
-				int read;
-				while ((read = decompressedzipStream.Read(buffer, 0, buffer.Length)) > 0)
-				{
-					ms.Write(buffer, 0, read);
-				}
+				decompressedzipStream.CopyTo(ms);
 				ms.Position = 0;
 				m_memoryStream = ms;
 				m_binaryReader = new BinaryReader(m_memoryStream);
