@@ -158,9 +158,10 @@ namespace Discord
             {
                 return GetButton(playerID, m_DeviceType, m_SourceType, m_PosElementID, m_LayoutName, m_Hand);
             }
-            // Non-button channels are read as buttons through the axis path, so a gamepad axis
-            // counts as pressed above 0.5 and a mouse axis above zero.
-            return GetButton(playerID, m_DeviceType, DeviceSourceType.Axis, m_PosElementID, m_LayoutName, m_Hand);
+            // Non-button channels are read as buttons through their own source, so a gamepad axis
+            // counts as pressed above 0.5, a mouse axis above zero, and a button pair by its
+            // positive button.
+            return GetButton(playerID, m_DeviceType, m_SourceType, m_PosElementID, m_LayoutName, m_Hand);
         }
 
         public float GetAsValue(int playerID)

@@ -78,6 +78,7 @@ public class PlayerTests
 		def.m_Views.Add(View("jump", ChannelType.Button, s => s.InitAsGamepadButton(GamepadButton.Button_A)));
 		def.m_Views.Add(View("move", ChannelType.Axis, s => s.InitAsGamepadAxis(GamepadAxis.ThumbStick_Left_X, 1f)));
 		def.m_Views.Add(View("charge", ChannelType.Value, s => s.InitAsGamepadAxisButton(GamepadAxis.Triggers_Left)));
+		def.m_Views.Add(View("fire", ChannelType.Button, s => s.InitAsGamepadValueButton(GamepadButton.Button_A, 1f)));
 		GameObject obj = new GameObject("Controls");
 		obj.SetActive(false);
 		InputMap map = obj.AddComponent<InputMap>();
@@ -102,6 +103,8 @@ public class PlayerTests
 			Assert.Equal(-0.5f, map.GetInput<InputAxis>("move").Value);
 			// The trigger is read as the trigger, not as the button of the same index (Back).
 			Assert.Equal(0.8f, map.GetInput<InputValue>("charge").Value, 3);
+			// A button source in a button channel is read as that button, not as the axis of its index.
+			Assert.True(map.GetInput<InputButton>("fire").Value);
 
 			InputSystem.Filter.BlockFilter("playerTestControls");
 			GameFixture.Frames(1);
