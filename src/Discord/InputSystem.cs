@@ -380,10 +380,14 @@ namespace Discord
 		
 		void OnDisable()
 		{
-			// The thread exits at its next wake-up, so it is woken here.
+			// The thread exits at its next wake-up, so it is woken here and joined before Update
+			// can clear the flag for a new one.
 			m_ExpectingExit = true;
 			if (m_UpdateThread != null)
+			{
 				m_FrameSync.Set();
+				m_UpdateThread.Join();
+			}
 			m_UpdateThread = null;
 		}
 
@@ -754,6 +758,7 @@ namespace Discord
 				// OnDisable nulls the thread.
 				if (m_UpdateThread == null)
 				{
+					m_ExpectingExit = false;
 					m_FrameSync = new AutoResetEvent(false);
 					m_UpdateThread = new Thread(ThreadUpdate);
 					m_UpdateThread.Start();

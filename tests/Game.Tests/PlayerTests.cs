@@ -126,6 +126,19 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void InputWorkerKeepsRunningAfterTheSystemIsDisabledAndEnabledAgain()
+	{
+		GameFixture.Boot();
+		InputSystem.Instance.enabled = false;
+		InputSystem.Instance.enabled = true;
+		GameFixture.Frames(1);
+		System.Threading.Thread worker = (System.Threading.Thread)typeof(InputSystem)
+			.GetField("m_UpdateThread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(InputSystem.Instance);
+		// The new worker waits for its next frame instead of ending at once.
+		Assert.False(worker.Join(200));
+	}
+
+	[Fact]
 	public void PendingDataAndPreferencesSavedByTheManagerLoadBack()
 	{
 		GameFixture.Boot();
