@@ -184,14 +184,15 @@ namespace Discord
 				}
 			}
 
-			if (m_CallWhenDone != null)
-			{
-				// Cleared after the call so the next run starts with no waiting callers.
-				m_CallWhenDone();
-				m_CallWhenDone = null;
-			}
-
+			// Cleared before the call so a callback can queue commands and start the next run.
+			VoidDelegate callWhenDone = m_CallWhenDone;
+			m_CallWhenDone = null;
 			m_HandlingLaunchCommands = false;
+
+			if (callWhenDone != null)
+			{
+				callWhenDone();
+			}
 		}
 	}
 }

@@ -100,9 +100,15 @@ public class FlowTests
 		LaunchController.AddLaunchCommand(new Discord.Launch.CallFunction(() => log += "b"));
 		LaunchController.ExecuteLaunchCommands(() => log += "1");
 		EngineLoop.Step();
-		LaunchController.ExecuteLaunchCommands(() => log += "2");
+		LaunchController.ExecuteLaunchCommands(() =>
+		{
+			log += "2";
+			// A callback chains a further run.
+			LaunchController.AddLaunchCommand(new Discord.Launch.CallFunction(() => log += "c"));
+			LaunchController.ExecuteLaunchCommands(() => log += "3");
+		});
 		GameFixture.Frames(5);
-		Assert.Equal("ab12", log);
+		Assert.Equal("ab12c3", log);
 		LaunchController.ClearLaunchCommands();
 	}
 
