@@ -219,7 +219,7 @@ namespace Discord{
 				// Only this player's menus on the current layer are hidden, so the other players'
 				// menus stay visible under the new layer.
 				DisableAllOnCurrentLayer(playerID);
-				OpenMenuIntoNewLayer(menu);
+				OpenMenuIntoNewLayer(menu, playerID);
 				break;
 			case MenuOpenBehavior.addToPreviousLayer:
 				CloseAllOnCurrentLayer();
@@ -268,8 +268,8 @@ namespace Discord{
 		}
 
 
-		void OpenMenuIntoNewLayer(MenuHandler menu){
-			DisableAllOnCurrentLayer ();
+		void OpenMenuIntoNewLayer(MenuHandler menu, int playerID = -1){
+			DisableAllOnCurrentLayer (playerID);
 			//We need another layer for the newly opened menu
 			menu.LayerID = m_CurrentLayer + 1;
 			m_ActiveMenus.Add(menu);

@@ -73,7 +73,19 @@ public class MenuTests
 		MenuManager.OpenMenu(prefab);
 		GameFixture.Frames(1);
 		Assert.True(a == null && b == null && c == null && d == null);
+
+		// Replacing the current layer for one player hides only that player's menu there.
+		PlayerSession one = new GameObject("MenuSession1").AddComponent<PlayerSession>();
+		PlayerSession two = new GameObject("MenuSession2").AddComponent<PlayerSession>();
+		one.m_PlayerID = 1;
+		two.m_PlayerID = 2;
+		a = MenuManager.OpenPlayerMenu(prefab, one);
+		b = MenuManager.OpenPlayerMenu(prefab, two, MenuOpenBehavior.addToCurrentLayer);
+		c = MenuManager.OpenPlayerMenu(prefab, one, MenuOpenBehavior.replaceCurrentLayer);
+		Assert.Equal(new[] { false, true, true }, new[] { a.gameObject.activeSelf, b.gameObject.activeSelf, c.gameObject.activeSelf });
 		MenuManager.CloseAllMenus();
+		Object.DestroyImmediate(one.gameObject);
+		Object.DestroyImmediate(two.gameObject);
 		Object.DestroyImmediate(prefab);
 	}
 
