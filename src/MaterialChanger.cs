@@ -196,8 +196,8 @@ public class MaterialChanger : MonoBehaviour
 		float oldValue = block.GetFloat(id);
 		
 		// A block read of 0 is treated as unset, so a real 0 is replaced by the shared material's
-		// value.
-		if(oldValue == 0)
+		// value, unless 0 is the target the block has reached.
+		if(oldValue == 0 && newValue != 0)
 		{
 			// If value is not set in the block, use the shared material directly
 			Material sharedMat = renderer.sharedMaterial;

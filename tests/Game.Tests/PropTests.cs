@@ -270,6 +270,8 @@ public class PropTests
 		changer.m_CacheAndRevert = true;
 		changer.m_LerpSpeed = 1000f;
 		changer.m_Colours.Add(new MaterialChanger.SetupColour { m_Colour = Color.red });
+		mat.SetFloat("_Metallic", 1f);
+		changer.m_Values.Add(new MaterialChanger.SetupValue { m_Value = 0.5f });
 		go.SetActive(true);
 		try
 		{
@@ -280,6 +282,14 @@ public class PropTests
 			changer.SetTargets(null);
 			foreach (var t in targets)
 				Assert.Equal(new Vector4(0f, 0f, 1f, 1f), Emission(t));
+			// A fade to zero, shared over two renderers, stays at zero once reached.
+			changer.m_Values[0].m_Value = 0f;
+			changer.m_LerpSpeed = 30f;
+			changer.SetTargets(targets);
+			GameFixture.Frames(20);
+			for (int f = 0; f < 4; ++f, GameFixture.Frames(1))
+				foreach (var t in targets)
+					Assert.Equal(0f, Metallic(t));
 		}
 		finally
 		{
@@ -294,6 +304,13 @@ public class PropTests
 		var block = new MaterialPropertyBlock();
 		target.GetComponent<MeshRenderer>().GetPropertyBlock(block);
 		return block.GetVector("_EmissionColor");
+	}
+
+	static float Metallic(GameObject target)
+	{
+		var block = new MaterialPropertyBlock();
+		target.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+		return block.GetFloat("_Metallic");
 	}
 
 	[Fact]
