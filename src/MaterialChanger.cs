@@ -229,8 +229,8 @@ public class MaterialChanger : MonoBehaviour
 		Vector4 oldColour = block.GetVector(id);
 		
 		// A fully black, fully transparent colour is treated as unset and read from the shared
-		// material.
-		if(oldColour == Vector4.zero)
+		// material, unless it is the target the block has reached.
+		if(oldColour == Vector4.zero && newColour != Vector4.zero)
 		{
 			// If value is not set in the block, use the shared material directly
 			Material sharedMat = renderer.sharedMaterial;

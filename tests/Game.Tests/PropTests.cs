@@ -284,12 +284,16 @@ public class PropTests
 				Assert.Equal(new Vector4(0f, 0f, 1f, 1f), Emission(t));
 			// A fade to zero, shared over two renderers, stays at zero once reached.
 			changer.m_Values[0].m_Value = 0f;
+			changer.m_Colours[0].m_Colour = new Color(0f, 0f, 0f, 0f);
 			changer.m_LerpSpeed = 30f;
 			changer.SetTargets(targets);
 			GameFixture.Frames(20);
 			for (int f = 0; f < 4; ++f, GameFixture.Frames(1))
 				foreach (var t in targets)
+				{
 					Assert.Equal(0f, Metallic(t));
+					Assert.Equal(Vector4.zero, Emission(t));
+				}
 		}
 		finally
 		{
