@@ -25,7 +25,9 @@ public class Scaler : MonoBehaviour {
     }
 
     void FixedUpdate () {
-        UpdateScale();
+        // No attractors were fetched if Start ran before boot, so the scale is left alone.
+        if (m_Attractors != null)
+            UpdateScale();
     }
 
     /// <summary>
