@@ -473,7 +473,7 @@ namespace Discord {
 						}
 					}
 					if( m_CombineRoot ) {
-						CleanUpMeshes( m_CombineRoot );
+						if( m_CombineType != CombineType.ReuseSingleMesh ) CleanUpMeshes( m_CombineRoot ); // a reused mesh is the original's
 						// Meshes are destroyed first because destroying the object does not free
 						// the mesh assets.
 						DestroyImmediate( m_CombineRoot );

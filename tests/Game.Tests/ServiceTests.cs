@@ -186,7 +186,7 @@ public class ServiceTests
 		MeshCombiner combiner = group.AddComponent<MeshCombiner>();
 		Material material = new Material((Shader)null);
 		GameObject a = MeshChild(group, material, Vector3.zero);
-		MeshChild(group, material, new Vector3(5, 0, 0));
+		GameObject b = MeshChild(group, material, new Vector3(5, 0, 0));
 
 		combiner.StartCombining();
 		Assert.Equal(MeshCombiner.CombineType.MultiMaterialBig, combiner.m_CombineType);
@@ -199,6 +199,13 @@ public class ServiceTests
 		combiner.DismantleCombined();
 		Assert.False(combiner.IsCombined);
 		Assert.Null(group.transform.Find("Combined"));
+		// A lone child's mesh is reused, and dismantling leaves it to the child.
+		Object.DestroyImmediate(b);
+		combiner.StartCombining();
+		Assert.Equal(MeshCombiner.CombineType.ReuseSingleMesh, combiner.m_CombineType);
+		combiner.DismantleCombined();
+		GameFixture.Frames(1);
+		Assert.True(a.GetComponent<MeshFilter>().sharedMesh);
 		Object.DestroyImmediate(root);
 	}
 
