@@ -201,6 +201,9 @@ namespace Discord
 
         private StringBuilder       m_NameBuilder;
         private HashSet<MeshRenderer> m_Skipped = new HashSet<MeshRenderer>();
+        // What the fate hid, to be shown again on dismantle.
+        [SerializeField, HideInInspector] private List<GameObject> m_Deactivated = new List<GameObject>();
+        [SerializeField, HideInInspector] private List<Renderer> m_Disabled = new List<Renderer>();
 
         public bool IsCombined { get { return m_CombineRoot != null; } }
 
@@ -257,6 +260,11 @@ namespace Discord
                     DestroyImmediate(m_CombineRoot);
                     m_CombineRoot = null;
                 } 
+
+                foreach (GameObject hidden in m_Deactivated) hidden.SetActive(true);
+                foreach (Renderer hidden in m_Disabled) hidden.enabled = true;
+                m_Deactivated.Clear();
+                m_Disabled.Clear();
             }
         }
 
@@ -537,6 +545,7 @@ namespace Discord
                 switch (m_OriginalObjectFate)
                 {
                     case CombineFate.Deactivate:
+                        if (needFixing[i].gameObject.activeSelf) m_Deactivated.Add(needFixing[i].gameObject);
                         needFixing[i].gameObject.SetActive(false);
                         break;
                     case CombineFate.DisableRenderer:
@@ -545,6 +554,7 @@ namespace Discord
                        
                         for (int r = 0; r < rlen; ++r)
                         {
+                            if (renderers[r].enabled) m_Disabled.Add(renderers[r]);
                             renderers[r].enabled = false;
                         }
                         break;

@@ -28,6 +28,9 @@ namespace Discord {
 
 		public StringSet m_ObjectTagsToIgnore = new StringSet();
 		private StringBuilder m_NameBuilder;
+		// What the fate hid, to be shown again on dismantle.
+		[SerializeField, HideInInspector] private List<GameObject> m_Deactivated = new List<GameObject>();
+		[SerializeField, HideInInspector] private List<Renderer> m_Disabled = new List<Renderer>();
 
 
 
@@ -179,11 +182,13 @@ namespace Discord {
 				if( rs.Length > 0 ) {
 					switch( m_OriginalObjectFate ) {
 					case CombineFate.Deactivate:
+						if( validChildren[i].gameObject.activeSelf ) m_Deactivated.Add( validChildren[i].gameObject );
 						validChildren[i].gameObject.SetActive(false);
 						break;
 					case CombineFate.DisableRenderer:
 						int count = rs.Length;
 						for( int r = 0; r < count; r++ ) {
+							if( rs[r].enabled ) m_Disabled.Add( rs[r] );
 							rs[r].enabled = false;
 						}
 						break;
@@ -481,6 +486,10 @@ namespace Discord {
 					}
 					break;
 				}
+				foreach( GameObject hidden in m_Deactivated ) hidden.SetActive( true );
+				foreach( Renderer hidden in m_Disabled ) hidden.enabled = true;
+				m_Deactivated.Clear();
+				m_Disabled.Clear();
 				m_CombineType = CombineType.NotCombined;
 			}
 		}

@@ -199,6 +199,7 @@ public class ServiceTests
 		combiner.DismantleCombined();
 		Assert.False(combiner.IsCombined);
 		Assert.Null(group.transform.Find("Combined"));
+		Assert.True(a.GetComponent<MeshRenderer>().enabled); // shown again
 		// A lone child's mesh is reused, and dismantling leaves it to the child.
 		Object.DestroyImmediate(b);
 		combiner.StartCombining();

@@ -44,6 +44,8 @@ public class ToolTests
 		Color c = changer.m_UnclaimedColour;
 		Assert.Equal(new Vector4(c.r, c.g, c.b, c.a), block.GetVector("_EmissionColor"));
 		Assert.Equal(1f, block.GetFloat("_Added"));
+		root.GetComponent<ClusteringMeshCombiner>().DismantleCombined();
+		Assert.True(a.activeSelf); // shown again
 		Object.DestroyImmediate(root);
 	}
 
