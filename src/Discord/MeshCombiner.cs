@@ -28,6 +28,7 @@ namespace Discord {
 
 		public StringSet m_ObjectTagsToIgnore = new StringSet();
 		private StringBuilder m_NameBuilder;
+		private HashSet<MeshRenderer> m_Skipped = new HashSet<MeshRenderer>();
 		// What the fate hid, to be shown again on dismantle.
 		[SerializeField, HideInInspector] private List<GameObject> m_Deactivated = new List<GameObject>();
 		[SerializeField, HideInInspector] private List<Renderer> m_Disabled = new List<Renderer>();
@@ -170,8 +171,8 @@ namespace Discord {
 			for( int i = 0; i < childCount; i++ ) {
 				Transform child = transform.GetChild(i);
 				// Skips the generated roots so the combined output is never hidden or destroyed
-				// along with the originals.
-				if( child.gameObject != m_LODRoot && child.gameObject != m_CombineRoot ) {
+				// along with the originals, and children holding a renderer left out of the combine.
+				if( child.gameObject != m_LODRoot && child.gameObject != m_CombineRoot && !Array.Exists( child.GetComponentsInChildren<MeshRenderer>(true), m_Skipped.Contains ) ) {
 					validChildren.Add(child);
 				}
 			}
@@ -496,6 +497,7 @@ namespace Discord {
 
 		private void CreateCombinedMesh() {
 			if( !IsCombined ) {
+				m_Skipped.Clear();
 				// An existing LOD root replaces combining entirely; it is just switched on.
 				if( m_LODRoot != null ) {
 					m_LODRoot.SetActive( true );
@@ -527,6 +529,7 @@ namespace Discord {
 								if( filter.sharedMesh != null ) {
 									meshRenderer = filter.transform.GetComponent<MeshRenderer>();
 									if(meshRenderer != null) {
+										m_Skipped.Add( meshRenderer ); // until one of its submeshes is taken
 										bool combine = true;
 										// Statically batched renderers are left out since their
 										// meshes are already merged by the engine.
@@ -575,6 +578,7 @@ namespace Discord {
 													instance.transform = transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
 
 													current.Add( instance );
+													m_Skipped.Remove( meshRenderer );
 												}
 											}
 										}

@@ -187,6 +187,9 @@ public class ServiceTests
 		Material material = new Material((Shader)null);
 		GameObject a = MeshChild(group, material, Vector3.zero);
 		GameObject b = MeshChild(group, material, new Vector3(5, 0, 0));
+		combiner.m_ObjectTagsToIgnore.Set("Keep");
+		GameObject kept = MeshChild(group, material, Vector3.zero, "Kept");
+		kept.tag = "Keep";
 
 		combiner.StartCombining();
 		Assert.Equal(MeshCombiner.CombineType.MultiMaterialBig, combiner.m_CombineType);
@@ -194,6 +197,7 @@ public class ServiceTests
 		Assert.Equal(6, combined.vertexCount);
 		Assert.Equal(new Vector3(6, 0, 0), combined.vertices[4]);
 		Assert.False(a.GetComponent<MeshRenderer>().enabled);
+		Assert.True(kept.GetComponent<MeshRenderer>().enabled); // left out, so left alone
 		Assert.Equal(1, receiver.m_Combined);
 
 		combiner.DismantleCombined();
@@ -202,6 +206,7 @@ public class ServiceTests
 		Assert.True(a.GetComponent<MeshRenderer>().enabled); // shown again
 		// A lone child's mesh is reused, and dismantling leaves it to the child.
 		Object.DestroyImmediate(b);
+		Object.DestroyImmediate(kept);
 		combiner.StartCombining();
 		Assert.Equal(MeshCombiner.CombineType.ReuseSingleMesh, combiner.m_CombineType);
 		combiner.DismantleCombined();
