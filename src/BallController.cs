@@ -97,12 +97,12 @@ public class BallController : MonoBehaviour
 		bool hitFloor = Physics.Raycast(m_Eye.transform.position, VectorUtils.down3, out info,	eyeHeight * RaycastMultiplier, mask.value);
 		Vector3 targetPosition = m_AttractorMan.transform.position;
 
-        if (Input.GetButtonDown("Fire1"))
+        if (Input.GetButton("Fire1"))
         {
             m_holdingA = true;
         }
 
-	    if (Input.GetButtonUp("Fire1"))
+	    if (!Input.GetButton("Fire1"))
         {
             m_holdingA = false;
         }

@@ -91,6 +91,7 @@ namespace UnityEngine
 			return s_Axes.TryGetValue(axisName, out v) ? v : 0f;
 		}
 
+		public static bool GetButton(string buttonName) { return s_Buttons.Contains(buttonName); }
 		public static bool GetButtonDown(string buttonName) { return s_Buttons.Contains(buttonName) && !s_PrevButtons.Contains(buttonName); }
 		public static bool GetButtonUp(string buttonName) { return !s_Buttons.Contains(buttonName) && s_PrevButtons.Contains(buttonName); }
 

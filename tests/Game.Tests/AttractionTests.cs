@@ -221,7 +221,15 @@ public class AttractionTests : System.IDisposable
 		Vector3 eye = controller.m_Eye.transform.position;
 		Assert.True(Vector3.Distance(new Vector3(eye.x, 0f, eye.z), man.transform.position) < 3f, "eye " + eye + " figure " + man.transform.position);
 		Assert.False(morph.leftFist.activeSelf);
-		Press("Fire1", true);
+		float eyeY = controller.m_Eye.transform.position.y;
+		// Pressed in a frame with no physics step, Fire1 still counts as held: the ball, off the
+		// floor with no eye height, keeps its pull down to the figure.
+		Time.timeScale = 0f;
+		Input.SetButton("Fire1", true);
+		GameFixture.Frames(1);
+		Time.timeScale = 1f;
+		GameFixture.Frames(30);
+		Assert.True(controller.m_Eye.transform.position.y < eyeY - 0.25f, "eye y " + controller.m_Eye.transform.position.y);
 		Assert.Equal(0f, torso.m_ForceConstant);
 		Assert.Equal(0f, controller.EyeHeight);
 		Press("Fire1", false);
