@@ -309,13 +309,13 @@ public class LightActivator : ExtendedMonoBehaviour
 	}
 
 	/// <summary>
-	/// Scans from the end, returning the last setup whose m_Time is not below the remaining time,
+	/// Scans from the start, returning the first setup whose m_Time is not below the remaining time,
 	/// so the list is expected in rising m_Time order; returns null when time exceeds every entry.
 	/// </summary>
 	private FlashSetup GetFlashSetup(float time)
 	{
 		int setupCount = m_FlashSetups.Count;
-		for(int i=(setupCount-1); i>=0; --i)
+		for(int i=0; i<setupCount; ++i)
 		{
 			FlashSetup setup = m_FlashSetups[i];
 			if(time <= setup.m_Time)

@@ -28,7 +28,12 @@ public class PropTests
 		var root = new GameObject("LightRoot");
 		var lightObj = new GameObject("Light");
 		lightObj.transform.SetParent(root.transform, false);
+		var oscillator = new GameObject("Oscillator").AddComponent<LightOscillator>();
+		oscillator.transform.SetParent(lightObj.transform, false);
 		var light = lightObj.AddComponent<LightActivator>();
+		// Rising m_Time order: the last 0.2 s of the 0.5 s grace flash faster.
+		light.m_FlashSetups.Add(new LightActivator.FlashSetup { m_Time = 0.2f, m_Frequency = BeatQuantisation.Quarter });
+		light.m_FlashSetups.Add(new LightActivator.FlashSetup { m_Time = 0.5f, m_Frequency = BeatQuantisation.Beat });
 		var lightCol = Trigger<SphereCollider>(lightObj);
 		var bubbleObj = new GameObject("Bubble") { tag = "Bubble" };
 		var bubbleCol = bubbleObj.AddComponent<SphereCollider>();
@@ -42,6 +47,8 @@ public class PropTests
 
 			// The held bubble leaves carrying the light's genus: it must still be counted out.
 			Physics.Separate(lightCol, bubbleCol);
+			Assert.True(GameFixture.Run(() => oscillator.m_Frequency == BeatQuantisation.Quarter, 60));
+			Assert.True(light.IsOn);
 			Assert.True(GameFixture.Run(() => !light.IsOn, 120));
 			Assert.Equal(0, bubble.m_Genus);
 		}
