@@ -44,9 +44,14 @@ public class TransformBySpeed : MonoBehaviour
 					{
 						if (switchToCfg.m_Set != null)
 						{
-							// Pushes on top without clearing, so earlier sets stay beneath it.
+							// Pushes on top without clearing, so sets pushed by others stay beneath it;
+							// its own previous set is popped from under the new one.
 							if (transformDefinition.PushAttractorSet(switchToCfg.m_Set))
 							{
+								if (this.m_CurrentCfg != null && this.m_CurrentCfg.m_Set != null)
+								{
+									transformDefinition.PopAttractorSet(this.m_CurrentCfg.m_Set);
+								}
 								this.m_CurrentCfg = switchToCfg;
 							}
 						}

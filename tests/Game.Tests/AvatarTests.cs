@@ -13,7 +13,7 @@ public class AvatarTests : System.IDisposable
 	}
 
 	static PlayerSession s_Session;
-	static GameObject s_Bubble, s_FormA, s_FormB, s_Base, s_Big, s_Trail;
+	static GameObject s_Bubble, s_FormA, s_FormB, s_Base, s_Big, s_Fast, s_Trail;
 
 	static GameObject Form(string name, int hierarchy)
 	{
@@ -54,6 +54,7 @@ public class AvatarTests : System.IDisposable
 			s_FormB = Form("FormB", 1);
 			s_Base = Set("BaseSet", 7f);
 			s_Big = Set("BigSet", 3f);
+			s_Fast = Set("FastSet", 5f);
 			s_Bubble = Program.Prefab("AvatarTestBubble");
 			s_Bubble.AddComponent<SphereCollider>().radius = 0.5f;
 			s_Bubble.AddComponent<Rigidbody>().useGravity = false;
@@ -157,7 +158,9 @@ public class AvatarTests : System.IDisposable
 		avatar.ActiveTransform = form;
 		avatar.Body = avatar.m_Eye.GetComponent<Rigidbody>();
 		if (bySpeed)
-			form.gameObject.AddComponent<TransformBySpeed>().m_Configs.Add(new TransformBySpeed.Config { m_Set = s_Big, m_MinSpeed = 1f, m_GracePeriod = 0f });
+			form.gameObject.AddComponent<TransformBySpeed>().m_Configs.AddRange(new[] {
+				new TransformBySpeed.Config { m_Set = s_Big, m_MinSpeed = 1f, m_GracePeriod = 0f },
+				new TransformBySpeed.Config { m_Set = s_Fast, m_MinSpeed = 10f, m_GracePeriod = 0f } });
 		else
 			form.gameObject.AddComponent<TransformByBubbleCount>().m_Configs.Add(new TransformByBubbleCount.Config { m_Set = s_Big, m_MinBubbles = 5, m_GracePeriod = 0f });
 		Go(avatar);
@@ -165,6 +168,16 @@ public class AvatarTests : System.IDisposable
 		avatar.Body.velocity = new Vector3(0f, 0f, 5f);
 		GameFixture.Frames(3);
 		Assert.Equal(3f, avatar.ActiveAttractors.m_FocusRadius);
+		if (bySpeed)
+		{
+			// Up to the fast set and back: the fast set is popped, not left under the big one.
+			avatar.Body.velocity = new Vector3(0f, 0f, 20f);
+			GameFixture.Frames(3);
+			Assert.Equal(5f, avatar.ActiveAttractors.m_FocusRadius);
+			avatar.Body.velocity = new Vector3(0f, 0f, 5f);
+			GameFixture.Frames(3);
+			Assert.Equal(3f, avatar.ActiveAttractors.m_FocusRadius);
+		}
 		s_Session.Data.Set("CurrentBubbleCount", 0);
 		avatar.Body.velocity = Vector3.zero;
 		GameFixture.Frames(12);
