@@ -97,15 +97,7 @@ public class BallController : MonoBehaviour
 		bool hitFloor = Physics.Raycast(m_Eye.transform.position, VectorUtils.down3, out info,	eyeHeight * RaycastMultiplier, mask.value);
 		Vector3 targetPosition = m_AttractorMan.transform.position;
 
-        if (Input.GetButton("Fire1"))
-        {
-            m_holdingA = true;
-        }
-
-	    if (!Input.GetButton("Fire1"))
-        {
-            m_holdingA = false;
-        }
+        m_holdingA = Input.GetButton("Fire1");
 
 		if (hitFloor)
 		{
