@@ -154,13 +154,8 @@ namespace Discord
         // RUNTIME VALUE ACCESS
         public bool GetAsButton(int playerID)
         {
-            if (m_ChannelType == ChannelType.Button)
-            {
-                return GetButton(playerID, m_DeviceType, m_SourceType, m_PosElementID, m_LayoutName, m_Hand);
-            }
-            // Non-button channels are read as buttons through their own source, so a gamepad axis
-            // counts as pressed above 0.5, a mouse axis above zero, and a button pair by its
-            // positive button.
+            // Every channel is read as a button through its own source, so a gamepad axis counts
+            // as pressed above 0.5, a mouse axis above zero, and a button pair by its positive button.
             return GetButton(playerID, m_DeviceType, m_SourceType, m_PosElementID, m_LayoutName, m_Hand);
         }
 
