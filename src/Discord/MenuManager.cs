@@ -218,7 +218,6 @@ namespace Discord{
 			case MenuOpenBehavior.replaceCurrentLayer:
 				// Only this player's menus on the current layer are hidden, so the other players'
 				// menus stay visible under the new layer.
-				DisableAllOnCurrentLayer(playerID);
 				OpenMenuIntoNewLayer(menu, playerID);
 				break;
 			case MenuOpenBehavior.addToPreviousLayer:
