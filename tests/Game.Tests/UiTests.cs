@@ -196,7 +196,7 @@ public class UiTests
 			Text shown = menu.transform.Find("Label").GetComponent<Text>();
 			GameFixture.Frames(1);
 			Assert.Equal("Press Space", shown.text);
-			player.m_InputDevice = PlayerInputDevice.Gamepad1;
+			player.m_InputDevice = PlayerInputDevice.Gamepad0;
 			GameFixture.Frames(1);
 			Assert.Equal("Press A", shown.text);
 
