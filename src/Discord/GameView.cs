@@ -308,17 +308,13 @@ namespace Discord
 
 		public Camera GetTaggedCamera( string tag )
 		{
-			// The tag search only runs when there is no main camera. Otherwise the main camera is
-			// always returned.
-			if ( m_CamManager.m_MainCamera == null )
+			// A camera carrying the tag wins over the main camera, which is only the fallback.
+			int numCameras = m_CamManager.m_GameCameras.Length;
+			for ( int i = 0; i < numCameras; ++i )
 			{
-				int numCameras = m_CamManager.m_GameCameras.Length;
-				for ( int i = 0; i < numCameras; ++i )
+				if ( m_CamManager.m_GameCameras[ i ].CompareTag( tag ) == true )
 				{
-					if ( m_CamManager.m_GameCameras[ i ].CompareTag( tag ) == true )
-					{
-						return ( m_CamManager.m_GameCameras[ i ] );
-					}
+					return ( m_CamManager.m_GameCameras[ i ] );
 				}
 			}
 

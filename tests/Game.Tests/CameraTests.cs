@@ -56,7 +56,12 @@ public class CameraTests
 		Vector3 look = (new Vector3(10, 1, 0) - new Vector3(0, 5, -10)).normalized;
 		Assert.True(Vector3.Dot(cam.transform.forward, look) > 0.999f);
 		Assert.Same(cam, view.GetMainCamera());
-		Destroy(root, player.gameObject, focus);
+		// A set main camera is only the fallback: the rig's camera carrying the tag still wins.
+		Camera main = view.CamManager.m_MainCamera = new GameObject("MainCam").AddComponent<Camera>();
+		cam.tag = "MapCamera";
+		Assert.Same(cam, view.GetTaggedCamera("MapCamera"));
+		Assert.Same(main, view.GetTaggedCamera("Missing"));
+		Destroy(root, player.gameObject, focus, main.gameObject);
 		Assert.Null(GameViewManager.Instance.GetFirstPlayerView(4));
 	}
 
