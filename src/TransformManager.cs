@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 using Discord;
 
 /// <summary>
@@ -67,11 +68,13 @@ public class TransformManager : PlayerSpecificMonoBehaviour
 
     /// <summary>
     /// m_Transforms holds only unlocked forms. Locking a form re-derives m_SelectedTransform so the
-    /// index stays valid. If the active form itself was locked, the index falls back to 0, or to
-    /// -1 (no form) when no form is left unlocked.
+    /// index stays valid and keeps the selected form, even while a forced form is showing. If the
+    /// selected form itself was locked, the index falls back to 0, or to -1 (no form) when no form
+    /// is left unlocked.
     /// </summary>
     public void SetTransformLocked (GameObject transformObject, bool locked)
     {
+        GameObject selectedPrefab = m_Transforms.ElementAtOrDefault(m_SelectedTransform);
         if (!locked)
         {
             if (IsLocked(transformObject))
@@ -81,15 +84,15 @@ public class TransformManager : PlayerSpecificMonoBehaviour
         }
         else if (m_Transforms.Remove(transformObject))
         {
-            if (m_CurrentActivePrefab == transformObject)
+            if (selectedPrefab == transformObject)
             {
                 m_SelectedTransform = m_Transforms.Count > 0 ? 0 : -1;
             }
             else
             {
-                // FindIndex gives -1 when the active prefab is not unlocked. Update treats -1 as
-                // no selected form.
-                m_SelectedTransform = m_Transforms.FindIndex(x => x == m_CurrentActivePrefab);
+                // FindIndex gives -1 when no form was selected. Update treats -1 as no selected
+                // form.
+                m_SelectedTransform = m_Transforms.FindIndex(x => x == selectedPrefab);
             }
         }
     }

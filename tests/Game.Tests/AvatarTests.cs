@@ -108,7 +108,13 @@ public class AvatarTests : System.IDisposable
 		Assert.Equal(s_FormB, tm.ActiveTransformPrefab);
 		Assert.Same(tm.ActiveObject.GetComponent<TransformDefinition>(), avatar.ActiveTransform);
 		Assert.Equal(new[] { "TransformUp" }, log.Events);
+		// Locking another form under a timed force keeps the selection for when the force ends.
+		tm.ForceTransform(s_Big, 0.1f);
+		GameFixture.Frames(1);
+		Assert.Equal(s_Big, tm.ActiveTransformPrefab);
 		tm.SetTransformLocked(s_FormA, true);
+		Assert.True(GameFixture.Run(() => tm.ActiveTransformPrefab != s_Big, 60));
+		Assert.Equal(s_FormB, tm.ActiveTransformPrefab);
 		tm.SetTransformLocked(s_FormB, true);
 		GameFixture.Frames(1);
 		Assert.Null(tm.ActiveTransformPrefab);
