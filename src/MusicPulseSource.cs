@@ -306,7 +306,8 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 		s_ActivePulses.Add( this );
 		
 		// The current half step is recomputed from elapsed time, so a long frame can skip steps;
-		// responders whose exact step is skipped never fire.
+		// responders whose exact step is skipped never fire, while minion spawners passed over
+		// fire on the step that passes them.
 		while ( m_CurrHalf < halfs ) {
 			int nextHalf = Mathf.FloorToInt( time/halfDuration );
 			if ( m_CurrHalf != nextHalf ) {
@@ -328,7 +329,7 @@ public class MusicPulseSource : MusicSyncMonoBehaviour
 					}
 				}
 				if ( m_MinionResponders.Count > 0  ) {
-					while( m_MinionResponders.Count > 0 && m_MinionResponders.Peek().m_HalfIndex == m_CurrHalf ) {
+					while( m_MinionResponders.Count > 0 && m_MinionResponders.Peek().m_HalfIndex <= m_CurrHalf ) {
 						MinionPulseInfo pulseInfo = m_MinionResponders.Pop();
 						if ( pulseInfo.m_Responder != null ) {
 							pulseInfo.m_Responder.TriggerPulse();

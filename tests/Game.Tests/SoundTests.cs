@@ -365,6 +365,12 @@ public class SoundTests
 		{
 			GameFixture.Frames(1);
 			pulse = MusicPulseSource.CreateMinionPulse(Vector3.zero, null, 4);
+			// Once the ring runs, a long frame of 2.25 beats jumps to half step 4, past the nearer
+			// spawner's 2: it still fires, and the farther one (6) after it.
+			GameFixture.Run(() => MusicPulseSource.ActivePulses.Contains(pulse), 60);
+			Time.timeScale = MusicSync.Instance.BeatTimeLength * 135f;
+			GameFixture.Frames(1);
+			Time.timeScale = 1f;
 			int[] hitAt = { -1, -1 };
 			for (int frame = 0; frame < 120 && hitAt[1] < 0; ++frame)
 			{
