@@ -202,7 +202,7 @@ namespace Discord
 		public int ShouldTriggerPreResponse(float musicTime, ref bool trigger, int bars)
 		{
 			bool previousValue = _triggeredPreResponse;
-			int result = StateCheck(ref _triggeredPreResponse, musicTime, _triggerPreResponse, ref _expectedResponse, bars);
+			int result = StateCheck(ref _triggeredPreResponse, musicTime, _triggerPreResponse, _expectedResponse, bars);
 			trigger = previousValue ? false : _triggeredPreResponse;
 
 			return result;
@@ -211,7 +211,7 @@ namespace Discord
 		public int ShouldTriggerAudio(float musicTime, ref bool trigger, int bars)
 		{
 			bool previousValue = _triggeredAudio;
-			int result = StateCheck(ref _triggeredAudio, musicTime, _triggerAudio, ref _triggerAudioChance, bars);
+			int result = StateCheck(ref _triggeredAudio, musicTime, _triggerAudio, _triggerAudioChance, bars);
 			trigger = previousValue ? false : _triggeredAudio;
 
 			return result;
@@ -220,7 +220,7 @@ namespace Discord
 		public int ShouldPlayResponse(float musicTime, ref bool play, int bars)
 		{
 			bool previousValue = _played;
-			int result = StateCheck(ref _played, musicTime, _expectedResponse, ref _playExpectedResponseChance, bars);
+			int result = StateCheck(ref _played, musicTime, _expectedResponse, _playExpectedResponseChance, bars);
 			play = previousValue ? false : _played;
 
 			return result;
@@ -231,7 +231,7 @@ namespace Discord
 		/// while inside and clears it outside. Distances over half the loop count as the other
 		/// side.
 		/// </summary>
-		public int StateCheck(ref bool trigger, float musicTime, PulseQuantiseTiming qFirst, ref PulseQuantiseTiming qSecond, int bars)
+		public int StateCheck(ref bool trigger, float musicTime, PulseQuantiseTiming qFirst, PulseQuantiseTiming qSecond, int bars)
 		{
 			int result = -1;
 

@@ -159,6 +159,12 @@ public class MusicTests
 			StingerPulseInfo note = sync._stingers[0]._stingerNotes[0];
 			bool played = false;
 			Assert.Equal(1, note.ShouldPlayResponse(note.ExpectedResponse.EventTime + 0.5f, ref played, 4));
+			// A note at the loop start (0.1): its pre-response window wraps from 6.3, and it plays
+			// in every loop.
+			StingerPulseInfo first = new StingerPulseInfo(new StingerPulseInfo(new MidiNoteData { m_start = 0.1f }), 4);
+			first.SetPreResponseTrigger(2.0f);
+			for (int loop = 0; loop < 2; ++loop)
+				Assert.Equal((0, 0), (first.ShouldTriggerPreResponse(6.35f, ref played, 4), first.ShouldPlayResponse(0.15f, ref played, 4)));
 
 			// Enabling again keeps one stinger per track and its trigger.
 			sync.gameObject.SetActive(false);
