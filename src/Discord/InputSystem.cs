@@ -972,10 +972,11 @@ namespace Discord
 		
 		/// <summary>
 		/// Forcing the state to false fires a release to listeners if the button was held in the
-		/// previous update.
+		/// last update.
 		/// </summary>
 		public override void Disable()
 		{
+			m_PreviousState = m_CurrentState;
 			m_CurrentState = false;
 			
 			InvokeStateChangeCalls();
@@ -1019,6 +1020,7 @@ namespace Discord
 		
 		public override void Disable()
 		{
+			m_PreviousValue = m_CurrentValue;
 			m_CurrentValue = 0f;
 			
 			InvokeStateChangeCalls();
@@ -1059,6 +1061,7 @@ namespace Discord
 		
 		public override void Disable()
 		{
+			m_PreviousValue = m_CurrentValue;
 			m_CurrentValue = 0f;
 			
 			InvokeStateChangeCalls();
@@ -1104,6 +1107,7 @@ namespace Discord
 		
 		public override void Disable()
 		{
+			m_PreviousValue = m_CurrentValue;
 			m_CurrentValue = VectorUtils.zero2;
 			
 			InvokeStateChangeCalls();

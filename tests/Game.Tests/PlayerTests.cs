@@ -113,10 +113,23 @@ public class PlayerTests
 			InputSystem.Filter.UnblockFilter("playerTestControls");
 			GameFixture.Frames(2);
 			Assert.True(map.GetInput<InputButton>("jump").Value);
+			// Blocked on the update that released the button: released once; on the update that
+			// pressed it: released by the block.
+			GamePad.SetState(PlayerIndex.Three, Pad());
+			Assert.True(Run(() => !map.GetInput<InputButton>("jump").Value));
+			InputSystem.Filter.BlockFilter("playerTestControls");
+			Assert.Equal(2, released);
+			InputSystem.Filter.UnblockFilter("playerTestControls");
+			GamePad.SetState(PlayerIndex.Three, Pad(a: true));
+			Assert.True(Run(() => map.GetInput<InputButton>("jump").Value));
+			InputSystem.Filter.BlockFilter("playerTestControls");
+			Assert.Equal(3, released);
+			InputSystem.Filter.UnblockFilter("playerTestControls");
+			GameFixture.Frames(2);
 
 			player.ReleaseGameObject(obj);
 			Assert.False(map.IsClaimed);
-			Assert.Equal(2, released);
+			Assert.Equal(4, released);
 		}
 		finally
 		{
