@@ -25,14 +25,14 @@ namespace Discord
         public InputChannelSource() { }
 
         /// <summary>
-        /// Only dual-source channels add hashes, one per element; single-source channels leave dest
-        /// unchanged.
+        /// Adds one hash per element: the positive element, and the negative one too for
+        /// dual-source channels.
         /// </summary>
         public void GetMappingHash(IntValueSet dest)
         {
+            dest.Add(BuildMappingHash(m_DeviceType, m_SourceType, m_PosElementID));
             if (m_DualSource)
             {
-                dest.Add(BuildMappingHash(m_DeviceType, m_SourceType, m_PosElementID));
                 dest.Add(BuildMappingHash(m_DeviceType, m_SourceType, m_NegElementID));
             }
         }

@@ -139,6 +139,18 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void AKeyBindingConflictsWithAnAxisOnTheSameKey()
+	{
+		InputChannel jump = View("jump", ChannelType.Button, s => s.InitAsKeyboardButton(KeyCode.Space, "")).m_ChannelX;
+		InputChannel lean = View("lean", ChannelType.Axis, s => s.InitAsKeyboardAxis(KeyCode.A, KeyCode.Space, 1f, "")).m_ChannelX;
+		IntValueSet jumpKeys = new IntValueSet(), leanKeys = new IntValueSet();
+		// A single key has its own mapping, which the axis using it as one side contains.
+		Assert.Equal(1, jump.GetMappingHash(jumpKeys));
+		Assert.Equal(2, lean.GetMappingHash(leanKeys));
+		Assert.True(leanKeys.Contains(jumpKeys));
+	}
+
+	[Fact]
 	public void InputWorkerKeepsRunningAfterTheSystemIsDisabledAndEnabledAgain()
 	{
 		GameFixture.Boot();
