@@ -120,6 +120,7 @@ namespace Discord
 
 			_noteName = MidiNoteNumberToKeyName(note.m_note);
 
+			_note = new MidiNoteData(note);
 			_iNote = note.m_note;
 			_velocity = note.m_velocity;
 		}
