@@ -249,7 +249,7 @@ namespace Discord {
 			A = Noise.Raw2D( A, (uint)Animator.StringToHash( renderer.gameObject.tag ) );
 			B = Noise.Raw2D( A, (uint)renderer.gameObject.layer );
 
-			hash = A + (B << 31);
+			hash = A + ((long)B << 31);
 			return hash;
 		}
 
@@ -267,7 +267,7 @@ namespace Discord {
 			A = Noise.Raw2D( A, (uint)Animator.StringToHash( renderer.gameObject.tag ) );
 			B = Noise.Raw2D( A, (uint)renderer.gameObject.layer );
 
-			hash = A + (B << 31);
+			hash = A + ((long)B << 31);
 			return hash;
 		}
 

@@ -216,6 +216,25 @@ public class ServiceTests
 	}
 
 	[Fact]
+	public void MeshCombinerKeepsPartsOnDifferentLayersApart()
+	{
+		GameFixture.Boot();
+		GameObject group = new GameObject("Group");
+		MeshCombiner combiner = group.AddComponent<MeshCombiner>();
+		Material material = new Material((Shader)null);
+		for (int layer = 0; layer < 3; ++layer)
+			MeshChild(group, material, Vector3.zero).layer = layer;
+		combiner.StartCombining();
+		Transform combined = combiner.m_CombineRoot.transform;
+		int layers = 0;
+		for (int i = 0; i < combined.childCount; ++i)
+			layers |= 1 << combined.GetChild(i).gameObject.layer;
+		Assert.Equal(3, combined.childCount); // one part per layer, each on its layer
+		Assert.Equal(7, layers);
+		Object.DestroyImmediate(group);
+	}
+
+	[Fact]
 	public void GridQueryReturnsEachObjectOnceWhenCellHashesCollide()
 	{
 		GridContainer<string> grid = new GridContainer<string>();
