@@ -317,6 +317,7 @@ public class MaterialChanger : MonoBehaviour
 							keepGoing |= ApplyMaterialValueChanges(renderer, m_Values, m_MaterialBlock, lerpSpeed);
 							
 							renderer.SetPropertyBlock(m_MaterialBlock);
+							lerpSpeed = 0f; // the shared block steps once a frame, not once per renderer
 						}
 					}
 				}

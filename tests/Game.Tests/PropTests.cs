@@ -289,6 +289,11 @@ public class PropTests
 			changer.SetTargets(null);
 			foreach (var t in targets)
 				Assert.Equal(new Vector4(0f, 0f, 1f, 1f), Emission(t));
+			// The shared block steps once a frame however many renderers it feeds.
+			changer.m_LerpSpeed = 6f;
+			changer.SetTargets(targets); // the first step runs at once
+			foreach (var t in targets)
+				Assert.Equal(Mathf.Lerp(1f, 0.5f, 6f * Time.deltaTime), Metallic(t), 4);
 			// A fade to zero, shared over two renderers, stays at zero once reached.
 			changer.m_Values[0].m_Value = 0f;
 			changer.m_Colours[0].m_Colour = new Color(0f, 0f, 0f, 0f);
