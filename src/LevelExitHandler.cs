@@ -473,7 +473,7 @@ public class LevelExitHandler : MonoBehaviour
 	//-------------------------------------------------------------------------
 	void FixedUpdate()
 	{
-		if ( m_Running )
+		if ( m_Running || m_Exiting )
 		{
 			// Update the positions of the bubbles according to where we want them to go.
 			if ( m_DropGraceTime <= 0.0f )

@@ -106,6 +106,10 @@ public class LevelTests
 		LevelExitHandler exit = ExitHandler();
 		exit.m_ExitTriggerTime = 0.1f;
 		exit.m_ExitTotalTime = 0.3f;
+		GameObject bubble = Obj("ExitBubble", 0.5f, false);
+		bubble.transform.position = new Vector3(20f, 0f, 0f);
+		bubble.AddComponent<Rigidbody>().useGravity = false;
+		bubble.AddComponent<Bubble>().m_Gravity = Vector3.zero;
 		EngineLoop.RegisterScene("LevelExitScene", () => new GameObject("LevelExitRoot"));
 		Scene previous = SceneManager.GetActiveScene();
 		SceneManager.LoadScene("LevelExitScene", LoadSceneMode.Additive);
@@ -117,13 +121,18 @@ public class LevelTests
 			Physics.Touch(Col(exit.gameObject), Col(avatar.m_Eye));
 			Assert.True(GameFixture.Run(() => !PauseManager.CanPauseGame));
 			Assert.True(avatar.State.Check(AvatarStateFlag.Exiting));
+			// The bubbles are still drawn into the swirl while the exit runs, even from a stop.
+			bubble.GetComponent<Rigidbody>().velocity = Vector3.zero;
+			float far = (bubble.transform.position - exit.transform.position).magnitude;
+			GameFixture.Frames(10);
+			Assert.True((bubble.transform.position - exit.transform.position).magnitude < far - 1f);
 			Assert.True(GameFixture.Run(() => PauseManager.CanPauseGame, 1200));
 		}
 		finally
 		{
 			SceneManager.SetActiveScene(previous);
 			SceneManager.UnloadSceneAsync("LevelExitScene");
-			Kill(exit.gameObject, view, world);
+			Kill(exit.gameObject, bubble, view, world);
 			GameFixture.Run(() => !ScreenOverlayManager.Instance.IsScreenPartiallyCovered);
 		}
 	}
