@@ -70,6 +70,12 @@ public class RotationalPhysicalSwitch : AnimationTriggerBase
         Vector3 axis;
 
         quatDiff.ToAngleAxis(out angle, out axis);
+        // ToAngleAxis returns 0 to 360 degrees; a small turn whose quaternion came back negated
+        // reads as almost 360, so it is wrapped to -180..180 about the negated axis.
+        if (angle > 180.0f)
+        {
+            angle -= 360.0f;
+        }
 
         // Counts rotation about m_RotationAxis as negative and rotation the other way as positive;
         // the delta's axis is in world space, so the local axis is turned into world space too.

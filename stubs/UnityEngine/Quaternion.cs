@@ -80,11 +80,8 @@ namespace UnityEngine
 
 		public void ToAngleAxis(out float angle, out Vector3 axis)
 		{
+			// The angle runs from 0 to 360 degrees: a quaternion with a negative w gives over 180.
 			Quaternion q = Normalize(this);
-			if (q.w < 0f)
-			{
-				q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			}
 			angle = 2f * MathF.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
 			float s = MathF.Sqrt(MathF.Max(0f, 1f - q.w * q.w));
 			axis = s > 1e-6f ? new Vector3(q.x / s, q.y / s, q.z / s) : new Vector3(1f, 0f, 0f);

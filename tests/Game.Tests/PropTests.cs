@@ -351,6 +351,11 @@ public class PropTests
 			Assert.Equal(-0.25f, sw.GetAnimationValue(), 3);
 			go.transform.localRotation = Quaternion.identity;
 			Assert.Equal(0f, sw.GetAnimationValue(), 3);
+			// The same pose with its quaternion negated, and a small turn from it, stay small.
+			go.transform.localRotation = new Quaternion(0f, 0f, 0f, -1f);
+			Assert.Equal(0f, sw.GetAnimationValue(), 3);
+			go.transform.localRotation = Quaternion.Euler(0f, 10f, 0f);
+			Assert.Equal(-10f / 360f, sw.GetAnimationValue(), 3);
 		}
 		finally
 		{
