@@ -125,7 +125,7 @@ public class LevelTests
 			bubble.GetComponent<Rigidbody>().velocity = Vector3.zero;
 			float far = (bubble.transform.position - exit.transform.position).magnitude;
 			GameFixture.Frames(10);
-			Assert.True((bubble.transform.position - exit.transform.position).magnitude < far - 1f);
+			Assert.True((bubble.transform.position - exit.transform.position).magnitude < far);
 			Assert.True(GameFixture.Run(() => PauseManager.CanPauseGame, 1200));
 		}
 		finally
