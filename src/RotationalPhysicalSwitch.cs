@@ -71,7 +71,7 @@ public class RotationalPhysicalSwitch : AnimationTriggerBase
 
         quatDiff.ToAngleAxis(out angle, out axis);
         // ToAngleAxis returns 0 to 360 degrees; a small turn whose quaternion came back negated
-        // reads as almost 360, so it is wrapped to -180..180 about the negated axis.
+        // reads as almost 360, so it is wrapped to -180..180 about the same axis.
         if (angle > 180.0f)
         {
             angle -= 360.0f;
